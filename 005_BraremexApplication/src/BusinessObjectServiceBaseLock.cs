@@ -1,0 +1,7 @@
+namespace Braremex.Application
+{
+    public abstract class BusinessObjectServiceBaseLock
+    {
+        protected static object _lock = new object();
+    }
+}

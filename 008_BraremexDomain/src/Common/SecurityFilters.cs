@@ -1,0 +1,23 @@
+namespace Braremex.Domain.Common
+{
+	/// <summary>
+	/// Value 1 is not used; stored values are 0, 2 and 3 only.
+	/// </summary>
+	public enum SecurityFilters
+	{
+		/// <summary>
+		/// Records can only be viewed
+		/// </summary>
+		ViewOnly = 0,
+
+		/// <summary>
+		/// Records can be viewed and modified
+		/// </summary>
+		ViewAndModifyOnly = 2,
+
+		/// <summary>
+		/// Records can only be posted
+		/// </summary>
+		PostOnly = 3
+	}
+}

@@ -1,0 +1,7 @@
+namespace Braremex.Domain
+{
+    public class GeneralApplicationSettings
+    {
+        public string AttachmentUploadDirectory { get; set; }
+    }
+}

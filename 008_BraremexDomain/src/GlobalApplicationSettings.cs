@@ -1,0 +1,7 @@
+namespace Braremex.Domain
+{
+    public class GlobalApplicationSettings
+    {
+        public GeneralApplicationSettings General { get; set; }
+    }
+}
