@@ -1,0 +1,11 @@
+using System;
+
+namespace MELRETIX.DependencyResolver.Interfaces
+{
+    public interface IBinding
+    {
+        Type BoundType { get; }
+
+        Type ImplementationType { get; }
+    }
+}
