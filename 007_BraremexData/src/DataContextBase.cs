@@ -11,7 +11,7 @@ namespace Braremex.Data
     /// </summary>
     public abstract class DataContextBase : DbContext
     {
-        protected abstract Common.Log Log { get; }
+        protected abstract Braremex.Common.Log Log { get; }
 
         protected DataContextBase(string connectionString) : base(connectionString)
         {

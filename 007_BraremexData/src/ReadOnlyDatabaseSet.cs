@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data.Entity;
 using System.Linq;
@@ -29,6 +31,9 @@ namespace Braremex.Data
         public Type ElementType => ImplementationSet.ElementType;
         public IQueryProvider Provider => ImplementationSet.Provider;
         public ObservableCollection<T> Local => ImplementationSet.Local;
+
+        public IEnumerator<T> GetEnumerator() => ImplementationSet.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         /// <summary>
         /// Find returns tracked or Local entities without a round trip and returns null when no row

@@ -40,7 +40,7 @@ namespace Braremex.Data.Standard
 
       // Prevent EntityFramework from trying to validate/create the database tables
       // on the behalf of XFw.  Validation should really be done prior to the DataContext being built.
-      Database.SetInitializer<StandardDataContext>(null);
+      System.Data.Entity.Database.SetInitializer<StandardDataContext>(null);
     }
 
     /// <summary>

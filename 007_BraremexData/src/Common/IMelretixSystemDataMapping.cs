@@ -1,0 +1,18 @@
+using System.Data.Entity.ModelConfiguration;
+
+namespace Braremex.Data.Common
+{
+    /// <summary>
+    /// Marker for an entity mapped in the system database; the generic arguments carry the entity
+    /// type and its entity configuration.
+    /// </summary>
+    public interface IMelretixSystemDataMapping
+    {
+    }
+
+    public interface IMelretixSystemDataMapping<TImplementation, TEntityConfiguration> : IMelretixSystemDataMapping
+        where TImplementation : class
+        where TEntityConfiguration : EntityTypeConfiguration<TImplementation>
+    {
+    }
+}
