@@ -1,0 +1,344 @@
+// Stand-in for the legacy MELRETIXNetObjects engine: the kinds of data item. Field numbers follow the
+// [FieldIndex(n)] attributes of the Braremex.Domain entities that the project maps onto each kind.
+using System;
+using System.Collections.Generic;
+
+namespace MELRETIXNetObjects
+{
+    public class PSFCI_Account : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, LedgerCode = 1, Code = 2, LedgerId = 3, Title = 4, TaxStartDate = 36, TaxEndDate = 37, RolePost = 42 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1, 2);
+    }
+
+    public class PSFCI_AccountIndex : PSFNetDataItem
+    {
+        public const int FldId = 0;
+        public enum FieldIndices { Id = 0, LedgerCode = 1, AccountCode = 2, IndexCode = 3, Value = 4 }
+        internal override int IdIndex => 0;
+        internal override int[] Required => F(3);
+    }
+
+    public class PSFCI_AccountTerm : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, LedgerCode = 1, AccountCode = 2 }
+        internal override int IdIndex => 0;
+    }
+
+    public class PSFCI_AccountTurnover : PSFNetDataItem
+    {
+        public enum FieldIndices { LedgerCode = 0, AccountCode = 1, YearCode = 2 }
+        internal override int[] Keys => F(0, 1, 2);
+        internal override int[] Required => F(2);
+    }
+
+    public class PSFCI_AccountUFValue : PSFNetDataItem
+    {
+        public enum FieldIndices { eUFVAccountId = 0, eUFVLedgerId = 1, eUFVUserFieldId = 2, eUFVData = 8 }
+        internal override int[] Keys => F(0, 2);
+        internal override int[] Required => F(2);
+    }
+
+    public class PSFCI_Analysis : PSFNetDataItem
+    {
+        public enum FieldIndices { ID = 0, DetailID = 1, UserfieldID = 2, AnalysisValue = 3 }
+        internal override int IdIndex => 0;
+        internal override int[] Required => F(2);
+    }
+
+    public class PSFCI_BankAccount : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Code = 1, Title = 2 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_Budget : PSFNetDataItem
+    {
+        public enum FieldIndices { Code = 0, Title = 1, Id = 4 }
+        internal override int IdIndex => 4;
+        internal override int[] Keys => F(0);
+    }
+
+    public class PSFCI_BudgetProfile : PSFNetDataItem
+    {
+        internal override int[] Keys => F(0);
+    }
+
+    public class PSFCI_Currency : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Code = 1, Title = 2, DisplayDecimals = 5 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_CurrencyRate : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, CurrencyCode = 1, StartDate = 2, Rate = 3 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1, 2);
+    }
+
+    public class PSFCI_Detail : PSFNetDataItem
+    {
+        public enum FieldIndices
+        {
+            ItemGUID = 0, GUID = 1, DocType = 2, OrderNo = 3, GREFNUM = 4, DAcNominal = 5, DAcLedger = 6, DAcAccount = 7,
+            Status = 14, ValueHome = 23, OrdProcStat = 26, Allocation = 29, UserId = 44, AuthUser = 48, PROCDETREF = 50
+        }
+        internal override int IdIndex => 0;
+
+        internal override void OnInsert(string database, IPSFSession session)
+        {
+            if (CUtils.IsEmpty(Value(4)))
+                SetValue(4, LegacyStore.NextSequence(database, "REFNO"));
+            if (CUtils.IsEmpty(Value(44)) && session != null)
+                SetValue(44, session.UserId);
+        }
+    }
+
+    public class PSFCI_DSplit : PSFNetDataItem
+    {
+        public enum FieldIndices { ID = 0, DetailID = 1, AuthUser = 15 }
+        internal override int IdIndex => 0;
+    }
+
+    public class PSFCI_Document : PSFNetDataItem
+    {
+        public enum FieldIndices { ID = 0, OrderNo = 1, DocType = 2, Amount = 4, Period = 6, Year = 7, InputDate = 8, InputTime = 9, Status = 11, UserId = 23, AuthUser = 29, OrderProcStatus = 30 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(2, 1);
+        internal override int[] Required => F(2);
+
+        internal override void OnInsert(string database, IPSFSession session)
+        {
+            var type = CUtils.VarAsStr(Value(2));
+            if (CUtils.IsEmpty(Value(1)))
+                SetValue(1, LegacyStore.NextDocumentNumber(database, type));
+            if (CUtils.IsEmpty(Value(8)))
+                SetValue(8, DateTime.Today);
+            if (CUtils.IsEmpty(Value(9)))
+                SetValue(9, DateTime.Now);
+            if (CUtils.IsEmpty(Value(23)) && session != null)
+                SetValue(23, session.UserId);
+        }
+    }
+
+    public class PSFCI_DocumentStatus : PSFNetDataItem
+    {
+        public enum FieldIndices { Code = 0, Title = 1, CommitAmount = 6 }
+        internal override int[] Keys => F(0);
+    }
+
+    public class PSFCI_DocumentType : PSFNetDataItem
+    {
+        public enum FieldIndices { Code = 0, AccessLevel = 1, InitialDetailStatus = 4, RangeType = 7, ReversalType = 9 }
+        internal override int[] Keys => F(0);
+    }
+
+    public class PSFCI_DocumentTypeRange : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0 }
+        internal override int IdIndex => 0;
+    }
+
+    public class PSFCI_Index : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Code = 1, Title = 2, IsClosedSet = 6 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_IndexValue : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, IndexCode = 1, ValueCode = 2, Title = 3 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1, 2);
+    }
+
+    public class PSFCI_InterimDocument : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, DocumentType = 1 }
+        internal override int IdIndex => 0;
+        internal override int[] Required => F(1);
+    }
+
+    public class PSFCI_Keylist : PSFNetDataItem
+    {
+        public enum FieldIndices { Code = 0, Title = 1, IsHierarchical = 2 }
+        internal override int[] Keys => F(0);
+    }
+
+    public class PSFCI_KeylistKey : PSFNetDataItem
+    {
+        public enum FieldIndices { KeyListCode = 0, Code = 1, Title = 2, DecimalValue = 4, CompanyId = 6, Id = 7 }
+        internal override int IdIndex => 7;
+        internal override int[] Keys => F(0, 1);
+    }
+
+    public class PSFCI_Ledger : PSFNetDataItem
+    {
+        public enum FieldIndices { Code = 0, Title = 1, Type = 2, NominalCode = 3, AccessLevel = 4, Id = 18 }
+        internal override int IdIndex => 18;
+        internal override int[] Keys => F(0);
+    }
+
+    public class PSFCI_LedgerUFDefn : PSFNetDataItem
+    {
+        public enum FieldIndices { LedgerId = 0, UserFieldId = 1 }
+        internal override int[] Keys => F(0, 1);
+        internal override int[] Required => F(1);
+    }
+
+    public class PSFCI_Location : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Code = 1, AccountCode = 2 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_Nominal : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Code = 1, Title = 2, OrdProcStat = 28, RolePost = 32, UserFieldSetId = 33 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_NominalAnalysis : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Code = 1, Title = 2, KeyListCode = 8 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_NominalIndex : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, NominalCode = 1, IndexCode = 2, Value = 3 }
+        internal override int IdIndex => 0;
+        internal override int[] Required => F(2);
+    }
+
+    public class PSFCI_Period : PSFNetDataItem
+    {
+        public enum FieldIndices { PeriodId = 0, Year = 1, ID = 2, Title = 3, PeriodEnd = 4, AccessLevel = 5 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1, 2);
+    }
+
+    public class PSFCI_RecurringDocument : PSFNetDataItem
+    {
+        public enum FieldIndices { Name = 0, SourceDocumentType = 8 }
+        internal override int[] Keys => F(0);
+    }
+
+    public class PSFCI_StockItem : PSFNetDataItem
+    {
+        public enum FieldIndices { Code = 0, Type = 1, AccountCode = 2, ItemsPerBatch = 4, LedgerCode = 6, Unit = 20 }
+        internal override int[] Keys => F(1, 0);
+    }
+
+    public class PSFCI_StockType : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Code = 1, Unit = 24 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_Task : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, UserId = 1 }
+        internal override int IdIndex => 0;
+    }
+
+    public class PSFCI_UserFieldDefinition : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Title = 1 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_UserfieldSet : PSFNetDataItem
+    {
+        public enum FieldIndices { Id = 0, Name = 1 }
+        internal override int IdIndex => 0;
+        internal override int[] Keys => F(1);
+    }
+
+    public class PSFCI_UserfieldSetEntry : PSFNetDataItem
+    {
+        public enum FieldIndices { ID = 0, SetID = 1, UserfieldID = 2 }
+        internal override int IdIndex => 0;
+        internal override int[] Required => F(2);
+    }
+
+    /// <summary>Comment of a record (AssocItem(DataType_Comms)).</summary>
+    internal sealed class CommentItem : PSFNetDataItem
+    {
+        internal override int IdIndex => 0;
+    }
+
+    /// <summary>Contact of a location: 0 location code, 1 contact code.</summary>
+    internal sealed class ContactItem : PSFNetDataItem
+    {
+        internal override int[] Keys => F(0, 1);
+    }
+
+    /// <summary>Which lists each kind of item has.</summary>
+    internal static class DataItemKinds
+    {
+        private static readonly Dictionary<Tuple<Type, DataTypes>, Assoc> Links = new Dictionary<Tuple<Type, DataTypes>, Assoc>();
+
+        static DataItemKinds()
+        {
+            Add<PSFCI_Document, PSFCI_Detail>(DataTypes.PDetail, new[] { 1, 2, 3 }, new[] { 0, 2, 1 }, inheritChild: new[] { 52, 53 }, inheritParent: new[] { 7, 6 });
+            Add<PSFCI_Detail, PSFCI_Analysis>(DataTypes.AnalysisCode, new[] { 1 }, new[] { 0 });
+            Add<PSFCI_Detail, PSFCI_DSplit>(DataTypes.DSplit, new[] { 1 }, new[] { 0 }, inheritChild: new[] { 2, 3, 4 }, inheritParent: new[] { 2, 3, 4 });
+            // Lines this line was progressed into, and the document the line belongs to: read-only views.
+            Add<PSFCI_Detail, PSFCI_Detail>(DataTypes.PDetail, new[] { 50 }, new[] { 0 }, owned: false);
+            Add<PSFCI_Detail, PSFCI_Document>(DataTypes.Order, new[] { 0 }, new[] { 1 }, owned: false);
+            Add<PSFCI_Account, PSFCI_AccountUFValue>(DataTypes.AccountUserFieldValue, new[] { 0 }, new[] { 0 });
+            Add<PSFCI_Account, PSFCI_AccountTerm>(DataTypes.CI_AccountTerm, new[] { 1, 2 }, new[] { 1, 2 });
+            Add<PSFCI_Account, PSFCI_AccountIndex>(DataTypes.Index, new[] { 1, 2 }, new[] { 1, 2 });
+            Add<PSFCI_Account, PSFCI_AccountTurnover>(DataTypes.odtTurnovers, new[] { 0, 1 }, new[] { 1, 2 });
+            Add<PSFCI_Ledger, PSFCI_LedgerUFDefn>(DataTypes.BO_LedgerUFDefns, new[] { 0 }, new[] { 18 });
+            Add<PSFCI_DocumentType, PSFCI_DocumentTypeRange>(DataTypes.DocType_Ranges, null, null);
+            Add<PSFCI_Nominal, PSFCI_NominalIndex>(DataTypes.dtNominalIndex, new[] { 1 }, new[] { 1 });
+            Add<PSFCI_Index, PSFCI_IndexValue>(DataTypes.PSFCI_IndexValue, new[] { 1 }, new[] { 1 });
+            Add<PSFCI_UserfieldSet, PSFCI_UserfieldSetEntry>(DataTypes.UserfieldSetEntry, new[] { 1 }, new[] { 0 });
+        }
+
+        private static void Add<TParent, TChild>(DataTypes type, int[] childFields, int[] parentFields, bool owned = true,
+            int[] inheritChild = null, int[] inheritParent = null)
+        {
+            Links[Tuple.Create(typeof(TParent), type)] = new Assoc
+            {
+                Child = typeof(TChild),
+                ChildFields = childFields ?? PSFNetDataItem.NoFields,
+                ParentFields = parentFields ?? PSFNetDataItem.NoFields,
+                InheritChild = inheritChild ?? PSFNetDataItem.NoFields,
+                InheritParent = inheritParent ?? PSFNetDataItem.NoFields,
+                Owned = owned
+            };
+        }
+
+        private static readonly Assoc Comment = new Assoc { Child = typeof(CommentItem) };
+
+        internal static Assoc Link(Type parent, DataTypes type)
+        {
+            if (type == DataTypes.DataType_Comms && parent != typeof(CommentItem))
+                return Comment;
+            return Links.TryGetValue(Tuple.Create(parent, type), out var assoc) ? assoc : null;
+        }
+
+        /// <summary>Owned lists of a kind (deleted with the record).</summary>
+        internal static IEnumerable<Assoc> OwnedLinks(Type parent)
+        {
+            foreach (var pair in Links)
+                if (pair.Key.Item1 == parent && pair.Value.Owned)
+                    yield return pair.Value;
+            if (parent != typeof(CommentItem))
+                yield return Comment;
+        }
+    }
+}
