@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace Braremex.Application
 {
@@ -92,7 +92,7 @@ namespace Braremex.Application
             {
                 try
                 {
-                    System.Linq.Dynamic.DynamicExpression.ParseLambda(typeof(T), typeof(bool), loadOptions.Filter, null);
+                    DynamicExpressionParser.ParseLambda(typeof(T), typeof(bool), loadOptions.Filter, null);
                 }
                 catch (Exception ex)
                 {

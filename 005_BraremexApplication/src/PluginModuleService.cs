@@ -7,7 +7,6 @@ using System.Xml.XPath;
 
 using Braremex.Domain;
 using Braremex.Domain.Constants;
-using Braremex.Domain.Enums;
 using Braremex.Domain.ExtentionMethods;
 using Braremex.Domain.Headers;
 

@@ -7,7 +7,7 @@ namespace Braremex.Common
 
     public static class XPathUtilities
     {
-        public static XPathNavigator CreateNavigatorFromFilePath(string filePath)
+        public static XPathNavigator CreateNavigatorFromFilePath(this string filePath)
         {
             if (string.IsNullOrWhiteSpace(filePath))
             {

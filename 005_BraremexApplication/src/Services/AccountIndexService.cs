@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Braremex.Application.Common.Accounting;
 using Braremex.Application.Common.Generics;
-using Braremex.Application.Common.Security;
 using Braremex.Common;
 using Braremex.Data.Common;
 using Braremex.Domain;

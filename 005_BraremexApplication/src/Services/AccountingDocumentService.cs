@@ -705,7 +705,7 @@ namespace Braremex.Application.Services
                     (x, docType) => new { x.Document, x.Comment, DocType = docType.FirstOrDefault() });
 
 
-            var attachments = DataContext.Attachments.AsQueryable().Where(a => a.Type == AttachmentType.Document);
+            var attachments = DataContext.Attachments.AsQueryable().Where(a => a.Type == AttachmentTypes.Document);
 
             // Counts only attachments whose type is Document, keyed on the document Id as
             // ParentId. A document with no attachments gets a count of zero.

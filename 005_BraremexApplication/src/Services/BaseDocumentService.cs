@@ -375,7 +375,7 @@ namespace Braremex.Application.Services
             var errors = new List<string>();
             // Limit 1 is enough because only existence matters. The same options object is reused
             // for the delivery-location lookup with its filter replaced.
-            var supplierOption = new LoadOptions { SecurityFilter = SecurityFilters.ApplySecurityWithView, Limit = 1 };
+            var supplierOption = new LoadOptions { SecurityFilter = Domain.Common.SecurityFilters.ApplySecurityWithView, Limit = 1 };
             // Supplier and delivery-location checks apply only in PMC mode. The period check below
             // runs in every mode.
             if (MelretixNetSession.AppMode == AppModes.PMC)

@@ -2,6 +2,7 @@ namespace Braremex.Application.Services
 {
     using System;
     using System.Threading.Tasks;
+    using Task = System.Threading.Tasks.Task;
 
     using Braremex.Application.Common.Accounting;
     using Braremex.Data.Common;

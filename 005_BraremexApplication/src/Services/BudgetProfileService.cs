@@ -4,6 +4,7 @@ namespace Braremex.Application.Services
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using Task = System.Threading.Tasks.Task;
 
     using Braremex.Application.Common.Accounting;
     using Braremex.Common;

@@ -12,8 +12,6 @@ using Braremex.Domain.Constants;
 using Braremex.Domain.Exceptions;
 using Braremex.Domain.Headers;
 using Braremex.Domain.Requests;
-using Braremex.Domain.Security;
-using Braremex.Domain.Sorting;
 using Braremex.Data.Common;
 using MELRETIXNetObjects;
 

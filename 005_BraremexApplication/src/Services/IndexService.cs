@@ -7,6 +7,7 @@ using Braremex.Data.Common;
 using Braremex.Domain;
 using Braremex.Domain.Accounting;
 using Braremex.Domain.Exceptions;
+using Braremex.Common;
 using MELRETIXNetObjects;
 
 namespace Braremex.Application.Services

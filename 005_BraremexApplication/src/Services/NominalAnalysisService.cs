@@ -9,7 +9,7 @@ using Braremex.Data.Common;
 using Braremex.Domain.Exceptions;
 using Braremex.Domain.ExtentionMethods;
 using MELRETIXNetObjects;
-using MELRETIXNetObjects.MELRETIXBusinessObjectBase;
+using static MELRETIXNetObjects.MELRETIXBusinessObjectBase;
 using Domain = Braremex.Domain;
 
 namespace Braremex.Application.Services

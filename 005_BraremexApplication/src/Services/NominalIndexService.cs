@@ -10,6 +10,7 @@ namespace Braremex.Application.Services
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using Task = System.Threading.Tasks.Task;
     using DataTypes = MELRETIXNetObjects.DataTypes;
     using NetIndex = MELRETIXNetObjects.PSFCI_NominalIndex;
 

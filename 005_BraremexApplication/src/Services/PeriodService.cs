@@ -9,7 +9,7 @@ using Braremex.Domain.Accounting;
 using Braremex.Domain.Common;
 using Braremex.Domain.Exceptions;
 using Braremex.Domain.Headers;
-using Braremex.Domain.Attachments;
+using MELRETIXNetObjects;
 using NetDataItem = MELRETIXNetObjects.PSFCI_Period;
 using IBusinessObject = MELRETIXNetObjects.IPSFBO_Periods;
 using PeriodFields = MELRETIXNetObjects.PSFCI_Period.FieldIndices;

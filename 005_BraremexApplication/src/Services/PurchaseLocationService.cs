@@ -5,7 +5,6 @@ using Braremex.Data.Common;
 using Braremex.Domain;
 using Braremex.Domain.Accounting;
 using Braremex.Domain.Constants;
-using Braremex.Domain.Enums;
 using Braremex.Domain.Exceptions;
 using Braremex.Domain.ExtentionMethods;
 using Braremex.Domain.Headers;

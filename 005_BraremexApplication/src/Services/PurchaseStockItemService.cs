@@ -329,6 +329,11 @@ namespace Braremex.Application.Services
 
         #endregion
 
+        public StockItemNominalAccount LoadDefaultStockItemNominalAccount(string stockTypeCode, string stockItemCode)
+        {
+            return StockItemNominalAccounts.DefaultFor(DataContext, MelretixNetSession.Company, stockTypeCode, stockItemCode);
+        }
+
         /// <summary>
         /// Applies joins to the stock item data.
         /// </summary>

@@ -147,7 +147,7 @@ namespace Braremex.Application.Services
 
             document.Comment = DataContext.Comments.AsNoTracking().SingleOrDefault(x => x.Id == document.CommentId);
 
-            document.AttachmentCount = DataContext.Attachments.AsQueryable().Count(a => a.Type == AttachmentType.PurchasingDocument && a.ParentId == document.Id);
+            document.AttachmentCount = DataContext.Attachments.AsQueryable().Count(a => a.Type == AttachmentTypes.PurchasingDocument && a.ParentId == document.Id);
 
             Log.Debug($"Purchasing document '{document.Type}{document.Number}' loaded.");
 
@@ -1136,6 +1136,43 @@ namespace Braremex.Application.Services
                          select documentStatus.Code;
 
             return result.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Attaches each document's comment and attachment count. The options have already been
+        /// applied to the query.
+        /// </summary>
+        private List<PurchasingDocument> ApplyJoins(IQueryable<PurchasingDocument> documents, LoadOptions options)
+        {
+            var attachments = DataContext.Attachments.AsQueryable().Where(a => a.Type == AttachmentTypes.PurchasingDocument);
+
+            var joins = documents
+                .GroupJoin(DataContext.Comments.AsQueryable(), document => document.CommentId, comment => comment.Id,
+                    (document, comments) => new { Document = document, Comment = comments.DefaultIfEmpty().FirstOrDefault() })
+                .GroupJoin(attachments, x => x.Document.Id, attachment => attachment.ParentId,
+                    (x, documentAttachments) => new { x.Document, x.Comment, AttachmentCount = documentAttachments.Count() })
+                .ToList();
+
+            joins.ForEach(x =>
+            {
+                x.Document.Comment = x.Comment;
+                x.Document.AttachmentCount = x.AttachmentCount;
+            });
+            return joins.Select(x => x.Document).ToList();
+        }
+
+        /// <summary>
+        /// Attaches each detail line's comment. The options have already been applied to the query.
+        /// </summary>
+        private List<PurchasingDetailLine> ApplyJoins(IQueryable<PurchasingDetailLine> detailLines, LoadOptions options)
+        {
+            var joins = detailLines
+                .GroupJoin(DataContext.Comments.AsQueryable(), detailLine => detailLine.CommentId, comment => comment.Id,
+                    (detailLine, comments) => new { DetailLine = detailLine, Comment = comments.DefaultIfEmpty().FirstOrDefault() })
+                .ToList();
+
+            joins.ForEach(x => x.DetailLine.Comment = x.Comment);
+            return joins.Select(x => x.DetailLine).ToList();
         }
 
         #endregion

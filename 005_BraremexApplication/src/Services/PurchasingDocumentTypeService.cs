@@ -12,7 +12,6 @@ using Braremex.Domain.Requests;
 using Braremex.Data.Common;
 using Braremex.Application.Common.Accounting;
 using Braremex.Domain.Accounting;
-using Braremex.Domain.Enums;
 
 
 namespace Braremex.Application.Services

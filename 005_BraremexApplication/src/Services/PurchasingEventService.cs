@@ -5,13 +5,14 @@ namespace Braremex.Application.Services
     using Data.Common;
     using Domain.Accounting;
     using Domain.Exceptions;
-    using Common.Extensions;
+    using Braremex.Common;
     using MELRETIXNetObjects;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Linq.Expressions;
     using System.Threading.Tasks;
+    using Task = System.Threading.Tasks.Task;
 
     /// <summary>
     /// Event service that writes purchasing events straight through the data context and reads them
@@ -76,7 +77,7 @@ namespace Braremex.Application.Services
 		{
 		  var query =
 		    from purchasingEvent in DataContext.PurchasingEvents.AsNoTracking()
-		    join document in RestrictedPurchasingDocuments() on new { purchasingEvent.DocumentType, purchasingEvent.DocumentNumber } equals new { document.Type, Number = document.Number.Value }
+		    join document in RestrictedPurchasingDocuments() on new { purchasingEvent.DocumentType, purchasingEvent.DocumentNumber } equals new { DocumentType = document.Type, DocumentNumber = document.Number.Value }
 		    where document.Id == documentId && purchasingEvent.DetailReferenceNumber == 0
 		    select purchasingEvent;
 
@@ -102,7 +103,7 @@ namespace Braremex.Application.Services
     {
       var query =
         from purchasingEvent in DataContext.PurchasingEvents.AsNoTracking()
-        join document in RestrictedPurchasingDocuments() on new { purchasingEvent.DocumentType, purchasingEvent.DocumentNumber } equals new { document.Type, Number = document.Number.Value }
+        join document in RestrictedPurchasingDocuments() on new { purchasingEvent.DocumentType, purchasingEvent.DocumentNumber } equals new { DocumentType = document.Type, DocumentNumber = document.Number.Value }
         where document.Id == documentId && purchasingEvent.DetailReferenceNumber == 0 && purchasingEvent.Type == "ADD"
         select purchasingEvent;
 

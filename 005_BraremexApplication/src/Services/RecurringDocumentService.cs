@@ -2,7 +2,7 @@ namespace Braremex.Application.Services
 {
   using Common;
   using Common.Accounting;
-  using Common.Extensions;
+  using Braremex.Common;
   using Data.Common;
   using Domain;
   using Domain.Accounting;
@@ -13,6 +13,7 @@ namespace Braremex.Application.Services
   using System.Collections.Generic;
   using System.Linq;
   using System.Threading.Tasks;
+  using Task = System.Threading.Tasks.Task;
 
   /// <summary>
   /// Loads recurring document templates from the data context and validates them through the

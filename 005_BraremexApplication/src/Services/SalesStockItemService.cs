@@ -268,6 +268,11 @@ namespace Braremex.Application.Services
             return BusinessObject.Unit(stockTypeCode, stockItemCode);
         }
 
+        public StockItemNominalAccount LoadDefaultStockItemNominalAccount(string stockTypeCode, string stockItemCode)
+        {
+            return StockItemNominalAccounts.DefaultFor(DataContext, MelretixNetSession.Company, stockTypeCode, stockItemCode);
+        }
+
         /// <summary>
         /// Attaches each item's comment through a group join, which keeps items that have no
         /// matching comment; their Comment is left null. The filter and order in the incoming query

@@ -6,7 +6,6 @@ using Braremex.Domain.Constants;
 using Braremex.Domain.Exceptions;
 using Braremex.Domain.ExtentionMethods;
 using Braremex.Domain.Requests;
-using Braremex.Domain.Results;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

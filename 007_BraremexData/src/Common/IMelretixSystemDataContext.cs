@@ -8,7 +8,7 @@ namespace Braremex.Data.Common
     /// <summary>
     /// Read-only sets over the system database tables.
     /// </summary>
-    public interface IMelretixSystemDataContext
+    public interface IMelretixSystemDataContext : System.IDisposable
     {
         IReadOnlyDatabaseSet<DatabaseAccess> DatabaseAccessRules { get; }
         IReadOnlyDatabaseSet<Database> Databases { get; }

@@ -6,7 +6,7 @@ namespace Braremex.Data.Common
     /// <summary>
     /// The company database: one set per mapped table, and SaveChanges for the editable ones.
     /// </summary>
-    public interface IStandardDataContext
+    public interface IStandardDataContext : System.IDisposable
     {
         IReadOnlyDatabaseSet<Ledger> Ledgers { get; }
         IReadOnlyDatabaseSet<CoreAccount> CoreAccounts { get; }

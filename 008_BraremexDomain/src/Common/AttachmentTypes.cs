@@ -34,5 +34,7 @@ namespace Braremex.Domain.Common
 	    /// JSON text.
 	    /// </summary>
 	    StockType,
+
+	    Document = AccountingDocument,
 	}
 }

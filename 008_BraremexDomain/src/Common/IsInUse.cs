@@ -15,6 +15,8 @@ namespace Braremex.Domain.Common
 
 		DefinatelyInUse,
 
-		NotInUse
+		NotInUse,
+
+		NotFound = DoesNotExist
 	}
 }

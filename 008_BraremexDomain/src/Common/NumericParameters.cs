@@ -79,6 +79,11 @@ namespace Braremex.Domain.Common
 		/// JSON writes the name, so renaming a member changes serialised settings even though the
 		/// number stays the same.
 		/// </summary>
-		NextBudgetAmendmentDocumentNumber = 5100
+		NextBudgetAmendmentDocumentNumber = 5100,
+
+		/// <summary>
+		/// 1 limits document types by the company document security rows, 0 by access level.
+		/// </summary>
+		UseCompanyDocumentSecurity = 5200
 	}
 }

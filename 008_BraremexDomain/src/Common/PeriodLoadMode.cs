@@ -23,6 +23,11 @@ namespace Braremex.Domain.Common
 		/// <summary>
 		/// Only return Register periods.  Exclude all Normal periods.
 		/// </summary>
-		RegOnly = 3
+		RegOnly = 3,
+
+		/// <summary>
+		/// Names PeriodService uses; CurrentOnly returns the open periods, those without an end date.
+		/// </summary>
+		PostingOnly = ExcludeFutureDates, CurrentAndFuture = ExcludePastDates, CurrentOnly = 4
 	}
 }

@@ -18,6 +18,16 @@ namespace Braremex.Domain.Common
 		/// <summary>
 		/// Records can only be posted
 		/// </summary>
-		PostOnly = 3
+		PostOnly = 3,
+
+		/// <summary>
+		/// No security filter; the names below are the ones the services use for the same values.
+		/// </summary>
+		None = 1,
+		IgnoreSuspended = 4,
+		AdHocQuery = ViewOnly, View = ViewOnly, ApplySecurityWithView = ViewOnly, Default = ViewOnly, Normal = ViewOnly, Usergroup = ViewOnly,
+		IssueQuery = ViewAndModifyOnly, ChangeOnly = ViewAndModifyOnly,
+		DocumentPosting = PostOnly, CreatableTypes = PostOnly,
+		SkipSecurity = None, Any = None
 	}
 }

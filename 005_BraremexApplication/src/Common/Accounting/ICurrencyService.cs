@@ -1,0 +1,9 @@
+namespace Braremex.Application.Common.Accounting
+{
+    /// <summary>
+    /// Contract of CurrencyService.
+    /// </summary>
+    public interface ICurrencyService : IBusinessObjectServiceBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Braremex.Application.Common
+{
+    /// <summary>
+    /// Contract of DatabaseSettingsService.
+    /// </summary>
+    public interface IDatabaseSettingsService
+    {
+    }
+}

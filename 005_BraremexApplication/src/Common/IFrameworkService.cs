@@ -1,0 +1,10 @@
+namespace Braremex.Application.Common
+{
+    /// <summary>
+    /// Contract of FrameworkService.
+    /// </summary>
+    public interface IFrameworkService
+    {
+        string GetCurrentVersion();
+    }
+}
