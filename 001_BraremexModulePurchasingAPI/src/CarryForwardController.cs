@@ -5,7 +5,6 @@ using Braremex.Module.Purchasing.Application.Common;
 
 using System.Web.Http;
 using Braremex.Module.Purchasing.Domain;
-using Braremex.Module.Purchasing.Domain.Requests;
 
 namespace Braremex.Module.Purchasing.API
 {

@@ -9,7 +9,7 @@ namespace Braremex.Module.Purchasing.Application.Validators
         public FavouritesCollectionValidatior()
         {
           // Runs the single-favourite rules on every item; an empty list passes.
-          RuleFor(x => x).SetCollectionValidator(new FavouritesValidator());
+          RuleForEach(x => x).SetValidator(new FavouritesValidator());
         }
     }
 }

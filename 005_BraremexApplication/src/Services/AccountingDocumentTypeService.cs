@@ -17,7 +17,6 @@ using Braremex.Domain.Common;
 using Newtonsoft;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
-using Braremex.Data.Utility;
 
 namespace Braremex.Application.Services
 {

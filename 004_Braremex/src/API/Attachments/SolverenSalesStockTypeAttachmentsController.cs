@@ -1,4 +1,3 @@
-using Braremex.API.Attachments.Base;
 using Braremex.Application.Common;
 using Braremex.Application.Common.Attachments;
 using Braremex.Application.Common.Generics;

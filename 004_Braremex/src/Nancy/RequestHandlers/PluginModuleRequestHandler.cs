@@ -3,7 +3,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Braremex.Domain;
-using Braremex.Nancy.Extensions;
 using Nancy;
 
 namespace Braremex.Nancy.RequestHandlers
