@@ -167,7 +167,7 @@ namespace Braremex.Module.Purchasing.Application
             var budgetResult = ReviewBudget(document, false);
             if (!budgetResult.OverBudget)
             {
-                return BudgetStatus.Good;
+                return BudgetStatus.Ok;
             }
 
             var statusRole = _dataContext.DocumentStatusRoles
@@ -180,14 +180,14 @@ namespace Braremex.Module.Purchasing.Application
             // overspend still passes as Good.
             if (statusRole?.BudgetCheck == "E" || statusRole?.YearToDateBudgetCheck == "E")
             {
-                return BudgetStatus.Prohibited;
+                return BudgetStatus.Errors;
             }
             else if (statusRole?.BudgetCheck == "C" || statusRole?.YearToDateBudgetCheck == "C")
             {
-                return BudgetStatus.Warned;
+                return BudgetStatus.Warnings;
             }
 
-            return BudgetStatus.Good;
+            return BudgetStatus.Ok;
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace Braremex.Module.Purchasing.Application
         {
             var stringParameter = new StringParameter
             {
-                Key = StringParameters.PUR_BUDGETCODE
+                Key = StringParameters.DefaultBudget
             };
             return _paramsService.GetStringParameter(stringParameter);
         }

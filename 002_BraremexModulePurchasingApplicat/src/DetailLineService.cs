@@ -180,13 +180,13 @@ namespace Braremex.Module.Purchasing.Application
 
                     // KeyList and Cost/Nominal are distinct data types, so at most one filter is
                     // set per field.
-                    if (userfieldDefinition.DataType == UserfieldTypes.KeyList &&
+                    if (userfieldDefinition.DataType == UserfieldTypes.KeyListKey &&
                         !string.IsNullOrWhiteSpace(userfieldDefinition.KeyListCode))
                     {
                         daf.Filter = SetFilter(userfieldDefinition.DataType, userfieldDefinition.KeyListCode);
                     }
 
-                    if (userfieldDefinition.DataType == UserfieldTypes.Cost ||
+                    if (userfieldDefinition.DataType == UserfieldTypes.AccountFromLedger ||
                         userfieldDefinition.DataType == UserfieldTypes.Nominal)
                     {
                         if (userfieldDefinition.LedgerId.HasValue)
@@ -299,13 +299,13 @@ namespace Braremex.Module.Purchasing.Application
                             Value = previousFields.FirstOrDefault(x => x.DetailId == id && x.UserFieldId == entry.UserFieldId)?.Value
                         };
 
-                        if (userfieldDefinition.DataType == UserfieldTypes.KeyList &&
+                        if (userfieldDefinition.DataType == UserfieldTypes.KeyListKey &&
                             !string.IsNullOrWhiteSpace(userfieldDefinition.KeyListCode))
                         {
                             daf.Filter = SetFilter(userfieldDefinition.DataType, userfieldDefinition.KeyListCode);
                         }
 
-                        if (userfieldDefinition.DataType == UserfieldTypes.Cost ||
+                        if (userfieldDefinition.DataType == UserfieldTypes.AccountFromLedger ||
                             userfieldDefinition.DataType == UserfieldTypes.Nominal)
                         {
                             if (userfieldDefinition.LedgerId.HasValue)
@@ -364,10 +364,10 @@ namespace Braremex.Module.Purchasing.Application
         {
             switch (type)
             {
-                case UserfieldTypes.KeyList:
+                case UserfieldTypes.KeyListKey:
 
                     return $"KeylistCode == \"{value}\"";
-                case UserfieldTypes.Cost:
+                case UserfieldTypes.AccountFromLedger:
                 case UserfieldTypes.Nominal:
 
                     return $" LedgerId == {value}";

@@ -1,16 +1,13 @@
 #region Usings
 
 using System;
-using Braremex.Application.Accounting;
 using Braremex.Application.Common;
 using Braremex.Application.Common.Accounting;
 using Braremex.Domain;
 using Braremex.Domain.Accounting;
 using Braremex.Module.Purchasing.Application.Common;
-using Braremex.Module.Purchasing.Application.PurchaseInvoice;
 using Braremex.Module.Purchasing.Domain;
 using Session = Braremex.Domain.Session;
-using SerializationUtility = Braremex.Application.Common.SerializationUtility;
 using Braremex.Domain.Common;
 
 #endregion
@@ -101,7 +98,7 @@ namespace Braremex.Module.Purchasing.Application
 			// object are replaced.
 			document.DetailLines = _purchasingDocumentService.LoadDetailLines(document.Id);
 
-			var budgetCode = _parameterService.GetStringParameter(new StringParameter { Key = StringParameters.QuoteBudgetCode });
+			var budgetCode = _parameterService.GetStringParameter(new StringParameter { Key = StringParameters.DefaultBudget });
 
 			// Each line takes the quote budget code, the header's new status and user, and has its
 			// authorisation cleared so it agrees with the new header.

@@ -128,7 +128,7 @@ namespace Braremex.Module.Purchasing.Application
                  await _purchasingDocumentService.Validate(
                       request.Document,
                       postingOptions);
-            if (purchaseValidationResult.Outcome != ValidationResultOutcomes.Valid)
+            if (purchaseValidationResult.Outcome != ValidationResultOutcomes.Ok)
             {
                 return PostedInvoiceResponse.Failed(purchaseValidationResult.Errors);
             }
@@ -140,7 +140,7 @@ namespace Braremex.Module.Purchasing.Application
             if (supplierAccount.VatNominalId is null)
             {
                 //fallback to the default
-                string defaultTaxNominalCode = _parameterService.GetStringParameter(new StringParameter { Key = StringParameters.StandardRatedTaxNominalCode });
+                string defaultTaxNominalCode = _parameterService.GetStringParameter(new StringParameter { Key = StringParameters.InputTaxNominal });
                 if (string.IsNullOrWhiteSpace(defaultTaxNominalCode))
                 {
                     throw new FrameworkException("Supplier is missing tax nominal and parameter fallback failed.");
@@ -290,10 +290,10 @@ namespace Braremex.Module.Purchasing.Application
             //Validate the accounting document then post it if it passes
             postingOptions.PostingDestination = this._invoiceSettings.PostingDestination;
             //Force the document currency source to document setting
-            postingOptions.DocumentCurrencySource = DocumentCurrencySources.Document;
+            postingOptions.DocumentCurrencySource = DocumentCurrencySources.DocumentType;
             postingOptions.ComputeCurrencies = true;
             var accountingDocumentValidationResult = await _accountingDocumentService.Validate(newAccountingDocument, postingOptions);
-            if (accountingDocumentValidationResult.Outcome != ValidationResultOutcomes.Valid)
+            if (accountingDocumentValidationResult.Outcome != ValidationResultOutcomes.Ok)
             {
                 return PostedInvoiceResponse.Failed(accountingDocumentValidationResult.Errors);
             }
@@ -329,7 +329,7 @@ namespace Braremex.Module.Purchasing.Application
             {
                 // Each loaded attachment is retyped and reparented before Add, so it is stored
                 // against the accounting document.
-                attachment.Type = AttachmentTypes.ALDOC;
+                attachment.Type = AttachmentTypes.AccountingDocument;
                 attachment.ParentId = accountingDocumentId;
                 await _accountingDocumentAttachmentService.Add(attachment);
             }

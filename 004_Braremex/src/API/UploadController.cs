@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Web.Http;
 using Braremex.Application.Common;
 using Braremex.Domain.Accounting;

@@ -11,6 +11,7 @@ namespace Braremex.Domain.Common
 		/// </summary>
 		ForceToRegister         = 0,
 		RaiseError              = 1,
-		Ignore                  = 2
+		Ignore                  = 2,
+		MinusOne                = -1
 	}
 }

@@ -8,8 +8,6 @@ using Braremex.Composition;
 using Braremex.Domain;
 using Braremex.Domain.Common;
 using Braremex.Application.Common;
-using Braremex.Domain.Constants.ReportExecution;
-using Braremex.Domain.ReportExecution;
 using MELRETIX.DependencyResolver;
 using MELRETIX.DependencyResolver.Interfaces;
 using MELRETIX.DependencyResolver.Models;
