@@ -19,6 +19,7 @@ namespace Braremex.Tests
     {
         public const string ConsumerKey = "local-consumer-key";
         public readonly string Address;
+        public readonly string ServerName;
         private readonly Process _process;
         private readonly string _run;
         private readonly StringBuilder _output = new StringBuilder();
@@ -36,8 +37,9 @@ namespace Braremex.Tests
             CopyDirectory(Path.Combine(root, "settings", "registry"), Path.Combine(run, "registry"));
             var values = Path.Combine(run, "registry/LocalMachine/software/velvinex/lormevan/values.xml");
             Address = $"http://127.0.0.1:{FreePort()}/";
+            ServerName = "127.0.0.1," + FreePort();
             File.WriteAllText(values, File.ReadAllText(values)
-                .Replace("http://127.0.0.1:8580/", Address).Replace("127.0.0.1,14330", "127.0.0.1," + FreePort()));
+                .Replace("http://127.0.0.1:8580/", Address).Replace("127.0.0.1,14330", ServerName));
             info.EnvironmentVariables["BRAREMEX_NO_BUILD"] = "1";
             info.EnvironmentVariables["BRAREMEX_RUN"] = run;
             _process = Process.Start(info);
@@ -99,6 +101,18 @@ namespace Braremex.Tests
             var text = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.IsSuccessStatusCode, $"{method} {path}: {(int)response.StatusCode} {text}");
             return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
+        }
+
+        /// <summary>Runs SQL in a database of the SQL Server stand-in, as the input a job reads; parameters are named @p0, @p1, ….</summary>
+        public int Sql(string database, string sql, params object[] parameters)
+        {
+            using (var connection = new System.Data.SqlClient.SqlConnection($"Data Source={ServerName};Initial Catalog={database};User ID=test;Password=test"))
+            using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
+            {
+                for (var i = 0; i < parameters.Length; i++) command.Parameters.AddWithValue("@p" + i, parameters[i] ?? DBNull.Value);
+                connection.Open();
+                return command.ExecuteNonQuery();
+            }
         }
 
         public string Login(string user, string password, string database = "DEMO", string company = "DEMO") =>
