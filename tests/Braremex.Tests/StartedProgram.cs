@@ -54,7 +54,7 @@ namespace Braremex.Tests
                 {
                     if (Send(HttpMethod.Get, "API/Framework/GetCurrentVersion").StatusCode == HttpStatusCode.OK) return;
                 }
-                catch (HttpRequestException) { }
+                catch (AggregateException) { }
                 if (_process.HasExited || DateTime.Now - started > TimeSpan.FromSeconds(120))
                 {
                     Dispose();
