@@ -47,8 +47,8 @@ namespace Braremex.Module.Purchasing.Application
 
                 // Saved detail lines are untyped objects, so each one is turned back into JSON
                 // text and read again; lines with an Id of zero were never stored and are skipped.
-                foreach (DraftDeserialiseModel detail in (purchasingDraft?.DetailLines ?? new List<object>())
-                    .Select(detail => JsonConvert.DeserializeObject<DraftDeserialiseModel>(detail.ToString())).Where(detail => detail.Id != 0))
+                foreach (var (line, detail) in (purchasingDraft?.DetailLines ?? new List<object>())
+                    .Select(line => (line, JsonConvert.DeserializeObject<DraftDeserialiseModel>(line.ToString()))).Where(x => x.Item2.Id != 0).ToList())
                 {
                     var purchasingDetailLine = _standardDataContext.PurchasingDetailLines.AsQueryable().Where(x => x.Id == detail.Id).FirstOrDefault();
                     bool lineComplete        = CheckProgression(purchasingDetailLine);
@@ -58,7 +58,7 @@ namespace Braremex.Module.Purchasing.Application
                     if (purchasingDetailLine.AuthorisationUserId == "*CANCELLED*" || lineComplete)
                     {
                         // Remove detail line as it has been cancelled or progressed against and mark the draft to notify the user
-                        purchasingDraftCollection?[documentType].DetailLines.Remove(detail);
+                        purchasingDraftCollection?[documentType].DetailLines.Remove(line);
                         purchasingDraft.LinesRemoved = true;
                     }
                 }

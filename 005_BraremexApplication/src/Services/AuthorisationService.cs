@@ -275,7 +275,7 @@ namespace Braremex.Application.Services
         {
             // Self-approval is only blocked when the setting is not "Yes". Cancelling is never
             // blocked by this check.
-            if (_accountUserfieldValueService.LoadSelfApprovalSetting().Value == "Yes" || request.Status == CancelledStatus)
+            if (_accountUserfieldValueService.LoadSelfApprovalSetting()?.Value == "Yes" || request.Status == CancelledStatus)
             {
                 return;
             }

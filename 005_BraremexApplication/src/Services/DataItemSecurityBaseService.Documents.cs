@@ -70,13 +70,16 @@ namespace Braremex.Application.Services {
         }
 
         public IQueryable<DocumentHeader> RestrictedPurchaseDocumentHeaders() {
+            var comments = DataContext.Comments.AsQueryable();
             return RestrictedPurchasingDocuments().Select(document => new DocumentHeader {
                 Id = document.Id,
                 Type = document.Type,
                 Number = document.Number,
                 SourceReference = document.SourceReference,
                 AccountCode = document.AccountCode,
-                AccountTitle = document.AccountTitle,
+                // The members and their order match the header projection of RestrictedPurchaseDocumentHeaders(true),
+                // as EF needs when it meets both in one query; the account title is not a column of MP_DOCUMENT.
+                AccountTitle = null,
                 LocationCode = document.LocationCode,
                 DocumentDate = document.DocumentDate,
                 InputDate = document.InputDate,
@@ -87,10 +90,8 @@ namespace Braremex.Application.Services {
                 Person = document.Person,
                 UserId = document.UserId,
                 AuthorisationUserId = document.AuthorisationUserId,
-                AuthorisationStatus = document.AuthorisationStatus,
                 Amount = document.Amount,
-                YearCode = document.YearCode,
-                PeriodCode = document.PeriodCode
+                Comment = comments.FirstOrDefault(c => c.Id == document.CommentId)
             });
         }
 

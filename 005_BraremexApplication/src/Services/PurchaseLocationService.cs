@@ -101,7 +101,7 @@ namespace Braremex.Application.Services
                 new SqlParameter("@DocumentType", documentType),
                 new SqlParameter("@SessionGroup", _melretixNetSession.UserGroup),
                 new SqlParameter("@SessionCompany", _melretixNetSession.Company),
-                new SqlParameter() { ParameterName = "@SearchFilter", SqlDbType = SqlDbType.NVarChar, Size = 40, Value = Domain.LoadOptions.ViewOnly() },
+                new SqlParameter() { ParameterName = "@SearchFilter", SqlDbType = SqlDbType.NVarChar, Size = 40, Value = Domain.LoadOptions.ViewOnly().Filter },
                 new SqlParameter("@Skip",SqlDbType.BigInt),
                 new SqlParameter("@Take", 20)
             };
@@ -282,7 +282,7 @@ namespace Braremex.Application.Services
 
             // The location must be fully loaded before it is marked deleted. Deletion only takes
             // effect through UpdateData.
-            if (location.State != DataStates.Completed)
+            if (location == null || location.State != DataStates.Completed)
             {
                 string notFoundMessage = $"The location'{code}' could not be found.";
                 Log.Debug(notFoundMessage);

@@ -256,7 +256,7 @@ namespace MELRETIXNetObjects
     {
         public IPSFNetDataItem Index(string indexCode) => Find<PSFCI_Index>(r => Same(r.V(1), indexCode));
 
-        public bool IsClosedSet(string indexName) => IsYes(Index(indexName)?.Value(6));
+        public bool IsClosedSet(string indexName) => IsClosed(Index(indexName)?.Value(6));
 
         /// <summary>iscError for an unknown index, iscEmpty for no value, iscNotInSet for a value missing from a closed set.</summary>
         public IndexValueValid ValidateIndexValue(string indexName, string value)
@@ -266,13 +266,16 @@ namespace MELRETIXNetObjects
                 return IndexValueValid.iscError;
             if (string.IsNullOrWhiteSpace(value))
                 return IndexValueValid.iscEmpty;
-            if (IsYes(index.Value(6)) && index.AssocList(DataTypes.PSFCI_IndexValue).FindItem(2, value) == null)
+            if (IsClosed(index.Value(6)) && index.AssocList(DataTypes.PSFCI_IndexValue).FindItem(2, value) == null)
                 return IndexValueValid.iscNotInSet;
             return IndexValueValid.iscValid;
         }
 
         public string ValueTitle(string indexName, string value) =>
             CUtils.DataValueAsStr(Index(indexName)?.AssocList(DataTypes.PSFCI_IndexValue).FindItem(2, value), 3);
+
+        /// <summary>An index's set type (field 6) is "C" for a closed set, "O" for an open one.</summary>
+        private static bool IsClosed(object value) => CUtils.VarAsStr(value).Trim().ToUpperInvariant() == "C";
 
         internal static bool IsYes(object value)
         {
@@ -464,7 +467,60 @@ namespace MELRETIXNetObjects
             return set == null ? IsInUse.DoesNotExist : IsUserfieldSetInUse(set.Id, fullCheck);
         }
 
-        public IPSFNetDataItem Task(int id) => Find<PSFCI_Task>(r => r.Id == id);
+        /// <summary>A task is a row of the system database's MELRETIX_TASKS (0 Id, 1 USERID, 2 TASKDATE, 3 TEXT, 4 HYPERLINK).</summary>
+        public IPSFNetDataItem Task(int id)
+        {
+            using (var connection = SystemConnection())
+            using (var command = new System.Data.SqlClient.SqlCommand("SELECT Id, USERID, TASKDATE, TEXT, HYPERLINK FROM MELRETIX_TASKS WHERE Id = @id", connection))
+            {
+                command.Parameters.AddWithValue("@id", id);
+                using (var reader = command.ExecuteReader())
+                {
+                    if (!reader.Read())
+                        return null;
+                    var task = new PSFCI_Task { Session = RequireSession(), State = DataStates.Existing, RowId = id };
+                    for (var i = 0; i < 5; i++)
+                        if (!reader.IsDBNull(i))
+                            task.Fields[i] = reader.GetValue(i);
+                    return task;
+                }
+            }
+        }
+
+        /// <summary>Tasks are written to (or removed from) MELRETIX_TASKS; other items are stored as by the base.</summary>
+        public new StatusUpdateResult UpdateData(IPSFNetDataItem item)
+        {
+            if (!(item is PSFCI_Task task))
+                return base.UpdateData(item);
+            var result = ValidateData(item);
+            if (result != StatusUpdateResult.FUR_Success)
+                return result;
+            var sql = task.Deleted ? "DELETE FROM MELRETIX_TASKS WHERE Id = @id"
+                : task.RowId == 0 ? "INSERT INTO MELRETIX_TASKS (USERID, TASKDATE, TEXT, HYPERLINK) VALUES (@user, @date, @text, @link); SELECT CAST(SCOPE_IDENTITY() AS int)"
+                : "UPDATE MELRETIX_TASKS SET USERID = @user, TASKDATE = @date, TEXT = @text, HYPERLINK = @link WHERE Id = @id";
+            using (var connection = SystemConnection())
+            using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
+            {
+                command.Parameters.AddWithValue("@id", task.RowId);
+                command.Parameters.AddWithValue("@user", task.Value(1) ?? DBNull.Value);
+                command.Parameters.AddWithValue("@date", task.Value(2) ?? DBNull.Value);
+                command.Parameters.AddWithValue("@text", task.Value(3) ?? DBNull.Value);
+                command.Parameters.AddWithValue("@link", task.Value(4) ?? DBNull.Value);
+                if (task.RowId == 0 && !task.Deleted)
+                    task.Fields[0] = task.RowId = (int)command.ExecuteScalar();
+                else
+                    command.ExecuteNonQuery();
+            }
+            task.State = task.Deleted ? DataStates.dsDeleted : DataStates.Existing;
+            return StatusUpdateResult.FUR_Success;
+        }
+
+        private System.Data.SqlClient.SqlConnection SystemConnection()
+        {
+            var connection = new System.Data.SqlClient.SqlConnection(MELRETIXNetSystem.ConnectionString(RequireSession().ServerName));
+            connection.Open();
+            return connection;
+        }
 
         public IPSFNetDataItem UserfieldDefinition(int id) => Find<PSFCI_UserFieldDefinition>(r => r.Id == id);
 

@@ -78,7 +78,7 @@ namespace MELRETIXNetObjects
                     Id = (int)u.Attribute("id"), UserId = Upper((string)u.Attribute("userId")), Title = (string)u.Attribute("title") ?? string.Empty,
                     Group = Upper((string)u.Attribute("group")), Password = (string)u.Attribute("password") ?? string.Empty,
                     DefaultCompany = Upper((string)u.Attribute("company")), Active = (bool?)u.Attribute("active") ?? true,
-                    Windows = (bool?)u.Attribute("windows") ?? false
+                    Windows = (bool?)u.Attribute("windows") ?? false, Expired = (bool?)u.Attribute("expired") ?? false
                 });
             foreach (var d in root.Elements("databases").Elements("database"))
             {

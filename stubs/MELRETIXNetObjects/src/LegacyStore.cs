@@ -32,9 +32,73 @@ namespace MELRETIXNetObjects
         internal static List<Row> RowsOf<T>(IPSFSession session) where T : PSFNetDataItem
         {
             var db = Db(session);
+            if (typeof(T) == typeof(PSFCI_Period))
+                TakeIn(session, db, typeof(T), "M_PERIOD", new[] { "YEARCODE", "PERIOD", "TITLE", "PERIODEND", "ACCESS" }, new[] { 1, 2, 3, 4, 5 }, 2, 0, false);
+            else if (typeof(T) == typeof(PSFCI_StockType))
+                TakeIn(session, db, typeof(T), "MP_STOCKTYPE", new[] { "STOCKTYPE", "UNIT" }, new[] { 1, 24 }, 1, 0, true);
+            else if (typeof(T) == typeof(PSFCI_StockItem))
+                // The purchase catalogue (DP_STOCKITEM), and the sales items (DS_STOCKITEM) it does not hold.
+                TakeIn(session, db, typeof(T), "(SELECT STOCKTYPE, STOCKITEM, ACCOUNT, ITEMSPERBATCH, LEDGER, UNIT FROM DP_STOCKITEM UNION ALL "
+                       + "SELECT s.STOCKTYPE, s.STOCKITEM, NULL, NULL, NULL, s.UNIT FROM DS_STOCKITEM s WHERE NOT EXISTS (SELECT 1 FROM DP_STOCKITEM p "
+                       + "WHERE p.STOCKTYPE = s.STOCKTYPE AND p.STOCKITEM = s.STOCKITEM)) AS items",
+                       new[] { "STOCKTYPE", "STOCKITEM", "ACCOUNT", "ITEMSPERBATCH", "LEDGER", "UNIT" }, new[] { 1, 0, 2, 4, 6, 20 }, 2, -1, true);
+            if (typeof(T) == typeof(PSFCI_KeylistKey))
+                TakeInKeylistKeys(session, db);
             lock (Sync)
                 return Rows.Values.Where(r => r.Kind == typeof(T) && r.Db == db).OrderBy(r => r.Id).ToList();
         }
+
+        /// <summary>Kinds the engine reads from the company database: its rows (for periods, those of the session's
+        /// company or of none) are taken into the store by key (the first fields listed), keeping the ids of those
+        /// already there; with <paramref name="mirror"/>, stored rows no longer in the table are dropped.</summary>
+        private static void TakeIn(IPSFSession session, string db, Type kind, string table, string[] columns, int[] fields, int keyCount, int idIndex, bool mirror)
+        {
+            if (session == null || db.Length == 0)
+                return;
+            var found = new List<object[]>();
+            var byCompany = kind == typeof(PSFCI_Period);
+            using (var dal = new MELRETIXNetDal())
+            using (var sql = new MelretixSqlHelper(db))
+            {
+                dal.SetSession(session);
+                sql.AddStatement(MelretixSqlHelper.TypeOfStatement.Select);
+                foreach (var column in byCompany ? columns.Concat(new[] { "COMPANYCODE" }) : columns)
+                    sql.AddField(column);
+                sql.AddTable(table);
+                using (var reader = dal.GetDatareader(sql))
+                    while (reader.Read())
+                        if (!byCompany || reader.IsDBNull(columns.Length) || CUtils.Same(reader.GetValue(columns.Length), session.Company))
+                            found.Add(Enumerable.Range(0, columns.Length).Select(reader.GetValue).ToArray());
+            }
+            lock (Sync)
+            {
+                var stored = Rows.Values.Where(r => r.Kind == kind && r.Db == db).ToList();
+                foreach (var values in found)
+                {
+                    var row = stored.FirstOrDefault(r => Enumerable.Range(0, keyCount).All(i => CUtils.Same(r.V(fields[i]), values[i])));
+                    if (row == null)
+                    {
+                        row = new Row { Id = ++_lastRowId, Kind = kind, Db = db, Values = new Dictionary<int, object>() };
+                        if (idIndex >= 0)
+                            row.Values[idIndex] = row.Id;
+                        Rows[row.Id] = row;
+                    }
+                    stored.Remove(row);
+                    for (var i = 0; i < fields.Length; i++)
+                        if (values[i] is DBNull) row.Values.Remove(fields[i]);
+                        else row.Values[fields[i]] = values[i];
+                }
+                if (mirror)
+                    foreach (var row in stored)
+                        Rows.Remove(row.Id);
+            }
+        }
+
+        /// <summary>Keylist keys are the company database's D_KEYLISTKEY rows (0 keylist, 1 key, 2 title, 3 number,
+        /// 4 value, 5 text, 6 company id, 7 id).</summary>
+        private static void TakeInKeylistKeys(IPSFSession session, string db) =>
+            TakeIn(session, db, typeof(PSFCI_KeylistKey), "D_KEYLISTKEY", new[] { "KEYLIST", "KEYLISTKEY", "TITLE", "KEYLISTNUMBER", "KEYLISTVALUE", "KEYLISTTEXT", "COMPANY_ID" },
+                   new[] { 0, 1, 2, 3, 4, 5, 6 }, 2, 7, false);
 
         internal static List<T> FindAll<T>(IPSFSession session, Func<Row, bool> match) where T : PSFNetDataItem
         {

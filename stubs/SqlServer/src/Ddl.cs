@@ -28,18 +28,9 @@ namespace SqlServerStandIn
                 case "TABLE":
                     string name = Tr(t, k + 1, ne);
                     Run("CREATE TABLE " + name + " (" + TableBody(t, ne + 1, Lexer.Match(t, ne), out long? seed) + ")", cur);
-                    if (name.Contains("temp.")) break;
-                    if (seed.HasValue && seed != 1)
+                    if (seed.HasValue && seed != 1 && !name.Contains("temp."))
                         Run("INSERT INTO main.sqlite_sequence(name, seq) VALUES (@n, @s)", new Scope().With("@n", t[ne - 1].Text).With("@s", seed.Value - 1));
-                    // dates written as text in other formats ('20240105', '2024-01-05') are kept in the one format comparisons need
-                    foreach (var c in Query("SELECT name, type FROM pragma_table_info(@t)", new Scope().With("@t", t[ne - 1].Text)))
-                        if (SqlType.Parse(c[1] as string) is SqlType ct && ct.Family == 't')
-                        {
-                            string q = Lexer.Quote(t[ne - 1].Text), col = "new." + Lexer.Quote((string)c[0]), f = (ct.Name == "date" ? "tsql_date(" : "tsql_dt(") + col + ")";
-                            foreach (var ev in new[] { "INSERT", "UPDATE OF " + Lexer.Quote((string)c[0]) })
-                                Run("CREATE TRIGGER " + Lexer.Quote(t[ne - 1].Text + "." + c[0] + "." + ev[0]) + " AFTER " + ev + " ON " + q + " WHEN " + col + " <> " + f
-                                    + " BEGIN UPDATE " + q + " SET " + Lexer.Quote((string)c[0]) + " = " + f + " WHERE rowid = new.rowid; END", cur);
-                        }
+                    DateTriggers(t[ne - 1].Text, name.Contains("temp."));
                     break;
                 case "INDEX":
                     {
@@ -76,6 +67,19 @@ namespace SqlServerStandIn
             Done(0, 0, false);
         }
 
+        /// <summary>Dates written as text in other formats ('20240105', '2024-01-05T10:00') are kept in the one format comparisons need.</summary>
+        void DateTriggers(string table, bool temp)
+        {
+            foreach (var c in Query("SELECT name, type FROM pragma_table_info(@t, @s)", new Scope().With("@t", table).With("@s", temp ? "temp" : "main")))
+                if (SqlType.Parse(c[1] as string) is SqlType ct && ct.Family == 't')
+                {
+                    string q = Lexer.Quote(table), col = "new." + Lexer.Quote((string)c[0]), f = (ct.Name == "date" ? "tsql_date(" : "tsql_dt(") + col + (ct.Name.EndsWith("datetime") ? ", 1)" : ")");
+                    foreach (var ev in new[] { "INSERT", "UPDATE OF " + Lexer.Quote((string)c[0]) })
+                        Run("CREATE " + (temp ? "TEMP " : "") + "TRIGGER IF NOT EXISTS " + Lexer.Quote(table + "." + c[0] + "." + ev[0]) + " AFTER " + ev + " ON " + q + " WHEN " + col + " <> " + f
+                            + " BEGIN UPDATE " + q + " SET " + Lexer.Quote((string)c[0]) + " = " + f + " WHERE rowid = new.rowid; END", cur);
+                }
+        }
+
         static string Detok(List<Tok> t, int a, int b)
         {
             var sb = new StringBuilder();
@@ -103,6 +107,7 @@ namespace SqlServerStandIn
                     if (!def.Contains(" DEFAULT ")) def = def.Replace(" NOT NULL", "");
                     Run("ALTER TABLE " + table + " ADD COLUMN " + def, cur);
                 }
+                DateTriggers(t[ChainEnd(t, k, b) - 1].Text, table.Contains("temp."));
             }
             else if (t[j].Is("DROP") && t[j + 1].Is("COLUMN"))
             {

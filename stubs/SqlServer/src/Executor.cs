@@ -269,6 +269,7 @@ namespace SqlServerStandIn
         {
             Run("DROP TABLE IF EXISTS temp." + Lexer.Quote(name), cur);
             Run("CREATE TEMP TABLE " + Lexer.Quote(name) + " (" + body + ")", cur);
+            DateTriggers(name, true);
             tableVars.Add(name);
         }
 

@@ -31,7 +31,8 @@ namespace SqlServerStandIn
             Reg(c, "tsql_utcnow", a => F(DateTime.UtcNow), false);
             Reg(c, "newid", a => Guid.NewGuid().ToString().ToUpperInvariant(), false);
             Reg(c, "serverproperty", a => s.ServerProperty(a[0] as string), false);
-            Reg(c, "tsql_dt", a => Nul(a) ? null : F(T(a[0])));
+            Reg(c, "tsql_dt", a => Nul(a) ? null : F(a.Length > 1 && T(a[0]).Year < 1753
+                ? throw new SqlError(242, "The conversion of a datetime2 data type to a datetime data type resulted in an out-of-range value.") : T(a[0]))); // (x, 1): datetime's range
             Reg(c, "tsql_date", a => Nul(a) ? null : F(T(a[0]).Date));
             Reg(c, "tsql_bit", a => Nul(a) ? null : SqlType.Of("bit").Coerce(a[0]));
             Reg(c, "tsql_dec", a => Nul(a) ? null : (object)Math.Round(D(a[0]), (int)Math.Min(L(a[1]), 15)));

@@ -342,7 +342,7 @@ namespace SqlServerStandIn
             for (int i = 0; i < n; i++)
             {
                 var t = SqlType.Parse(r.Decl[i]) ?? (use ? items[i].Type : null) ?? ByValues(r.Rows, i);
-                var c = new Col { Name = use && items[i].Name == "" ? "" : r.Names[i], T = t };
+                var c = new Col { Name = use ? items[i].Name : r.Names[i], T = t };
                 Wire.Fit(c, r.Rows, i);
                 cols.Add(c);
             }
@@ -361,6 +361,7 @@ namespace SqlServerStandIn
         void Send(Result r, List<(string, SqlType)> items)
         {
             var cols = Columns(r, items);
+            foreach (var row in r.Rows) for (int i = 0; i < cols.Count; i++) if (cols[i].T.Family != 's' && cols[i].T.Family != 'x') cols[i].T.Coerce(row[i]); // a value that can't convert fails before the rows go
             W.ColMetadata(cols);
             foreach (var row in r.Rows) W.Row(cols, row);
             Done(0xC1, r.Rows.Count);
@@ -379,10 +380,11 @@ namespace SqlServerStandIn
             {
                 colVersion = version;
                 colTypes = new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
-                foreach (var r in Query("SELECT p.name, p.type FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table'"))
+                foreach (var r in Query("SELECT p.name, p.type, m.name FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table'"))
                 {
                     var t = SqlType.Parse(r[1] as string);
                     var name0 = (string)r[0];
+                    colTypes[r[2] + "." + name0] = t;
                     if (!colTypes.TryGetValue(name0, out var prev)) colTypes[name0] = t;
                     else if (prev != null && (t == null || t.Family != prev.Family)) colTypes[name0] = null;
                 }

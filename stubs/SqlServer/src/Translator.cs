@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
 {
@@ -46,18 +47,31 @@ namespace SqlServerStandIn
             var t = T[i];
             switch (t.Kind)
             {
-                case K.Str: Add(Lexer.Lit(t.Text)); return i + 1;
+                case K.Str: Add(DateSide(i) && Regex.IsMatch(t.Text, @"^\s*\d{4}-?\d\d-?\d\d([ T]|\s*$)") ? "tsql_dt(" + Lexer.Lit(t.Text) + ")" : Lexer.Lit(t.Text)); return i + 1;
                 case K.Hex: Add("X'" + (t.Text.Length % 2 == 1 ? "0" : "") + t.Text + "'"); return i + 1;
                 case K.Op:
                     if (t.Text == "+") Add(IsStringy(i - 1, true) || IsStringy(i + 1, false) ? "||" : "+");
                     else Add(t.Text == "!<" ? ">=" : t.Text == "!>" ? "<=" : t.Text);
                     return i + 1;
-                case K.Var: Add(VarRef(t.Text)); return i + 1;
+                case K.Var: Add(DateSide(i) && S.VarType(t.Text)?.IsString == true ? "tsql_dt(" + VarRef(t.Text) + ")" : VarRef(t.Text)); return i + 1;
                 case K.Open when IsHint(i): return i + 3;
                 case K.Word:
                 case K.Quoted: return Name(i, b);
                 default: Add(t.Text); return i + 1;
             }
+        }
+
+        static readonly string[] Cmp = { "=", "<>", "!=", "<", ">", "<=", ">=", "!<", "!>" };
+
+        /// <summary>Whether the value at <paramref name="i"/> is compared with a date column (SQL Server then reads text as a date).</summary>
+        bool DateSide(int i)
+        {
+            bool IsDate(int k) => k >= 0 && k < T.Count && T[k].IsName && S.ColumnType(T[k].Text)?.Family == 't';
+            int m = i + 2;
+            while (m + 2 < T.Count && T[m + 1].Kind == K.Dot && T[m + 2].IsName) m += 2;
+            return i > 0 && ((T[i - 1].Kind == K.Op && Cmp.Contains(T[i - 1].Text) || T[i - 1].Is("BETWEEN")) && IsDate(i - 2)
+                             || T[i - 1].Is("AND") && i > 3 && T[i - 3].Is("BETWEEN") && IsDate(i - 4))
+                   || i + 1 < T.Count && T[i + 1].Kind == K.Op && Cmp.Contains(T[i + 1].Text) && IsDate(m);
         }
 
         string VarRef(string name)
@@ -92,6 +106,11 @@ namespace SqlServerStandIn
                 else break;
             }
             if (parts.Count == 1 && T[i].Kind == K.Word) return Keyword(i, b);
+            if (parts.Count == 2 && parts[1] != null && Applies().TryGetValue(parts[0].Text, out var cols) && cols.FindIndex(c => c.Equals(parts[1].Text, OIC)) is int ci && ci >= 0)
+            {
+                Add("json_extract(" + Lexer.Quote(parts[0].Text) + ".value, '$[" + ci + "]')");
+                return j;
+            }
             if (parts.Count >= 2 && IsDbo(parts[0])) parts.RemoveAt(0);
             else if (parts.Count >= 3 && (parts[1] == null || IsDbo(parts[1])))
             {
@@ -118,6 +137,7 @@ namespace SqlServerStandIn
             var t = T[i];
             if (t.Text.StartsWith("#")) { Add("temp." + Lexer.Quote(t.Text)); return i + 1; }
             if (t.Is("TOP")) return Top(i, b);
+            if (t.IsAny("CROSS", "OUTER") && i + 2 < b && T[i + 1].Is("APPLY") && T[i + 2].Kind == K.Open) return Apply(i);
             if (t.Is("WITH") && i + 1 < b && IsHint(i + 1)) return i + 1;
             if (t.Is("OFFSET") && FindWord(i + 1, b, "ROWS", "ROW") > 0) return Offset(i, b);
             if (i + 1 < b && T[i + 1].Kind == K.Open && !IsHint(i + 1)) return Func(i, b, t.Text.ToUpperInvariant());
@@ -136,6 +156,53 @@ namespace SqlServerStandIn
         bool IsHint(int open) => open + 2 < T.Count && T[open + 2].Kind == K.Close && T[open + 1].IsAny(Hints);
 
         public static string Collation(string name) => name.IndexOf("_CS", OIC) >= 0 || name.IndexOf("BIN", OIC) >= 0 ? "BINARY" : "NOCASE";
+
+        Dictionary<string, List<string>> applies;
+        Dictionary<string, string> tables;
+
+        static readonly string[] NotAlias = { "WHERE", "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "OUTER", "ON", "GROUP", "ORDER", "WITH", "UNION", "HAVING", "OPTION", "SET", "EXCEPT", "INTERSECT" };
+
+        /// <summary>The tables of the statement's FROM and JOIN clauses by their aliases (and names), for the types of alias.column.</summary>
+        Dictionary<string, string> Tables()
+        {
+            if (tables != null) return tables;
+            tables = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (int k = 1; k < T.Count; k++)
+                if (T[k - 1].IsAny("FROM", "JOIN") && T[k].IsName)
+                {
+                    int e = k;
+                    while (e + 2 < T.Count && T[e + 1].Kind == K.Dot && T[e + 2].IsName) e += 2;
+                    tables[T[e].Text] = T[e].Text;
+                    int a = e + 1 < T.Count && T[e + 1].Is("AS") ? e + 2 : e + 1;
+                    if (a < T.Count && T[a].IsName && !T[a].IsAny(NotAlias)) tables[T[a].Text] = T[e].Text;
+                }
+            return tables;
+        }
+
+        /// <summary>Alias and column names of each APPLY (subquery) of the statement.</summary>
+        Dictionary<string, List<string>> Applies()
+        {
+            if (applies != null) return applies;
+            applies = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            for (int k = 0; k + 2 < T.Count; k++)
+                if (T[k].Is("APPLY") && T[k + 1].Kind == K.Open && T[k + 2].Is("SELECT"))
+                {
+                    int close = Lexer.Match(T, k + 1), al = close + 1 < T.Count && T[close + 1].Is("AS") ? close + 2 : close + 1;
+                    if (al < T.Count && T[al].IsName) applies[T[al].Text] = Items(k + 2, close, out _).Select(it => it.Name).ToList();
+                }
+            return applies;
+        }
+
+        /// <summary>CROSS/OUTER APPLY (subquery) AS x: SQLite has no LATERAL join, but a table-valued function's argument may use the
+        /// tables to its left, so the subquery's rows come as a JSON array through json_each, and x.col reads the row's element.</summary>
+        int Apply(int i)
+        {
+            int close = Lexer.Match(T, i + 2), j = close + 1 < T.Count && T[close + 1].Is("AS") ? close + 2 : close + 1;
+            if (j >= T.Count || !Applies().TryGetValue(T[j].Text, out var cols)) throw new SqlError(102, "Incorrect syntax near 'APPLY': the SQL Server stand-in takes APPLY of a subquery with an alias.", 15);
+            Add((T[i].Is("OUTER") ? "LEFT JOIN" : "JOIN") + " json_each((SELECT json_group_array(json_array(" + string.Join(", ", cols.Select(Lexer.Quote))
+                + ")) FROM (" + Sub(i + 3, close) + "))) AS " + Lexer.Quote(T[j].Text));
+            return j + 1;
+        }
 
         int FindWord(int a, int b, params string[] words)
         {
@@ -279,7 +346,7 @@ namespace SqlServerStandIn
                 case 'd': return "tsql_dec(" + e + "," + ty.Scale + ")";
                 case 'f': return "CAST(" + e + " AS REAL)";
                 case 's': return ty.Len > 0 ? "substr(CAST(" + e + " AS TEXT),1," + ty.Len + ")" : "CAST(" + e + " AS TEXT)";
-                case 't': return (ty.Name == "date" ? "tsql_date(" : "tsql_dt(") + e + ")";
+                case 't': return (ty.Name == "date" ? "tsql_date(" : "tsql_dt(") + e + (ty.Name.EndsWith("datetime") ? ", 1)" : ")");
                 case 'g': return "upper(CAST(" + e + " AS TEXT))";
                 case 'x': return "CAST(" + e + " AS BLOB)";
             }
@@ -441,7 +508,9 @@ namespace SqlServerStandIn
             if (y <= x) return null;
             if (y - x == 1) return Atom(T[x]);
             if (y - x == 2 && (T[x].IsOp("-") || T[x].IsOp("+"))) return Atom(T[x + 1]);
-            if (IsChain(x, y)) return y - x >= 3 && aliases != null && aliases.TryGetValue(T[y - 3].Text + "." + T[y - 1].Text, out var dt) ? dt : ColType(T[y - 1].Text);
+            if (IsChain(x, y))
+                return y - x >= 3 && aliases != null && aliases.TryGetValue(T[y - 3].Text + "." + T[y - 1].Text, out var dt) ? dt
+                    : (y - x >= 3 && Tables().TryGetValue(T[y - 3].Text, out var tb) ? S.ColumnType(tb + "." + T[y - 1].Text) : null) ?? ColType(T[y - 1].Text);
             if (T[x].Kind == K.Word && T[x + 1].Kind == K.Open && Lexer.Match(T, x + 1) == y - 1) return FuncType(x, y);
             if (T[x].Is("CASE") && T[y - 1].Is("END")) return CaseType(x, y);
             if (T[x].Is("SELECT")) { var its = Items(x, y, out _); return its.Count == 1 ? ExprType(its[0].A, its[0].B) : null; }

@@ -103,7 +103,7 @@ namespace SqlServerStandIn
                 case double f: return Base1900.AddDays(f);
                 case string s:
                     s = s.Trim();
-                    if (DateTime.TryParseExact(s, new[] { "yyyyMMdd", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.FFFFFFF" }, Inv, DateTimeStyles.None, out var r)) return r;
+                    if (DateTime.TryParseExact(s, new[] { "yyyyMMdd", "yyyyMMdd HH:mm", "yyyyMMdd HH:mm:ss", "yyyyMMdd HH:mm:ss.FFFFFFF" }, Inv, DateTimeStyles.None, out var r)) return r;
                     if (DateTime.TryParse(s, Inv, DateTimeStyles.AllowWhiteSpaces | DateTimeStyles.NoCurrentDateDefault, out r)) return r;
                     if (DateTimeOffset.TryParse(s, Inv, DateTimeStyles.None, out var o)) return o.DateTime;
                     break;
