@@ -59,7 +59,7 @@ namespace Braremex.Module.Purchasing.API
 
             // Only the exact string "No" triggers the check; any other value, including differing
             // case, lets the request through.
-            if (checkSelfApproval && _accountUserfieldValueService.LoadSelfApprovalSetting().Value == "No")
+            if (checkSelfApproval && _accountUserfieldValueService.LoadSelfApprovalSetting()?.Value == "No")
             {
                 var createdByUserId = _purchasingEventService.LoadUserForDocument(id);
                 if (createdByUserId == _session.UserId && !_session.IsAdminUser)

@@ -91,7 +91,7 @@ namespace MELRETIXNetObjects
 
         internal override void OnInsert(string database, IPSFSession session)
         {
-            if (CUtils.IsEmpty(Value(4)))
+            if (CUtils.VarAsInt(Value(4)) == 0)
                 SetValue(4, LegacyStore.NextSequence(database, "REFNO"));
             if (CUtils.IsEmpty(Value(44)) && session != null)
                 SetValue(44, session.UserId);
