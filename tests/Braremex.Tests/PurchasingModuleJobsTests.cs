@@ -51,12 +51,12 @@ namespace Braremex.Tests
         private int DocumentId(string type, int number) => Id("SELECT Id FROM MP_DOCUMENT WHERE DOCTYPE = @p0 AND DOCNUM = @p1", type, number);
         private int LineId(int referenceNumber) => Id("SELECT Id FROM DP_DETAILS WHERE REFNO = @p0", referenceNumber);
 
-        private static object Settings(int decimalPlaces = 2, string reportingUrl = "https://reports.example/pl") => new
+        private static object Settings(int decimalPlaces = 2, string reportingUrl = "https://reports.example/pl", string invoiceDocument = "PLPI") => new
         {
             general = new { taxCodesKeylist = new { code = "PLTAX" }, defaultTaxRate = new { code = "PLS" }, discountMode = 0, decimalPlaces, reportingUrl },
             requisition = new { }, order = new { }, whiteLabels = new { },
             goodsReceived = new { document = new { userField1 = new { isEnabled = true, title = "PL ref", validation = new { type = "Text" } } } },
-            invoice = new { invoiceDocument = new { code = "PLPI" }, document = UserFields, details = UserFields },
+            invoice = new { invoiceDocument = new { code = invoiceDocument }, document = UserFields, details = UserFields },
             authorisation = new { acceptedStatus = new { req = "A", pord = "A" } }
         };
 
@@ -128,6 +128,9 @@ namespace Braremex.Tests
             Sql("INSERT INTO DP_DOCUSERSTATUS (SQSUSERGROUP, DOCTYPE, POPSTATUS, VIEWDOC, ALLOCATE, BUDGET, YTD_BUDGET, AMOUNT, THRESHOLD) SELECT 'ADMIN', 'INV', 'O', 'A', 'Y', 'N', 'N', 0, 0 " +
                 "WHERE NOT EXISTS (SELECT 1 FROM DP_DOCUSERSTATUS WHERE SQSUSERGROUP = 'ADMIN' AND DOCTYPE = 'INV' AND POPSTATUS = 'O')");
             Sql("INSERT INTO D_BUDGET (BUDGETCODE, COMPANYCODE, NOMINAL, ACCOUNT, YEARCODE, PERIOD, AMOUNT) VALUES ('PLBUD', 'DEMO', 'PLNOM', 'PLA', '2026', '12', 100), ('PLBUD', 'DEMO', 'PLNOM2', '', '2026', '12', 500)");
+            // A budget of 50 for the cost centre PLCC1 (an account-from-ledger analysis field) within PLNOM / PLA.
+            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE) VALUES ('DAF_PLCC', 7)");
+            Sql("INSERT INTO D_BUDGET (BUDGETCODE, COMPANYCODE, NOMINAL, ACCOUNT, YEARCODE, PERIOD, USERFIELD_ID, USERFIELD_VALUE, AMOUNT) SELECT 'PLBUD', 'DEMO', 'PLNOM', 'PLA', '2026', '12', Id, 'PLCC1', 50 FROM M_USERFIELDS WHERE TITLE = 'DAF_PLCC'");
 
             // Last, this and next month as periods; the supplier PLSUP (creditors PLCRED) with its tax nominal PLVAT; the order PLPO 8003 to copy,
             // whose type the legacy engine is given through the host.
@@ -223,11 +226,16 @@ namespace Braremex.Tests
         public void LegacySettings_ComeFromTheProcedure()
         {
             _program.Sql("DEMO", "INSERT INTO MELRETIX_SETTINGS (SETTINGCLASS, SETTING, SETTINGVALUE, COMPANYCODE, USERID) VALUES " +
-                                 "('MELRETIX_PURCHASING', 'General.DecimalPlaces', '3', '', ''), ('MELRETIX_PURCHASING', 'Invoice.BarcodeUrl', 'https://pl.example/bc', '', '')");
+                                 "('MELRETIX_PURCHASING', 'General.DecimalPlaces', '3', '', ''), ('MELRETIX_PURCHASING', 'Invoice.BarcodeUrl', 'https://pl.example/bc', '', ''), " +
+                                 "('MELRETIX_PURCHASING', 'Order.Details.UserField2.Validation.Type', 'PLKEYS', '', '')");
             var settings = Get("LegacySettings/Load");
             Assert.Equal(3, (int)settings["general"]["decimalPlaces"]);
             Assert.Equal("https://pl.example/bc", (string)settings["invoice"]["barcodeUrl"]);
             Assert.True((bool)settings["authorisation"]["useMelretixWorkflow"]);
+            // A validation type other than Text names a key list.
+            var validation = settings["order"]["details"]["userField2"]["validation"];
+            Assert.Equal("KeyListKey", (string)validation["type"]);
+            Assert.Equal("PLKEYS", (string)validation["value"]["code"]);
         }
 
         [Fact]
@@ -243,6 +251,15 @@ namespace Braremex.Tests
             Assert.False((bool)order["amendable"]);
             // INV stays creatable only while the settings' invoice document type (PLPI) exists.
             Assert.True((bool)access.Single(a => (string)a["documentType"] == "INV")["creatable"]);
+            Post("Settings/SaveDocumentSettings", Settings(invoiceDocument: "PLXX"));
+            try
+            {
+                Assert.False((bool)Get("DocumentAccess/Available").Single(a => (string)a["documentType"] == "INV")["creatable"]);
+            }
+            finally
+            {
+                Post("Settings/SaveDocumentSettings", Settings());
+            }
 
             Assert.Equal(new[] { LineId(88002) }, Get("DocumentAccess/CheckForwardedStatus/" + DocumentId("PORD", 8001)).Select(i => (int)i));
         }
@@ -310,12 +327,13 @@ namespace Braremex.Tests
         [Fact]
         public void Budget_ReviewCheckAndStatusRole()
         {
-            object Document(string status, decimal first) => new
+            var costCentre = Id("SELECT Id FROM M_USERFIELDS WHERE TITLE = 'DAF_PLCC'");
+            object Document(string status, decimal first, string centre = "") => new
             {
                 type = "PLRQ", orderProcessingStatus = status, yearCode = "2026", periodCode = "12",
                 detailLines = new object[]
                 {
-                    new { budgetCode = "PLBUD", nominalCode = "PLNOM", accountCode = "PLA", totalCost = first },
+                    new { budgetCode = "PLBUD", nominalCode = "PLNOM", accountCode = "PLA", totalCost = first, detailAnalysisFields = new[] { new { userFieldId = costCentre, value = centre } } },
                     new { budgetCode = "PLBUD", nominalCode = "PLNOM", accountCode = "PLA", totalCost = 20m },
                     new { budgetCode = "PLBUD", nominalCode = "PLNOM2", totalCost = 30m }
                 }
@@ -326,6 +344,11 @@ namespace Braremex.Tests
             Assert.Equal(new[] { 90m, 30m }, review["budgetDetails"].Select(b => (decimal)b["spent"]));
             Assert.Equal(new[] { 100m, 500m }, review["budgetDetails"].Select(b => (decimal)b["remainingBudget"]));
             Assert.True((bool)Post("BudgetReview/ReviewBudget", Document("O", 90m))["overBudget"]);
+            // Within the nominal's budget, but 70 on the cost centre's 50.
+            var centre = Post("BudgetReview/ReviewBudget", Document("O", 70m, "PLCC1"));
+            Assert.True((bool)centre["overBudget"]);
+            Assert.True((bool)centre["hasDafs"]);
+            Assert.Equal(-20m, (decimal)centre["budgetDetails"][0]["dafBudgetDetails"].Single()["remainingBudget"] - (decimal)centre["budgetDetails"][0]["dafBudgetDetails"].Single()["spent"]);
 
             // Over budget: the status role's "E" makes it an error, "C" a warning; within budget it is fine.
             Assert.Equal(2, (int)Post("BudgetReview/CheckBudget", Document("O", 90m)));
