@@ -305,6 +305,7 @@ namespace Braremex.Tests
             Assert.Equal(30, (int)group["passwordExpiry"]);
 
             Post("System/AddUserGroup", new { code = "SYGRP1", title = "SY added group", passwordExpiry = 30 }, admin);
+            Assert.Contains(Get("System/UserGroupList", admin), g => (string)g["code"] == "SYGRP1");
             Assert.Equal((int)AllowedAccess.SelectAccess, (int)Get("System/UserGroupAccessLevel/DEMO/SYGRP1", admin));
             Assert.Equal((int)AllowedAccess.UpdateAccess, (int)Get("System/UserGroupAccessLevel/DEMO/USERS/DEMO", admin));
             Assert.Equal(0, (int)Get("System/UserGroupAccessLevel/DEMO/USERS/SYNONE", admin));

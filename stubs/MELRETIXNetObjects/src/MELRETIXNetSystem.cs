@@ -429,6 +429,17 @@ namespace MELRETIXNetObjects
                     Title = title ?? string.Empty, PasswordExpiry = passwordExpiry, WarnExpiry = passwordWarningExpiry, AccessLevel = 1
                 });
             }
+            // The group list is read from the system database's M_USERGROUP, so the group is written there too.
+            using (var connection = new SqlConnection(ConnectionString(serverName)))
+            using (var command = new SqlCommand("INSERT INTO M_USERGROUP (USERGROUP, TITLE, PWEXP, WARNEXPIRY) VALUES (@group, @title, @expiry, @warn)", connection))
+            {
+                command.Parameters.AddWithValue("@group", LegacyData.Upper(userGroupCode));
+                command.Parameters.AddWithValue("@title", title ?? string.Empty);
+                command.Parameters.AddWithValue("@expiry", passwordExpiry);
+                command.Parameters.AddWithValue("@warn", passwordWarningExpiry);
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
         }
 
         public static void DeleteCompany(string serverName, string databaseCode, string companyCode, int magic)
