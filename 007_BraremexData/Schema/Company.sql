@@ -541,6 +541,35 @@ CREATE TABLE dbo.MP_LOCATION (
     CONSTRAINT PK_MP_LOCATION PRIMARY KEY (Id)
 );
 
+-- Contacts of purchase and sales locations, which the legacy engine reads (Locations/Contact).
+CREATE TABLE dbo.DP_CONTACTS (
+    LOCATION varchar(128) NOT NULL,
+    CONTACT varchar(128) NOT NULL,
+    DEPARTMENT varchar(max) NULL,
+    EMAIL varchar(max) NULL,
+    FAX varchar(max) NULL,
+    FORENAMES varchar(max) NULL,
+    OFFICE varchar(max) NULL,
+    SALUTATION varchar(max) NULL,
+    SURNAME varchar(max) NULL,
+    TELEPHONE varchar(max) NULL,
+    CONSTRAINT PK_DP_CONTACTS PRIMARY KEY (LOCATION, CONTACT)
+);
+
+CREATE TABLE dbo.DS_CONTACTS (
+    LOCATION varchar(128) NOT NULL,
+    CONTACT varchar(128) NOT NULL,
+    DEPARTMENT varchar(max) NULL,
+    EMAIL varchar(max) NULL,
+    FAX varchar(max) NULL,
+    FORENAMES varchar(max) NULL,
+    OFFICE varchar(max) NULL,
+    SALUTATION varchar(max) NULL,
+    SURNAME varchar(max) NULL,
+    TELEPHONE varchar(max) NULL,
+    CONSTRAINT PK_DS_CONTACTS PRIMARY KEY (LOCATION, CONTACT)
+);
+
 CREATE TABLE dbo.MP_STOCKTYPE (
     Id int IDENTITY(1,1) NOT NULL,
     STOCKTYPE varchar(max) NULL,

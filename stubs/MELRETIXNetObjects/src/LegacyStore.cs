@@ -42,6 +42,10 @@ namespace MELRETIXNetObjects
                        + "SELECT s.STOCKTYPE, s.STOCKITEM, NULL, NULL, NULL, s.UNIT FROM DS_STOCKITEM s WHERE NOT EXISTS (SELECT 1 FROM DP_STOCKITEM p "
                        + "WHERE p.STOCKTYPE = s.STOCKTYPE AND p.STOCKITEM = s.STOCKITEM)) AS items",
                        new[] { "STOCKTYPE", "STOCKITEM", "ACCOUNT", "ITEMSPERBATCH", "LEDGER", "UNIT" }, new[] { 1, 0, 2, 4, 6, 20 }, 2, -1, true);
+            else if (typeof(T) == typeof(ContactItem))
+                TakeIn(session, db, typeof(T), "(SELECT * FROM DP_CONTACTS UNION ALL SELECT * FROM DS_CONTACTS) AS contacts",
+                       new[] { "LOCATION", "CONTACT", "DEPARTMENT", "EMAIL", "FAX", "FORENAMES", "OFFICE", "SALUTATION", "SURNAME", "TELEPHONE" },
+                       Enumerable.Range(0, 10).ToArray(), 2, -1, true);
             if (typeof(T) == typeof(PSFCI_KeylistKey))
                 TakeInKeylistKeys(session, db);
             lock (Sync)
