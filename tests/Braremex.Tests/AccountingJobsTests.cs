@@ -1,0 +1,703 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Braremex.Tests
+{
+    /// <summary>
+    /// The accounting jobs (jobs.md §B.3) as a signed-in client runs them: reads come from the company database DEMO
+    /// (input put there with SQL), writes go through the legacy engine. Every code used here starts with AC.
+    /// </summary>
+    [Collection("program")]
+    public class AccountingJobsTests
+    {
+        private const string LedgerSql = "INSERT INTO M_LEDGER (LEDGER, TITLE, TYPE, NOMINAL, ACCESS, INPUTALLOWED, DETAILSTATUS, FLAGS, ACCOUNTRANGE, "
+            + "CHANGEREF, EXTERNALALLOC, WRITEOFFLIMIT, ADVANCEDSEARCH, BANK_DETAILS_REQUIRED, PAYMENT_TERMS_REQUIRED) "
+            + "VALUES (@p0, @p1, 'S', @p2, 0, 'Y', 'O', 0, 'N', 0, 'N', 0, 'N', 0, 0)";
+        private const string NominalSql = "INSERT INTO M_NOMINAL (NOMINAL, TITLE, LEDGER, ACCESS, INPUTALLOWED, TYPE, ALLOCATION, DETAILSTATUS, "
+            + "EXTERNALALLOC, SHOWUSERVALUE, CURRENCY, USE_BALANCE_CHECK, MINIMUM_BALANCE, MAXIMUM_BALANCE, COMPANYCODE) "
+            + "VALUES (@p0, @p1, @p2, 0, @p3, 'B', 0, 'O', 'N', 'Y', @p4, 0, 0, 0, 'DEMO')";
+        private const string AccountSql = "INSERT INTO M_ACCOUNT (LEDGER, ACCOUNT, LEDGER_ID, TITLE, TYPE, ALLOCATION, DETAILSTATUS, EXTERNALALLOC, "
+            + "CURRENCY, ACCESS, INPUTALLOWED, COMMID) SELECT @p0, @p1, Id, @p2, 'S', 0, 'O', 'N', @p3, 0, 'Y', 0 FROM M_LEDGER WHERE LEDGER = @p0";
+        private const string DocumentSql = "INSERT INTO M_DOCUMENT (DOCNUM, DOCTYPE, DOCDATE, PERIOD, YEARCODE, INPUTDATE, INPUTTIME, USERID, COMMID, "
+            + "AUTHSTATUS, COMPANYCODE) VALUES (@p1, @p0, @p2, '01', 'AC26', @p2, @p2, 'SUPADMIN', 0, '', 'DEMO')";
+        private const string LineSql = "INSERT INTO D_DETAILS (DOC_ID, DOCTYPE, DOCNUM, DOCDATE, REFNO, NOMINAL, LEDGER, ACCOUNT, DESCRIPTION, DETAILSTATUS, "
+            + "ACCCURRENCY, DOCCURRENCY, VALUE, NOMCURRENCY, USERVALUE, ALLOCATION, DISCOUNT, INPUTDATE, INPUTTIME, COMMID, TRANSACTIONTYPE, YEARCODE, PERIOD, "
+            + "COMPANYCODE) SELECT Id, @p0, @p1, @p2, 1, @p3, @p4, @p5, @p6, 'O', @p7, @p7, @p7, @p8, @p9, 0, 0, @p2, @p2, 0, 0, 'AC26', @p10, 'DEMO' "
+            + "FROM M_DOCUMENT WHERE DOCTYPE = @p0 AND DOCNUM = @p1";
+        private const string DocumentTypeSql = "INSERT INTO M_DOCTYPE (DOCTYPE, ACCESS, CALCDISCOUNTS, DETAILSTATUS, DOCCOUNT, INPUTALLOWED, RANGETYPE, "
+            + "REGISTER, REVERSAL, REVERSALN, SHOWTURNOVER, TITLE, AUTOPRINTUDI, CHECK_MINIMUM_BALANCE, CHECK_MAXIMUM_BALANCE, COMMID) "
+            + "VALUES (@p0, 0, 'N', 'O', 0, @p1, 'A', 0, 'N', 0, 'N', @p2, 0, 0, 0, 0)";
+
+        private readonly StartedProgram _program;
+        private readonly string _token;
+
+        public AccountingJobsTests(StartedProgram program)
+        {
+            _program = program;
+            _token = program.Login("SUPADMIN", "Supadmin1");
+        }
+
+        private JToken Get(string path, string token = null) => _program.Call(HttpMethod.Get, "API/Accounting/" + path, null, token ?? _token);
+
+        private JToken Post(string path, object body, string token = null) => _program.Call(HttpMethod.Post, "API/Accounting/" + path, body, token ?? _token);
+
+        /// <summary>A call that must fail: its status code and message.</summary>
+        private Tuple<int, string> Fails(string path, object body = null)
+        {
+            var response = _program.Send(body == null ? HttpMethod.Get : HttpMethod.Post, "API/Accounting/" + path, body, _token);
+            return Tuple.Create((int)response.StatusCode, response.Content.ReadAsStringAsync().Result);
+        }
+
+        private static string[] Codes(JToken list, string field = "code") => list.Select(x => (string)x[field]).OrderBy(x => x).ToArray();
+
+        private void Sql(string sql, params object[] parameters) => _program.Sql("DEMO", sql, parameters);
+
+        private void Ledger(string code, string nominal = null) => Sql(LedgerSql, code, "Ledger " + code, nominal);
+
+        private void Nominal(string code, string ledger, string inputAllowed = "Y", string currency = null) =>
+            Sql(NominalSql, code, "Nominal " + code, ledger, inputAllowed, currency);
+
+        private void Account(string ledger, string code, string currency = null) => Sql(AccountSql, ledger, code, "Account " + code, currency);
+
+        /// <summary>A posted document with lines of (nominal, ledger, account, home value, nominal-currency value, user value, period).</summary>
+        private int Document(string type, int number, params object[][] lines)
+        {
+            var date = new DateTime(2026, 1, 15);
+            Sql(DocumentSql, type, number, date);
+            foreach (var line in lines)
+                Sql(LineSql, type, number, date, line[0], line[1], line[2], "Line of " + type, line[3], line[4], line[5], line[6]);
+            return (int)Get($"Documents/Load/{type}/{number}")["id"];
+        }
+
+        private static void AssertFatal(JToken validation, string message)
+        {
+            Assert.Equal("FatalError", (string)validation["outcome"]);
+            Assert.Contains(message, (string)validation["errors"][0]["message"]);
+        }
+
+        // ---------------------------------------------------------------- ledgers (25; LoadAll is in SignInTests)
+
+        [Fact]
+        public void Ledgers_ReadByCodeAndId_AndMaintainedThroughTheLegacyEngine()
+        {
+            Ledger("ACLR1", "ACNR1");
+            Ledger("ACLR2");
+            var ledger = Get("Ledgers/LoadByCode/ACLR1");
+            Assert.Equal("ACNR1", (string)ledger["nominalCode"]);
+            Assert.Equal("ACLR1", (string)Get("Ledgers/LoadById/" + (int)ledger["id"])["code"]);
+            Assert.Equal("ACLR1", (string)Get("Ledgers/Code/" + (int)ledger["id"]));
+            Assert.Equal(new[] { "ACLR1", "ACLR2" }, Codes(Post("Ledgers/Search", new { searchTerm = "ACLR" })));
+            Assert.Equal(new[] { "ACLR2" }, Codes(Post("Ledgers/LoadHeaders", new { filter = "Code == \"ACLR2\"" })));
+            Assert.Equal(500, Fails("Ledgers/LoadByCode/ACLR9").Item1);
+
+            Post("Ledgers/Add", new { code = "ACLW1", title = "AC ledger", type = "S" });
+            Post("Ledgers/Update", new { code = "ACLW1", title = "AC ledger renamed", type = "P" });
+            Assert.Equal("AC ledger renamed", (string)Get("Ledgers/LedgerTitle/ACLW1"));
+            Assert.Equal((int)'P', (int)Get("Ledgers/LedgerType/ACLW1"));
+            Assert.Equal(3, (int)Get("Ledgers/CheckCode/ACLW1")); // exists, not in use
+            AssertFatal(Post("Ledgers/Validate", new { code = "", title = "x" }), "Code must have a value");
+            Get("Ledgers/Delete/ACLW1");
+            Assert.Equal(0, (int)Get("Ledgers/CheckCode/ACLW1"));
+        }
+
+        // ---------------------------------------------------------------- accounts (26-29)
+
+        [Fact]
+        public void Accounts_AreReadFromTheCompanyDatabase()
+        {
+            Ledger("ACLA1");
+            Account("ACLA1", "ACAA1");
+            Account("ACLA1", "ACAA2");
+
+            Assert.Equal(new[] { "ACAA1", "ACAA2" }, Codes(Get("Accounts/LoadAll/ACLA1")));
+            var account = Get("Accounts/LoadByCode/ACLA1/ACAA2");
+            Assert.Equal("Account ACAA2", (string)account["title"]);
+            Assert.Equal("ACAA2", (string)Get("Accounts/LoadById/" + (int)account["id"])["code"]);
+            Assert.Equal(new[] { "ACAA2" }, Codes(Post("Accounts/Search", new { searchTerm = "ACAA2" })));
+            Assert.Equal(new[] { "ACAA1", "ACAA2" }, Codes(Post("Accounts/LoadHeaders", new { filter = "LedgerCode == \"ACLA1\"" })));
+            Assert.Equal(new[] { "ACAA1" }, Codes(Post("Accounts/LoadAll", new { filter = "Code == \"ACAA1\"" })));
+
+            Assert.Contains("Unable to locate the account 'ACAA9'", Fails("Accounts/LoadByCode/ACLA1/ACAA9").Item2);
+            Assert.Equal(400, Fails("Accounts/LoadAll/").Item1); // no ledger
+        }
+
+        [Fact]
+        public void Accounts_AddUpdateValidateDelete_AndTheLookupsOfTheLegacyEngine()
+        {
+            Post("Ledgers/Add", new { code = "ACLM1", title = "AC maintained", type = "S" });
+            var added = Post("Accounts/Add", new { ledgerCode = "ACLM1", code = "ACAM1", title = "First title" });
+            Post("Accounts/Update", new { ledgerCode = "ACLM1", code = "ACAM1", title = "Second title" });
+
+            Assert.Equal("Second title", (string)Get("Accounts/AccountTitle/ACLM1/ACAM1"));
+            Assert.Equal((int)added["id"], (int)Get("Accounts/AccountId/ACLM1/ACAM1"));
+            Assert.Equal(3, (int)Get("Accounts/CheckAccount/ACLM1/ACAM1")); // exists, not in use
+            Assert.False((bool)Get("Accounts/IsAccountInUse/ACLM1/ACAM1"));
+            Assert.True((bool)Get("Accounts/IsAccountCodeValid/ACLM1/ACAM1"));
+            Assert.False((bool)Get("Accounts/IsAccountUnique/ACAM1"));
+            Assert.True((bool)Get("Accounts/CanModifyAccountsInLedger/ACLM1"));
+            Assert.True((bool)Get("Accounts/CanCreateAccountsInLedger/ACLM1"));
+            AssertFatal(Post("Accounts/Validate", new { ledgerCode = "ACLM1", code = "", title = "x" }), "Code must have a value");
+            Assert.Contains("could not be found", Fails("Accounts/Update", new { ledgerCode = "ACLM1", code = "ACAM9", title = "x" }).Item2);
+
+            Get("Accounts/Delete/ACLM1/ACAM1");
+            Assert.True((bool)Get("Accounts/IsAccountUnique/ACAM1"));
+            Assert.Equal(0, (int)Get("Accounts/CheckAccount/ACLM1/ACAM1"));
+        }
+
+        [Fact]
+        public void Accounts_AddressPaymentInformationBalancesAndTaxAccount()
+        {
+            Ledger("ACLB1");
+            Nominal("ACNB1", "ACLB1");
+            Account("ACLB1", "ACAB1", "ACC");
+            Sql("INSERT INTO D_CURRENCY (CURRENCY, STARTDATE, RATE, RATEDECIMALS) VALUES ('ACC', @p0, 1.5, 2), ('ACC', @p1, 1.6, 2), ('ACC', @p2, 9, 2)",
+                new DateTime(2026, 1, 1), new DateTime(2026, 6, 1), new DateTime(2099, 1, 1));
+            Sql("INSERT INTO M_NAMEACCOUNT (LEDGER, ACCOUNT, ADDRESSNAME, POSTTOWN) VALUES ('ACLB1', 'ACAB1', 'AC Ltd', 'Actown')");
+            Sql("INSERT INTO D_NAMEBANKINFO (LEDGER, ACCOUNT, SORTCODE, ACCOUNTNUMBER) VALUES ('ACLB1', 'ACAB1', '11-22-33', '12345678')");
+            Document("ACB1", 1, new object[] { "ACNB1", "ACLB1", "ACAB1", 100m, 80m, 0m, "01" }, new object[] { "ACNB1", "ACLB1", "ACAB1", -30m, -20m, 0m, "01" });
+
+            Assert.Equal("Actown", (string)Get("Accounts/Address/ACLB1/ACAB1")["postTown"]);
+            Assert.Equal("12345678", (string)Get("Accounts/PaymentInfo/ACLB1/ACAB1")["accountNumber"]);
+            Assert.Equal(70m, (decimal)Get("Accounts/Balance/ACLB1/ACAB1"));
+            Assert.Equal(70m, (decimal)Get("Accounts/CurrencyBalance/ACLB1/ACAB1"));
+            Assert.Equal(1.6m, (decimal)Get("Accounts/CurrencyRate/ACLB1/ACAB1")); // the latest rate already started
+
+            // The tax account is the account of the ledger whose control nominal is the tax nominal, in force on the date.
+            Post("Ledgers/Add", new { code = "ACLT1", title = "AC tax", type = "T", nominalCode = "ACNT1" });
+            Post("Accounts/Add", new { ledgerCode = "ACLT1", code = "ACAT1", title = "AC tax account", taxStartDate = "2026-01-01", taxEndDate = "2026-12-31" });
+            Assert.Equal("ACAT1", (string)Get("Accounts/TaxAccount/ACNT1/2026-06-01")["code"]);
+            Assert.Equal("ACLT1", (string)Get("Accounts/TaxAccountCode/ACNT1/2026-06-01")["ledgerCode"]);
+            Assert.Contains("Unable to find tax account code", Fails("Accounts/TaxAccountCode/ACNT1/2027-06-01").Item2);
+        }
+
+        // ---------------------------------------------------------------- account sub-records (30, 31)
+
+        [Fact]
+        public void AccountIndices_AreReadFromTheDatabase_AndMaintainedOnTheAccount()
+        {
+            Ledger("ACLI1");
+            Account("ACLI1", "ACAI1");
+            Sql("INSERT INTO D_ACCTKEYS (LEDGER, ACCOUNT, KEYNAME, KEYVALUE) VALUES ('ACLI1', 'ACAI1', 'ACXI1', 'V1'), ('ACLI1', 'ACAI1', 'ACXI2', 'V2')");
+            Assert.Equal(new[] { "ACXI1", "ACXI2" }, Codes(Get("Accounts/Indices/LoadAllForAccount/ACLI1/ACAI1"), "indexCode"));
+            var id = (int)Get("Accounts/LoadByCode/ACLI1/ACAI1")["id"];
+            Assert.Equal(2, Get("Accounts/Indices/LoadAllForAccount/" + id).Count());
+
+            Post("Ledgers/Add", new { code = "ACLI2", title = "AC indexed", type = "S" });
+            Post("Accounts/Add", new { ledgerCode = "ACLI2", code = "ACAI2", title = "AC indexed account" });
+            var index = Post("Accounts/Indices/Add", new { ledgerCode = "ACLI2", accountCode = "ACAI2", indexCode = "ACXI1", value = "V1" });
+            var changed = Post("Accounts/Indices/Update", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2", indexCode = "ACXI1", value = "V3" });
+            Assert.Equal("V3", (string)changed["value"]);
+            Post("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2" });
+            Assert.Contains("could not be found", Fails("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2" }).Item2);
+            Assert.Contains("Unable to find account", Fails("Accounts/Indices/Add", new { ledgerCode = "ACLI2", accountCode = "ACAI9", indexCode = "ACXI1" }).Item2);
+        }
+
+        [Fact]
+        public void AccountPaymentTermsAndTurnover()
+        {
+            Ledger("ACLP1");
+            Account("ACLP1", "ACAP1");
+            Sql("INSERT INTO D_NAMETERMS (LEDGER, ACCOUNT, PROFILE, TERMS, TERMMONTHS, TERMDAYS, TERMRATE, GRACEPERIOD, WRITEOFFVALUE, COMPANYCODE) "
+                + "VALUES ('ACLP1', 'ACAP1', 'ACP', '30', 0, 30, 0, 0, 0, 'DEMO'), ('ACLP1', 'ACAP1', 'ACP', '60', 0, 60, 0, 0, 0, 'DEMO')");
+            Assert.Equal(new[] { "30", "60" }, Codes(Get("Accounts/PaymentTerms/LoadAllForAccount/ACLP1/ACAP1"), "terms"));
+
+            Post("Ledgers/Add", new { code = "ACLP2", title = "AC terms", type = "S" });
+            var account = Post("Accounts/Add", new { ledgerCode = "ACLP2", code = "ACAP2", title = "AC terms account" });
+            var term = Post("Accounts/PaymentTerms/Add", new { ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP", terms = "30", termDays = 30 });
+            Assert.Equal(45, (int)Post("Accounts/PaymentTerms/Update", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP", terms = "45", termDays = 45 })["termDays"]);
+            Assert.Equal("Ok", (string)Post("Accounts/PaymentTerms/Validate", new { ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP" })["outcome"]);
+            Post("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2" });
+            Assert.Contains("could not be found", Fails("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2" }).Item2);
+
+            Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP2"));
+            Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/" + (int)account["id"]));
+            Assert.Contains("Unable to find account", Fails("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP9").Item2);
+        }
+
+        [Fact]
+        public void AccountUserfieldValues_ReadForTheLedgersFields_AndUpdatedOrClearedOnTheAccount()
+        {
+            Ledger("ACLU1");
+            Account("ACLU1", "ACAU1");
+            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE, DESCRIPTION) VALUES ('ACUFU1', 1, 'AC colour'), ('ACUFU2', 1, 'AC size')");
+            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) SELECT l.Id, u.Id, 1, 1 "
+                + "FROM M_LEDGER l, M_USERFIELDS u WHERE l.LEDGER = 'ACLU1' AND u.TITLE IN ('ACUFU1', 'ACUFU2')");
+            Sql("INSERT INTO D_ACCOUNTUSERFIELDS (ACCOUNT_ID, USERFIELD_ID, ID, USERFIELD_VALUE) SELECT a.ID, u.Id, 1, 'blue' "
+                + "FROM M_ACCOUNT a, M_USERFIELDS u WHERE a.ACCOUNT = 'ACAU1' AND u.TITLE = 'ACUFU1'");
+            var values = Get("Accounts/UserfieldValues/LoadAllForAccount/ACLU1/ACAU1").OrderBy(v => (string)v["title"]).ToList();
+            Assert.Equal(new[] { "blue", null }, values.Select(v => (string)v["value"]));
+            Assert.True((bool)values[1]["mandatory"]);
+
+            Post("Ledgers/Add", new { code = "ACLU2", title = "AC fields", type = "S" });
+            var field = Post("UserfieldDefinitions/Add", new { title = "ACUFU3", dataType = 1, description = "AC note" });
+            var account = Post("Accounts/Add", new { ledgerCode = "ACLU2", code = "ACAU2", title = "AC fields account", userFields = new[] { new { userFieldId = (int)field["id"], value = "first" } } });
+            Post("Accounts/UserfieldValues/Update", new { accountId = (int)account["id"], userFieldId = (int)field["id"], value = "second" });
+            Assert.Equal("second", (string)Get("Accounts/UserfieldValue/ACLU2/ACAU2/ACUFU3"));
+            Post("Accounts/UserfieldValues/Clear", new { accountId = (int)account["id"], userFieldId = (int)field["id"] });
+            Assert.Equal("", (string)Get("Accounts/UserfieldValue/ACLU2/ACAU2/ACUFU3"));
+            Assert.Contains("could not be found", Fails("Accounts/UserfieldValues/Update", new { accountId = (int)account["id"], userFieldId = -1 }).Item2);
+        }
+
+        // ---------------------------------------------------------------- nominals (32-34)
+
+        [Fact]
+        public void Nominals_AreReadFromTheCompanyDatabase()
+        {
+            Ledger("ACLN1", "ACNN1");
+            Nominal("ACNN1", "ACLN1");
+            Nominal("ACNN2", null, "N", "EUR");
+
+            Assert.Equal(new[] { "ACNN1", "ACNN2" }, Codes(Get("Nominals/LoadAll")).Where(c => c.StartsWith("ACNN")));
+            var nominal = Get("Nominals/LoadByCode/ACNN1");
+            Assert.Equal("ACLN1", (string)nominal["ledgerCode"]);
+            Assert.Equal("ACNN1", (string)Get("Nominals/LoadById/" + (int)nominal["id"])["code"]);
+            Assert.Equal(new[] { "ACNN2" }, Codes(Post("Nominals/Search", new { searchTerm = "Nominal ACNN2" })));
+            Assert.Equal(new[] { "ACNN1", "ACNN2" }, Codes(Post("Nominals/LoadHeaders", new { filter = "Code.StartsWith(\"ACNN\")" })));
+            Assert.Equal(new[] { "ACNN2" }, Codes(Post("Nominals/LoadAll", new { filter = "Code == \"ACNN2\"" })));
+
+            Assert.Contains("Unable to locate the nominal 'ACNN9'", Fails("Nominals/LoadByCode/ACNN9").Item2);
+            Assert.Contains("invalid", Fails("Nominals/LoadHeaders", new { filter = "Nope == 1" }).Item2);
+
+            // A nominal with a view role is loaded only for a group that has the role.
+            Nominal("ACNV1", null);
+            Sql("UPDATE M_NOMINAL SET ROLE_VIEW = 'ACROLE' WHERE NOMINAL = 'ACNV1'");
+            var user = _program.Login("DEMO", "Demo1");
+            var refused = _program.Send(HttpMethod.Get, "API/Accounting/Nominals/LoadByCode/ACNV1", token: user);
+            Assert.Contains("You do not have permission", refused.Content.ReadAsStringAsync().Result);
+            Sql("INSERT INTO M_USERGROUP_ROLES (USERGROUP, ROLE_NAME) VALUES ('USERS', 'ACROLE')");
+            Assert.Equal("ACNV1", (string)Get("Nominals/LoadByCode/ACNV1", user)["code"]);
+        }
+
+        [Fact]
+        public void Nominals_AddUpdateValidateDelete_GoThroughTheLegacyEngine()
+        {
+            var added = Post("Nominals/Add", new { code = "ACNM1", title = "First title" });
+            Assert.Equal("ACNM1", (string)added["code"]);
+            Assert.Equal("Second title", (string)Post("Nominals/Update", new { code = "ACNM1", title = "Second title" })["title"]);
+            Assert.Contains("The nominal 'ACNM9' could not be found", Fails("Nominals/Update", new { code = "ACNM9", title = "x" }).Item2);
+            AssertFatal(Post("Nominals/Validate", new { code = "", title = "x" }), "Code must have a value");
+            Assert.Equal("Ok", (string)Post("Nominals/Validate", new { code = "ACNM2", title = "x" })["outcome"]);
+
+            Get("Nominals/Delete/ACNM1");
+            Assert.Contains("could not be found", Fails("Nominals/Delete/ACNM1").Item2);
+        }
+
+        [Fact]
+        public void Nominals_LookupsAndAttributes()
+        {
+            Sql(LedgerSql.Replace("'S'", "'C'"), "ACLL1", "AC subcontract", "ACNL1");
+            Nominal("ACNL1", "ACLL1");
+            Nominal("ACNL2", null, "Y", "EUR");
+            Account("ACLL1", "ACAL1", "USD");
+            Sql(LedgerSql.Replace("'S'", "'T'"), "ACLL2", "AC tax", "ACNL3");
+            Nominal("ACNL3", "ACLL2");
+            Sql("INSERT INTO M_TAXACCOUNT (LEDGER, ACCOUNT, STARTDATE, ENDDATE) VALUES ('ACLL2', 'ACAL3', @p0, @p1)", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31));
+            var id = (int)Get("Nominals/Id/ACNL1");
+
+            Assert.Equal("ACNL1", (string)Get("Nominals/Code/" + id));
+            Assert.Equal("Nominal ACNL1", (string)Get("Nominals/Title/ACNL1"));
+            Assert.Equal("ACLL1", (string)Get("Nominals/LedgerById/" + id));
+            Assert.Equal("ACLL1", (string)Get("Nominals/LedgerByCode/ACNL1"));
+            Assert.Equal("ACNL1", (string)Get("Nominals/NominalForAccount/ACAL1"));
+            Assert.Equal("ACNL1", (string)Get("Nominals/FirstOfType/SubContract"));
+            Assert.Equal("DEMO", (string)Get("Nominals/CompanyFromNominalId/" + id));
+            Assert.Equal("EUR", (string)Get("Nominals/NominalCurrencyCode/ACNL2"));
+            Assert.Equal("USD", (string)Get("Nominals/NominalAccountCurrencyCode/ACNL1/ACAL1"));
+            Assert.Equal(1m, (decimal)Get("Nominals/CurrencyRate/ACNL1"));
+            Assert.Equal("O", (string)Get("Nominals/NominalDetailStatus/ACNL1"));
+            Assert.Equal("O", (string)Get("Nominals/NominalAccountDetailStatus/ACNL1/ACAL1"));
+            Assert.True((bool)Get("Nominals/CouldBeUsedAsCrossReference/ACNL1/ACAL1"));
+            Assert.False((bool)Get("Nominals/CouldBeUsedAsCrossReference/ACNL2/ACAL1"));
+            Assert.Equal(1, (int)Get("Nominals/IsUserValueRequired/ACNL1")); // compulsory
+            Assert.False((bool)Get("Nominals/IsTaxNominal/ACNL1"));
+            Assert.True((bool)Get("Nominals/IsTaxNominal/ACNL3"));
+            Assert.True((bool)Get("Nominals/CheckTaxDate/ACNL3/ACAL3/2026-06-01"));
+            Assert.False((bool)Get("Nominals/CheckTaxDate/ACNL3/ACAL3/2027-06-01"));
+            Assert.False((bool)Get("Nominals/IsInterCompany/ACNL1"));
+            Assert.Equal("ACNL1", (string)Get("Nominals/InterCompanySettings/ACNL1")["nominalCode"]);
+            Assert.False((bool)Get("Nominals/IsInUse/ACNL1"));
+            Document("ACL1", 1, new object[] { "ACNL1", "ACLL1", "ACAL1", 10m, 10m, 0m, "01" });
+            Assert.True((bool)Get("Nominals/IsInUse/ACNL1"));
+            Assert.Contains("Unable to locate the account 'ACAL9'", Fails("Nominals/NominalForAccount/ACAL9").Item2);
+        }
+
+        [Fact]
+        public void Nominals_BalancesAndAccessChecks()
+        {
+            Ledger("ACLC1", "ACNC1");
+            Nominal("ACNC1", "ACLC1");
+            Nominal("ACNC2", null, "N");
+            Account("ACLC1", "ACAC1");
+            Document("ACC1", 1, new object[] { "ACNC1", "ACLC1", "ACAC1", 100m, 90m, 5m, "01" }, new object[] { "ACNC1", null, null, -40m, -36m, 2m, "02" });
+
+            Assert.Equal(60m, (decimal)Post("Nominals/CalculateBalance", new { nominalCode = "ACNC1" }));
+            Assert.Equal(90m, (decimal)Post("Nominals/CalculateCurrencyBalance", new { nominalCode = "ACNC1", accountCode = "ACAC1" }));
+            Assert.Equal(2m, (decimal)Post("Nominals/CalculateUserValueBalance", new { nominalCode = "ACNC1", periodCode = "02" }));
+            Assert.Contains("Unable to locate the nominal", Fails("Nominals/CalculateBalance", new { nominalCode = "ACNC9" }).Item2);
+
+            // An ordinary user may not post to a nominal closed to input; an unknown nominal or account is reported as such.
+            var user = _program.Login("DEMO", "Demo1");
+            Assert.Equal(1, (int)Post("Nominals/CheckNominalAccess", new { check = 1, nominalCode = "ACNC1" }, user));
+            Assert.Equal(3, (int)Post("Nominals/CheckNominalAccess", new { check = 1, nominalCode = "ACNC2" }, user));
+            Assert.Equal(0, (int)Post("Nominals/CheckNominalAccess", new { check = 1, nominalCode = "ACNC9" }, user));
+            Assert.Equal(1, (int)Post("Nominals/CheckNominalAccountAccess", new { check = 1, nominalCode = "ACNC1", accountCode = "ACAC1" }, user));
+            Assert.Equal(-1, (int)Post("Nominals/CheckNominalAccountAccess", new { check = 1, nominalCode = "ACNC1", accountCode = "ACAC9" }, user));
+        }
+
+        // ---------------------------------------------------------------- analysis indices and values (35, 36)
+
+        [Fact]
+        public void Indices_ReadFromTheDatabase_AndMaintainedWithTheirValuesInTheLegacyEngine()
+        {
+            Sql("INSERT INTO M_KEYS (KEYNAME, TITLE, KEYLEDGER, KEYVALUE, KEYENTRIES, KEYSTATE) VALUES ('ACXR1', 'AC closed', 'A', 'C', 'M', 'O'), ('ACXR2', 'AC open', 'A', 'O', 'S', 'C')");
+            Assert.True((bool)Get("Indices/LoadByCode/ACXR1")["isClosedSet"]);
+            Assert.Equal(new[] { "ACXR1", "ACXR2" }, Codes(Get("Indices/LoadAll")).Where(c => c.StartsWith("ACXR")));
+            Assert.True((bool)Post("Indices/LoadAll", new { filter = "Code == \"ACXR2\"" }).Single()["isCompulsory"]);
+
+            Post("Indices/Add", new { code = "ACXM1", title = "AC index", indexType = "A", isClosedSet = false });
+            Post("Indices/Update", new { code = "ACXM1", title = "AC index", indexType = "A", isClosedSet = true });
+            Post("IndexValues/Add", new { indexCode = "ACXM1", value = "V1", title = "Value one" });
+            Post("IndexValues/Add", new { indexCode = "ACXM1", value = "V2", title = "Value two" });
+            Assert.True((bool)Get("Indices/IsClosedSet/ACXM1"));
+            Assert.True((bool)Get("Indices/ValidateIndexValue/ACXM1/V2"));
+            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXM1/V9")); // not in the closed set
+            Assert.Equal("Value two", (string)Get("Indices/ValueTitle/ACXM1/V2"));
+            AssertFatal(Post("Indices/Validate", new { code = "", title = "x" }), "Code must have a value");
+
+            Get("Indices/Delete/ACXM1");
+            Assert.False((bool)Get("Indices/IsClosedSet/ACXM1"));
+            Assert.Contains("The specified index does not exist", Fails("Indices/ValidateIndexValue/ACXM1/V1").Item2);
+        }
+
+        [Fact]
+        public void IndexValues_ReadFromTheDatabase_AndMaintainedInTheLegacyEngine()
+        {
+            Sql("INSERT INTO D_KEYVALUES (KEYNAME, KEYVALUE, TITLE) VALUES ('ACXV1', 'V1', 'AC one'), ('ACXV1', 'V2', 'AC two')");
+            Assert.Equal(new[] { "V1", "V2" }, Codes(Get("IndexValues/LoadAll/ACXV1"), "value"));
+            Assert.Equal("AC two", (string)Get("IndexValues/Load/ACXV1/V2")["title"]);
+            Assert.Equal(new[] { "V2" }, Codes(Post("IndexValues/Search", new { searchTerm = "AC two" }), "value"));
+            Assert.Equal(new[] { "V1", "V2" }, Codes(Post("IndexValues/LoadHeaders", new { filter = "IndexCode == \"ACXV1\"" }), "value"));
+            Assert.Contains("could not be found", Fails("IndexValues/Load/ACXV1/V9").Item2);
+
+            Post("Indices/Add", new { code = "ACXV2", title = "AC index", indexType = "A", isClosedSet = true });
+            Post("IndexValues/Add", new { indexCode = "ACXV2", value = "V1", title = "First" });
+            Assert.Equal("Second", (string)Post("IndexValues/Update", new { indexCode = "ACXV2", value = "V1", title = "Second" })["title"]);
+            Assert.Equal("Second", (string)Get("Indices/ValueTitle/ACXV2/V1"));
+            AssertFatal(Post("IndexValues/Validate", new { indexCode = "ACXV2", value = "" }), "must have a value");
+            Get("IndexValues/Delete/ACXV2/V1");
+            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXV2/V1"));
+            Assert.Contains("Unable to find index 'ACXV9'", Fails("IndexValues/Delete/ACXV9/V1").Item2);
+        }
+
+        // ---------------------------------------------------------------- userfields (37-39)
+
+        [Fact]
+        public void UserfieldDefinitions_ReadFromTheDatabase_AndMaintainedInTheLegacyEngine()
+        {
+            Ledger("ACLD1");
+            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE, DESCRIPTION) VALUES ('ACUFD1', 1, 'AC text'), ('ACUFD2', 2, 'AC date')");
+            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) SELECT l.Id, u.Id, 1, 0 "
+                + "FROM M_LEDGER l, M_USERFIELDS u WHERE l.LEDGER = 'ACLD1' AND u.TITLE = 'ACUFD2'");
+            var field = Get("UserfieldDefinitions/LoadByCode/ACUFD2");
+            Assert.Equal("Date", (string)field["dataType"]);
+            Assert.Equal("ACUFD2", (string)Get("UserfieldDefinitions/LoadById/" + (int)field["id"])["title"]);
+            Assert.Equal(new[] { "ACUFD1", "ACUFD2" }, Codes(Get("UserfieldDefinitions/LoadAll"), "title").Where(t => t.StartsWith("ACUFD")));
+            Assert.Equal(new[] { "ACUFD1" }, Codes(Post("UserfieldDefinitions/LoadAll", new { filter = "Title == \"ACUFD1\"" }), "title"));
+            Assert.Equal(new[] { "ACUFD2" }, Codes(Get("UserfieldDefinitions/LoadAllForLedger/ACLD1"), "title"));
+            Assert.Contains("could not be found", Fails("UserfieldDefinitions/LoadAllForLedger/ACLD9").Item2);
+
+            var added = Post("UserfieldDefinitions/Add", new { title = "ACUFD3", dataType = 1, description = "First" });
+            Assert.Equal((int)added["id"], (int)Get("UserfieldDefinitions/Id/ACUFD3"));
+            Assert.Equal("Second", (string)Post("UserfieldDefinitions/Update", new { id = (int)added["id"], title = "ACUFD3", dataType = 1, description = "Second" })["description"]);
+            AssertFatal(Post("UserfieldDefinitions/Validate", new { title = "" }), "Title must have a value");
+            Get("UserfieldDefinitions/Delete/" + (int)added["id"]);
+            Assert.Equal(0, (int)Get("UserfieldDefinitions/Id/ACUFD3"));
+            Assert.Contains("could not be found", Fails("UserfieldDefinitions/Delete/" + (int)added["id"]).Item2);
+        }
+
+        [Fact]
+        public void UserfieldSetsAndTheirEntries()
+        {
+            Sql("INSERT INTO M_USERFIELD_SETS (SET_NAME, DESCRIPTION) VALUES ('ACSR1', 'AC set')");
+            Sql("INSERT INTO D_USERFIELD_SETS (SET_ID, USERFIELD_ID, MANDATORY, VISIBILITY) SELECT Id, 1, 1, 0 FROM M_USERFIELD_SETS WHERE SET_NAME = 'ACSR1'");
+            Sql("INSERT INTO D_USERFIELD_SETS (SET_ID, USERFIELD_ID, MANDATORY, VISIBILITY) SELECT Id, 2, 0, 1 FROM M_USERFIELD_SETS WHERE SET_NAME = 'ACSR1'");
+            var stored = Get("UserfieldSets/LoadByCode/ACSR1");
+            Assert.Equal("ACSR1", (string)Get("UserfieldSets/LoadById/" + (int)stored["id"])["name"]);
+            Assert.Contains("ACSR1", Codes(Get("UserfieldSets/LoadAll"), "name"));
+            Assert.Equal(new[] { "ACSR1" }, Codes(Post("UserfieldSets/LoadAll", new { filter = "Name == \"ACSR1\"" }), "name"));
+            Assert.Equal(new[] { 1, 2 }, Get("UserfieldSetEntries/UserfieldsInSet/ACSR1").Select(e => (int)e["userFieldId"]).OrderBy(x => x));
+            Assert.Equal(2, Get("UserfieldSetEntries/UserfieldsInSet/" + (int)stored["id"]).Count());
+            Assert.Contains("could not be found", Fails("UserfieldSetEntries/UserfieldsInSet/ACSR9").Item2);
+
+            var field = Post("UserfieldDefinitions/Add", new { title = "ACUFS1", dataType = 1 });
+            var set = Post("UserfieldSets/Add", new { name = "ACSM1", description = "First" });
+            var setId = (int)set["id"];
+            Assert.Equal("Second", (string)Post("UserfieldSets/Update", new { id = setId, name = "ACSM1", description = "Second" })["description"]);
+            AssertFatal(Post("UserfieldSets/Validate", new { name = "" }), "Name must have a value");
+            Assert.True((bool)Get("UserfieldSets/IdExists/" + setId));
+            Assert.True((bool)Get("UserfieldSets/CodeExists/ACSM1"));
+            Assert.False((bool)Get("UserfieldSets/IsAccountingGlobalSet/" + setId));
+            Assert.False((bool)Get("UserfieldSets/IsAnyGlobalSet/" + setId));
+            Assert.Equal(3, (int)Get("UserfieldSets/CodeIsInUse/ACSM1")); // exists, not in use
+
+            var entry = Post("UserfieldSetEntries/Add", new { setId, userFieldId = (int)field["id"] });
+            Assert.Equal(1, (int)Get("UserfieldSets/IsUserfieldInSet/" + (int)field["id"])); // a regular set
+            var changed = Post("UserfieldSetEntries/Update", new { id = (int)entry["id"], setId, userFieldId = (int)field["id"], isMandatory = true, visibility = 2 });
+            Assert.True((bool)changed["isMandatory"]);
+            Assert.Contains("Unable to find userfield set with id '-1'", Fails("UserfieldSetEntries/Add", new { setId = -1, userFieldId = (int)field["id"] }).Item2);
+            Post("Nominals/Add", new { code = "ACNS1", title = "AC analysed", userFieldSetId = setId });
+            Assert.Equal((int)entry["id"], (int)Get("UserfieldSets/DetailAnalysisFieldsForNominal/ACNS1").Single()["id"]);
+            Get($"UserfieldSetEntries/Delete/{setId}/{(int)field["id"]}");
+            Assert.Equal(0, (int)Get("UserfieldSets/IsUserfieldInSet/" + (int)field["id"]));
+            Assert.Contains("Unable to find userfield with id", Fails($"UserfieldSetEntries/Delete/{setId}/{(int)field["id"]}").Item2);
+
+            Get("UserfieldSets/Delete/" + setId);
+            Assert.False((bool)Get("UserfieldSets/IdExists/" + setId));
+
+            // The accounting global set is the set named GLOBAL (added only for this check).
+            var global = Post("UserfieldSets/Add", new { name = "GLOBAL", description = "AC global" });
+            Assert.Equal((int)global["id"], (int)Get("UserfieldSets/AccountingGlobalSet")["id"]);
+            Assert.True((bool)Get("UserfieldSets/IsAccountingGlobalSet/" + (int)global["id"]));
+            Get("UserfieldSets/Delete/" + (int)global["id"]);
+        }
+
+        // ---------------------------------------------------------------- document types, statuses, ranges (40, 41)
+
+        [Fact]
+        public void DocumentTypesAndStatuses()
+        {
+            Sql(DocumentTypeSql, "ACT1", "Y", "AC input");
+            Sql(DocumentTypeSql, "ACT2", "N", "AC closed");
+            Sql("INSERT INTO MP_DOCSTATUS (POPSTATUS, TITLE, COMMITAMOUNT, ACCRUE_VALUE) VALUES ('ACS', 'AC status', 'N', 0), ('ACS2', 'AC open', 'N', 0)");
+            Assert.Equal("AC input", (string)Get("DocumentTypes/LoadByCode/ACT1")["title"]);
+            Assert.Equal(new[] { "ACT1", "ACT2" }, Codes(Get("DocumentTypes/LoadAll")).Where(c => c.StartsWith("ACT")));
+            Assert.Equal(new[] { "ACT1", "ACT2" }, Codes(Get("DocumentTypes/LoadHeaders")).Where(c => c.StartsWith("ACT")));
+            Assert.Equal(new[] { "ACT2" }, Codes(Post("DocumentTypes/Search", new { searchTerm = "AC closed" })));
+            Assert.Equal(new[] { "ACT1" }, Codes(Post("DocumentTypes/LoadAll", new { filter = "Code == \"ACT1\"" })));
+            Assert.Equal(new[] { "ACT1" }, Codes(Post("DocumentTypes/LoadHeaders", new { filter = "Code == \"ACT1\"" })));
+            Assert.Equal(0m, (decimal)Get("DocumentTypes/CurrencyRate/ACT1"));
+            Assert.Equal("AC status", (string)Get("DocumentStatuses/LoadByCode/ACS")["title"]);
+            Assert.Contains("ACS", Codes(Get("DocumentStatuses/LoadAll")));
+            Assert.Equal(new[] { "ACS" }, Codes(Post("DocumentStatuses/LoadAll", new { filter = "Code == \"ACS\"" })));
+            Assert.Contains("could not be found", Fails("DocumentStatuses/LoadByCode/ACS9").Item2);
+
+            Post("DocumentTypes/Add", new { code = "ACT3", title = "First", rangeType = "A", initialDetailStatus = "ACS" });
+            Assert.Equal("Second", (string)Post("DocumentTypes/Update", new { code = "ACT3", title = "Second", rangeType = "R", initialDetailStatus = "ACS" })["title"]);
+            Assert.Equal(3, (int)Get("DocumentTypes/Check/ACT3")); // exists, not in use
+            Assert.Equal(2, (int)Get("DocumentTypes/SequenceType/ACT3")); // ranged
+            Assert.Equal(0, (int)Get("DocumentTypes/SignReversion/ACT3"));
+            Assert.False((bool)Get("DocumentTypes/HasTemplate/ACT3"));
+            Assert.False((bool)Get("DocumentTypes/IsCommitted/ACT3/ACS2"));
+            AssertFatal(Post("DocumentTypes/Validate", new { code = "", title = "x" }), "Code must have a value");
+            Get("DocumentTypes/Delete/ACT3");
+            Assert.Equal(0, (int)Get("DocumentTypes/Check/ACT3"));
+        }
+
+        [Fact]
+        public void DocumentTypeRanges()
+        {
+            Sql("INSERT INTO D_DOCTYPERANGE (DOCTYPE, ACCESS, FIRSTNUMBER, NEXTNUMBER, LASTNUMBER, COMMID) VALUES ('ACR1', 0, 1, 5, 100, 0), ('ACR1', 0, 101, 101, 200, 0)");
+            Assert.Equal(new[] { 1, 101 }, Get("DocumentTypeRanges/LoadAllForDocumentType/ACR1").Select(r => (int)r["firstNumber"]).OrderBy(x => x));
+
+            Post("DocumentTypes/Add", new { code = "ACR2", title = "AC ranged", rangeType = "R" });
+            var range = Post("DocumentTypeRanges/Add", new { documentType = "ACR2", firstNumber = 1, nextNumber = 1, lastNumber = 100 });
+            Assert.Equal(50, (int)Post("DocumentTypeRanges/Update", new { id = (int)range["id"], documentType = "ACR2", firstNumber = 1, nextNumber = 50, lastNumber = 100 })["nextNumber"]);
+            Post("DocumentTypeRanges/Delete", new { id = (int)range["id"], documentType = "ACR2" });
+            Assert.Contains("could not be found", Fails("DocumentTypeRanges/Delete", new { id = (int)range["id"], documentType = "ACR2" }).Item2);
+            Assert.Contains("Unable to find document type", Fails("DocumentTypeRanges/Add", new { documentType = "ACR9", firstNumber = 1, lastNumber = 9 }).Item2);
+        }
+
+        // ---------------------------------------------------------------- accounting documents (42-45)
+
+        [Fact]
+        public void Documents_AreReadFromTheCompanyDatabase()
+        {
+            Nominal("ACND1", null);
+            var id = Document("ACE1", 1, new object[] { "ACND1", null, null, 10m, 10m, 0m, "01" }, new object[] { "ACND1", null, null, -10m, -10m, 0m, "01" });
+            Document("ACE1", 2, new object[] { "ACND1", null, null, 5m, 5m, 0m, "01" });
+
+            Assert.Equal(1, (int)Get("Documents/Load/" + id)["number"]);
+            Assert.Equal(2, Get("Documents/LoadDetailLines/" + id).Count());
+            Assert.Equal(new[] { -10m, 10m }, Get("Documents/LoadDetailLines/ACE1/1").Select(l => (decimal)l["valueInHomeCurrency"]).OrderBy(v => v));
+            Assert.Single(Post("Documents/LoadDetailLines", new { filter = "DocumentType == \"ACE1\" && DocumentNumber == 2" }));
+            Assert.Equal(new[] { 1, 2 }, Get("Documents/LoadAll").Where(d => (string)d["type"] == "ACE1").Select(d => (int)d["number"]).OrderBy(n => n));
+            Assert.Equal(new[] { 2 }, Post("Documents/LoadAll", new { filter = "Type == \"ACE1\" && Number == 2" }).Select(d => (int)d["number"]));
+            var lineId = (int)Get("Documents/LoadDetailLines/" + id)[0]["id"];
+            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE) VALUES ('ACUFE1', 1); INSERT INTO D_DETAIL_USERFIELDS (DETAIL_ID, USERFIELD_ID, USERFIELD_VALUE) "
+                + "SELECT @p0, Id, 'AC reason' FROM M_USERFIELDS WHERE TITLE = 'ACUFE1'", lineId);
+            var analysis = Get("Documents/LoadAnalysisValues/" + lineId).Single();
+            Assert.Equal("ACUFE1", (string)analysis["userfieldTitle"]);
+            Assert.Equal("AC reason", (string)analysis["value"]);
+            Assert.Contains("At least one detail id", Fails("Documents/DetailList", new { detailIds = new int[0] }).Item2);
+            Assert.Equal(500, Fails("Documents/Load/ACE1/9").Item1);
+        }
+
+        [Fact]
+        public void Documents_PostUpdateValidateDelete_GoThroughTheLegacyEngine()
+        {
+            Sql(DocumentTypeSql, "ACP1", "Y", "AC posted");
+            Post("DocumentTypes/Add", new { code = "ACP1", title = "AC posted", rangeType = "A", initialDetailStatus = "ACS" });
+            Post("Nominals/Add", new { code = "ACNP1", title = "AC posting" });
+            Assert.True((bool)Get("Documents/CanCreateDocument/ACP1"));
+            Assert.False((bool)Get("Documents/CanCreateDocument/ACP9"));
+            Assert.Contains("ACP1", Get("Documents/CreatableDocumentTypes").Select(t => (string)t));
+            Assert.Equal("ACS", (string)Get("Documents/InitialStatusForType/ACP1"));
+            var next = (int)Get("Documents/NextDocumentNumber/ACP1");
+            Assert.Equal(next + 1, (int)Get("Documents/NextDocumentNumber/ACP1"));
+
+            var document = new
+            {
+                type = "ACP1", documentDate = "2026-01-15", periodCode = "01", yearCode = "AC26",
+                detailLines = new[] { new { nominalCode = "ACNP1", valueInHomeCurrency = 25m }, new { nominalCode = "ACNP1", valueInHomeCurrency = -25m } }
+            };
+            var posted = Post("Documents/Add", new { document });
+            var number = (int)posted["number"];
+            Assert.True(number > next + 1);
+            Assert.Equal("ACU", (string)Post("Documents/Update", new { document = new { type = "ACP1", number, documentDate = "2026-01-16", periodCode = "01", yearCode = "AC26", userField1 = "ACU" } })["userField1"]);
+            Assert.Equal("Ok", (string)Post("Documents/Validate", document)["outcome"]);
+            Assert.Equal("Ok", (string)Post("Documents/ValidateWithOptions", new { document, options = new { directAllocation = true } })["outcome"]);
+            Assert.True((bool)Post("Documents/UserCanPostToNominal", new { nominalCode = "ACNP1" }));
+            Assert.Equal(400, Fails("Documents/UserCanPostToNominalAccount", new { nominalCode = "ACNP1" }).Item1); // no account
+            Assert.Contains("details lines must be provided", Fails("Documents/Add", new { document = new { type = "ACP1", detailLines = new object[0] } }).Item2);
+
+            Get($"Documents/Delete/ACP1/{number}");
+            Assert.Contains("could not be found", Fails($"Documents/Delete/ACP1/{number}").Item2);
+        }
+
+        [Fact]
+        public void Documents_LinesAreAllocatedWhenTheyNetToZero()
+        {
+            Post("DocumentTypes/Add", new { code = "ACG1", title = "AC allocated", rangeType = "A" });
+            Post("Nominals/Add", new { code = "ACNG1", title = "AC allocation" });
+            Post("Nominals/Add", new { code = "ACNG2", title = "AC unbalanced" });
+            var lines = new[] { new { nominalCode = "ACNG1", valueInHomeCurrency = 40m }, new { nominalCode = "ACNG1", valueInHomeCurrency = -40m },
+                                new { nominalCode = "ACNG2", valueInHomeCurrency = 15m } };
+            Post("Documents/Add", new { document = new { type = "ACG1", documentDate = "2026-01-15", periodCode = "01", yearCode = "AC26", detailLines = lines } });
+
+            Assert.True((bool)Post("Documents/Allocation", new { documentSelectionCriteria = "ACG1", nominalCode = "ACNG1" }));
+            Assert.False((bool)Post("Documents/Allocation", new { documentSelectionCriteria = "ACG1", nominalCode = "ACNG1" })); // already allocated
+            Assert.False((bool)Post("Documents/Allocation", new { documentSelectionCriteria = "ACG1", nominalCode = "ACNG2" })); // does not net to zero
+            Assert.False((bool)Post("Documents/SimpleAllocation", new[] { -1 }));
+            Assert.Equal(400, Fails("Documents/SimpleAllocation", new int[0]).Item1);
+            Assert.Equal(400, Fails("Documents/Allocation", new { documentSelectionCriteria = "ACG1" }).Item1); // no nominal
+            Assert.Contains("At least one allocation value", Fails("Documents/AdvancedAllocation", new { allocationValues = new object[0] }).Item2);
+        }
+
+        [Fact]
+        public void Documents_MoveBetweenPeriods_OutOfHold_AndRepollEvents()
+        {
+            Sql("INSERT INTO M_PERIOD (YEARCODE, PERIOD, TITLE, PERIODEND, ACCESS, COMPANYCODE) VALUES ('AC26', '01', 'AC Jan', @p0, 0, 'DEMO'), ('AC26', '02', 'AC Feb', @p1, 0, 'DEMO')",
+                new DateTime(2026, 1, 31), new DateTime(2026, 2, 28));
+            Post("DocumentTypes/Add", new { code = "ACH1", title = "AC moved", rangeType = "A" });
+            Post("Nominals/Add", new { code = "ACNH1", title = "AC moved" });
+            var posted = Post("Documents/Add", new { document = new { type = "ACH1", documentDate = "2026-01-15", periodCode = "01", yearCode = "AC26",
+                detailLines = new[] { new { nominalCode = "ACNH1", valueInHomeCurrency = 1m } } } });
+            var number = (int)posted["number"];
+
+            Get($"Documents/MoveDocumentIntoPeriod/ACH1/{number}/AC26/02");
+            Assert.Contains("The period AC26.03 does not exist", Fails($"Documents/MoveDocumentIntoPeriod/ACH1/{number}/AC26/03").Item2);
+            Get($"Documents/MoveDocumentIntoCurrentPeriod/ACH1/{number}");
+            Assert.Contains("does not exist", Fails("Documents/MoveDocumentIntoCurrentPeriod/ACH1/-1").Item2);
+            Assert.Contains("is not held", Fails("Documents/MoveDocumentOutOfHold/" + (int)posted["id"]).Item2);
+            Assert.Contains("Unable to find the specified document", Fails("Documents/RepollDocumentEvents/ACH1/-1").Item2);
+        }
+
+        // ---------------------------------------------------------------- authorisation (46)
+
+        [Fact]
+        public void Authorisation_ChecksTheRequestAndTheDocument()
+        {
+            Assert.Equal(400, Fails("Authorisation/AcceptDocument", new { id = 1 }).Item1); // no order-processing status
+            Assert.Equal(400, Fails("Authorisation/RejectDocument", new { id = 1, orderProcessingStatus = "ACS" }).Item1); // no reason
+            Assert.Contains("Unable to locate document with id: -1", Fails("Authorisation/AcceptDocument", new { id = -1, orderProcessingStatus = "ACS" }).Item2);
+            Assert.Contains("Unable to locate document with id: -1",
+                Fails("Authorisation/RejectDocument", new { id = -1, orderProcessingStatus = "ACS", reason = new { code = "AC" }, comment = "AC" }).Item2);
+        }
+
+        // ---------------------------------------------------------------- tax codes (47)
+
+        [Fact]
+        public void TaxCodes_AreTheKeysOfTheTaxKeylist_InEachVariant()
+        {
+            Sql("INSERT INTO D_KEYLISTKEY (KEYLIST, KEYLISTKEY, TITLE, KEYLISTVALUE, FOLDER) VALUES ('ACTAX', 'ACS', 'AC standard', 20, 0), ('ACTAX', 'ACZ', 'AC zero', 0, 0)");
+            _program.Call(HttpMethod.Post, "API/Parameters/SetString", new { key = "TaxCodeKeylist", value = "ACTAX" }, _token);
+            _program.Call(HttpMethod.Post, "API/Parameters/SetString", new { key = "DefaultTaxCode", value = "ACS" }, _token);
+
+            Assert.Equal(new[] { "ACS", "ACZ" }, Codes(Get("Taxes/Codes")));
+            Assert.Equal(20m, (decimal)Get("Taxes/Codes").Single(c => (string)c["code"] == "ACS")["rate"]);
+            Assert.Equal("ACS", (string)Get("Taxes/DefaultCode"));
+            Assert.Equal("AC zero", (string)Get("Taxes/Name/ACZ"));
+            Assert.Equal(20m, (decimal)Get("Taxes/Rate/ACS"));
+            Assert.Equal(new[] { "ACS", "ACZ" }, Codes(_program.Call(HttpMethod.Get, "API/Purchasing/Taxes/Codes", null, _token)));
+            Assert.Equal("AC standard", (string)_program.Call(HttpMethod.Get, "API/Sales/Taxes/Name/ACS", null, _token));
+            Assert.Equal("", (string)Get("Taxes/Name/ACX"));
+        }
+
+        // ---------------------------------------------------------------- attachments (48)
+
+        [Fact]
+        public void Attachments_AreUploadedCountedLoadedDownloadedAndDeleted()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "braremex-ac-attachments");
+            Directory.CreateDirectory(directory);
+            var setting = _program.Call(HttpMethod.Post, "API/ModuleSettings/LoadSetting", new { moduleName = "Braremex", settingName = "Global" }, _token);
+            if (setting.Type != JTokenType.Object || !Directory.Exists((string)setting["general"]?["attachmentUploadDirectory"] ?? ""))
+                _program.Call(HttpMethod.Post, "API/ModuleSettings/SaveSetting", new { moduleName = "Braremex", settingName = "Global", value = new { general = new { attachmentUploadDirectory = directory } } }, _token);
+
+            // No parent is looked up, so a number no real record has keeps the counts apart; names of this run keep the files apart.
+            var parent = -4711;
+            var name = "ac" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var nominalAttachment = Upload("Nominals", name + "-nominal.pdf", parent, "Nominal");
+            Upload("Nominals", name + "-nominal2.pdf", parent, "Nominal");
+            var accountAttachment = Upload("Accounts", name + "-account.pdf", parent, "Account");
+            Upload("Budgets", name + "-budget.pdf", parent, "Budget");
+            var documentAttachment = Upload("Documents", name + "-document.pdf", parent, "AccountingDocument");
+
+            Assert.Equal(2, (int)Get($"Nominals/Attachments/Count/{parent}"));
+            Assert.Equal(1, (int)Get($"Accounts/Attachments/Count/{parent}"));
+            Assert.Equal(1, (int)Get($"Budgets/Attachments/Count/{parent}"));
+            Assert.Equal(new[] { name + "-nominal.pdf", name + "-nominal2.pdf" }, Codes(Get($"Nominals/Attachments/Load/{parent}"), "filePath"));
+            Assert.Equal(name + "-account.pdf", (string)Get($"Accounts/Attachments/Load/{parent}").Single()["filePath"]);
+
+            var download = _program.Send(HttpMethod.Get, $"API/Accounting/Accounts/Attachments/Download/{accountAttachment}", token: _token);
+            Assert.Equal("attachment", download.Content.Headers.ContentDisposition.DispositionType);
+            Assert.Equal("AC file " + name + "-account.pdf", download.Content.ReadAsStringAsync().Result);
+
+            Get($"Nominals/Attachments/Delete/{nominalAttachment}");
+            Get($"Documents/Attachments/Delete/{documentAttachment}");
+            Assert.Equal(1, (int)Get($"Nominals/Attachments/Count/{parent}"));
+            Assert.Equal(0, (int)Get($"Documents/Attachments/Count/{parent}"));
+            Assert.Contains("Unable to locate attachment", Fails($"Budgets/Attachments/Delete/{accountAttachment}").Item2); // not a budget's
+            Assert.Contains("Prohibited file extension", Fails("Nominals/Attachments/RequestUpload", new { moduleName = "Accounting", fileName = "ac.exe" }).Item2);
+        }
+
+        /// <summary>Requests an upload for the parent and sends the file in one chunk; the attachment's id.</summary>
+        private int Upload(string area, string fileName, int parentId, string type)
+        {
+            var key = (string)Post(area + "/Attachments/RequestUpload", new { moduleName = "Accounting", fileName, parentId, attachmentType = type, description = "AC" });
+            var bytes = System.Text.Encoding.UTF8.GetBytes("AC file " + fileName);
+            using (var client = new HttpClient(new HttpClientHandler { UseCookies = false }) { BaseAddress = new Uri(_program.Address) })
+            using (var content = new MultipartFormDataContent())
+            {
+                content.Add(new StringContent(key), "key");
+                content.Add(new StringContent("1048576"), "_chunkSize");
+                content.Add(new StringContent(bytes.Length.ToString()), "_currentChunkSize");
+                content.Add(new StringContent("0"), "_chunkNumber");
+                content.Add(new StringContent(bytes.Length.ToString()), "_totalSize");
+                content.Add(new ByteArrayContent(bytes), "file", fileName);
+                var request = new HttpRequestMessage(HttpMethod.Post, "API/Upload/Attachment") { Content = content };
+                request.Headers.Add("ConsumerKey", StartedProgram.ConsumerKey);
+                request.Headers.Add("Cookie", "MELRETIXSession=" + _token);
+                var response = client.SendAsync(request).Result;
+                var text = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.StatusCode == HttpStatusCode.OK, text);
+                return (int)JToken.Parse(text)["id"];
+            }
+        }
+    }
+}
