@@ -619,6 +619,20 @@ namespace Braremex.Tests
                 Fails("Authorisation/RejectDocument", new { id = -1, orderProcessingStatus = "ACS", reason = new { code = "AC" }, comment = "AC" }).Item2);
         }
 
+        [Fact]
+        public void Authorisation_AcceptsTheUsersLinesOfAPostedDocument()
+        {
+            Post("DocumentTypes/Add", new { code = "ACA1", title = "AC authorised", rangeType = "A" });
+            Post("Nominals/Add", new { code = "ACNA1", title = "AC authorisation" });
+            var lines = new[] { new { nominalCode = "ACNA1", valueInHomeCurrency = 5m, authorisationUserId = "SUPADMIN" },
+                                new { nominalCode = "ACNA1", valueInHomeCurrency = -5m, authorisationUserId = "ACNOBODY" } };
+            var id = (int)Post("Documents/Add", new { document = new { type = "ACA1", documentDate = "2026-01-15", periodCode = "01", yearCode = "AC26", detailLines = lines } })["id"];
+
+            var accepted = Post("Authorisation/AcceptDocument", new { id, orderProcessingStatus = "ACS" });
+            Assert.Equal(id, (int)accepted["id"]);
+            Assert.Equal(new[] { "*AUTHORISED*", "ACNOBODY" }, accepted["details"].Select(d => (string)d["authorisationUserId"]));
+        }
+
         // ---------------------------------------------------------------- tax codes (47)
 
         [Fact]

@@ -395,6 +395,11 @@ namespace Braremex.Tests
             Assert.Equal(8301, (int)posted["purchasingDocumentNumber"]);
             Assert.Equal(8301, (int)posted["accountingDocumentNumber"]);
             Assert.Equal(Month(-1).Period, (string)posted["accountingPeriodCode"]);
+            // The invoice's lines are linked to those of its accounting document.
+            var invoiceId = DocumentId("INV", 8301);
+            Assert.Equal(Id("SELECT Id FROM M_DOCUMENT WHERE DOCTYPE = 'PLPI' AND DOCNUM = 8301"), (int)Get($"AccountingDocumentDisplay/LoadReferenceId/{invoiceId}"));
+            var links = Get($"DetailLine/LoadLinks/{Id("SELECT MIN(REFNO) FROM DP_DETAILS WHERE DOC_ID = @p0", invoiceId)}");
+            Assert.Contains(links, l => (string)l["detailLine"]["documentType"] == "PLPI");
 
             Assert.Equal("Document: DocType must have a value.", (string)Post("Invoice/PostInvoice", Invoice(8302, Month(-1), type: ""))["errors"].Single()["message"]);
             Assert.Contains("Posting to future periods is not allowed.", Error(HttpMethod.Post, "Invoice/PostInvoice", Invoice(8303, Month(1))));
@@ -416,7 +421,7 @@ namespace Braremex.Tests
         [Fact]
         public void QuickAuthorisation_ValidatesThenAcceptsAnOrder()
         {
-            // The order is posted to the legacy engine and put into DEMO under the same ids, as the engine would have it.
+            // The order is posted to the legacy engine, which writes it into DEMO.
             var lines = new[] { "SUPADMIN", "ADMIN" };
             var id = (int)_program.Call(HttpMethod.Post, "API/Purchasing/Documents/Add", new
             {
@@ -426,12 +431,6 @@ namespace Braremex.Tests
                     detailLines = lines.Select(a => new { quantity = 1, totalCost = 10, taxRate = 20, authorisationUserId = a, orderProcessingStatus = "PLAW" })
                 }
             }, _token)["id"];
-            _program.Sql("DEMO", "INSERT INTO MP_DOCUMENT (Id, DOCNUM, DOCTYPE, DOCDATE, PERIOD, YEARCODE, INPUTDATE, INPUTTIME, UPCOUNT, USERID, COMMID, AUTHSTATUS, COMPANYCODE, POPSTATUS) " +
-                                 "VALUES (@p0, 8501, 'PORD', @p1, @p2, @p3, @p1, @p1, 0, 'SUPADMIN', 0, 'N', 'DEMO', 'PLAW')", id, Month(0).End, Month(0).Period, Month(0).Year);
-            for (var i = 0; i < lines.Length; i++)
-                _program.Sql("DEMO", "INSERT INTO DP_DETAILS (Id, DOC_ID, DOCTYPE, DOCNUM, REFNO, QUANTITY, TOTALCOST, POPSTATUS, INPUTDATE, INPUTTIME, UPCOUNT, USERID, COMMID, YEARCODE, PERIOD, COMPANYCODE, AUTHUSER) " +
-                                     "VALUES (@p0, @p1, 'PORD', 8501, 0, 1, 10, 'PLAW', @p2, @p2, 0, 'SUPADMIN', 0, @p3, @p4, 'DEMO', @p5)", id + 1 + i, id, Month(0).End, Month(0).Year, Month(0).Period, lines[i]);
-
             Assert.Equal(8501, (int)Get("quickauth/Validate/" + id)["number"]);
             Assert.Contains("could not be loaded", Error(HttpMethod.Get, "quickauth/Validate/999999"));
             // Self-approval is "No", and SUPADMIN made order 8001: an admin may still act on it; without the setting there is no check.

@@ -1,7 +1,7 @@
 // Stand-in for the legacy MELRETIXNetObjects engine: documents, their lines and document types.
 // Document: 0 id, 1 number, 2 type, 6 period, 7 year, 17 currency. Line: 0 id, 1 document id, 5 nominal,
-// 7 account, 23 home value, 29 allocation number. Document type: 0 code, 1 access, 4 initial status,
-// 7 range type, 9 reversal type.
+// 7 account, 21 account, 22 document, 23 home, 24 nominal value, 29 allocation number. Document type: 0 code,
+// 1 access, 4 initial status, 7 range type, 9 reversal type.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -321,6 +321,18 @@ namespace MELRETIXNetObjects
                 return true;
             var account = Find<PSFCI_Account>(r => Same(r.V(2), accountCode));
             return account != null && HasRole(session, CUtils.DataValueAsStr(account, 42));
+        }
+
+        /// <summary>Saves the item as the base does; with ComputeCurrencies, the lines of a document without a currency of
+        /// its own (so in the home currency) first take their account, home and nominal values from their document value.</summary>
+        public new StatusUpdateResult UpdateData(IPSFNetDataItem item)
+        {
+            if (Options.ComputeCurrencies && item is PSFCI_Document document && CUtils.IsEmpty(document.Value(17)))
+                foreach (IPSFNetDataItem line in document.AssocList(DataTypes.PDetail))
+                    if (line.Value(22) != null)
+                        foreach (var field in new[] { 21, 23, 24 })
+                            line.SetValue(field, line.Value(22));
+            return base.UpdateData(item);
         }
 
         /// <summary>Saves the documents of the collection together (each with its lines).</summary>

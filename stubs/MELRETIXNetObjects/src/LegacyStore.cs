@@ -46,6 +46,8 @@ namespace MELRETIXNetObjects
                 TakeIn(session, db, typeof(T), "(SELECT * FROM DP_CONTACTS UNION ALL SELECT * FROM DS_CONTACTS) AS contacts",
                        new[] { "LOCATION", "CONTACT", "DEPARTMENT", "EMAIL", "FAX", "FORENAMES", "OFFICE", "SALUTATION", "SURNAME", "TELEPHONE" },
                        Enumerable.Range(0, 10).ToArray(), 2, -1, true);
+            else if (typeof(T) == typeof(PSFCI_DocumentStatus))
+                TakeIn(session, db, typeof(T), "MP_DOCSTATUS", new[] { "POPSTATUS", "TITLE", "COMMITAMOUNT" }, new[] { 0, 1, 6 }, 1, -1, true);
             if (typeof(T) == typeof(PSFCI_KeylistKey))
                 TakeInKeylistKeys(session, db);
             lock (Sync)
@@ -208,7 +210,12 @@ namespace MELRETIXNetObjects
             if (item.Deleted)
             {
                 if (item.RowId != 0)
+                {
+                    var document = DocumentOf(item);
+                    if (document != null)
+                        DocumentTables.Delete(session, item.RowId, document, item is PSFCI_Detail);
                     Remove(item.RowId);
+                }
                 item.State = DataStates.dsDeleted;
                 item.Modified = false;
                 return;
@@ -223,6 +230,10 @@ namespace MELRETIXNetObjects
             }
             if (item.RowId == 0)
             {
+                // Documents and their lines take ids past those already in their table of the company database.
+                var document = DocumentOf(item);
+                if (document != null)
+                    _lastRowId = Math.Max(_lastRowId, DocumentTables.MaxId(session, document, item is PSFCI_Detail));
                 item.RowId = ++_lastRowId;
                 item.OnInsert(db, session);
             }
@@ -234,6 +245,9 @@ namespace MELRETIXNetObjects
                 Id = item.RowId, Kind = item.GetType(), Db = db, ParentId = item.ParentRowId,
                 Values = new Dictionary<int, object>(item.Fields)
             };
+            var stored = DocumentOf(item);
+            if (stored != null)
+                DocumentTables.Write(session, item.RowId, item.Fields, stored, item is PSFCI_Detail);
             item.State = DataStates.Existing;
             item.Modified = false;
             if (item.Session == null)
@@ -245,6 +259,14 @@ namespace MELRETIXNetObjects
                     Write(child, db, session, item, list.Link);
                 list.Settle();
             }
+        }
+
+        /// <summary>The fields of the document a document or document line belongs to; null for other items.</summary>
+        private static Dictionary<int, object> DocumentOf(PSFNetDataItem item)
+        {
+            if (item is PSFCI_Document)
+                return item.Fields;
+            return item is PSFCI_Detail && Rows.TryGetValue(CUtils.VarAsInt(item.Value(1)), out var row) && row.Kind == typeof(PSFCI_Document) ? row.Values : null;
         }
 
         private static void Inherit(PSFNetDataItem child, PSFNetDataItem parent, Assoc link)

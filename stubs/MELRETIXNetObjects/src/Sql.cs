@@ -75,7 +75,7 @@ namespace MELRETIXNetObjects
             }
         }
 
-        private SqlConnection Open(string database)
+        internal SqlConnection Open(string database)
         {
             var builder = new SqlConnectionStringBuilder(MELRETIXNetSystem.ConnectionString(RequireSession().ServerName));
             if (!string.IsNullOrEmpty(database))
