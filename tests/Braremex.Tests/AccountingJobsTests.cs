@@ -604,6 +604,10 @@ namespace Braremex.Tests
             Get($"Documents/MoveDocumentIntoCurrentPeriod/ACH1/{number}");
             Assert.Contains("does not exist", Fails("Documents/MoveDocumentIntoCurrentPeriod/ACH1/-1").Item2);
             Assert.Contains("is not held", Fails("Documents/MoveDocumentOutOfHold/" + (int)posted["id"]).Item2);
+            var held = Post("Documents/Add", new { document = new { type = "ACH1", documentDate = "2026-01-15", periodCode = "01", yearCode = "AC26",
+                detailLines = new[] { new { nominalCode = "ACNH1", valueInHomeCurrency = 2m } } }, options = new { postingDestination = "Hold" } });
+            Get("Documents/MoveDocumentOutOfHold/" + (int)held["id"]);
+            Assert.Contains("is not held", Fails("Documents/MoveDocumentOutOfHold/" + (int)held["id"]).Item2);
             Assert.Contains("Unable to find the specified document", Fails("Documents/RepollDocumentEvents/ACH1/-1").Item2);
         }
 

@@ -327,6 +327,13 @@ namespace MELRETIXNetObjects
         /// its own (so in the home currency) first take their account, home and nominal values from their document value.</summary>
         public new StatusUpdateResult UpdateData(IPSFNetDataItem item)
         {
+            // Posted to hold: the document and its lines take the hold status, until MoveDocumentOutOfHold.
+            if (Options.PostingDestination == PostingDestinations.Hold && item is PSFCI_Document held)
+            {
+                held.SetValue(11, HoldStatus);
+                foreach (IPSFNetDataItem line in held.AssocList(DataTypes.PDetail))
+                    line.SetValue(14, HoldStatus);
+            }
             if (Options.ComputeCurrencies && item is PSFCI_Document document && CUtils.IsEmpty(document.Value(17)))
                 foreach (IPSFNetDataItem line in document.AssocList(DataTypes.PDetail))
                     if (line.Value(22) != null)
