@@ -37,16 +37,7 @@ namespace Braremex.Tests
             return response.Content.ReadAsStringAsync().Result;
         }
 
-        private int Id(string sql, params object[] parameters)
-        {
-            using (var connection = new System.Data.SqlClient.SqlConnection($"Data Source={_program.ServerName};Initial Catalog=DEMO;User ID=test;Password=test"))
-            using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
-            {
-                for (var i = 0; i < parameters.Length; i++) command.Parameters.AddWithValue("@p" + i, parameters[i]);
-                connection.Open();
-                return System.Convert.ToInt32(command.ExecuteScalar());
-            }
-        }
+        private int Id(string sql, params object[] parameters) => _program.Scalar("DEMO", sql, parameters);
 
         private int DocumentId(string type, int number) => Id("SELECT Id FROM MP_DOCUMENT WHERE DOCTYPE = @p0 AND DOCNUM = @p1", type, number);
         private int LineId(int referenceNumber) => Id("SELECT Id FROM DP_DETAILS WHERE REFNO = @p0", referenceNumber);
@@ -448,6 +439,15 @@ namespace Braremex.Tests
             var accepted = Post("quickauth/Authorise", new { documentId = id, type = "Accept" });
             Assert.Equal("A", (string)accepted["orderProcessingStatus"]);
             Assert.All(accepted["details"], l => Assert.Equal("*AUTHORISED*", (string)l["authorisationUserId"]));
+
+            PurchasingSalesJobsTests.RejectionAnalysis(_program, _token);
+            var order = _program.Call(HttpMethod.Post, "API/Purchasing/Documents/Add", new
+            {
+                document = new { type = "PORD", number = 8502, documentDate = Month(0).End, yearCode = Month(0).Year, periodCode = Month(0).Period,
+                    detailLines = new[] { new { quantity = 1, totalCost = 10, taxRate = 20, authorisationUserId = "SUPADMIN", orderProcessingStatus = "PLAW" } } }
+            }, _token);
+            var rejected = Post("quickauth/Authorise", new { documentId = (int)order["id"], type = "Reject", reason = new { code = "PLR1", title = "PL reason" } });
+            Assert.Equal("REJECTED", (string)rejected["orderProcessingStatus"]);
 
             Assert.Contains("Authorisation type is invalid", Error(HttpMethod.Post, "quickauth/Authorise", new { documentId = id, type = 7 }));
             // Only requisitions and orders are accepted this way.

@@ -104,14 +104,19 @@ namespace Braremex.Tests
         }
 
         /// <summary>Runs SQL in a database of the SQL Server stand-in, as the input a job reads; parameters are named @p0, @p1, ….</summary>
-        public int Sql(string database, string sql, params object[] parameters)
+        public int Sql(string database, string sql, params object[] parameters) => Run(database, sql, parameters, command => command.ExecuteNonQuery());
+
+        /// <summary>Runs SQL in a database of the SQL Server stand-in and answers the first column of its first row as a number.</summary>
+        public int Scalar(string database, string sql, params object[] parameters) => Run(database, sql, parameters, command => Convert.ToInt32(command.ExecuteScalar()));
+
+        private int Run(string database, string sql, object[] parameters, Func<System.Data.SqlClient.SqlCommand, int> run)
         {
             using (var connection = new System.Data.SqlClient.SqlConnection($"Data Source={ServerName};Initial Catalog={database};User ID=test;Password=test"))
             using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
             {
                 for (var i = 0; i < parameters.Length; i++) command.Parameters.AddWithValue("@p" + i, parameters[i] ?? DBNull.Value);
                 connection.Open();
-                return command.ExecuteNonQuery();
+                return run(command);
             }
         }
 

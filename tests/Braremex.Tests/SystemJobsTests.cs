@@ -37,16 +37,7 @@ namespace Braremex.Tests
             Assert.Contains(message, response.Content.ReadAsStringAsync().Result);
         }
 
-        private int Id(string database, string sql, string code)
-        {
-            using (var connection = new System.Data.SqlClient.SqlConnection($"Data Source={_program.ServerName};Initial Catalog={database};User ID=test;Password=test"))
-            using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
-            {
-                command.Parameters.AddWithValue("@p0", code);
-                connection.Open();
-                return Convert.ToInt32(command.ExecuteScalar());
-            }
-        }
+        private int Id(string database, string sql, string code) => _program.Scalar(database, sql, code);
 
         [Fact]
         public void Logout_EndsTheSessionThatVerifiedBefore()
