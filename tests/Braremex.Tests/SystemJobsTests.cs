@@ -111,13 +111,10 @@ namespace Braremex.Tests
         }
 
         [Fact]
-        public void PluginModules_AreListedForTheSuperUser_AndNotForAnUnlicensedUser()
+        public void PluginModules_HeadersNameEveryModuleWithItsVersion()
         {
-            var admin = Admin();
-            var module = Get("PluginModules/GetAll", admin).Single(m => (string)m["angularModuleName"] == "Braremex.Module.Purchasing");
-            Assert.Equal("purchasing", (string)module["urlPrefix"]);
-            Assert.Contains(Get("PluginModules/LoadHeaders", admin), h => (string)h["name"] == "Braremex.Module.Purchasing" && (string)h["version"] == "1.0.0.0");
-            Assert.Empty(Get("PluginModules/GetAll", User()));
+            // The list itself follows the licences (PurchasingModuleJobsTests); the headers are not filtered.
+            Assert.Contains(Get("PluginModules/LoadHeaders", User()), h => (string)h["name"] == "Braremex.Module.Purchasing" && (string)h["version"] == "1.0.0.0");
         }
 
         [Fact]
