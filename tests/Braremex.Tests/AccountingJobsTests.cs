@@ -102,6 +102,7 @@ namespace Braremex.Tests
             Assert.Equal(3, (int)Get("Ledgers/CheckCode/ACLW1")); // exists, not in use
             AssertFatal(Post("Ledgers/Validate", new { code = "", title = "x" }), "Code must have a value");
             Get("Ledgers/Delete/ACLW1");
+            Assert.Contains("could not be found", Fails("Ledgers/Delete/ACLW1").Item2);
             Assert.Equal(0, (int)Get("Ledgers/CheckCode/ACLW1"));
         }
 
@@ -145,6 +146,7 @@ namespace Braremex.Tests
             Assert.Contains("could not be found", Fails("Accounts/Update", new { ledgerCode = "ACLM1", code = "ACAM9", title = "x" }).Item2);
 
             Get("Accounts/Delete/ACLM1/ACAM1");
+            Assert.Contains("could not be found", Fails("Accounts/Delete/ACLM1/ACAM1").Item2);
             Assert.True((bool)Get("Accounts/IsAccountUnique/ACAM1"));
             Assert.Equal(0, (int)Get("Accounts/CheckAccount/ACLM1/ACAM1"));
         }
@@ -370,6 +372,7 @@ namespace Braremex.Tests
             AssertFatal(Post("Indices/Validate", new { code = "", title = "x" }), "Code must have a value");
 
             Get("Indices/Delete/ACXM1");
+            Assert.Contains("could not be found", Fails("Indices/Delete/ACXM1").Item2);
             Assert.False((bool)Get("Indices/IsClosedSet/ACXM1"));
             Assert.Contains("The specified index does not exist", Fails("Indices/ValidateIndexValue/ACXM1/V1").Item2);
         }
@@ -457,6 +460,7 @@ namespace Braremex.Tests
             Assert.Contains("Unable to find userfield with id", Fails($"UserfieldSetEntries/Delete/{setId}/{(int)field["id"]}").Item2);
 
             Get("UserfieldSets/Delete/" + setId);
+            Assert.Contains("could not be found", Fails("UserfieldSets/Delete/" + setId).Item2);
             Assert.False((bool)Get("UserfieldSets/IdExists/" + setId));
 
             // The accounting global set is the set named GLOBAL (added only for this check).
@@ -495,6 +499,7 @@ namespace Braremex.Tests
             Assert.False((bool)Get("DocumentTypes/IsCommitted/ACT3/ACS2"));
             AssertFatal(Post("DocumentTypes/Validate", new { code = "", title = "x" }), "Code must have a value");
             Get("DocumentTypes/Delete/ACT3");
+            Assert.Contains("could not be found", Fails("DocumentTypes/Delete/ACT3").Item2);
             Assert.Equal(0, (int)Get("DocumentTypes/Check/ACT3"));
         }
 

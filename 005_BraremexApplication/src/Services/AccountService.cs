@@ -342,9 +342,7 @@ namespace Braremex.Application.Services
 
             var netItem = BusinessObject.Account(ledgerCode, accountCode);
 
-            // Unlike Update, there is no null check here, so a missing item fails on the State
-            // access.
-            if (netItem.State != 0)
+            if (netItem == null || netItem.State != 0)
             {
                 var error = $"The account '{accountCode}' could not be found on ledger '{ledgerCode}'.";
                 Log.Debug(error);

@@ -118,7 +118,7 @@ namespace Braremex.Application.Services
 
             // Only an item in the Normal state may be deleted. Any other state is reported with
             // the same not-found message that Update uses.
-            if (item.State != DataStates.Normal)
+            if (item == null || item.State != DataStates.Normal)
             {
                 var message = "The document type '" + code + "' could not be found.";
                 Log.Debug(message);

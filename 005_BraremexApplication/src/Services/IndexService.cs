@@ -166,9 +166,7 @@ namespace Braremex.Application.Services
             Log.Debug("Deleting index");
             var psIndex = BusinessObject.Index(code);
 
-            // Unlike Update, there is no null check here. If Index(code) returned null, this line
-            // would throw NullReferenceException.
-            if (psIndex.State != DataStates.DS_EXISTING)
+            if (psIndex == null || psIndex.State != DataStates.DS_EXISTING)
             {
                 var message = $"The index '{code}' could not be found.";
                 Log.Debug(message);

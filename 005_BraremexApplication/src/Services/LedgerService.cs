@@ -325,7 +325,7 @@ namespace Braremex.Application.Services
             ///Get the net data item, mark deleted, then update: 
             IPSFNetDataItem netDataItem = BusinessObject.Ledger(code);
 
-            if (netDataItem.State != DataStates.None)
+            if (netDataItem == null || netDataItem.State != DataStates.None)
             {
                 var errorMessage = "The ledger '" + code + "' could not be found.";
                 Log.Debug(errorMessage);

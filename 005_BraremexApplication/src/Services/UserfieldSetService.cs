@@ -190,9 +190,7 @@ namespace Braremex.Application.Services
             Log.Debug("Deleting userfield set");
 
             var netDataItem = BusinessObject.UserfieldSet(id);
-            // Unlike Update, a null item is not checked here, so the state check assumes the
-            // business object always returns an item.
-            if (netDataItem.State != DataStates.Normal)
+            if (netDataItem == null || netDataItem.State != DataStates.Normal)
             {
                 var message = $"The userfield set with id: {id} could not be found.";
                 Log.Debug(message);
