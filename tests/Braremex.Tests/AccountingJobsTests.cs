@@ -217,7 +217,11 @@ namespace Braremex.Tests
             Assert.Contains("could not be found", Fails("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2" }).Item2);
 
             Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP2"));
-            Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/" + (int)account["id"]));
+            Document("ACTO", 1, new object[] { "ACNTO", "ACLP2", "ACAP2", 100m, 100m, 5m, "01" }, new object[] { "ACNTO", "ACLP2", "ACAP2", -30m, -30m, 1m, "01" });
+            var turnover = Get("Accounts/Turnover/LoadAllForAccount/" + (int)account["id"]).Single();
+            Assert.Equal("AC26", (string)turnover["yearCode"]);
+            Assert.Equal(70m, (decimal)turnover["accountCurrency"]);
+            Assert.Equal(6m, (decimal)turnover["userValue"]);
             Assert.Contains("Unable to find account", Fails("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP9").Item2);
         }
 

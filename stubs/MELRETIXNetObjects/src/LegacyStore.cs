@@ -48,6 +48,11 @@ namespace MELRETIXNetObjects
                        Enumerable.Range(0, 10).ToArray(), 2, -1, true);
             else if (typeof(T) == typeof(PSFCI_DocumentStatus))
                 TakeIn(session, db, typeof(T), "MP_DOCSTATUS", new[] { "POPSTATUS", "TITLE", "COMMITAMOUNT" }, new[] { 0, 1, 6 }, 1, -1, true);
+            else if (typeof(T) == typeof(PSFCI_AccountTurnover))
+                // An account's turnover in a year: the sums of its posted lines.
+                TakeIn(session, db, typeof(T), "(SELECT LEDGER, ACCOUNT, YEARCODE, SUM(ACCCURRENCY) AS ACCCURRENCY, SUM(USERVALUE) AS USERVALUE "
+                       + "FROM D_DETAILS WHERE ACCOUNT IS NOT NULL GROUP BY LEDGER, ACCOUNT, YEARCODE) AS turnovers",
+                       new[] { "LEDGER", "ACCOUNT", "YEARCODE", "ACCCURRENCY", "USERVALUE" }, new[] { 0, 1, 2, 4, 5 }, 3, -1, true);
             if (typeof(T) == typeof(PSFCI_KeylistKey))
                 TakeInKeylistKeys(session, db);
             lock (Sync)
@@ -124,6 +129,8 @@ namespace MELRETIXNetObjects
         internal static IEnumerable<PSFNetDataItem> Children(PSFNetDataItem parent, Assoc assoc)
         {
             var db = parent.RowId != 0 ? RowDb(parent.RowId) ?? Db(parent.Session) : Db(parent.Session);
+            if (assoc.Child == typeof(PSFCI_AccountTurnover))
+                RowsOf<PSFCI_AccountTurnover>(parent.Session);
             List<Row> rows;
             lock (Sync)
                 rows = Rows.Values.Where(r => r.Kind == assoc.Child && r.Db == db && Matches(r, assoc, parent.Value, parent.RowId))
