@@ -814,6 +814,8 @@ CREATE TABLE dbo.M_DOCUMENT (
     PREVIOUSDATE datetime NULL,
     PREVIOUSTIME datetime NULL,
     COMPANYCODE varchar(max) NOT NULL,
+    -- Not mapped in EF: the legacy engine's mark of a document posted to hold (H).
+    STATUS varchar(12) NULL,
     CONSTRAINT PK_M_DOCUMENT PRIMARY KEY (Id)
 );
 

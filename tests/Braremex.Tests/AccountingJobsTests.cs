@@ -549,8 +549,7 @@ namespace Braremex.Tests
         [Fact]
         public void Documents_PostUpdateValidateDelete_GoThroughTheLegacyEngine()
         {
-            Sql(DocumentTypeSql, "ACP1", "Y", "AC posted");
-            Post("DocumentTypes/Add", new { code = "ACP1", title = "AC posted", rangeType = "A", initialDetailStatus = "ACS" });
+            Post("DocumentTypes/Add", new { code = "ACP1", title = "AC posted", rangeType = "A", initialDetailStatus = "ACS", inputAllowed = true });
             Post("Nominals/Add", new { code = "ACNP1", title = "AC posting" });
             Assert.True((bool)Get("Documents/CanCreateDocument/ACP1"));
             Assert.False((bool)Get("Documents/CanCreateDocument/ACP9"));

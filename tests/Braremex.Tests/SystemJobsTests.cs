@@ -356,14 +356,13 @@ namespace Braremex.Tests
         [Fact]
         public void Parameters_AreSetAdjustedAndRead()
         {
-            // Database SYDB keeps these values apart from the parameters of the DEMO database other jobs use.
             var token = Admin();
-            Post("Parameters/SetNumeric", new { key = "LastCommentId", database = "SYDB", value = 40 }, token);
-            Post("Parameters/AdjustNumeric", new { key = "LastCommentId", database = "SYDB", adjustment = 2 }, token);
-            Post("Parameters/SetString", new { key = "SalesLedger", database = "SYDB", value = "SYL" }, token);
+            Post("Parameters/SetNumeric", new { key = "LastCommentId", database = "DEMO", value = 40 }, token);
+            Post("Parameters/AdjustNumeric", new { key = "LastCommentId", database = "DEMO", adjustment = 2 }, token);
+            Post("Parameters/SetString", new { key = "SalesLedger", database = "DEMO", value = "SYL" }, token);
 
-            Assert.Equal(42, (int)Post("Parameters/Numeric", new { key = "LastCommentId", database = "SYDB" }, token));
-            Assert.Equal("SYL", (string)Post("Parameters/String", new { key = "SalesLedger", database = "SYDB" }, token));
+            Assert.Equal(42, (int)Post("Parameters/Numeric", new { key = "LastCommentId", database = "DEMO" }, token));
+            Assert.Equal("SYL", (string)Post("Parameters/String", new { key = "SalesLedger", database = "DEMO" }, token));
         }
 
         [Fact]

@@ -170,7 +170,7 @@ namespace MELRETIXNetObjects
 
         public IsInUse CheckProfile(string profileCode) => InUse(Profile(profileCode) != null, false);
 
-        public string DefaultBudget => CUtils.VarAsStr(LegacyStore.GetParameter(LegacyStore.Db(RequireSession()), (int)StringParameters.DefaultBudget));
+        public string DefaultBudget => CUtils.VarAsStr(LegacyStore.GetParameter(RequireSession(), LegacyStore.Db(RequireSession()), (int)StringParameters.DefaultBudget));
 
         public IPSFNetDataItem Profile(string profileCode) => Find<PSFCI_BudgetProfile>(r => Same(r.V(0), profileCode));
     }
@@ -203,7 +203,7 @@ namespace MELRETIXNetObjects
             var currency = string.IsNullOrEmpty(currencyCode) ? null : Currency(currencyCode);
             if (currency != null && !CUtils.IsEmpty(currency.Value(5)))
                 return CUtils.DataValueAsInt(currency, 5);
-            var home = LegacyStore.GetParameter(LegacyStore.Db(RequireSession()), (int)NumericParameters.HomeDecimalPlaces);
+            var home = LegacyStore.GetParameter(RequireSession(), LegacyStore.Db(RequireSession()), (int)NumericParameters.HomeDecimalPlaces);
             return CUtils.IsEmpty(home) ? 2 : CUtils.VarAsInt(home);
         }
 
@@ -467,60 +467,7 @@ namespace MELRETIXNetObjects
             return set == null ? IsInUse.DoesNotExist : IsUserfieldSetInUse(set.Id, fullCheck);
         }
 
-        /// <summary>A task is a row of the system database's MELRETIX_TASKS (0 Id, 1 USERID, 2 TASKDATE, 3 TEXT, 4 HYPERLINK).</summary>
-        public IPSFNetDataItem Task(int id)
-        {
-            using (var connection = SystemConnection())
-            using (var command = new System.Data.SqlClient.SqlCommand("SELECT Id, USERID, TASKDATE, TEXT, HYPERLINK FROM MELRETIX_TASKS WHERE Id = @id", connection))
-            {
-                command.Parameters.AddWithValue("@id", id);
-                using (var reader = command.ExecuteReader())
-                {
-                    if (!reader.Read())
-                        return null;
-                    var task = new PSFCI_Task { Session = RequireSession(), State = DataStates.Existing, RowId = id };
-                    for (var i = 0; i < 5; i++)
-                        if (!reader.IsDBNull(i))
-                            task.Fields[i] = reader.GetValue(i);
-                    return task;
-                }
-            }
-        }
-
-        /// <summary>Tasks are written to (or removed from) MELRETIX_TASKS; other items are stored as by the base.</summary>
-        public new StatusUpdateResult UpdateData(IPSFNetDataItem item)
-        {
-            if (!(item is PSFCI_Task task))
-                return base.UpdateData(item);
-            var result = ValidateData(item);
-            if (result != StatusUpdateResult.FUR_Success)
-                return result;
-            var sql = task.Deleted ? "DELETE FROM MELRETIX_TASKS WHERE Id = @id"
-                : task.RowId == 0 ? "INSERT INTO MELRETIX_TASKS (USERID, TASKDATE, TEXT, HYPERLINK) VALUES (@user, @date, @text, @link); SELECT CAST(SCOPE_IDENTITY() AS int)"
-                : "UPDATE MELRETIX_TASKS SET USERID = @user, TASKDATE = @date, TEXT = @text, HYPERLINK = @link WHERE Id = @id";
-            using (var connection = SystemConnection())
-            using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
-            {
-                command.Parameters.AddWithValue("@id", task.RowId);
-                command.Parameters.AddWithValue("@user", task.Value(1) ?? DBNull.Value);
-                command.Parameters.AddWithValue("@date", task.Value(2) ?? DBNull.Value);
-                command.Parameters.AddWithValue("@text", task.Value(3) ?? DBNull.Value);
-                command.Parameters.AddWithValue("@link", task.Value(4) ?? DBNull.Value);
-                if (task.RowId == 0 && !task.Deleted)
-                    task.Fields[0] = task.RowId = (int)command.ExecuteScalar();
-                else
-                    command.ExecuteNonQuery();
-            }
-            task.State = task.Deleted ? DataStates.dsDeleted : DataStates.Existing;
-            return StatusUpdateResult.FUR_Success;
-        }
-
-        private System.Data.SqlClient.SqlConnection SystemConnection()
-        {
-            var connection = new System.Data.SqlClient.SqlConnection(MELRETIXNetSystem.ConnectionString(RequireSession().ServerName));
-            connection.Open();
-            return connection;
-        }
+        public IPSFNetDataItem Task(int id) => Find<PSFCI_Task>(r => r.Id == id);
 
         public IPSFNetDataItem UserfieldDefinition(int id) => Find<PSFCI_UserFieldDefinition>(r => r.Id == id);
 
@@ -588,9 +535,9 @@ namespace MELRETIXNetObjects
     /// <summary>Parameters of a database, by number; database "" is the session's.</summary>
     public class PSFBO_Params : MELRETIXBusinessObjectBase, IPSFBO_Params
     {
-        public int GetNumericParam(NumericParameters parameter, string database) => CUtils.VarAsInt(LegacyStore.GetParameter(Db(database), (int)parameter));
+        public int GetNumericParam(NumericParameters parameter, string database) => CUtils.VarAsInt(LegacyStore.GetParameter(RequireSession(), Db(database), (int)parameter));
 
-        public string GetStringParam(StringParameters parameter, string database) => CUtils.VarAsStr(LegacyStore.GetParameter(Db(database), (int)parameter));
+        public string GetStringParam(StringParameters parameter, string database) => CUtils.VarAsStr(LegacyStore.GetParameter(RequireSession(), Db(database), (int)parameter));
 
         public void IncrementNumericParam(NumericParameters parameter, int adjustment, string database)
         {
@@ -598,9 +545,9 @@ namespace MELRETIXNetObjects
                 SetNumericParam(parameter, GetNumericParam(parameter, database) + adjustment, database);
         }
 
-        public void SetNumericParam(NumericParameters parameter, int value, string database) => LegacyStore.SetParameter(Db(database), (int)parameter, value);
+        public void SetNumericParam(NumericParameters parameter, int value, string database) => LegacyStore.SetParameter(RequireSession(), Db(database), (int)parameter, value);
 
-        public void SetStringParam(StringParameters parameter, string value, string database) => LegacyStore.SetParameter(Db(database), (int)parameter, value ?? string.Empty);
+        public void SetStringParam(StringParameters parameter, string value, string database) => LegacyStore.SetParameter(RequireSession(), Db(database), (int)parameter, value ?? string.Empty);
 
         private string Db(string database) => string.IsNullOrEmpty(database) ? LegacyStore.Db(RequireSession()) : LegacyData.Upper(database);
     }
@@ -774,7 +721,7 @@ namespace MELRETIXNetObjects
             return set;
         }
 
-        public string DefaultCode() => CUtils.VarAsStr(LegacyStore.GetParameter(LegacyStore.Db(RequireSession()), (int)StringParameters.DefaultTaxCode));
+        public string DefaultCode() => CUtils.VarAsStr(LegacyStore.GetParameter(RequireSession(), LegacyStore.Db(RequireSession()), (int)StringParameters.DefaultTaxCode));
 
         public string Name(string taxCode) => Keys().FirstOrDefault(r => Same(r.V(1), taxCode))?.S(2) ?? string.Empty;
 
@@ -782,7 +729,7 @@ namespace MELRETIXNetObjects
 
         private List<LegacyStore.Row> Keys()
         {
-            var keylist = CUtils.VarAsStr(LegacyStore.GetParameter(LegacyStore.Db(RequireSession()), (int)StringParameters.TaxCodeKeylist));
+            var keylist = CUtils.VarAsStr(LegacyStore.GetParameter(RequireSession(), LegacyStore.Db(RequireSession()), (int)StringParameters.TaxCodeKeylist));
             return keylist.Length == 0 ? new List<LegacyStore.Row>() : Rows<PSFCI_KeylistKey>().Where(r => Same(r.V(0), keylist)).ToList();
         }
     }

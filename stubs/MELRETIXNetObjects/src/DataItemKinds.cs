@@ -2,6 +2,7 @@
 // [FieldIndex(n)] attributes of the Braremex.Domain entities that the project maps onto each kind.
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 
 namespace MELRETIXNetObjects
 {
@@ -10,6 +11,16 @@ namespace MELRETIXNetObjects
         public enum FieldIndices { Id = 0, LedgerCode = 1, Code = 2, LedgerId = 3, Title = 4, TaxStartDate = 36, TaxEndDate = 37, RolePost = 42 }
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1, 2);
+
+        /// <summary>An account with tax dates is a tax account: its dates are the row of M_TAXACCOUNT.</summary>
+        internal override void OnSaved(IPSFSession session)
+        {
+            if (!(Value(36) is DateTime start) || !(Value(37) is DateTime end) || start.Year < 1753 || end.Year < 1753)
+                return;
+            LegacyStore.Execute(session, false, "DELETE FROM M_TAXACCOUNT WHERE LEDGER = @ledger AND ACCOUNT = @account; "
+                                                + "INSERT INTO M_TAXACCOUNT (LEDGER, ACCOUNT, STARTDATE, ENDDATE) VALUES (@ledger, @account, @start, @end)",
+                new[] { new SqlParameter("@ledger", DataValueAsStr(1)), new SqlParameter("@account", DataValueAsStr(2)), new SqlParameter("@start", start), new SqlParameter("@end", end) });
+        }
     }
 
     public class PSFCI_AccountIndex : PSFNetDataItem
@@ -92,7 +103,7 @@ namespace MELRETIXNetObjects
         internal override void OnInsert(string database, IPSFSession session)
         {
             if (CUtils.VarAsInt(Value(4)) == 0)
-                SetValue(4, LegacyStore.NextSequence(database, "REFNO"));
+                SetValue(4, LegacyStore.NextSequence(session.ServerName, database, "REFNO"));
             if (CUtils.IsEmpty(Value(44)) && session != null)
                 SetValue(44, session.UserId);
         }
@@ -115,10 +126,10 @@ namespace MELRETIXNetObjects
         {
             var type = CUtils.VarAsStr(Value(2));
             if (CUtils.IsEmpty(Value(1)))
-                SetValue(1, LegacyStore.NextDocumentNumber(database, type));
-            if (CUtils.IsEmpty(Value(8)))
+                SetValue(1, LegacyStore.NextDocumentNumber(session, type));
+            if (CUtils.IsEmpty(Value(8)) || Value(8) is DateTime date && date.Year < 1753)
                 SetValue(8, DateTime.Today);
-            if (CUtils.IsEmpty(Value(9)))
+            if (CUtils.IsEmpty(Value(9)) || Value(9) is DateTime time && time.Year < 1753)
                 SetValue(9, DateTime.Now);
             if (CUtils.IsEmpty(Value(23)) && session != null)
                 SetValue(23, session.UserId);
@@ -137,6 +148,7 @@ namespace MELRETIXNetObjects
         internal override int[] Keys => F(0);
     }
 
+    /// <summary>A range of document numbers: 2 first, 3 next, 4 last number, 5 document type.</summary>
     public class PSFCI_DocumentTypeRange : PSFNetDataItem
     {
         public enum FieldIndices { Id = 0 }
@@ -272,7 +284,7 @@ namespace MELRETIXNetObjects
         internal override int[] Required => F(2);
     }
 
-    /// <summary>Comment of a record (AssocItem(DataType_Comms)).</summary>
+    /// <summary>Comment of a record (AssocItem(DataType_Comms)): 0 id, 1 text.</summary>
     internal sealed class CommentItem : PSFNetDataItem
     {
         internal override int IdIndex => 0;
@@ -302,7 +314,7 @@ namespace MELRETIXNetObjects
             Add<PSFCI_Account, PSFCI_AccountIndex>(DataTypes.Index, new[] { 1, 2 }, new[] { 1, 2 });
             Add<PSFCI_Account, PSFCI_AccountTurnover>(DataTypes.odtTurnovers, new[] { 0, 1 }, new[] { 1, 2 });
             Add<PSFCI_Ledger, PSFCI_LedgerUFDefn>(DataTypes.BO_LedgerUFDefns, new[] { 0 }, new[] { 18 });
-            Add<PSFCI_DocumentType, PSFCI_DocumentTypeRange>(DataTypes.DocType_Ranges, null, null);
+            Add<PSFCI_DocumentType, PSFCI_DocumentTypeRange>(DataTypes.DocType_Ranges, new[] { 5 }, new[] { 0 });
             Add<PSFCI_Nominal, PSFCI_NominalIndex>(DataTypes.dtNominalIndex, new[] { 1 }, new[] { 1 });
             Add<PSFCI_Index, PSFCI_IndexValue>(DataTypes.PSFCI_IndexValue, new[] { 1 }, new[] { 1 });
             Add<PSFCI_UserfieldSet, PSFCI_UserfieldSetEntry>(DataTypes.UserfieldSetEntry, new[] { 1 }, new[] { 0 });
@@ -322,7 +334,7 @@ namespace MELRETIXNetObjects
             };
         }
 
-        private static readonly Assoc Comment = new Assoc { Child = typeof(CommentItem) };
+        private static readonly Assoc Comment = new Assoc { Child = typeof(CommentItem), ChildFields = new[] { 0 }, ParentFields = new[] { -2 }, ParentHoldsId = true };
 
         internal static Assoc Link(Type parent, DataTypes type)
         {

@@ -83,6 +83,8 @@ namespace MELRETIXNetObjects
         public int[] InheritChild = new int[0];
         public int[] InheritParent = new int[0];
         public bool Owned = true;
+        /// <summary>The parent keeps the child's id (field -2): a record and its comment.</summary>
+        public bool ParentHoldsId;
     }
 
     /// <summary>A record: field values by index, plus the lists associated with it.</summary>
@@ -92,7 +94,10 @@ namespace MELRETIXNetObjects
         internal readonly Dictionary<int, object> Fields = new Dictionary<int, object>();
         internal readonly Dictionary<DataTypes, PSFNetDataList> Lists = new Dictionary<DataTypes, PSFNetDataList>();
         internal int RowId;
-        internal int ParentRowId;
+        /// <summary>The table the record is a row of (null until it is stored), and for a table without an id
+        /// column the key it was stored under.</summary>
+        internal StoredTable Table;
+        internal object[] StoredKey;
         internal bool Deleted;
 
         /// <summary>Field that holds the generated id, or -1.</summary>
@@ -103,6 +108,12 @@ namespace MELRETIXNetObjects
         internal virtual int[] Required => Keys;
         /// <summary>Fills generated values of a new record before it is stored.</summary>
         internal virtual void OnInsert(string database, IPSFSession session) { }
+        /// <summary>After a new record is stored.</summary>
+        internal virtual void OnInserted(IPSFSession session) { }
+        /// <summary>After the record is stored (new or changed).</summary>
+        internal virtual void OnSaved(IPSFSession session) { }
+        /// <summary>Checks of the kind beyond required fields and keys.</summary>
+        internal virtual void Check(IPSFSession session, MELRETIXErrors errors) { }
 
         public IPSFSession Session { get; set; }
         public bool HasSession => Session != null;

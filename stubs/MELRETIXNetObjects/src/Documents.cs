@@ -134,7 +134,7 @@ namespace MELRETIXNetObjects
                 Errors.Add(11, $"The lines do not balance (difference {total}).");
                 return false;
             }
-            var allocation = LegacyStore.NextSequence(LegacyStore.Db(RequireSession()), "ALLOCATION");
+            var allocation = LegacyStore.NextSequence(RequireSession().ServerName, LegacyStore.Db(RequireSession()), "ALLOCATION");
             foreach (var line in lines)
             {
                 line.SetValue(29, allocation);
@@ -184,7 +184,7 @@ namespace MELRETIXNetObjects
                 return DNERR.DNERR_NOTYPE;
             }
             if (getNextDoc)
-                docNum = LegacyStore.NextDocumentNumber(LegacyStore.Db(RequireSession()), LegacyData.Upper(documentType));
+                docNum = LegacyStore.NextDocumentNumber(RequireSession(), LegacyData.Upper(documentType));
             else if (!skipDocCheck && Document(documentType, docNum) != null)
                 return DNERR.DNERR_INUSE;
             return DNERR.DNERR_SUCCESS;

@@ -1,7 +1,9 @@
-// Stand-in for the legacy MELRETIXNetObjects engine: the in-memory record store behind the business objects.
-// Records live for the life of the process, per company database (the session's ActiveDatabase).
+// Stand-in for the legacy MELRETIXNetObjects engine: the record store behind the business objects. As the engine
+// it stands for, it keeps every record in the databases (the tables of Tables.cs): what a business object saves is
+// a row there, and every load, lookup and check reads those rows, so the program's own reads see the same records.
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 
 namespace MELRETIXNetObjects
@@ -11,9 +13,8 @@ namespace MELRETIXNetObjects
         internal sealed class Row
         {
             public int Id;
-            public Type Kind;
-            public string Db;
-            public int ParentId;
+            public StoredTable Table;
+            public object[] Key;
             public Dictionary<int, object> Values;
 
             public object V(int field) => Values.TryGetValue(field, out var value) ? value : null;
@@ -21,133 +22,76 @@ namespace MELRETIXNetObjects
         }
 
         private static readonly object Sync = new object();
-        private static readonly Dictionary<int, Row> Rows = new Dictionary<int, Row>();
-        private static readonly Dictionary<string, int> Sequences = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        private static readonly Dictionary<string, object> Parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        private static int _lastRowId;
+        /// <summary>Ids of the rows of tables keyed by their kind's key fields, for the life of the process.</summary>
+        private static readonly Dictionary<string, int> Surrogates = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<Type, PSFNetDataItem> Samples = new Dictionary<Type, PSFNetDataItem>();
 
         internal static string Db(IPSFSession session) => (session?.ActiveDatabase ?? string.Empty).ToUpperInvariant();
 
-        /// <summary>Stored records of one kind in the session's database, as rows (read only).</summary>
-        internal static List<Row> RowsOf<T>(IPSFSession session) where T : PSFNetDataItem
-        {
-            var db = Db(session);
-            if (typeof(T) == typeof(PSFCI_Period))
-                TakeIn(session, db, typeof(T), "M_PERIOD", new[] { "YEARCODE", "PERIOD", "TITLE", "PERIODEND", "ACCESS" }, new[] { 1, 2, 3, 4, 5 }, 2, 0, false);
-            else if (typeof(T) == typeof(PSFCI_StockType))
-                TakeIn(session, db, typeof(T), "MP_STOCKTYPE", new[] { "STOCKTYPE", "UNIT" }, new[] { 1, 24 }, 1, 0, true);
-            else if (typeof(T) == typeof(PSFCI_StockItem))
-                // The purchase catalogue (DP_STOCKITEM), and the sales items (DS_STOCKITEM) it does not hold.
-                TakeIn(session, db, typeof(T), "(SELECT STOCKTYPE, STOCKITEM, ACCOUNT, ITEMSPERBATCH, LEDGER, UNIT FROM DP_STOCKITEM UNION ALL "
-                       + "SELECT s.STOCKTYPE, s.STOCKITEM, NULL, NULL, NULL, s.UNIT FROM DS_STOCKITEM s WHERE NOT EXISTS (SELECT 1 FROM DP_STOCKITEM p "
-                       + "WHERE p.STOCKTYPE = s.STOCKTYPE AND p.STOCKITEM = s.STOCKITEM)) AS items",
-                       new[] { "STOCKTYPE", "STOCKITEM", "ACCOUNT", "ITEMSPERBATCH", "LEDGER", "UNIT" }, new[] { 1, 0, 2, 4, 6, 20 }, 2, -1, true);
-            else if (typeof(T) == typeof(ContactItem))
-                TakeIn(session, db, typeof(T), "(SELECT * FROM DP_CONTACTS UNION ALL SELECT * FROM DS_CONTACTS) AS contacts",
-                       new[] { "LOCATION", "CONTACT", "DEPARTMENT", "EMAIL", "FAX", "FORENAMES", "OFFICE", "SALUTATION", "SURNAME", "TELEPHONE" },
-                       Enumerable.Range(0, 10).ToArray(), 2, -1, true);
-            else if (typeof(T) == typeof(PSFCI_DocumentStatus))
-                TakeIn(session, db, typeof(T), "MP_DOCSTATUS", new[] { "POPSTATUS", "TITLE", "COMMITAMOUNT" }, new[] { 0, 1, 6 }, 1, -1, true);
-            else if (typeof(T) == typeof(PSFCI_AccountTurnover))
-                // An account's turnover in a year: the sums of its posted lines.
-                TakeIn(session, db, typeof(T), "(SELECT LEDGER, ACCOUNT, YEARCODE, SUM(ACCCURRENCY) AS ACCCURRENCY, SUM(USERVALUE) AS USERVALUE "
-                       + "FROM D_DETAILS WHERE ACCOUNT IS NOT NULL GROUP BY LEDGER, ACCOUNT, YEARCODE) AS turnovers",
-                       new[] { "LEDGER", "ACCOUNT", "YEARCODE", "ACCCURRENCY", "USERVALUE" }, new[] { 0, 1, 2, 4, 5 }, 3, -1, true);
-            if (typeof(T) == typeof(PSFCI_KeylistKey))
-                TakeInKeylistKeys(session, db);
-            lock (Sync)
-                return Rows.Values.Where(r => r.Kind == typeof(T) && r.Db == db).OrderBy(r => r.Id).ToList();
-        }
+        /// <summary>The records of one kind in the session's database (for a kind with a company column, those of the
+        /// session's company or of none), as rows (read only).</summary>
+        internal static List<Row> RowsOf<T>(IPSFSession session) where T : PSFNetDataItem => RowsOf(typeof(T), session);
 
-        /// <summary>Kinds the engine reads from the company database: its rows (for periods, those of the session's
-        /// company or of none) are taken into the store by key (the first fields listed), keeping the ids of those
-        /// already there; with <paramref name="mirror"/>, stored rows no longer in the table are dropped.</summary>
-        private static void TakeIn(IPSFSession session, string db, Type kind, string table, string[] columns, int[] fields, int keyCount, int idIndex, bool mirror)
+        private static List<Row> RowsOf(Type kind, IPSFSession session)
         {
-            if (session == null || db.Length == 0)
-                return;
-            var found = new List<object[]>();
-            var byCompany = kind == typeof(PSFCI_Period);
-            using (var dal = new MELRETIXNetDal())
-            using (var sql = new MelretixSqlHelper(db))
+            var rows = new List<Row>();
+            if (session == null || Db(session).Length == 0)
+                return rows;
+            foreach (var table in Tables.Of(kind))
             {
-                dal.SetSession(session);
-                sql.AddStatement(MelretixSqlHelper.TypeOfStatement.Select);
-                foreach (var column in byCompany ? columns.Concat(new[] { "COMPANYCODE" }) : columns)
-                    sql.AddField(column);
-                sql.AddTable(table);
-                using (var reader = dal.GetDatareader(sql))
-                    while (reader.Read())
-                        if (!byCompany || reader.IsDBNull(columns.Length) || CUtils.Same(reader.GetValue(columns.Length), session.Company))
-                            found.Add(Enumerable.Range(0, columns.Length).Select(reader.GetValue).ToArray());
-            }
-            lock (Sync)
-            {
-                var stored = Rows.Values.Where(r => r.Kind == kind && r.Db == db).ToList();
-                foreach (var values in found)
+                var columns = table.Columns.Where(c => c.HasField && !c.FromDocument).ToList();
+                var names = (table.IdColumn == null ? columns.Select(c => c.Name) : new[] { table.IdColumn }.Concat(columns.Select(c => c.Name))).ToList();
+                var sql = $"SELECT {string.Join(", ", names)} FROM {table.Source ?? table.Name}"
+                          + (table.ByCompany ? " WHERE COMPANYCODE = @company OR COMPANYCODE IS NULL" : string.Empty)
+                          + (table.IdColumn == null ? string.Empty : $" ORDER BY {table.IdColumn}");
+                var offset = table.IdColumn == null ? 0 : 1;
+                Run(session, table.System, sql, new[] { new SqlParameter("@company", session.Company ?? string.Empty) }, reader =>
                 {
-                    var row = stored.FirstOrDefault(r => Enumerable.Range(0, keyCount).All(i => CUtils.Same(r.V(fields[i]), values[i])));
-                    if (row == null)
+                    while (reader.Read())
                     {
-                        row = new Row { Id = ++_lastRowId, Kind = kind, Db = db, Values = new Dictionary<int, object>() };
-                        if (idIndex >= 0)
-                            row.Values[idIndex] = row.Id;
-                        Rows[row.Id] = row;
+                        var row = new Row { Table = table, Values = new Dictionary<int, object>() };
+                        for (var i = 0; i < columns.Count; i++)
+                            if (!reader.IsDBNull(i + offset))
+                                row.Values[columns[i].Field] = reader.GetValue(i + offset);
+                        if (table.IdColumn != null)
+                        {
+                            row.Id = Convert.ToInt32(reader.GetValue(0));
+                            if (Sample(kind).IdIndex >= 0)
+                                row.Values[Sample(kind).IdIndex] = row.Id;
+                        }
+                        else
+                        {
+                            row.Key = KeyOf(kind, row.Values);
+                            row.Id = Surrogate(table, row.Key);
+                        }
+                        rows.Add(row);
                     }
-                    stored.Remove(row);
-                    for (var i = 0; i < fields.Length; i++)
-                        if (values[i] is DBNull) row.Values.Remove(fields[i]);
-                        else row.Values[fields[i]] = values[i];
-                }
-                if (mirror)
-                    foreach (var row in stored)
-                        Rows.Remove(row.Id);
+                    return null;
+                });
             }
+            return rows;
         }
 
-        /// <summary>Keylist keys are the company database's D_KEYLISTKEY rows (0 keylist, 1 key, 2 title, 3 number,
-        /// 4 value, 5 text, 6 company id, 7 id).</summary>
-        private static void TakeInKeylistKeys(IPSFSession session, string db) =>
-            TakeIn(session, db, typeof(PSFCI_KeylistKey), "D_KEYLISTKEY", new[] { "KEYLIST", "KEYLISTKEY", "TITLE", "KEYLISTNUMBER", "KEYLISTVALUE", "KEYLISTTEXT", "COMPANY_ID" },
-                   new[] { 0, 1, 2, 3, 4, 5, 6 }, 2, 7, false);
-
-        internal static List<T> FindAll<T>(IPSFSession session, Func<Row, bool> match) where T : PSFNetDataItem
-        {
-            return RowsOf<T>(session).Where(match).Select(r => (T)Load(r, session)).ToList();
-        }
+        internal static List<T> FindAll<T>(IPSFSession session, Func<Row, bool> match) where T : PSFNetDataItem =>
+            RowsOf<T>(session).Where(match).Select(r => (T)Load(typeof(T), r, session)).ToList();
 
         internal static T Find<T>(IPSFSession session, Func<Row, bool> match) where T : PSFNetDataItem
         {
             var row = RowsOf<T>(session).FirstOrDefault(match);
-            return row == null ? null : (T)Load(row, session);
+            return row == null ? null : (T)Load(typeof(T), row, session);
         }
 
         internal static T FindById<T>(IPSFSession session, int id) where T : PSFNetDataItem => Find<T>(session, r => r.Id == id);
 
         internal static bool Any<T>(IPSFSession session, Func<Row, bool> match) where T : PSFNetDataItem => RowsOf<T>(session).Any(match);
 
-        internal static IEnumerable<PSFNetDataItem> Children(PSFNetDataItem parent, Assoc assoc)
-        {
-            var db = parent.RowId != 0 ? RowDb(parent.RowId) ?? Db(parent.Session) : Db(parent.Session);
-            if (assoc.Child == typeof(PSFCI_AccountTurnover))
-                RowsOf<PSFCI_AccountTurnover>(parent.Session);
-            List<Row> rows;
-            lock (Sync)
-                rows = Rows.Values.Where(r => r.Kind == assoc.Child && r.Db == db && Matches(r, assoc, parent.Value, parent.RowId))
-                    .OrderBy(r => r.Id).ToList();
-            return rows.Select(r => Load(r, parent.Session)).ToList();
-        }
+        internal static IEnumerable<PSFNetDataItem> Children(PSFNetDataItem parent, Assoc assoc) =>
+            RowsOf(assoc.Child, parent.Session).Where(r => Matches(r, assoc, parent.Value)).Select(r => Load(assoc.Child, r, parent.Session)).ToList();
 
-        private static string RowDb(int rowId)
-        {
-            lock (Sync)
-                return Rows.TryGetValue(rowId, out var row) ? row.Db : null;
-        }
-
-        private static bool Matches(Row child, Assoc assoc, Func<int, object> parentValue, int parentRowId)
+        private static bool Matches(Row child, Assoc assoc, Func<int, object> parentValue)
         {
             if (assoc.ChildFields.Length == 0)
-                return parentRowId != 0 && child.ParentId == parentRowId;
+                return false;
             for (var i = 0; i < assoc.ChildFields.Length; i++)
             {
                 var value = parentValue(assoc.ParentFields[i]);
@@ -157,13 +101,14 @@ namespace MELRETIXNetObjects
             return true;
         }
 
-        private static PSFNetDataItem Load(Row row, IPSFSession session)
+        private static PSFNetDataItem Load(Type kind, Row row, IPSFSession session)
         {
-            var item = (PSFNetDataItem)Activator.CreateInstance(row.Kind, true);
+            var item = (PSFNetDataItem)Activator.CreateInstance(kind, true);
             foreach (var pair in row.Values)
                 item.Fields[pair.Key] = pair.Value;
             item.RowId = row.Id;
-            item.ParentRowId = row.ParentId;
+            item.Table = row.Table;
+            item.StoredKey = row.Key;
             item.State = DataStates.Existing;
             item.Session = session;
             return item;
@@ -185,44 +130,35 @@ namespace MELRETIXNetObjects
                 errors.Add(1, $"{Describe(item)}: {FieldName(item, field)} must have a value.");
 
             var keys = item.Keys;
-            if (keys.Length > 0 && keys.All(k => !CUtils.IsEmpty(item.Value(k))))
-            {
-                var db = Db(session);
-                bool duplicate;
-                lock (Sync)
-                    duplicate = Rows.Values.Any(r => r.Kind == item.GetType() && r.Db == db && r.Id != item.RowId
-                                                     && keys.All(k => CUtils.Same(r.V(k), item.Value(k))));
-                if (duplicate)
-                    errors.Add(2, $"{Describe(item)} '{string.Join("/", keys.Select(k => CUtils.VarAsStr(item.Value(k))))}' already exists.");
-            }
+            if (keys.Length > 0 && keys.All(k => !CUtils.IsEmpty(item.Value(k)))
+                && RowsOf(item.GetType(), session).Any(r => r.Id != item.RowId && keys.All(k => CUtils.Same(r.V(k), item.Value(k)))))
+                errors.Add(2, $"{Describe(item)} '{string.Join("/", keys.Select(k => CUtils.VarAsStr(item.Value(k))))}' already exists.");
+
+            item.Check(session, errors);
 
             foreach (var list in item.Lists.Values.Where(l => l.Link.Owned))
                 foreach (var child in list.All)
                 {
-                    Inherit(child, item, list.Link);
+                    if (!list.Link.ParentHoldsId)
+                        Inherit(child, item, list.Link);
                     Validate(child, session, errors, false);
                 }
         }
 
-        /// <summary>Stores a checked record with its owned lists: new records get their id (and generated values),
-        /// records marked deleted are removed with what they own.</summary>
+        /// <summary>Stores a checked record with its owned lists: new records become rows (with their id and generated
+        /// values), changed ones update their row, records marked deleted are removed with what they own.</summary>
         internal static void Save(PSFNetDataItem item, IPSFSession session)
         {
             lock (Sync)
-                Write(item, Db(session), session, null, null);
+                Write(item, session, null, null);
         }
 
-        private static void Write(PSFNetDataItem item, string db, IPSFSession session, PSFNetDataItem parent, Assoc link)
+        private static void Write(PSFNetDataItem item, IPSFSession session, PSFNetDataItem parent, Assoc link)
         {
             if (item.Deleted)
             {
                 if (item.RowId != 0)
-                {
-                    var document = DocumentOf(item);
-                    if (document != null)
-                        DocumentTables.Delete(session, item.RowId, document, item is PSFCI_Detail);
-                    Remove(item.RowId);
-                }
+                    Delete(item, session);
                 item.State = DataStates.dsDeleted;
                 item.Modified = false;
                 return;
@@ -232,49 +168,131 @@ namespace MELRETIXNetObjects
                 if (item.RowId == 0 && item.IsEmpty)
                     return;
                 Inherit(item, parent, link);
-                if (link.ChildFields.Length == 0)
-                    item.ParentRowId = parent.RowId;
             }
-            if (item.RowId == 0)
+            // The record's comment is stored first: the record keeps its id.
+            foreach (var list in item.Lists.Values.Where(l => l.Link.ParentHoldsId))
             {
-                // Documents and their lines take ids past those already in their table of the company database.
-                var document = DocumentOf(item);
-                if (document != null)
-                    _lastRowId = Math.Max(_lastRowId, DocumentTables.MaxId(session, document, item is PSFCI_Detail));
-                item.RowId = ++_lastRowId;
-                item.OnInsert(db, session);
+                foreach (var comment in list.All.Where(c => c.RowId != 0 || !c.IsEmpty))
+                {
+                    Write(comment, session, null, null);
+                    item.Fields[-2] = comment.Deleted ? 0 : comment.RowId;
+                }
+                list.Settle();
             }
-            if (item.IdIndex >= 0)
-                item.Fields[item.IdIndex] = item.RowId;
 
-            Rows[item.RowId] = new Row
+            var table = item.Table ?? Choose(item, parent, session);
+            if (table != null && !table.ReadOnly)
             {
-                Id = item.RowId, Kind = item.GetType(), Db = db, ParentId = item.ParentRowId,
-                Values = new Dictionary<int, object>(item.Fields)
-            };
-            var stored = DocumentOf(item);
-            if (stored != null)
-                DocumentTables.Write(session, item.RowId, item.Fields, stored, item is PSFCI_Detail);
+                var document = DocumentValues(item, parent, session);
+                if (item.RowId == 0)
+                {
+                    item.OnInsert(Db(session), session);
+                    var id = table.IdColumn == null ? 0 : NextId(item.GetType(), session);
+                    if (table.IdColumn != null && item.IdIndex >= 0)
+                        item.Fields[item.IdIndex] = id;
+                    var columns = table.Columns.Where(c => !c.ReadOnly).ToDictionary(c => c.Name, c => Value(c, item, document, session, true));
+                    if (table.IdColumn != null)
+                        columns[table.IdColumn] = id;
+                    Execute(session, table.System, $"INSERT INTO {table.Name} ({string.Join(", ", columns.Keys)}) VALUES ({string.Join(", ", columns.Keys.Select(c => "@" + c))})",
+                            columns.Select(c => new SqlParameter("@" + c.Key, c.Value)).ToArray());
+                    item.Table = table;
+                    item.StoredKey = table.IdColumn == null ? KeyOf(item.GetType(), item.Fields) : null;
+                    item.RowId = table.IdColumn == null ? Surrogate(table, item.StoredKey) : id;
+                    item.OnInserted(session);
+                }
+                else
+                {
+                    var columns = table.Columns.Where(c => c.HasField && !c.ReadOnly).ToDictionary(c => c.Name, c => Value(c, item, document, session, false));
+                    Execute(session, table.System, $"UPDATE {table.Name} SET {string.Join(", ", columns.Keys.Select(c => $"{c} = @{c}"))} WHERE {Where(item)}",
+                            columns.Select(c => new SqlParameter("@" + c.Key, c.Value)).Concat(WhereParameters(item)).ToArray());
+                }
+            }
+            item.OnSaved(session);
             item.State = DataStates.Existing;
             item.Modified = false;
             if (item.Session == null)
                 item.Session = session;
 
-            foreach (var list in item.Lists.Values.Where(l => l.Link.Owned))
+            foreach (var list in item.Lists.Values.Where(l => l.Link.Owned && !l.Link.ParentHoldsId))
             {
                 foreach (var child in list.All.ToList())
-                    Write(child, db, session, item, list.Link);
+                    Write(child, session, item, list.Link);
                 list.Settle();
             }
         }
 
-        /// <summary>The fields of the document a document or document line belongs to; null for other items.</summary>
-        private static Dictionary<int, object> DocumentOf(PSFNetDataItem item)
+        /// <summary>Removes the record's row, what it owns and its comment.</summary>
+        private static void Delete(PSFNetDataItem item, IPSFSession session)
         {
-            if (item is PSFCI_Document)
-                return item.Fields;
-            return item is PSFCI_Detail && Rows.TryGetValue(CUtils.VarAsInt(item.Value(1)), out var row) && row.Kind == typeof(PSFCI_Document) ? row.Values : null;
+            foreach (var assoc in DataItemKinds.OwnedLinks(item.GetType()))
+                foreach (var child in Children(item, assoc))
+                    Delete(child, session);
+            var table = item.Table;
+            if (table == null || table.ReadOnly)
+                return;
+            Execute(session, table.System, $"DELETE FROM {table.Name} WHERE {Where(item)}", WhereParameters(item).ToArray());
         }
+
+        private static string Where(PSFNetDataItem item)
+        {
+            var table = item.Table;
+            if (table.IdColumn != null)
+                return $"{table.IdColumn} = @rowId";
+            var keys = Sample(item.GetType()).Keys;
+            return string.Join(" AND ", keys.Select((k, i) => $"{table.Columns.First(c => c.Field == k).Name} = @key{i}"));
+        }
+
+        private static IEnumerable<SqlParameter> WhereParameters(PSFNetDataItem item) =>
+            item.Table.IdColumn != null
+                ? new[] { new SqlParameter("@rowId", item.RowId) }
+                : item.StoredKey.Select((value, i) => new SqlParameter("@key" + i, value ?? DBNull.Value));
+
+        /// <summary>The value a column is written with: the item's field (or its document's), else for a new row, or a
+        /// column that must have one, the column's default.</summary>
+        private static object Value(StoredColumn column, PSFNetDataItem item, Dictionary<int, object> document, IPSFSession session, bool insert)
+        {
+            var value = !column.HasField ? null : column.FromDocument ? (document != null && document.TryGetValue(column.Field, out var v) ? v : null) : item.Value(column.Field);
+            if (value is DateTime date && date.Year < 1753)
+                value = null;
+            if (CUtils.IsEmpty(value) && !(value is string text && text.Length == 0 && column.Default == null))
+                return insert || column.Default != null ? Tables.Default(column, session) : DBNull.Value;
+            return value is Enum ? Convert.ToInt32(value) : value;
+        }
+
+        /// <summary>The table a new record goes to: of its kind's family (a line that of its document, an analysis value
+        /// that of its line); null where the family keeps none.</summary>
+        private static StoredTable Choose(PSFNetDataItem item, PSFNetDataItem parent, IPSFSession session)
+        {
+            var tables = Tables.Of(item.GetType());
+            if (tables.Length == 1)
+                return tables[0];
+            int family;
+            if (item is PSFCI_Document)
+                family = item.Value(13) == null ? 0 : item.Value(4) != null ? 1 : 2;
+            else if (item is PSFCI_Detail || item is PSFCI_Analysis)
+                family = (parent?.Table ?? (item is PSFCI_Detail ? FindById<PSFCI_Document>(session, CUtils.VarAsInt(item.Value(1)))?.Table
+                                                                  : FindById<PSFCI_Detail>(session, CUtils.VarAsInt(item.Value(1)))?.Table))?.Family ?? 0;
+            else if (item is PSFCI_DocumentType)
+                family = item.Fields.ContainsKey(17) ? 1 : 0;
+            else
+                // Locations, their contacts and stock items: the sales ones where the session works for sales pages (Json).
+                family = session.AppMode == Braremex.Domain.Common.ApplicationModes.Json ? 2 : 1;
+            return tables.FirstOrDefault(t => t.Family == family);
+        }
+
+        /// <summary>The fields of the document a line belongs to (for the columns it repeats); null for other items.</summary>
+        private static Dictionary<int, object> DocumentValues(PSFNetDataItem item, PSFNetDataItem parent, IPSFSession session)
+        {
+            if (!(item is PSFCI_Detail))
+                return null;
+            return parent is PSFCI_Document ? parent.Fields : FindById<PSFCI_Document>(session, CUtils.VarAsInt(item.Value(1)))?.Fields;
+        }
+
+        /// <summary>Next id of a kind: past every id in its tables, so that its tables share one series.</summary>
+        private static int NextId(Type kind, IPSFSession session) =>
+            Tables.Of(kind).Where(t => t.IdColumn != null && !t.ReadOnly)
+                .Select(t => CUtils.VarAsInt(Execute(session, t.System, $"SELECT MAX({t.IdColumn}) FROM {t.Name}", new SqlParameter[0], true)))
+                .DefaultIfEmpty(0).Max() + 1;
 
         private static void Inherit(PSFNetDataItem child, PSFNetDataItem parent, Assoc link)
         {
@@ -286,66 +304,115 @@ namespace MELRETIXNetObjects
                     child.SetValue(link.InheritChild[i], parent.Value(link.InheritParent[i]));
         }
 
-        private static void Remove(int rowId)
+        private static PSFNetDataItem Sample(Type kind)
         {
-            if (!Rows.TryGetValue(rowId, out var row))
-                return;
-            Rows.Remove(rowId);
-            foreach (var assoc in DataItemKinds.OwnedLinks(row.Kind))
-                foreach (var child in Rows.Values.Where(r => r.Kind == assoc.Child && r.Db == row.Db && Matches(r, assoc, row.V, row.Id)).ToList())
-                    Remove(child.Id);
-        }
-
-        /// <summary>Next value of a named number sequence of a database.</summary>
-        internal static int NextSequence(string db, string name)
-        {
-            lock (Sync)
+            lock (Samples)
             {
-                var key = db + "|" + name;
-                Sequences.TryGetValue(key, out var last);
-                Sequences[key] = last + 1;
-                return last + 1;
+                if (!Samples.TryGetValue(kind, out var sample))
+                    Samples[kind] = sample = (PSFNetDataItem)Activator.CreateInstance(kind, true);
+                return sample;
             }
         }
 
-        /// <summary>Gives back the last number of a sequence when it is the one handed out last.</summary>
-        internal static bool UndoSequence(string db, string name, int value)
+        private static object[] KeyOf(Type kind, Dictionary<int, object> values)
         {
-            lock (Sync)
+            var keys = Sample(kind).Keys;
+            return (keys.Length > 0 ? keys : values.Keys.OrderBy(k => k).ToArray()).Select(k => values.TryGetValue(k, out var v) ? v : null).ToArray();
+        }
+
+        private static int Surrogate(StoredTable table, object[] key)
+        {
+            var text = table.Name + "|" + string.Join("|", key.Select(k => CUtils.VarAsStr(k).Trim()));
+            lock (Surrogates)
             {
-                var key = db + "|" + name;
-                if (!Sequences.TryGetValue(key, out var last) || last != value)
-                    return false;
-                Sequences[key] = last - 1;
-                return true;
+                if (!Surrogates.TryGetValue(text, out var id))
+                    Surrogates[text] = id = Surrogates.Count + 1;
+                return id;
             }
         }
 
-        /// <summary>Next document number of a type: past both the sequence and the numbers already stored.</summary>
-        internal static int NextDocumentNumber(string db, string documentType)
+        /// <summary>Next value of a named number sequence of the session's database (kept in its MELRETIX_SETTINGS).</summary>
+        internal static int NextSequence(string server, string db, string name)
         {
             lock (Sync)
             {
-                var key = db + "|DOCNUM:" + documentType;
-                Sequences.TryGetValue(key, out var last);
-                var stored = Rows.Values.Where(r => r.Kind == typeof(PSFCI_Document) && r.Db == db && CUtils.Same(r.V(2), documentType))
-                    .Select(r => CUtils.VarAsInt(r.V(1))).DefaultIfEmpty(0).Max();
-                var next = Math.Max(last, stored) + 1;
-                Sequences[key] = next;
+                var next = CUtils.VarAsInt(GetSetting(server, db, "SEQUENCES", name)) + 1;
+                SetSetting(server, db, "SEQUENCES", name, next);
                 return next;
             }
         }
 
-        internal static object GetParameter(string db, int id)
+        /// <summary>Gives back the last number of a sequence when it is the one handed out last.</summary>
+        internal static bool UndoSequence(string server, string db, string name, int value)
         {
             lock (Sync)
-                return Parameters.TryGetValue(db + "|" + id, out var value) ? value : null;
+            {
+                if (CUtils.VarAsInt(GetSetting(server, db, "SEQUENCES", name)) != value)
+                    return false;
+                SetSetting(server, db, "SEQUENCES", name, value - 1);
+                return true;
+            }
         }
 
-        internal static void SetParameter(string db, int id, object value)
+        /// <summary>Next number of a document type: the next of the first of its ranges that is not used up, else past
+        /// both its count (DOCCOUNT) and the numbers already stored; the range or the type keeps the number taken.</summary>
+        internal static int NextDocumentNumber(IPSFSession session, string documentType)
         {
             lock (Sync)
-                Parameters[db + "|" + id] = value;
+            {
+                var range = FindAll<PSFCI_DocumentTypeRange>(session, r => CUtils.Same(r.V(5), documentType))
+                    .FirstOrDefault(r => Math.Max(r.DataValueAsInt(3), r.DataValueAsInt(2)) <= r.DataValueAsInt(4));
+                if (range != null)
+                {
+                    var number = Math.Max(range.DataValueAsInt(3), range.DataValueAsInt(2));
+                    range.SetValue(3, number + 1);
+                    Write(range, session, null, null);
+                    return number;
+                }
+                var type = Find<PSFCI_DocumentType>(session, r => CUtils.Same(r.V(0), documentType));
+                var next = Math.Max(type?.DataValueAsInt(5) ?? 0, RowsOf<PSFCI_Document>(session).Where(r => CUtils.Same(r.V(2), documentType))
+                    .Select(r => CUtils.VarAsInt(r.V(1))).DefaultIfEmpty(0).Max()) + 1;
+                if (type != null)
+                {
+                    type.SetValue(5, next);
+                    Write(type, session, null, null);
+                }
+                return next;
+            }
+        }
+
+        internal static object GetParameter(IPSFSession session, string db, int id) => GetSetting(session.ServerName, db, "PARAMETERS", id.ToString());
+
+        internal static void SetParameter(IPSFSession session, string db, int id, object value) => SetSetting(session.ServerName, db, "PARAMETERS", id.ToString(), value);
+
+        private static object GetSetting(string server, string db, string settingClass, string name) =>
+            Run(server, db, "SELECT SETTINGVALUE FROM MELRETIX_SETTINGS WHERE SETTINGCLASS = @class AND SETTING = @name AND COMPANYCODE = '' AND USERID = ''",
+                    new[] { new SqlParameter("@class", settingClass), new SqlParameter("@name", name) }, null, true);
+
+        private static void SetSetting(string server, string db, string settingClass, string name, object value) =>
+            Run(server, db, "DELETE FROM MELRETIX_SETTINGS WHERE SETTINGCLASS = @class AND SETTING = @name AND COMPANYCODE = '' AND USERID = ''; "
+                                 + "INSERT INTO MELRETIX_SETTINGS (SETTINGCLASS, SETTING, COMPANYCODE, USERID, SETTINGVALUE) VALUES (@class, @name, '', '', @value)",
+                    new[] { new SqlParameter("@class", settingClass), new SqlParameter("@name", name), new SqlParameter("@value", CUtils.VarAsStr(value)) }, null, false);
+
+        internal static object Execute(IPSFSession session, bool system, string sql, SqlParameter[] parameters, bool scalar = false) =>
+            Run(session.ServerName, system ? "PSFSYSTEM" : session.ActiveDatabase, sql, parameters, null, scalar);
+
+        private static void Run(IPSFSession session, bool system, string sql, SqlParameter[] parameters, Func<SqlDataReader, object> read) =>
+            Run(session.ServerName, system ? "PSFSYSTEM" : session.ActiveDatabase, sql, parameters, read, false);
+
+        /// <summary>Runs the SQL in a database of the server (PSFSYSTEM: the system database).</summary>
+        private static object Run(string server, string db, string sql, SqlParameter[] parameters, Func<SqlDataReader, object> read, bool scalar)
+        {
+            using (var connection = MELRETIXNetDal.Open(server, db))
+            using (var command = new SqlCommand(sql, connection))
+                {
+                command.Parameters.AddRange(parameters);
+                if (read != null)
+                    using (var reader = command.ExecuteReader())
+                        return read(reader);
+                var result = scalar ? command.ExecuteScalar() : command.ExecuteNonQuery();
+                return result is DBNull ? null : result;
+            }
         }
 
         private static string Describe(PSFNetDataItem item) => item.GetType().Name.Replace("PSFCI_", string.Empty);

@@ -368,10 +368,10 @@ namespace MELRETIXNetObjects
         }
 
         public static int GetSequenceNumber(string serverName, string databaseCode, string sequenceName) =>
-            LegacyStore.NextSequence(LegacyData.Upper(databaseCode), "SEQ:" + LegacyData.Upper(sequenceName));
+            LegacyStore.NextSequence(serverName, LegacyData.Upper(databaseCode), "SEQ:" + LegacyData.Upper(sequenceName));
 
         public static bool UndoSequenceNumber(string serverName, string databaseCode, string sequenceName, int valueToRelease) =>
-            LegacyStore.UndoSequence(LegacyData.Upper(databaseCode), "SEQ:" + LegacyData.Upper(sequenceName), valueToRelease);
+            LegacyStore.UndoSequence(serverName, LegacyData.Upper(databaseCode), "SEQ:" + LegacyData.Upper(sequenceName), valueToRelease);
 
         /// <summary>DoesNotExist, NotInUse, or InUse while a session is open on the company.</summary>
         public static CompanyCheckStatus CheckCompany(string serverName, string databaseCode, string companyCode)

@@ -90,7 +90,7 @@ namespace MELRETIXNetObjects
             var parameter = entity == SecurityEntity.Ledger || entity == SecurityEntity.Account
                 ? NumericParameters.UseLedgerAccountSecurity
                 : NumericParameters.UseNominalSecurity;
-            return CUtils.VarAsInt(LegacyStore.GetParameter(ActiveDatabase, (int)parameter)) != 0;
+            return CUtils.VarAsInt(LegacyStore.GetParameter(this, ActiveDatabase, (int)parameter)) != 0;
         }
 
         public bool UserHasSecurityRole(string roleName)

@@ -75,9 +75,12 @@ namespace MELRETIXNetObjects
             }
         }
 
-        internal SqlConnection Open(string database)
+        internal SqlConnection Open(string database) => Open(RequireSession().ServerName, database);
+
+        /// <summary>An open connection to a database of the server ("PSFSYSTEM" is the system database).</summary>
+        internal static SqlConnection Open(string server, string database)
         {
-            var builder = new SqlConnectionStringBuilder(MELRETIXNetSystem.ConnectionString(RequireSession().ServerName));
+            var builder = new SqlConnectionStringBuilder(MELRETIXNetSystem.ConnectionString(server));
             if (!string.IsNullOrEmpty(database))
                 builder.InitialCatalog = string.Equals(database, "PSFSYSTEM", StringComparison.OrdinalIgnoreCase) ? LegacyData.SystemDatabase : database;
             var connection = new SqlConnection(builder.ConnectionString);
