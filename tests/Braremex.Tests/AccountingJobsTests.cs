@@ -580,12 +580,13 @@ namespace Braremex.Tests
         [Fact]
         public void Documents_LinesAreAllocatedWhenTheyNetToZero()
         {
+            Sql("INSERT INTO M_PERIOD (YEARCODE, PERIOD, TITLE, PERIODEND, ACCESS, COMPANYCODE) VALUES ('AC26', 'G1', 'AC allocations', @p0, 0, 'DEMO')", new DateTime(2026, 1, 31));
             Post("DocumentTypes/Add", new { code = "ACG1", title = "AC allocated", rangeType = "A" });
             Post("Nominals/Add", new { code = "ACNG1", title = "AC allocation" });
             Post("Nominals/Add", new { code = "ACNG2", title = "AC unbalanced" });
             var lines = new[] { new { nominalCode = "ACNG1", valueInHomeCurrency = 40m }, new { nominalCode = "ACNG1", valueInHomeCurrency = -40m },
                                 new { nominalCode = "ACNG2", valueInHomeCurrency = 15m } };
-            Post("Documents/Add", new { document = new { type = "ACG1", documentDate = "2026-01-15", periodCode = "01", yearCode = "AC26", detailLines = lines } });
+            Post("Documents/Add", new { document = new { type = "ACG1", documentDate = "2026-01-15", periodCode = "G1", yearCode = "AC26", detailLines = lines } });
 
             Assert.True((bool)Post("Documents/Allocation", new { documentSelectionCriteria = "ACG1", nominalCode = "ACNG1" }));
             Assert.False((bool)Post("Documents/Allocation", new { documentSelectionCriteria = "ACG1", nominalCode = "ACNG1" })); // already allocated

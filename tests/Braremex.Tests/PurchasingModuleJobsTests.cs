@@ -93,7 +93,6 @@ namespace Braremex.Tests
             Sql(line, DocumentId("INV", 8002), "INV", 8002, 88011, 4, 60);
             Sql("INSERT INTO DP_DETAILREF (REFNOFROM, REFNOTO, LINKQTY) VALUES (88002, 88011, 4), (88011, 98102, 4)");
             Sql("INSERT INTO DP_DETAIL_USERFIELDS (DETAIL_ID, USERFIELD_ID, USERFIELD_VALUE) SELECT @p0, Id, 'P-42' FROM M_USERFIELDS WHERE TITLE = 'DAF_PLPROJ'", LineId(88001));
-            Sql("INSERT INTO MP_DOCEVENT (DOCTYPE, DOCNUM, REFNO, EVENTDATE, USERID, EVENT) VALUES ('PORD', 8001, 0, '2026-12-01', 'SUPADMIN', 'ADD')");
             Sql("INSERT INTO D_ATTACHMENTS (OBJ_TYPE, ROW_ID, FILE_PATH, DESCRIPTION) VALUES (5, @p0, '/tmp/pl-1.pdf', 'PL attachment 1'), (5, @p0, '/tmp/pl-2.pdf', 'PL attachment 2')", DocumentId("INV", 8002));
 
             // The accounting document PLPI 8101 behind the invoice: control, net, tax (on the parameter nominal PLVAT), net.
@@ -128,8 +127,8 @@ namespace Braremex.Tests
             for (var m = -1; m <= 1; m++)
                 Sql("INSERT INTO M_PERIOD (YEARCODE, PERIOD, TITLE, PERIODEND, ACCESS, COMPANYCODE) SELECT @p0, @p1, 'PL period', @p2, 0, 'DEMO' " +
                     "WHERE NOT EXISTS (SELECT 1 FROM M_PERIOD WHERE YEARCODE = @p0 AND PERIOD = @p1)", Month(m).Year, Month(m).Period, Month(m).End);
-            Sql("INSERT INTO M_NOMINAL (NOMINAL, TITLE, ACCESS, INPUTALLOWED, TYPE, ALLOCATION, DETAILSTATUS, EXTERNALALLOC, SHOWUSERVALUE, USE_BALANCE_CHECK, MINIMUM_BALANCE, MAXIMUM_BALANCE, COMPANYCODE) " +
-                "VALUES ('PLVAT', 'PL tax', 0, 'Y', 'B', 0, 'O', 'N', 'N', 0, 0, 0, 'DEMO'), ('PLCRED', 'PL creditors', 0, 'Y', 'B', 0, 'O', 'N', 'N', 0, 0, 0, 'DEMO')");
+            foreach (var nominal in new[] { "PLVAT", "PLCRED" })
+                _program.Call(HttpMethod.Post, "API/Accounting/Nominals/Add", new { code = nominal, title = "PL " + nominal }, _token);
             Sql("INSERT INTO MP_LOCATION (LOCATION, TITLE, NOMINAL, ACCOUNT, COMPANYCODE, VAT_NOMINAL_ID) VALUES ('PLSUP', 'PL supplier', 'PLCRED', 'PLSUP', 'DEMO', @p0)",
                 Id("SELECT Id FROM M_NOMINAL WHERE NOMINAL = 'PLVAT'"));
             Sql("INSERT INTO MP_DOCUMENT (DOCNUM, DOCTYPE, ACCOUNT, DOCDATE, PERIOD, YEARCODE, INPUTDATE, INPUTTIME, UPCOUNT, SOURCEREF, USERID, COMMID, AUTHUSER, AUTHSTATUS, COMPANYCODE) " +
@@ -138,6 +137,8 @@ namespace Braremex.Tests
                 "SELECT @p0, 'PLPO', 8003, r, 'PLNOM', 'PLA', 'PL copy line', 1, v, 'S', '2026-11-02', '2026-11-02', 0, 'DEMO', '*AUTH', 0, '2026', '11', 'DEMO' FROM (SELECT 88021 AS r, 5 AS v UNION ALL SELECT 88022, 7) t",
                 DocumentId("PLPO", 8003));
             _program.Call(HttpMethod.Post, "API/Purchasing/DocumentTypes/Add", new { code = "PLPO", title = "PL order" }, _token);
+            foreach (var type in new[] { "PORD", "PLRQ", "INV" })
+                _program.Send(HttpMethod.Post, "API/Purchasing/DocumentTypes/Add", new { code = type, title = "PL " + type }, _token);
 
             Post("Settings/SaveDocumentSettings", Settings());
         }
@@ -353,7 +354,8 @@ namespace Braremex.Tests
         [Fact]
         public void Copy_MakesAnUnnumberedDraftInTheLatestPeriod()
         {
-            var copy = Post("PurchaseDocument/Copy", new { id = DocumentId("PLPO", 8003), type = "PLPO", number = 8003, accountCode = "PLSUP", sourceReference = "PL-OLD", authorisationStatus = "A" });
+            // Copied as a requisition: the group may create PLRQ, not PLPO (MP_DOCUSER).
+            var copy = Post("PurchaseDocument/Copy", new { id = DocumentId("PLPO", 8003), type = "PLRQ", number = 8003, accountCode = "PLSUP", sourceReference = "PL-OLD", authorisationStatus = "A" });
             var document = copy["document"];
             Assert.Null(document["number"]);
             Assert.Null(document["sourceReference"]);
@@ -364,7 +366,7 @@ namespace Braremex.Tests
             Assert.All(document["detailLines"], l => Assert.Equal("SUPADMIN", (string)l["userId"]));
             Assert.All(document["detailLines"], l => Assert.Null(l["authorisationUserId"]));
 
-            Assert.Contains("not permitted to create documents of type: 'PLZZ'", Error(HttpMethod.Post, "PurchaseDocument/Copy", new { id = DocumentId("PLPO", 8003), type = "PLZZ" }));
+            Assert.Contains("not permitted to create documents of type: 'PLPO'", Error(HttpMethod.Post, "PurchaseDocument/Copy", new { id = DocumentId("PLPO", 8003), type = "PLPO" }));
         }
 
         private object Invoice(int number, (string Year, string Period, string End) period, string type = "INV") => new
@@ -380,7 +382,7 @@ namespace Braremex.Tests
         public void Invoice_IsPostedWithItsAccountingDocumentButNotIntoAFuturePeriod()
         {
             var posted = Post("Invoice/PostInvoice", Invoice(8301, Month(-1)));
-            Assert.Null(posted["errors"]);
+            Assert.True(posted["errors"] == null || !posted["errors"].HasValues, posted.ToString());
             Assert.Equal("INV", (string)posted["purchasingDocumentType"]);
             Assert.Equal("PLPI", (string)posted["accountingDocumentType"]);
             Assert.Equal(8301, (int)posted["purchasingDocumentNumber"]);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using Braremex.Domain.Common;
 
@@ -153,17 +154,44 @@ namespace MELRETIXNetObjects
         public IsInUse CheckBudgetCode(string budgetCode) =>
             InUse(BudgetExists(budgetCode), Exists<PSFCI_Detail>(r => Same(r.V(BudgetCodeField), budgetCode)));
 
-        /// <summary>Errors when a line of the document names a budget that does not exist, else Ok.</summary>
+        /// <summary>Errors when a line of the document names a budget that does not exist, or costs more than is left of
+        /// the budget of its nominal, account and period (MELRETIX_BudgetCheck: budget less actuals and commitments); a
+        /// line without a budget code is checked against the default budget, else every budget of its nominal.</summary>
         public BudgetStatus CheckDocument(IPSFNetDataItem document)
         {
             var lines = document?.AssocList(DataTypes.PDetail);
             if (lines == null)
                 return BudgetStatus.Ok;
+            var session = RequireSession();
             foreach (IPSFNetDataItem line in lines)
             {
                 var code = CUtils.DataValueAsStr(line, BudgetCodeField);
                 if (code.Length > 0 && !BudgetExists(code))
                     return BudgetStatus.Errors;
+                var nominal = CUtils.DataValueAsStr(line, 5);
+                if (nominal.Length == 0)
+                    continue;
+                var year = CUtils.DataValueAsStr(line, 52, CUtils.DataValueAsStr(document, 7));
+                var period = CUtils.DataValueAsStr(line, 53, CUtils.DataValueAsStr(document, 6));
+                var cost = new[] { 19, 18, 23, 22 }.Select(f => line.Value(f)).FirstOrDefault(v => !CUtils.IsEmpty(v));
+                var codes = new List<string>();
+                if (code.Length == 0)
+                    code = DefaultBudget;
+                if (code.Length > 0)
+                    codes.Add(code);
+                else
+                    LegacyStore.Read(session, "SELECT DISTINCT BUDGETCODE FROM D_BUDGET WHERE NOMINAL = @nominal AND COMPANYCODE = @company",
+                        new[] { new SqlParameter("@nominal", nominal), new SqlParameter("@company", session.Company) }, row => codes.Add(CUtils.VarAsStr(row[0])));
+                foreach (var budget in codes)
+                {
+                    decimal? left = null;
+                    LegacyStore.Read(session, "EXEC MELRETIX_BudgetCheck @Budget = @budget, @Company = @company, @YearCode = @year, @Period = @period, @Nominal = @nominal, @Account = @account",
+                        new[] { new SqlParameter("@budget", budget), new SqlParameter("@company", session.Company), new SqlParameter("@year", year),
+                                new SqlParameter("@period", period), new SqlParameter("@nominal", nominal), new SqlParameter("@account", CUtils.DataValueAsStr(line, 7)) },
+                        row => left = CUtils.VarAsDecimal(row[11]) == 0m ? (decimal?)null : CUtils.VarAsDecimal(row[13]));
+                    if (left.HasValue && CUtils.VarAsDecimal(cost) > left.Value)
+                        return BudgetStatus.Errors;
+                }
             }
             return BudgetStatus.Ok;
         }

@@ -104,6 +104,9 @@ namespace MELRETIXNetObjects
         {
             if (CUtils.VarAsInt(Value(4)) == 0)
                 SetValue(4, LegacyStore.NextSequence(session.ServerName, database, "REFNO"));
+            // A line without a ledger posts to the ledger of its nominal.
+            if (CUtils.IsEmpty(Value(6)) && !CUtils.IsEmpty(Value(5)))
+                SetValue(6, LegacyStore.Find<PSFCI_Nominal>(session, r => CUtils.Same(r.V(1), Value(5)))?.Value(3));
             if (CUtils.IsEmpty(Value(44)) && session != null)
                 SetValue(44, session.UserId);
         }
@@ -133,6 +136,36 @@ namespace MELRETIXNetObjects
                 SetValue(9, DateTime.Now);
             if (CUtils.IsEmpty(Value(23)) && session != null)
                 SetValue(23, session.UserId);
+        }
+
+        /// <summary>A purchasing document is created with its "ADD" event (by the user who saved it).</summary>
+        internal override void OnInserted(IPSFSession session)
+        {
+            if (Table.Family != 1)
+                return;
+            var entry = new DocumentEventItem { Session = session };
+            entry.SetValue(0, Value(2));
+            entry.SetValue(1, Value(1));
+            entry.SetValue(2, "ADD");
+            LegacyStore.Save(entry, session);
+        }
+
+        /// <summary>As saving needs: the type exists, the period (when given) exists, and so does each line's nominal.</summary>
+        internal override void Check(IPSFSession session, MELRETIXErrors errors)
+        {
+            var type = DataValueAsStr(2);
+            if (type.Length > 0 && LegacyStore.Find<PSFCI_DocumentType>(session, r => CUtils.Same(r.V(0), type)) == null)
+                errors.Add(5, $"The document type '{type}' does not exist.");
+            var year = DataValueAsStr(7);
+            var period = DataValueAsStr(6);
+            if (year.Length > 0 && period.Length > 0 && LegacyStore.Find<PSFCI_Period>(session, r => CUtils.Same(r.V(1), year) && CUtils.Same(r.V(2), period)) == null)
+                errors.Add(6, $"The period {year}.{period} does not exist.");
+            foreach (PSFNetDataItem line in AssocList(DataTypes.PDetail))
+            {
+                var nominal = line.DataValueAsStr(5);
+                if (nominal.Length > 0 && LegacyStore.Find<PSFCI_Nominal>(session, r => CUtils.Same(r.V(1), nominal)) == null)
+                    errors.Add(7, $"The nominal '{nominal}' does not exist.");
+            }
         }
     }
 
@@ -212,7 +245,7 @@ namespace MELRETIXNetObjects
 
     public class PSFCI_Nominal : PSFNetDataItem
     {
-        public enum FieldIndices { Id = 0, Code = 1, Title = 2, OrdProcStat = 28, RolePost = 32, UserFieldSetId = 33 }
+        public enum FieldIndices { Id = 0, Code = 1, Title = 2, OrdProcStat = 9, RolePost = 32, UserFieldSetId = 33 }
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1);
     }

@@ -4,6 +4,7 @@
 // 1 access, 4 initial status, 7 range type, 9 reversal type.
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using Braremex.Domain.Common;
 
@@ -135,23 +136,50 @@ namespace MELRETIXNetObjects
                 return false;
             }
             var allocation = LegacyStore.NextSequence(RequireSession().ServerName, LegacyStore.Db(RequireSession()), "ALLOCATION");
-            foreach (var line in lines)
+            for (var i = 0; i < lines.Count; i++)
             {
-                line.SetValue(29, allocation);
-                LegacyStore.Save(line, RequireSession());
+                var part = entries[i].Item2;
+                var value = CUtils.VarAsDecimal(lines[i].Value(23));
+                if (part.HasValue && Math.Abs(part.Value) < Math.Abs(value))
+                    SplitOff(lines[i], (Math.Abs(value) - Math.Abs(part.Value)) / Math.Abs(value));
+                lines[i].SetValue(29, allocation);
+                LegacyStore.Save(lines[i], RequireSession());
             }
             return true;
         }
 
-        /// <summary>The type must exist and the group's level reach its access level; gives the type's initial status.</summary>
+        /// <summary>A line allocated in part keeps the allocated part; the rest (that share of each of its values) becomes a
+        /// new unallocated line of its document.</summary>
+        private void SplitOff(PSFNetDataItem line, decimal share)
+        {
+            var rest = new PSFCI_Detail { Session = RequireSession() };
+            foreach (var field in line.Fields.Where(f => f.Key != 0 && f.Key != 4 && f.Key != 29))
+                rest.Fields[field.Key] = field.Value;
+            foreach (var field in new[] { 21, 22, 23, 24, 25 })
+            {
+                var amount = CUtils.VarAsDecimal(line.Value(field));
+                var split = Math.Round(amount * share, 2, MidpointRounding.AwayFromZero);
+                rest.SetValue(field, split);
+                line.SetValue(field, amount - split);
+            }
+            LegacyStore.Save(rest, RequireSession());
+        }
+
+        /// <summary>The type must exist and the group's level reach its access level; where the group has a row for the
+        /// type in MP_DOCUSER, its ALLOWCREATE must be Y and its INITIALSTATUS is the initial status, else the type's.</summary>
         public bool CanCreate(string documentType, ref string initialStatus)
         {
             var type = DocType(documentType);
             if (type == null)
                 return false;
-            initialStatus = CUtils.DataValueAsStr(type, 4);
             var session = RequireSession();
-            return session.IsSuperUser || session.GroupAccessLevel >= Math.Max(1, CUtils.DataValueAsInt(type, 1));
+            string allowCreate = null, groupStatus = null;
+            LegacyStore.Read(session, "SELECT ALLOWCREATE, INITIALSTATUS FROM MP_DOCUSER WHERE SQSUSERGROUP = @group AND DOCTYPE = @type",
+                new[] { new SqlParameter("@group", session.UserGroup), new SqlParameter("@type", documentType) },
+                row => { allowCreate = CUtils.VarAsStr(row[0]); groupStatus = CUtils.VarAsStr(row[1]); });
+            initialStatus = allowCreate != null ? groupStatus : CUtils.DataValueAsStr(type, 4);
+            return (allowCreate == null || PSFBO_Indices.IsYes(allowCreate))
+                   && (session.IsSuperUser || session.GroupAccessLevel >= Math.Max(1, CUtils.DataValueAsInt(type, 1)));
         }
 
         /// <summary>A document type is in use once a document of it exists.</summary>

@@ -86,7 +86,11 @@ namespace MELRETIXNetObjects
         internal static bool Any<T>(IPSFSession session, Func<Row, bool> match) where T : PSFNetDataItem => RowsOf<T>(session).Any(match);
 
         internal static IEnumerable<PSFNetDataItem> Children(PSFNetDataItem parent, Assoc assoc) =>
-            RowsOf(assoc.Child, parent.Session).Where(r => Matches(r, assoc, parent.Value)).Select(r => Load(assoc.Child, r, parent.Session)).ToList();
+            RowsOf(assoc.Child, parent.Session).Where(r => Matches(r, assoc, f => ParentValue(parent, f))).Select(r => Load(assoc.Child, r, parent.Session)).ToList();
+
+        /// <summary>A field of a parent as its children are bound to it: its id is the id of its stored record.</summary>
+        private static object ParentValue(PSFNetDataItem parent, int field) =>
+            field == parent.IdIndex && parent.RowId != 0 ? parent.RowId : parent.Value(field);
 
         private static bool Matches(Row child, Assoc assoc, Func<int, object> parentValue)
         {
@@ -209,7 +213,8 @@ namespace MELRETIXNetObjects
             }
             item.OnSaved(session);
             item.State = DataStates.Existing;
-            item.Modified = false;
+            // A line saved on its own stays a change of its document's list until the document is saved.
+            item.Modified = item.Modified && parent == null && item is PSFCI_Detail;
             if (item.Session == null)
                 item.Session = session;
 
@@ -297,8 +302,8 @@ namespace MELRETIXNetObjects
         private static void Inherit(PSFNetDataItem child, PSFNetDataItem parent, Assoc link)
         {
             for (var i = 0; i < link.ChildFields.Length; i++)
-                if (!CUtils.IsEmpty(parent.Value(link.ParentFields[i])))
-                    child.SetValue(link.ChildFields[i], parent.Value(link.ParentFields[i]));
+                if (!CUtils.IsEmpty(ParentValue(parent, link.ParentFields[i])))
+                    child.SetValue(link.ChildFields[i], ParentValue(parent, link.ParentFields[i]));
             for (var i = 0; i < link.InheritChild.Length; i++)
                 if (CUtils.IsEmpty(child.Value(link.InheritChild[i])))
                     child.SetValue(link.InheritChild[i], parent.Value(link.InheritParent[i]));
@@ -393,6 +398,19 @@ namespace MELRETIXNetObjects
             Run(server, db, "DELETE FROM MELRETIX_SETTINGS WHERE SETTINGCLASS = @class AND SETTING = @name AND COMPANYCODE = '' AND USERID = ''; "
                                  + "INSERT INTO MELRETIX_SETTINGS (SETTINGCLASS, SETTING, COMPANYCODE, USERID, SETTINGVALUE) VALUES (@class, @name, '', '', @value)",
                     new[] { new SqlParameter("@class", settingClass), new SqlParameter("@name", name), new SqlParameter("@value", CUtils.VarAsStr(value)) }, null, false);
+
+        /// <summary>Runs a query in the session's company database, handing each row's values on.</summary>
+        internal static void Read(IPSFSession session, string sql, SqlParameter[] parameters, Action<object[]> row) =>
+            Run(session, false, sql, parameters, reader =>
+            {
+                while (reader.Read())
+                {
+                    var values = new object[reader.FieldCount];
+                    reader.GetValues(values);
+                    row(values);
+                }
+                return null;
+            });
 
         internal static object Execute(IPSFSession session, bool system, string sql, SqlParameter[] parameters, bool scalar = false) =>
             Run(session.ServerName, system ? "PSFSYSTEM" : session.ActiveDatabase, sql, parameters, null, scalar);
