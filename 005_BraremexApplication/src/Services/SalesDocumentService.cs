@@ -315,16 +315,16 @@ namespace Braremex.Application.Services
 
         /// <summary>
         /// Returns the sales document types the session user group may create. A role counts only
-        /// when its initial status has a status role for the same group that allows allocation and
-        /// has view level "A".
+        /// when its initial status has a status role for the same group and type that allows
+        /// allocation and has view level "A".
         /// </summary>
         public override List<string> CreatableDocumentTypes()
         {
             var docRoles = DataContext.DocumentRoles.AsQueryable();
             var allocatableStatusRoles = DataContext.DocumentStatusRoles.AsQueryable().Where(sr => sr.AllowAllocation == "Y" && sr.ViewDocument == "A");
             return docRoles.Join(allocatableStatusRoles,
-                     role => new { role.UserGroup, Status = role.InitialStatus },
-                     statusRoles => new { statusRoles.UserGroup, Status = statusRoles.OrderProcessingStatus },
+                     role => new { role.UserGroup, Status = role.InitialStatus, role.DocumentType },
+                     statusRoles => new { statusRoles.UserGroup, Status = statusRoles.OrderProcessingStatus, statusRoles.DocumentType },
                      (role, statusRoles) => role)
                      .Where(r => AppConstants.SalesDocumentTypes.Contains(r.DocumentType))
                      .Where(r => r.UserGroup == MelretixNetSession.UserGroup && r.AllowedToCreate == "Y")

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Braremex.Tests
+{
+    /// <summary>
+    /// Slips that gave a wrong result (issue 18), each tried through the started program. Every code made here starts with SL.
+    /// </summary>
+    [Collection("program")]
+    public class SlipTests
+    {
+        private readonly StartedProgram _program;
+        private readonly string _token;
+
+        public SlipTests(StartedProgram program)
+        {
+            _program = program;
+            _token = program.Login("SUPADMIN", "Supadmin1");
+        }
+
+        private JToken Get(string path, string token = null) => _program.Call(HttpMethod.Get, "API/" + path, null, token ?? _token);
+
+        private JToken Post(string path, object body) => _program.Call(HttpMethod.Post, "API/" + path, body, _token);
+
+        private void Sql(string sql, params object[] parameters) => _program.Sql("DEMO", sql, parameters);
+
+        [Fact]
+        public void SalesCreatableTypes_CountOnlyTheStatusRolesOfTheirOwnType()
+        {
+            // Group USERS (user DEMO): SORD and SINV start at SLST, which only SORD's own status role (and SRTN's) allows.
+            Sql("INSERT INTO MP_DOCUSER (SQSUSERGROUP, DOCTYPE, ALLOWCREATE, INITIALSTATUS) VALUES ('USERS', 'SORD', 'Y', @p0), ('USERS', 'SINV', 'Y', @p0)", "SLST");
+            Sql("INSERT INTO DP_DOCUSERSTATUS (SQSUSERGROUP, DOCTYPE, POPSTATUS, VIEWDOC, ALLOCATE, BUDGET, YTD_BUDGET, AMOUNT, THRESHOLD) " +
+                "VALUES ('USERS', 'SORD', @p0, 'A', 'Y', 'N', 'N', 0, 0), ('USERS', 'SRTN', @p0, 'A', 'Y', 'N', 'N', 0, 0), ('USERS', 'SINV', @p0, 'V', 'Y', 'N', 'N', 0, 0)", "SLST");
+
+            Assert.Equal(new[] { "SORD" }, Get("Sales/Documents/CreatableDocumentTypes", _program.Login("DEMO", "Demo1")).Select(t => (string)t));
+        }
+    }
+}
