@@ -40,5 +40,19 @@ namespace Braremex.Tests
 
             Assert.Equal(new[] { "SORD" }, Get("Sales/Documents/CreatableDocumentTypes", _program.Login("DEMO", "Demo1")).Select(t => (string)t));
         }
+
+        [Fact]
+        public void SalesLine_OutstandingQuantity_SubtractsItsSalesLinks()
+        {
+            Sql("INSERT INTO M_PERIOD (YEARCODE, PERIOD, TITLE, PERIODEND, ACCESS, COMPANYCODE) VALUES (@p0, 'P12', 'SL Dec', '2026-12-31', 0, 'DEMO')", "SL26");
+            Post("Sales/DocumentTypes/Add", new { code = "SLSO", title = "SL order" });
+            var document = new { type = "SLSO", number = 8101, documentDate = "2026-12-01", yearCode = "SL26", periodCode = "P12", detailLines = new[] { new { description = "SL line", quantity = 10, totalAmount = 100 } } };
+            var line = Get($"Sales/Documents/LoadDetailLines/{(int)Post("Sales/Documents/Add", new { document })["id"]}").Single();
+
+            foreach (var quantity in new[] { 3, 2, 1 })
+                Post("Sales/DetailLinks/Add", new { sourceReferenceNumber = (int)line["referenceNumber"], targetReferenceNumber = 81100 + quantity, quantity });
+
+            Assert.Equal(4m, (decimal)Get($"Sales/DetailLinks/OutstandingQtyById/{(int)line["id"]}"));
+        }
     }
 }

@@ -640,7 +640,7 @@ namespace Braremex.Application.Services
         }
 
         /// <summary>
-        /// Returns the total minus the summed Quantity of PurchasingDetailLinks whose
+        /// Returns the total minus the summed Quantity of SalesDetailLinks whose
         /// SourceReferenceNumber matches. For example, a total of 10 with links of 3 and 4 gives 3.
         /// </summary>
         private decimal CalculateAvailableBalance(int sourceReferenceNumber, decimal total)
@@ -648,7 +648,7 @@ namespace Braremex.Application.Services
             // Summing a nullable column over no rows gives null, so with no links the result
             // becomes 0 and the full total is returned.
             var linkedQuantity =
-                this.DataContext.PurchasingDetailLinks.AsQueryable()
+                this.DataContext.SalesDetailLinks.AsQueryable()
                     .Where(l => l.SourceReferenceNumber == sourceReferenceNumber)
                     .Sum(l => l.Quantity)
                     .GetValueOrDefault();
