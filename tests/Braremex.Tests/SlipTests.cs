@@ -54,5 +54,17 @@ namespace Braremex.Tests
 
             Assert.Equal(4m, (decimal)Get($"Sales/DetailLinks/OutstandingQtyById/{(int)line["id"]}"));
         }
+
+        [Fact]
+        public void AccountBalances_OfAnAccountWithoutPostedLines_AreZero()
+        {
+            Sql("INSERT INTO M_LEDGER (LEDGER, TITLE, TYPE, ACCESS, INPUTALLOWED, DETAILSTATUS, FLAGS, ACCOUNTRANGE, CHANGEREF, EXTERNALALLOC, WRITEOFFLIMIT, " +
+                "ADVANCEDSEARCH, BANK_DETAILS_REQUIRED, PAYMENT_TERMS_REQUIRED) VALUES (@p0, 'SL ledger', 'S', 0, 'Y', 'O', 0, 'N', 0, 'N', 0, 'N', 0, 0)", "SLL1");
+            Sql("INSERT INTO M_ACCOUNT (LEDGER, ACCOUNT, LEDGER_ID, TITLE, TYPE, ALLOCATION, DETAILSTATUS, EXTERNALALLOC, ACCESS, INPUTALLOWED, COMMID) " +
+                "SELECT @p0, @p1, Id, 'SL account', 'S', 0, 'O', 'N', 0, 'Y', 0 FROM M_LEDGER WHERE LEDGER = @p0", "SLL1", "SLA1");
+
+            Assert.Equal(0m, (decimal)Get("Accounting/Accounts/Balance/SLL1/SLA1"));
+            Assert.Equal(0m, (decimal)Get("Accounting/Accounts/CurrencyBalance/SLL1/SLA1"));
+        }
     }
 }

@@ -451,12 +451,10 @@ namespace Braremex.Application.Services
             // just to check the account can be found
             Load(ledgerCode, accountCode);
 
-            // With no detail lines, Sum over a non-nullable decimal can throw in Entity Framework,
-            // because SQL SUM returns NULL.
             return DataContext.AccountingDetailLines
                 .AsQueryable()
                 .Where(d => d.LedgerCode == ledgerCode && d.AccountCode == accountCode)
-                .Sum(d => d.ValueInHomeCurrency);
+                .Sum(d => (decimal?)d.ValueInHomeCurrency) ?? 0m;
         }
 
         public decimal AccountCurrencyBalance(string ledgerCode, string accountCode)
@@ -473,7 +471,7 @@ namespace Braremex.Application.Services
             return DataContext.AccountingDetailLines
                 .AsQueryable()
                 .Where(d => d.LedgerCode == ledgerCode && d.AccountCode == accountCode)
-                .Sum(d => d.ValueInAccountCurrency);
+                .Sum(d => (decimal?)d.ValueInAccountCurrency) ?? 0m;
         }
 
         public decimal AccountCurrencyRate(string ledgerCode, string accountCode)
