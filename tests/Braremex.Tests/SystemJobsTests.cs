@@ -436,9 +436,9 @@ namespace Braremex.Tests
             WithUploadDirectory(token, directory =>
             {
                 var key = (string)Post("Upload/RequestUpload", new { moduleName = "SYMOD", directoryPath = "sy", fileName = "sy-file.csv" }, token);
-                Assert.Equal(HttpStatusCode.NoContent, SendChunk("File", token, key, 1, 12, 24, "sy-file.csv", "a,b,c\n1,2,3\n").StatusCode);
+                Assert.Equal(HttpStatusCode.NoContent, SendChunk("File", token, key, 0, 12, 24, "sy-file.csv", "a,b,c\n1,2,3\n").StatusCode);
                 Assert.Equal(12, (long)Get("Upload/Size/" + key, token));
-                Assert.Equal(HttpStatusCode.NoContent, SendChunk("File", token, key, 2, 12, 24, "sy-file.csv", "4,5,6\n7,8,9\n").StatusCode);
+                Assert.Equal(HttpStatusCode.NoContent, SendChunk("File", token, key, 1, 12, 24, "sy-file.csv", "4,5,6\n7,8,9\n").StatusCode);
 
                 Assert.Equal("a,b,c\n1,2,3\n4,5,6\n7,8,9\n", File.ReadAllText(Path.Combine(directory, "SYMOD", "sy", "sy-file.csv")));
                 Assert.Equal(0, (long)Get("Upload/Size/" + key, token));
@@ -454,14 +454,14 @@ namespace Braremex.Tests
             WithUploadDirectory(token, directory =>
             {
                 var key = (string)Post("Upload/RequestUpload", new { moduleName = "SYMOD", fileName = "sy-att.pdf", description = "SY attachment", parentId = 5, attachmentType = 1 }, token);
-                var attachment = SendChunk("Attachment", token, key, 1, 14, 14, "sy-att.pdf", "%PDF-1.4 hello");
+                var attachment = SendChunk("Attachment", token, key, 0, 14, 14, "sy-att.pdf", "%PDF-1.4 hello");
                 var stored = JToken.Parse(attachment.Content.ReadAsStringAsync().Result);
 
                 Assert.Equal("sy-att.pdf", (string)stored["filePath"]);
                 Assert.Equal("SY attachment", (string)stored["description"]);
                 Assert.True((int)stored["id"] > 0);
                 Assert.True(File.Exists(Path.Combine(directory, "SYMOD", "sy-att.pdf")));
-                Assert.Equal(HttpStatusCode.InternalServerError, SendChunk("Attachment", token, key, 1, 14, 14, "sy-att.pdf", "%PDF-1.4 hello").StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, SendChunk("Attachment", token, key, 0, 14, 14, "sy-att.pdf", "%PDF-1.4 hello").StatusCode);
             });
         }
     }

@@ -165,9 +165,9 @@ namespace Braremex.Application.Services
 
             string tempUploadFilePath = Path.Combine(TempUploadPath, $"{provider.UploadKey}.tmp");
 
-            // Integer division: TotalSize 2500 with ChunkSize 1000 gives 2, so the upload
-            // completes when ChunkNumber is 2.
-            long totalChunks = provider.TotalSize / provider.ChunkSize;
+            // Chunks are numbered from 0: TotalSize 2500 (or 3000) with ChunkSize 1000 gives 2, so
+            // the upload completes when ChunkNumber is 2.
+            long totalChunks = (provider.TotalSize - 1) / provider.ChunkSize;
             if (provider.ChunkNumber == totalChunks)
             {
                 CompleteFileUpload(tempUploadFilePath, provider);
@@ -183,7 +183,7 @@ namespace Braremex.Application.Services
 
             string tempUploadFilePath = Path.Combine(TempUploadPath, $"{provider.UploadKey}.tmp");
 
-            long totalChunks = provider.TotalSize / provider.ChunkSize;
+            long totalChunks = (provider.TotalSize - 1) / provider.ChunkSize;
             if (provider.ChunkNumber == totalChunks)
             {
                 return CompleteAttachmentUpload(tempUploadFilePath, provider);
