@@ -26,6 +26,7 @@ namespace Braremex.Tests
             Assert.Equal(HttpStatusCode.OK, index.StatusCode);
             Assert.Equal("text/html", index.Content.Headers.ContentType.MediaType);
             Assert.Contains("API/PluginModules/GetAll", index.Content.ReadAsStringAsync().Result);
+            Assert.Equal(HttpStatusCode.OK, _program.Send(HttpMethod.Get, "PluginModules/purchasing/", consumerKey: null).StatusCode); // the index's module link
             Assert.Contains("Authentication/Login", _program.Send(HttpMethod.Get, "Authentication", consumerKey: null).Content.ReadAsStringAsync().Result);
 
             var missing = _program.Send(HttpMethod.Get, "no/such/page.html", consumerKey: null);
