@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Braremex.Tests
+{
+    /// <summary>
+    /// Slips that gave a wrong result (issue 18), each tried through the started program. Every code made here starts with SL.
+    /// </summary>
+    [Collection("program")]
+    public class SlipTests
+    {
+        private readonly StartedProgram _program;
+        private readonly string _token;
+
+        public SlipTests(StartedProgram program)
+        {
+            _program = program;
+            _token = program.Login("SUPADMIN", "Supadmin1");
+        }
+
+        private JToken Get(string path, string token = null) => _program.Call(HttpMethod.Get, "API/" + path, null, token ?? _token);
+
+        private JToken Post(string path, object body) => _program.Call(HttpMethod.Post, "API/" + path, body, _token);
+
+        private void Sql(string sql, params object[] parameters) => _program.Sql("DEMO", sql, parameters);
+
+        [Fact]
+        public void SalesCreatableTypes_CountOnlyTheStatusRolesOfTheirOwnType()
+        {
+            // Group USERS (user DEMO): SORD and SINV start at SLST, which only SORD's own status role (and SRTN's) allows.
+            Sql("INSERT INTO MP_DOCUSER (SQSUSERGROUP, DOCTYPE, ALLOWCREATE, INITIALSTATUS) VALUES ('USERS', 'SORD', 'Y', @p0), ('USERS', 'SINV', 'Y', @p0)", "SLST");
+            Sql("INSERT INTO DP_DOCUSERSTATUS (SQSUSERGROUP, DOCTYPE, POPSTATUS, VIEWDOC, ALLOCATE, BUDGET, YTD_BUDGET, AMOUNT, THRESHOLD) " +
+                "VALUES ('USERS', 'SORD', @p0, 'A', 'Y', 'N', 'N', 0, 0), ('USERS', 'SRTN', @p0, 'A', 'Y', 'N', 'N', 0, 0), ('USERS', 'SINV', @p0, 'V', 'Y', 'N', 'N', 0, 0)", "SLST");
+
+            Assert.Equal(new[] { "SORD" }, Get("Sales/Documents/CreatableDocumentTypes", _program.Login("DEMO", "Demo1")).Select(t => (string)t));
+        }
+
+        [Fact]
+        public void SalesLine_OutstandingQuantity_SubtractsItsSalesLinks()
+        {
+            Sql("INSERT INTO M_PERIOD (YEARCODE, PERIOD, TITLE, PERIODEND, ACCESS, COMPANYCODE) VALUES (@p0, 'P12', 'SL Dec', '2026-12-31', 0, 'DEMO')", "SL26");
+            Post("Sales/DocumentTypes/Add", new { code = "SLSO", title = "SL order" });
+            var document = new { type = "SLSO", number = 8101, documentDate = "2026-12-01", yearCode = "SL26", periodCode = "P12", detailLines = new[] { new { description = "SL line", quantity = 10, totalAmount = 100 } } };
+            var line = Get($"Sales/Documents/LoadDetailLines/{(int)Post("Sales/Documents/Add", new { document })["id"]}").Single();
+
+            foreach (var quantity in new[] { 3, 2, 1 })
+                Post("Sales/DetailLinks/Add", new { sourceReferenceNumber = (int)line["referenceNumber"], targetReferenceNumber = 81100 + quantity, quantity });
+
+            Assert.Equal(4m, (decimal)Get($"Sales/DetailLinks/OutstandingQtyById/{(int)line["id"]}"));
+        }
+
+        [Fact]
+        public void AccountBalances_OfAnAccountWithoutPostedLines_AreZero()
+        {
+            Sql("INSERT INTO M_LEDGER (LEDGER, TITLE, TYPE, ACCESS, INPUTALLOWED, DETAILSTATUS, FLAGS, ACCOUNTRANGE, CHANGEREF, EXTERNALALLOC, WRITEOFFLIMIT, " +
+                "ADVANCEDSEARCH, BANK_DETAILS_REQUIRED, PAYMENT_TERMS_REQUIRED) VALUES (@p0, 'SL ledger', 'S', 0, 'Y', 'O', 0, 'N', 0, 'N', 0, 'N', 0, 0)", "SLL1");
+            Sql("INSERT INTO M_ACCOUNT (LEDGER, ACCOUNT, LEDGER_ID, TITLE, TYPE, ALLOCATION, DETAILSTATUS, EXTERNALALLOC, ACCESS, INPUTALLOWED, COMMID) " +
+                "SELECT @p0, @p1, Id, 'SL account', 'S', 0, 'O', 'N', 0, 'Y', 0 FROM M_LEDGER WHERE LEDGER = @p0", "SLL1", "SLA1");
+
+            Assert.Equal(0m, (decimal)Get("Accounting/Accounts/Balance/SLL1/SLA1"));
+            Assert.Equal(0m, (decimal)Get("Accounting/Accounts/CurrencyBalance/SLL1/SLA1"));
+        }
+
+        [Fact]
+        public void Uploads_WhoseSizeIsAMultipleOfTheChunkSize_Complete()
+        {
+            var setting = new { moduleName = "Braremex", settingName = "Global" };
+            var before = Post("ModuleSettings/LoadSetting", setting);
+            var directory = Path.Combine(Path.GetTempPath(), "sl-uploads-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            try
+            {
+                Post("ModuleSettings/SaveSetting", new { setting.moduleName, setting.settingName, value = new { general = new { attachmentUploadDirectory = directory } } });
+
+                var key = (string)Post("Upload/RequestUpload", new { moduleName = "SLMOD", fileName = "sl-file.csv" });
+                SendChunk("File", key, 0, 1000, 2000, "sl-file.csv", new string('a', 1000));
+                SendChunk("File", key, 1, 1000, 2000, "sl-file.csv", new string('b', 1000));
+                Assert.Equal(2000, new FileInfo(Path.Combine(directory, "SLMOD", "sl-file.csv")).Length);
+
+                key = (string)Post("Upload/RequestUpload", new { moduleName = "SLMOD", fileName = "sl-att.pdf", parentId = -8101, attachmentType = 1 });
+                var attachment = SendChunk("Attachment", key, 0, 1000, 1000, "sl-att.pdf", new string('c', 1000));
+                Assert.Equal("sl-att.pdf", (string)JToken.Parse(attachment)["filePath"]);
+                Assert.Empty(Directory.GetFiles(Path.Combine(directory, "Temp")));
+            }
+            finally
+            {
+                Post("ModuleSettings/SaveSetting", new { setting.moduleName, setting.settingName, value = before });
+                Directory.Delete(directory, true);
+            }
+        }
+
+        /// <summary>Posts one chunk as the upload form sends it (chunks numbered from 0); the answer's body.</summary>
+        private string SendChunk(string route, string key, int number, int chunkSize, int totalSize, string fileName, string text)
+        {
+            using (var client = new HttpClient(new HttpClientHandler { UseCookies = false }) { BaseAddress = new Uri(_program.Address) })
+            {
+                var form = new MultipartFormDataContent
+                {
+                    { new StringContent(key), "key" },
+                    { new StringContent(chunkSize.ToString()), "_chunkSize" },
+                    { new StringContent(text.Length.ToString()), "_currentChunkSize" },
+                    { new StringContent(number.ToString()), "_chunkNumber" },
+                    { new StringContent(totalSize.ToString()), "_totalSize" },
+                    { new ByteArrayContent(Encoding.ASCII.GetBytes(text)), "file", fileName }
+                };
+                var request = new HttpRequestMessage(HttpMethod.Post, "API/Upload/" + route) { Content = form };
+                request.Headers.Add("ConsumerKey", StartedProgram.ConsumerKey);
+                request.Headers.Add("Cookie", "MELRETIXSession=" + _token);
+                var response = client.SendAsync(request).Result;
+                var body = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.IsSuccessStatusCode, body);
+                return body;
+            }
+        }
+    }
+}
