@@ -1478,3 +1478,7 @@ BEGIN
     ORDER BY Part, PropertyName;
 END
 GO
+
+-- Seed rows of the legacy engine (stubs/MELRETIXNetObjects), which keeps a database's companies in M_COMPANY
+-- and the security roles of its user groups in M_USERGROUP_ROLES: the company DEMO, ID 1.
+INSERT INTO dbo.M_COMPANY (COMPANYCODE, TITLE, USE_TAX) VALUES ('DEMO', 'Demo company', 1);
