@@ -126,7 +126,7 @@ namespace MELRETIXNetObjects
         private bool IsSessionDatabase(int databaseId)
         {
             lock (LegacyData.Sync)
-                return LegacyData.Database(RequireSession().ActiveDatabase)?.Id == databaseId;
+                return LegacyData.Database(RequireSession().ServerName, RequireSession().ActiveDatabase)?.Id == databaseId;
         }
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for the legacy MELRETIXNetObjects engine: system-level calls (sign-in, users, groups, databases,
-// companies, settings, roles, sequences, code checks). It grants no licence and decodes nothing.
+// companies, settings, roles, sequences, code checks). What they read and write are rows of the system database
+// and of the company databases on the server each call names (LegacyData). It grants no licence and decodes nothing.
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -77,56 +78,54 @@ namespace MELRETIXNetObjects
         /// <summary>-1 = password expired, 0 = unknown user, inactive user or wrong password, else the user's id.</summary>
         public static int ValidateUserPassword(string server, string userId, string password)
         {
-            lock (LegacyData.Sync)
-            {
-                var user = LegacyData.User(userId);
-                if (user == null || !user.Active || user.Password != (password ?? string.Empty))
-                    return 0;
-                return user.Expired ? -1 : user.Id;
-            }
+            var user = LegacyData.User(server, userId);
+            if (user == null || !user.Active || !user.PasswordIs(password))
+                return 0;
+            return user.Expired ? -1 : user.Id;
         }
 
-        public static string GetUsersGroup(string server, string userId)
-        {
-            lock (LegacyData.Sync)
-                return LegacyData.User(userId)?.Group ?? string.Empty;
-        }
+        public static string GetUsersGroup(string server, string userId) => LegacyData.User(server, userId)?.Group ?? string.Empty;
 
+        /// <summary>ALLOWED_ACCESS of the group's M_DATABASEACCESS row for the database; None without a row;
+        /// UnknownNotFound for an unknown group or database, or a company given that the database does not have.</summary>
         public static PSFALLOWED_ACCESS GetAllowedAccess(string server, string database, string applicationName, string userGroup, string company)
         {
-            lock (LegacyData.Sync)
-            {
-                var group = LegacyData.Group(userGroup);
-                if (group == null || LegacyData.Database(database) == null)
-                    return PSFALLOWED_ACCESS.MelretixAccessUnknownNotFound;
-                if (!string.IsNullOrEmpty(company) && LegacyData.Company(database, company) == null)
-                    return PSFALLOWED_ACCESS.MelretixAccessUnknownNotFound;
-                return PSFALLOWED_ACCESS.Level(group.AccessLevel);
-            }
+            if (!FindAccess(server, database, applicationName, userGroup, company, out var access))
+                return PSFALLOWED_ACCESS.MelretixAccessUnknownNotFound;
+            return access == null ? PSFALLOWED_ACCESS.MelretixAccessNone : PSFALLOWED_ACCESS.Level(access.AllowedAccess);
+        }
+
+        /// <summary>ACCESS_LEVEL of the group's M_DATABASEACCESS row for the database; 0 without one.</summary>
+        public static int GetGroupAccessLevel(string server, string database, string applicationName, string userGroup, string company)
+        {
+            FindAccess(server, database, applicationName, userGroup, company, out var access);
+            return access == null ? 0 : Math.Max(0, Math.Min(3, access.AccessLevel));
+        }
+
+        private static bool FindAccess(string server, string database, string applicationName, string userGroup, string company, out LegacyAccess access)
+        {
+            access = null;
+            var group = LegacyData.Group(server, userGroup);
+            var db = group == null ? null : LegacyData.Database(server, database);
+            if (db == null || !string.IsNullOrEmpty(company) && LegacyData.Company(server, db.Name, company) == null)
+                return false;
+            access = LegacyData.Access(server, db.Id, group.Id, applicationName);
+            return true;
         }
 
         public static string GetUsersDefaultCompany(string server, string database, string applicationName, string userId, string preferredCompany)
         {
-            lock (LegacyData.Sync)
-            {
-                var user = LegacyData.User(userId);
-                var db = LegacyData.Database(database);
-                if (user == null || db == null)
-                    return string.Empty;
-                bool Usable(string code) => !string.IsNullOrEmpty(code) && LegacyData.Company(database, code) != null
-                    && GetAllowedAccess(server, database, applicationName, user.Group, code) != PSFALLOWED_ACCESS.MelretixAccessNone;
-                if (Usable(preferredCompany))
-                    return LegacyData.Upper(preferredCompany);
-                if (Usable(user.DefaultCompany))
-                    return user.DefaultCompany;
-                return db.Companies.Select(c => c.Code).FirstOrDefault(Usable) ?? string.Empty;
-            }
-        }
-
-        public static int GetGroupAccessLevel(string server, string database, string applicationName, string userGroup, string company)
-        {
-            var access = GetAllowedAccess(server, database, applicationName, userGroup, company);
-            return access == PSFALLOWED_ACCESS.MelretixAccessUnknownNotFound ? 0 : (int)(AllowedAccess)access;
+            var user = LegacyData.User(server, userId);
+            var db = user == null ? null : LegacyData.Database(server, database);
+            if (db == null)
+                return string.Empty;
+            var companies = LegacyData.Companies(server, db.Name).Select(c => c.Code).ToList();
+            if (companies.Count == 0 || GetAllowedAccess(server, db.Name, applicationName, user.Group, string.Empty) == PSFALLOWED_ACCESS.MelretixAccessNone)
+                return string.Empty;
+            foreach (var code in new[] { LegacyData.Upper(preferredCompany), user.DefaultCompany })
+                if (companies.Contains(code))
+                    return code;
+            return companies[0];
         }
 
         /// <summary>Whether a SQL Server answers at that name within the time given.</summary>
@@ -147,27 +146,17 @@ namespace MELRETIXNetObjects
 
         public static int GetDatabaseVersion(string server, string database, ref int databaseId)
         {
-            lock (LegacyData.Sync)
-            {
-                var db = LegacyData.Database(database);
-                databaseId = db?.Id ?? int.MinValue;
-                return db?.Version ?? 0;
-            }
+            var db = LegacyData.Database(server, database);
+            databaseId = db?.Id ?? int.MinValue;
+            return db?.Version ?? 0;
         }
 
-        public static bool UserIsWA(string server, string userId)
-        {
-            lock (LegacyData.Sync)
-                return LegacyData.User(userId)?.Windows ?? false;
-        }
+        public static bool UserIsWA(string server, string userId) => LegacyData.User(server, userId)?.Windows ?? false;
 
         public static bool UserExists(string server, string userId, bool allowInactiveUsers)
         {
-            lock (LegacyData.Sync)
-            {
-                var user = LegacyData.User(userId);
-                return user != null && (allowInactiveUsers || user.Active);
-            }
+            var user = LegacyData.User(server, userId);
+            return user != null && (allowInactiveUsers || user.Active);
         }
 
         public static int GetLastWindowsError(ref string messageText)
@@ -177,18 +166,21 @@ namespace MELRETIXNetObjects
             return code;
         }
 
+        /// <summary>A setting of the system database (database "") or of a company database; "" when it has none.</summary>
         public static string Settings(string server, string database, string settingClass, string setting, string companyCode, string userId)
         {
-            lock (LegacyData.Sync)
-                return LegacyData.Settings.TryGetValue(SettingKey(database, settingClass, setting, companyCode, userId), out var value) ? value : string.Empty;
+            if (!LegacyData.IsSystem(database) && LegacyData.Database(server, database) == null)
+                return string.Empty;
+            return LegacyData.Setting(server, database, settingClass, setting, companyCode, userId) ?? string.Empty;
         }
 
         public static void SetSettings(string server, string database, string settingClass, string setting, string companyCode, string userId, string value)
         {
             if (string.IsNullOrWhiteSpace(settingClass) || string.IsNullOrWhiteSpace(setting))
                 throw new MelretixExceptionBase("A setting needs a class and a name.");
-            lock (LegacyData.Sync)
-                LegacyData.Settings[SettingKey(database, settingClass, setting, companyCode, userId)] = value ?? string.Empty;
+            if (!LegacyData.IsSystem(database) && LegacyData.Database(server, database) == null)
+                throw new MelretixExceptionBase($"The database '{database}' does not exist.");
+            LegacyData.SetSetting(server, database, settingClass, setting, companyCode, userId, value);
         }
 
         public static void SetSettings(string server, string database, string settingClass, string setting, string companyCode, string value)
@@ -196,52 +188,40 @@ namespace MELRETIXNetObjects
             SetSettings(server, database, settingClass, setting, companyCode, string.Empty, value);
         }
 
-        private static string SettingKey(string database, string settingClass, string setting, string companyCode, string userId)
-        {
-            return string.Join("|", new[] { database, settingClass, setting, companyCode, userId }.Select(LegacyData.Upper));
-        }
+        public static bool AuditLogons(string server) => Flag(server, "AUDITLOGONS");
+        public static void SetAuditLogons(string server, bool value) => SetFlag(server, "AUDITLOGONS", value);
+        public static bool AuditFailedLogons(string server) => Flag(server, "AUDITFAILEDLOGONS");
+        public static void SetAuditFailedLogons(string server, bool value) => SetFlag(server, "AUDITFAILEDLOGONS", value);
 
-        public static bool AuditLogons(string server) => LegacyData.AuditLogons;
-        public static void SetAuditLogons(string server, bool value) => LegacyData.AuditLogons = value;
-        public static bool AuditFailedLogons(string server) => LegacyData.AuditFailedLogons;
-        public static void SetAuditFailedLogons(string server, bool value) => LegacyData.AuditFailedLogons = value;
+        /// <summary>A flag of the system database: a global setting of class MELRETIX_SYSTEM, on when 'Y'.</summary>
+        private static bool Flag(string server, string name) =>
+            LegacyData.Upper(LegacyData.Setting(server, string.Empty, LegacyData.SystemSettingClass, name, string.Empty, string.Empty)) == "Y";
 
-        public static bool ChangeUserTitle(string server, string userId, string newTitle)
-        {
-            lock (LegacyData.Sync)
-            {
-                var user = LegacyData.User(userId);
-                if (user == null || string.IsNullOrWhiteSpace(newTitle))
-                    return false;
-                user.Title = newTitle;
-                return true;
-            }
-        }
+        private static void SetFlag(string server, string name, bool value) =>
+            LegacyData.SetSetting(server, string.Empty, LegacyData.SystemSettingClass, name, string.Empty, string.Empty, value ? "Y" : "N");
 
-        public static string GetUserTitle(string server, string userId)
-        {
-            lock (LegacyData.Sync)
-                return LegacyData.User(userId)?.Title ?? string.Empty;
-        }
+        public static bool ChangeUserTitle(string server, string userId, string newTitle) =>
+            !string.IsNullOrWhiteSpace(newTitle) && LegacyData.SetUserTitle(server, userId, newTitle);
+
+        public static string GetUserTitle(string server, string userId) => LegacyData.User(server, userId)?.Title ?? string.Empty;
 
         public static DataSet CompanyList(string server, string database) => CompanyList(server, database, string.Empty, string.Empty, 0);
         public static DataSet CompanyList(string server, string database, string applicationName) => CompanyList(server, database, applicationName, string.Empty, 0);
         public static DataSet CompanyList(string server, string database, string applicationName, string userGroup) => CompanyList(server, database, applicationName, userGroup, 0);
 
-        /// <summary>CODE, DESCRIPTION of the companies of a database (those the group may use, when a group is given).</summary>
+        /// <summary>CODE, DESCRIPTION of the companies of a database (none when a group is given that has no access to it).</summary>
         public static DataSet CompanyList(string server, string database, string applicationName, string userGroup, int sizeLimit)
         {
             var table = new DataTable("COMPANIES");
             table.Columns.Add("CODE", typeof(string));
             table.Columns.Add("DESCRIPTION", typeof(string));
-            lock (LegacyData.Sync)
+            var db = LegacyData.Database(server, database);
+            if (db != null && (string.IsNullOrEmpty(userGroup) || GetGroupAccessLevel(server, db.Name, applicationName, userGroup, string.Empty) > 0))
             {
-                var companies = LegacyData.Database(database)?.Companies.AsEnumerable() ?? Enumerable.Empty<LegacyCompany>();
-                if (!string.IsNullOrEmpty(userGroup))
-                    companies = companies.Where(c => GetGroupAccessLevel(server, database, applicationName, userGroup, c.Code) > 0);
+                var companies = LegacyData.Companies(server, db.Name).AsEnumerable();
                 if (sizeLimit > 0)
                     companies = companies.Take(sizeLimit);
-                foreach (var company in companies.ToList())
+                foreach (var company in companies)
                     table.Rows.Add(company.Code, company.Title);
             }
             return Wrap(table);
@@ -271,17 +251,16 @@ namespace MELRETIXNetObjects
 
         public static DataSet DatabaseList(string databaseServer, string applicationName) => DatabaseList(databaseServer, applicationName, string.Empty);
 
-        /// <summary>ID, NAME, TITLE of the company databases (those the group may use, when a group is given).</summary>
+        /// <summary>ID, NAME, TITLE of the company databases that are not disabled (those the group may use, when a group is given).</summary>
         public static DataSet DatabaseList(string databaseServer, string applicationName, string userGroup)
         {
             var table = new DataTable("DATABASES");
             table.Columns.Add("ID", typeof(int));
             table.Columns.Add("NAME", typeof(string));
             table.Columns.Add("TITLE", typeof(string));
-            lock (LegacyData.Sync)
-                foreach (var db in LegacyData.Databases)
-                    if (string.IsNullOrEmpty(userGroup) || GetGroupAccessLevel(databaseServer, db.Name, applicationName, userGroup, string.Empty) > 0)
-                        table.Rows.Add(db.Id, db.Name, db.Title);
+            foreach (var db in LegacyData.Databases(databaseServer).Where(d => !d.Disabled))
+                if (string.IsNullOrEmpty(userGroup) || GetGroupAccessLevel(databaseServer, db.Name, applicationName, userGroup, string.Empty) > 0)
+                    table.Rows.Add(db.Id, db.Name, db.Title);
             return Wrap(table);
         }
 
@@ -296,9 +275,8 @@ namespace MELRETIXNetObjects
             table.Columns.Add("GROUP_ID", typeof(int));
             table.Columns.Add("TITLE", typeof(string));
             table.Columns.Add("ACTIVE", typeof(bool));
-            lock (LegacyData.Sync)
-                foreach (var user in LegacyData.Users.Where(u => u.Active || !activeUsersOnly))
-                    table.Rows.Add(user.Id, user.UserId, LegacyData.Group(user.Group)?.Id ?? 0, user.Title, user.Active);
+            foreach (var user in LegacyData.Users(databaseServer, activeUsersOnly))
+                table.Rows.Add(user.Id, user.UserId, user.GroupId, user.Title, user.Active);
             return Wrap(table);
         }
 
@@ -325,35 +303,35 @@ namespace MELRETIXNetObjects
             return builder.ConnectionString;
         }
 
+        /// <summary>Sets the password; with mustChange or forceExpire it is expired at once and must be changed.</summary>
         public static void SetUserPwd(string serverName, string userId, string newPassword, bool mustChange, bool forceExpire, int magic)
         {
             if (string.IsNullOrEmpty(newPassword))
                 throw new MelretixExceptionBase("The new password cannot be empty.");
-            lock (LegacyData.Sync)
-            {
-                var user = LegacyData.User(userId) ?? throw new MelretixExceptionBase($"The user '{userId}' does not exist.");
-                user.Password = newPassword;
-                user.Expired = mustChange || forceExpire;
-            }
+            if (!LegacyData.SetPassword(serverName, userId, newPassword, mustChange || forceExpire))
+                throw new MelretixExceptionBase($"The user '{userId}' does not exist.");
         }
 
-        /// <summary>Checks that users name known groups and default companies; with autoFix the broken links are cleared.</summary>
+        /// <summary>Checks, on the server the engine last reached, that users name known groups and default
+        /// companies; with autoFix such users are made inactive or lose their default company.</summary>
         public static void SystemCheck(bool autoFix)
         {
+            var server = LegacyData.LastServer ?? throw new MelretixExceptionBase("The system check needs a server: the engine has reached none yet.");
             lock (LegacyData.Sync)
             {
+                var companies = LegacyData.Databases(server).SelectMany(d => LegacyData.Companies(server, d.Name)).Select(c => c.Code).ToList();
                 var problems = new StringBuilder();
-                foreach (var user in LegacyData.Users)
+                foreach (var user in LegacyData.Users(server, false))
                 {
-                    if (LegacyData.Group(user.Group) == null)
+                    if (LegacyData.Group(server, user.GroupId) == null)
                     {
-                        problems.AppendLine($"User '{user.UserId}' belongs to the unknown group '{user.Group}'.");
-                        if (autoFix) user.Active = false;
+                        problems.AppendLine($"User '{user.UserId}' belongs to the unknown group {user.GroupId}.");
+                        if (autoFix) LegacyData.SetUserActive(server, user.UserId, false);
                     }
-                    if (!string.IsNullOrEmpty(user.DefaultCompany) && !LegacyData.Databases.Any(d => d.Companies.Any(c => c.Code == user.DefaultCompany)))
+                    if (!string.IsNullOrEmpty(user.DefaultCompany) && !companies.Contains(user.DefaultCompany))
                     {
                         problems.AppendLine($"User '{user.UserId}' has the unknown default company '{user.DefaultCompany}'.");
-                        if (autoFix) user.DefaultCompany = string.Empty;
+                        if (autoFix) LegacyData.SetUserDefaultCompany(server, user.UserId, string.Empty);
                     }
                 }
                 if (problems.Length > 0 && !autoFix)
@@ -361,11 +339,7 @@ namespace MELRETIXNetObjects
             }
         }
 
-        public static string DatabaseFromId(string serverName, int databaseId)
-        {
-            lock (LegacyData.Sync)
-                return LegacyData.Databases.FirstOrDefault(d => d.Id == databaseId)?.Name ?? string.Empty;
-        }
+        public static string DatabaseFromId(string serverName, int databaseId) => LegacyData.Database(serverName, databaseId)?.Name ?? string.Empty;
 
         public static int GetSequenceNumber(string serverName, string databaseCode, string sequenceName) =>
             LegacyStore.NextSequence(LegacyData.Upper(databaseCode), "SEQ:" + LegacyData.Upper(sequenceName));
@@ -376,9 +350,8 @@ namespace MELRETIXNetObjects
         /// <summary>DoesNotExist, NotInUse, or InUse while a session is open on the company.</summary>
         public static CompanyCheckStatus CheckCompany(string serverName, string databaseCode, string companyCode)
         {
-            lock (LegacyData.Sync)
-                if (LegacyData.Company(databaseCode, companyCode) == null)
-                    return new CompanyCheckStatus(CompanyStatus.DoesNotExist);
+            if (LegacyData.Database(serverName, databaseCode) == null || LegacyData.Company(serverName, databaseCode, companyCode) == null)
+                return new CompanyCheckStatus(CompanyStatus.DoesNotExist);
             return new CompanyCheckStatus(MELRETIXNetSession.IsCompanyOpen(databaseCode, companyCode) ? CompanyStatus.InUse : CompanyStatus.NotInUse);
         }
 
@@ -388,11 +361,11 @@ namespace MELRETIXNetObjects
                 throw new MelretixExceptionBase($"'{companyCode}' is not a valid company code.");
             lock (LegacyData.Sync)
             {
-                var db = LegacyData.Database(databaseCode) ?? throw new MelretixExceptionBase($"The database '{databaseCode}' does not exist.");
-                if (LegacyData.Company(databaseCode, companyCode) != null)
+                if (LegacyData.Database(serverName, databaseCode) == null)
+                    throw new MelretixExceptionBase($"The database '{databaseCode}' does not exist.");
+                if (LegacyData.Company(serverName, databaseCode, companyCode) != null)
                     throw new MelretixExceptionBase($"The company '{companyCode}' already exists.");
-                var id = LegacyData.Databases.SelectMany(d => d.Companies).Select(c => c.Id).DefaultIfEmpty(0).Max() + 1;
-                db.Companies.Add(new LegacyCompany { Id = id, Code = LegacyData.Upper(companyCode), Title = title ?? string.Empty });
+                LegacyData.AddCompany(serverName, databaseCode, companyCode, title);
             }
         }
 
@@ -402,111 +375,84 @@ namespace MELRETIXNetObjects
                 throw new MelretixExceptionBase($"'{userIdCode}' is not a valid user id.");
             lock (LegacyData.Sync)
             {
-                if (LegacyData.User(userIdCode) != null)
+                if (LegacyData.User(serverName, userIdCode) != null)
                     throw new MelretixExceptionBase($"The user '{userIdCode}' already exists.");
-                if (LegacyData.Group(userGroupCode) == null)
-                    throw new MelretixExceptionBase($"The user group '{userGroupCode}' does not exist.");
-                LegacyData.Users.Add(new LegacyUser
-                {
-                    Id = LegacyData.Users.Select(u => u.Id).DefaultIfEmpty(0).Max() + 1, UserId = LegacyData.Upper(userIdCode),
-                    Title = title ?? string.Empty, Password = password ?? string.Empty, Group = LegacyData.Upper(userGroupCode),
-                    Windows = windowsAuthenticated
-                });
+                var group = LegacyData.Group(serverName, userGroupCode) ?? throw new MelretixExceptionBase($"The user group '{userGroupCode}' does not exist.");
+                LegacyData.AddUser(serverName, userIdCode, title, password, group.Id, windowsAuthenticated);
             }
         }
 
+        /// <summary>Adds the group, with select access to every database.</summary>
         public static void AddUserGroup(string serverName, string userGroupCode, string title, int passwordExpiry, int passwordWarningExpiry, int magic)
         {
             if (!IsCodeValidPattern(userGroupCode, 12))
                 throw new MelretixExceptionBase($"'{userGroupCode}' is not a valid user group code.");
             lock (LegacyData.Sync)
             {
-                if (LegacyData.Group(userGroupCode) != null)
+                if (LegacyData.Group(serverName, userGroupCode) != null)
                     throw new MelretixExceptionBase($"The user group '{userGroupCode}' already exists.");
-                LegacyData.Groups.Add(new LegacyGroup
-                {
-                    Id = LegacyData.Groups.Select(g => g.Id).DefaultIfEmpty(0).Max() + 1, Code = LegacyData.Upper(userGroupCode),
-                    Title = title ?? string.Empty, PasswordExpiry = passwordExpiry, WarnExpiry = passwordWarningExpiry, AccessLevel = 1
-                });
-            }
-            // The group list is read from the system database's M_USERGROUP, so the group is written there too.
-            using (var connection = new SqlConnection(ConnectionString(serverName)))
-            using (var command = new SqlCommand("INSERT INTO M_USERGROUP (USERGROUP, TITLE, PWEXP, WARNEXPIRY) VALUES (@group, @title, @expiry, @warn)", connection))
-            {
-                command.Parameters.AddWithValue("@group", LegacyData.Upper(userGroupCode));
-                command.Parameters.AddWithValue("@title", title ?? string.Empty);
-                command.Parameters.AddWithValue("@expiry", passwordExpiry);
-                command.Parameters.AddWithValue("@warn", passwordWarningExpiry);
-                connection.Open();
-                command.ExecuteNonQuery();
+                LegacyData.AddGroup(serverName, userGroupCode, title, passwordExpiry, passwordWarningExpiry, (int)AllowedAccess.SelectAccess);
             }
         }
 
         public static void DeleteCompany(string serverName, string databaseCode, string companyCode, int magic)
         {
-            if (CheckCompany(serverName, databaseCode, companyCode) == CompanyStatus.InUse)
+            var status = (CompanyStatus)CheckCompany(serverName, databaseCode, companyCode);
+            if (status == CompanyStatus.InUse)
                 throw new MelretixExceptionBase($"The company '{companyCode}' is in use.");
-            lock (LegacyData.Sync)
-            {
-                var company = LegacyData.Company(databaseCode, companyCode) ?? throw new MelretixExceptionBase($"The company '{companyCode}' does not exist.");
-                LegacyData.Database(databaseCode).Companies.Remove(company);
-            }
+            if (status == CompanyStatus.DoesNotExist || !LegacyData.DeleteCompany(serverName, databaseCode, companyCode))
+                throw new MelretixExceptionBase($"The company '{companyCode}' does not exist.");
         }
 
         /// <summary>ROLE, DESCRIPTION of the security roles.</summary>
         public static DataSet SecurityRoleList(string serverName)
         {
-            lock (LegacyData.Sync)
-                return RoleTable(LegacyData.Roles.Keys.OrderBy(r => r));
+            var roles = LegacyData.RoleDescriptions(serverName);
+            return RoleTable(roles.Keys.OrderBy(r => r), roles);
         }
 
-        public static string SecurityRoleDescription(string serverName, string roleName)
-        {
-            lock (LegacyData.Sync)
-                return LegacyData.Roles.TryGetValue(roleName ?? string.Empty, out var description) ? description : string.Empty;
-        }
+        public static string SecurityRoleDescription(string serverName, string roleName) =>
+            LegacyData.RoleDescriptions(serverName).TryGetValue(roleName ?? string.Empty, out var description) ? description : string.Empty;
 
         public static void SetSecurityRoleDescription(string serverName, string roleName, string value)
         {
-            lock (LegacyData.Sync)
-            {
-                if (!LegacyData.Roles.ContainsKey(roleName))
-                    throw new MelretixExceptionBase($"The security role '{roleName}' does not exist.");
-                LegacyData.Roles[roleName] = value ?? string.Empty;
-            }
+            if (!LegacyData.RoleDescriptions(serverName).ContainsKey(roleName ?? string.Empty))
+                throw new MelretixExceptionBase($"The security role '{roleName}' does not exist.");
+            LegacyData.SetRoleDescription(serverName, roleName, value);
         }
 
         public static DataSet UsergroupRoleList(string serverName, string database, string userGroup)
         {
-            lock (LegacyData.Sync)
-                return RoleTable(LegacyData.RolesOf(database, userGroup).OrderBy(r => r));
+            var roles = LegacyData.Database(serverName, database) == null ? new System.Collections.Generic.List<string>() : LegacyData.RolesOf(serverName, database, userGroup);
+            return RoleTable(roles, LegacyData.RoleDescriptions(serverName));
         }
 
+        /// <summary>Gives the group the role in the database; a role the engine does not know is added, undescribed.</summary>
         public static void AddRoleToGroup(string serverName, string database, string userGroup, string role)
         {
+            if (LegacyData.Group(serverName, userGroup) == null)
+                throw new MelretixExceptionBase($"The user group '{userGroup}' does not exist.");
+            if (LegacyData.Database(serverName, database) == null)
+                throw new MelretixExceptionBase($"The database '{database}' does not exist.");
             lock (LegacyData.Sync)
-            {
-                if (LegacyData.Group(userGroup) == null)
-                    throw new MelretixExceptionBase($"The user group '{userGroup}' does not exist.");
-                if (!LegacyData.Roles.ContainsKey(role))
-                    LegacyData.Roles[role] = string.Empty;
-                LegacyData.RolesOf(database, userGroup).Add(role);
-            }
+                if (!LegacyData.RoleDescriptions(serverName).ContainsKey(role ?? string.Empty))
+                    LegacyData.SetRoleDescription(serverName, role, string.Empty);
+            LegacyData.AddRoleToGroup(serverName, database, userGroup, role);
         }
 
         public static void RemoveRoleFromGroup(string serverName, string database, string userGroup, string role)
         {
-            lock (LegacyData.Sync)
-                LegacyData.RolesOf(database, userGroup).Remove(role);
+            if (LegacyData.Database(serverName, database) != null)
+                LegacyData.RemoveRoleFromGroup(serverName, database, userGroup, role);
         }
 
-        private static DataSet RoleTable(System.Collections.Generic.IEnumerable<string> roles)
+        private static DataSet RoleTable(System.Collections.Generic.IEnumerable<string> roles, System.Collections.Generic.IDictionary<string, string> descriptions)
         {
             var table = new DataTable("ROLES");
             table.Columns.Add("ROLE", typeof(string));
             table.Columns.Add("DESCRIPTION", typeof(string));
             foreach (var role in roles.ToList())
-                table.Rows.Add(role, LegacyData.Roles.TryGetValue(role, out var d) ? d : string.Empty);
+                table.Rows.Add(role, descriptions.TryGetValue(role, out var d) ? d : string.Empty);
             return Wrap(table);
         }
 
@@ -523,12 +469,8 @@ namespace MELRETIXNetObjects
             return string.IsNullOrEmpty(secondaryRegexToMatch) || Regex.IsMatch(code, secondaryRegexToMatch);
         }
 
-        /// <summary>The event engine is on when the database setting EVENTENGINE/ENABLED is Y, YES, TRUE or 1.</summary>
-        public static bool IsEventEngineEnabled(string serverName, string databaseName)
-        {
-            var value = Settings(serverName, databaseName, "EVENTENGINE", "ENABLED", string.Empty, string.Empty).Trim().ToUpperInvariant();
-            return value == "Y" || value == "YES" || value == "TRUE" || value == "1";
-        }
+        /// <summary>The event engine is on for a database when its M_DATABASE.EVENTENGINE is set.</summary>
+        public static bool IsEventEngineEnabled(string serverName, string databaseName) => LegacyData.Database(serverName, databaseName)?.EventEngine ?? false;
 
         public static bool ValidateIBAN(string codeToValidate)
         {

@@ -51,37 +51,36 @@ namespace MELRETIXNetObjects
         public int GroupAccessLevel { get; private set; }
         public bool IsInitialised { get; private set; }
 
-        /// <summary>Opens the session for a user on a company of a database; throws MelretixExceptionBase when the
-        /// user, database or company is unknown or the user's group has no access to the company.</summary>
+        /// <summary>Opens the session for a user on a company of a database, as the system database (M_USER, M_USERGROUP,
+        /// M_DATABASE, M_DATABASEACCESS) and the company database (M_COMPANY) have them; throws MelretixExceptionBase when
+        /// the user, database or company is unknown or the user's group has no access to the company.</summary>
         public void Initialise(string applicationName, string userId, string companyCode, string serverName, string database, int magic, bool flag = false)
         {
-            lock (LegacyData.Sync)
-            {
-                var user = LegacyData.User(userId);
-                if (user == null || !user.Active)
-                    throw new MelretixExceptionBase($"The user '{userId}' does not exist or is not active.");
-                var group = LegacyData.Group(user.Group) ?? throw new MelretixExceptionBase($"The user group '{user.Group}' does not exist.");
-                if (LegacyData.Database(database) == null)
-                    throw new MelretixExceptionBase($"The database '{database}' does not exist.");
-                var company = LegacyData.Company(database, companyCode) ?? throw new MelretixExceptionBase($"The company '{companyCode}' does not exist in database '{database}'.");
-                var access = MELRETIXNetSystem.GetAllowedAccess(serverName, database, applicationName, group.Code, company.Code);
-                if (access == MELRETIXNetSystem.PSFALLOWED_ACCESS.MelretixAccessNone)
-                    throw new MelretixExceptionBase($"The user group '{group.Code}' has no access to company '{company.Code}'.");
+            var user = LegacyData.User(serverName, userId);
+            if (user == null || !user.Active)
+                throw new MelretixExceptionBase($"The user '{userId}' does not exist or is not active.");
+            var group = LegacyData.Group(serverName, user.GroupId) ?? throw new MelretixExceptionBase($"The user group of '{user.UserId}' does not exist.");
+            var db = LegacyData.Database(serverName, database);
+            if (db == null || db.Disabled)
+                throw new MelretixExceptionBase($"The database '{database}' does not exist.");
+            var company = LegacyData.Company(serverName, db.Name, companyCode) ?? throw new MelretixExceptionBase($"The company '{companyCode}' does not exist in database '{database}'.");
+            var access = MELRETIXNetSystem.GetAllowedAccess(serverName, db.Name, applicationName, group.Code, company.Code);
+            if (access == MELRETIXNetSystem.PSFALLOWED_ACCESS.MelretixAccessNone)
+                throw new MelretixExceptionBase($"The user group '{group.Code}' has no access to company '{company.Code}'.");
 
-                ServerName = serverName ?? string.Empty;
-                ActiveDatabase = LegacyData.Upper(database);
-                ActiveCompany = company.Code;
-                ActiveCompanyId = company.Id;
-                UserId = user.UserId;
-                UserGroup = group.Code;
-                UserTitle = user.Title;
-                UserIsInAdminGroup = group.Admin;
-                IsSuperUser = user.UserId == SuperUser;
-                GroupAccessLevel = (int)(AllowedAccess)access;
-                IsInitialised = true;
-                lock (Open)
-                    Open.Add(this);
-            }
+            ServerName = serverName ?? string.Empty;
+            ActiveDatabase = db.Name;
+            ActiveCompany = company.Code;
+            ActiveCompanyId = company.Id;
+            UserId = user.UserId;
+            UserGroup = group.Code;
+            UserTitle = user.Title;
+            UserIsInAdminGroup = group.Admin;
+            IsSuperUser = user.UserId == SuperUser;
+            GroupAccessLevel = MELRETIXNetSystem.GetGroupAccessLevel(serverName, db.Name, applicationName, group.Code, company.Code);
+            IsInitialised = true;
+            lock (Open)
+                Open.Add(this);
         }
 
         /// <summary>Security of an entity is on when its numeric parameter (UseNominalSecurity, UseLedgerAccountSecurity) is not 0.</summary>
@@ -93,12 +92,12 @@ namespace MELRETIXNetObjects
             return CUtils.VarAsInt(LegacyStore.GetParameter(ActiveDatabase, (int)parameter)) != 0;
         }
 
+        /// <summary>The super user has every role; another user those of its group in M_USERGROUP_ROLES of the session's database.</summary>
         public bool UserHasSecurityRole(string roleName)
         {
             if (IsSuperUser)
                 return true;
-            lock (LegacyData.Sync)
-                return LegacyData.RolesOf(ActiveDatabase, UserGroup).Contains(roleName ?? string.Empty);
+            return LegacyData.HasRole(ServerName, ActiveDatabase, UserGroup, roleName);
         }
 
         internal static bool IsCompanyOpen(string database, string company)
