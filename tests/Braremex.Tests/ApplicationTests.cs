@@ -11,16 +11,23 @@ using Xunit;
 
 namespace Braremex.Tests
 {
+    /// <summary>The application services on the legacy engine, whose users, groups and companies are rows of the
+    /// started program's databases.</summary>
+    [Collection("program")]
     public class ApplicationTests
     {
-        private const string SystemConnectionString = "Data Source=127.0.0.1;Initial Catalog=PSFSYSTEM;Integrated Security=True";
+        private readonly StartedProgram _program;
+
+        public ApplicationTests(StartedProgram program) => _program = program;
+
+        private string SystemConnectionString => $"Data Source={_program.ServerName};Initial Catalog=PSFSYSTEM;User ID=braremex;Password=braremex";
 
         private static AuthenticationRequest DemoLogin(string password) => new AuthenticationRequest
         {
             Username = "demo", Password = password, Database = "demo", Company = "demo", IpAddress = "127.0.0.1"
         };
 
-        private static SessionService NewSessionService() =>
+        private SessionService NewSessionService() =>
             new SessionService(new ConnectionStringWrapper(SystemConnectionString), new BusinessObject_System());
 
         [Fact]
@@ -54,14 +61,14 @@ namespace Braremex.Tests
         }
 
         [Fact]
-        public void CompositionModule_EveryBoundContractResolvesForASessionWithoutADatabase()
+        public void CompositionModule_EveryBoundContractResolvesForASession()
         {
             var resolver = new MELRETIX.DependencyResolver.DependencyResolver();
             resolver.LoadModule(new InitialisationModule());
-            resolver.Bind<IConnectionStringWrapper>().ToConstant(new ConnectionStringWrapper(SystemConnectionString + ";Connect Timeout=1"));
+            resolver.Bind<IConnectionStringWrapper>().ToConstant(new ConnectionStringWrapper(SystemConnectionString));
             resolver.LoadModule(new CompositionModule());
 
-            var session = new Session { Database = "DEMO", CompanyCode = "DEMO", UserId = "DEMO", Server = "127.0.0.1" };
+            var session = new Session { Database = "DEMO", CompanyCode = "DEMO", UserId = "DEMO", Server = _program.ServerName };
             var requestResolver = resolver.Resolve<IRequestResolver>();
             var contracts = resolver.GetBindings().Select(b => b.BoundType).Where(t => t.Namespace.StartsWith("Braremex.Application")).ToList();
 
@@ -72,8 +79,7 @@ namespace Braremex.Tests
             }).ToList();
 
             Assert.Contains(typeof(Braremex.Application.Common.Accounting.INominalService), contracts);
-            // Only the upload service reads the company database (its module settings) when built.
-            Assert.Equal(new[] { typeof(IUploadService) }, unresolved);
+            Assert.Empty(unresolved);
         }
     }
 }

@@ -12,7 +12,8 @@ namespace Braremex.Tests
 {
     /// <summary>
     /// The session, licensing, framework and system administration jobs (jobs.md B.1 and B.2), as a client runs them.
-    /// SYUSER and SYEXPIRED are users of the legacy stand-in's data; every other code made here starts with SY.
+    /// SYUSER and SYEXPIRED are seed rows of the system database (System.sql); every other code made here starts with SY.
+    /// Users, groups, databases and companies are gone through with the API; SQL puts in only what no action writes.
     /// </summary>
     [Collection("program")]
     public class SystemJobsTests
@@ -179,11 +180,12 @@ namespace Braremex.Tests
         }
 
         [Fact]
-        public void Companies_AreAddedListedSearchedAndDeleted()
+        public void Companies_AreAddedListedLoadedSearchedAndDeleted()
         {
             var admin = Admin();
             Post("Companies/Add", new { code = "SYCA1", title = "SY alpha" }, admin);
             Post("Companies/Add", new { code = "SYCA2", title = "SY beta" }, admin);
+            var id = Id("DEMO", "SELECT ID FROM M_COMPANY WHERE COMPANYCODE = @p0", "SYCA2");
             Fails(HttpStatusCode.InternalServerError, "The company 'SYCA2' already exists.", HttpMethod.Post, "Companies/Add", new { code = "SYCA2", title = "SY beta" }, admin);
             Fails(HttpStatusCode.BadRequest, "Title cannot be empty", HttpMethod.Post, "Companies/Add", new { code = "SYCA3", title = "" }, admin);
 
@@ -193,24 +195,14 @@ namespace Braremex.Tests
             Assert.Contains(Post("Companies/LoadHeaders", new { }, admin), h => (string)h["code"] == "SYCA2");
             Assert.Equal(new[] { "SYCA2" }, Post("Companies/Search", new { searchTerm = "SY beta" }, admin).Select(h => (string)h["code"]));
             Assert.Empty(Post("Companies/Search", new { searchTerm = "SY beta", codeOnly = true }, admin));
+            var loaded = Get("Companies/LoadById/" + id, User());
+            Assert.Equal(new[] { "SYCA2", "SY beta" }, new[] { (string)loaded["code"], (string)loaded["title"] });
 
             Get("Companies/Delete/SYCA2", admin);
             Assert.DoesNotContain(Get("Companies/LoadHeaders", admin), h => (string)h["code"] == "SYCA2");
+            Fails(HttpStatusCode.InternalServerError, $"Unable to locate the company with ID '{id}'", HttpMethod.Get, "Companies/LoadById/" + id, null, admin);
             Fails(HttpStatusCode.InternalServerError, "The company 'SYCA2' does not exist.", HttpMethod.Get, "Companies/Delete/SYCA2", null, admin);
             Fails(HttpStatusCode.InternalServerError, "Unable to delete the active company", HttpMethod.Get, "Companies/Delete/DEMO", null, admin);
-        }
-
-        [Fact]
-        public void Companies_LoadById_ReadsTheCompanyTable()
-        {
-            _program.Sql("DEMO", "INSERT INTO M_COMPANY (COMPANYCODE, TITLE, USE_TAX) VALUES (@p0, @p1, 1)", "SYCT1", "SY table company");
-            var id = Id("DEMO", "SELECT ID FROM M_COMPANY WHERE COMPANYCODE = @p0", "SYCT1");
-
-            var token = User();
-            var company = Get("Companies/LoadById/" + id, token);
-            Assert.Equal("SYCT1", (string)company["code"]);
-            Assert.True((bool)company["useTax"]);
-            Fails(HttpStatusCode.InternalServerError, "Unable to locate the company with ID '-1'", HttpMethod.Get, "Companies/LoadById/-1", null, token);
         }
 
         [Fact]
@@ -229,22 +221,19 @@ namespace Braremex.Tests
         }
 
         [Fact]
-        public void Users_AreListedSearchedAndLoadedFromTheSystemDatabase()
+        public void Users_TheSeededSuperUserIsListedSearchedLoadedAndSignsIn()
         {
-            const string user = "INSERT INTO M_USER (USERID, GROUP_ID, TITLE, EMAILADDR, WINAUTH, ACTIVE) VALUES (@p0, 1, @p1, @p2, @p3, @p4)";
-            _program.Sql("PSFSYSTEM", user, "SYU1", "SY user one", "one@sy.test", false, true);
-            _program.Sql("PSFSYSTEM", user, "SYU2", "SY user two", null, true, false);
             var token = Admin();
+            var all = Get("System/Users/LoadAll", token).Single(u => (string)u["username"] == "SUPADMIN");
+            var byCode = Get("System/Users/LoadByCode/SUPADMIN", token);
+            Assert.Equal("System administrator", (string)byCode["title"]);
+            Assert.Equal((int)all["id"], (int)byCode["id"]);
+            Assert.Equal("SUPADMIN", (string)Get("System/Users/LoadById/" + (int)byCode["id"], token)["username"]);
+            Assert.Equal("SUPADMIN", (string)Post("System/Users/LoadAll", new { filter = "Username == \"SUPADMIN\" && IsActive" }, token).Single()["username"]);
+            Assert.Contains(Get("System/Users/LoadHeaders", token), h => (string)h["code"] == "SUPADMIN");
+            Assert.Equal(new[] { "SUPADMIN" }, Post("System/Users/Search", new { searchTerm = "System administrator" }, token).Select(h => (string)h["code"]));
+            Assert.Equal("SUPADMIN", (string)Get("Session/Info", token)["userId"]);
 
-            Assert.Equal(new[] { "SYU1", "SYU2" }, Get("System/Users/LoadAll", token).Select(u => (string)u["username"]).Where(u => u.StartsWith("SYU")));
-            var active = Post("System/Users/LoadAll", new { filter = "Username.StartsWith(\"SYU\") && IsActive" }, token);
-            Assert.Equal("one@sy.test", (string)active.Single()["emailAddress"]);
-            Assert.Contains(Get("System/Users/LoadHeaders", token), h => (string)h["code"] == "SYU2" && (string)h["title"] == "SY user two");
-            Assert.Equal(new[] { "SYU2" }, Post("System/Users/Search", new { searchTerm = "user two" }, token).Select(h => (string)h["code"]));
-
-            var id = Id("PSFSYSTEM", "SELECT Id FROM M_USER WHERE USERID = @p0", "SYU2");
-            Assert.True((bool)Get("System/Users/LoadById/" + id, token)["windowsAuthenticated"]);
-            Assert.Equal("SY user one", (string)Get("System/Users/LoadByCode/SYU1", token)["title"]);
             Fails(HttpStatusCode.InternalServerError, "The user with name 'SYNOUSER' could not be found.", HttpMethod.Get, "System/Users/LoadByCode/SYNOUSER", null, token);
             Fails(HttpStatusCode.InternalServerError, "The load options provided are invalid.", HttpMethod.Post, "System/Users/LoadAll", new { filter = "NoSuchField == 1" }, token);
         }
@@ -265,6 +254,7 @@ namespace Braremex.Tests
 
             Assert.True((bool)Get("System/ChangeUserTitle/SYUSER/SY%20renamed", token));
             Assert.Equal("SY renamed", (string)Get("System/UserTitle/SYUSER", token));
+            Assert.Equal("SY renamed", (string)Get("System/Users/LoadByCode/SYUSER", token)["title"]);
             Assert.False((bool)Get("System/ChangeUserTitle/SYNOUSER/x", token));
         }
 
@@ -281,19 +271,29 @@ namespace Braremex.Tests
             Assert.True((bool)Get($"System/CheckServerExists/{_program.ServerName}/5", token));
             Assert.Equal(1, (int)Get("System/SoftwareBuild", token));
             Assert.Equal("MP_DOCUMENT", (string)Get("System/TableName/Purchasing/Documents", token));
+
+            // No action writes M_DATABASE.EVENTENGINE.
+            Assert.False((bool)Get("System/IsEventEngineEnabled/DEMO", token));
+            _program.Sql("PSFSYSTEM", "UPDATE M_DATABASE SET EVENTENGINE = 1 WHERE NAME = 'DEMO'");
+            try
+            {
+                Assert.True((bool)Get("System/IsEventEngineEnabled/DEMO", token));
+            }
+            finally
+            {
+                _program.Sql("PSFSYSTEM", "UPDATE M_DATABASE SET EVENTENGINE = 0 WHERE NAME = 'DEMO'");
+            }
             Assert.False((bool)Get("System/IsEventEngineEnabled/DEMO", token));
         }
 
         [Fact]
         public void System_KeepsUserGroupsRolesAndAccessLevels()
         {
-            _program.Sql("PSFSYSTEM", "INSERT INTO M_USERGROUP (USERGROUP, TITLE, PWEXP, WARNEXPIRY) VALUES (@p0, @p1, 30, 5)", "SYG1", "SY listed group");
             var admin = Admin();
-            var group = Get("System/UserGroupList", admin).Single(g => (string)g["code"] == "SYG1");
-            Assert.Equal(30, (int)group["passwordExpiry"]);
-
-            Post("System/AddUserGroup", new { code = "SYGRP1", title = "SY added group", passwordExpiry = 30 }, admin);
-            Assert.Contains(Get("System/UserGroupList", admin), g => (string)g["code"] == "SYGRP1");
+            Post("System/AddUserGroup", new { code = "SYGRP1", title = "SY added group", passwordExpiry = 30, passwordWarningExpiry = 5 }, admin);
+            var group = Get("System/UserGroupList", admin).Single(g => (string)g["code"] == "SYGRP1");
+            Assert.Equal(new[] { "SY added group", "30", "5" }, new[] { (string)group["title"], (string)group["passwordExpiry"], (string)group["passwordWarningExpiry"] });
+            Assert.Equal(Id("PSFSYSTEM", "SELECT ID FROM M_USERGROUP WHERE USERGROUP = @p0", "SYGRP1"), (int)group["id"]);
             Assert.Equal((int)AllowedAccess.SelectAccess, (int)Get("System/UserGroupAccessLevel/DEMO/SYGRP1", admin));
             Assert.Equal((int)AllowedAccess.UpdateAccess, (int)Get("System/UserGroupAccessLevel/DEMO/USERS/DEMO", admin));
             Assert.Equal(0, (int)Get("System/UserGroupAccessLevel/DEMO/USERS/SYNONE", admin));
@@ -309,6 +309,22 @@ namespace Braremex.Tests
             Get("System/RemoveRoleFromGroup/DEMO/USERS/SYROLE", admin);
             Assert.False((bool)Get("System/CurrentUserHasRole/SYROLE", User()));
             Fails(HttpStatusCode.InternalServerError, "The user group 'SYNOGROUP' does not exist.", HttpMethod.Get, "System/AddRoleToGroup/DEMO/SYNOGROUP/SYROLE", null, admin);
+        }
+
+        [Fact]
+        public void Store_IsTheDatabases_WhatTheApiWritesIsARowAndARowIsWhatTheApiReads()
+        {
+            var admin = Admin();
+            Post("Companies/Add", new { code = "SYROW1", title = "SY row company" }, admin);
+            Assert.Equal(1, _program.Scalar("DEMO", "SELECT COUNT(*) FROM M_COMPANY WHERE COMPANYCODE = 'SYROW1' AND TITLE = 'SY row company'"));
+            // The password is kept as its SHA-256 (of Supadmin1), not as text.
+            Assert.Equal(1, _program.Scalar("PSFSYSTEM", "SELECT COUNT(*) FROM M_USER WHERE USERID = 'SUPADMIN' AND PWHASH = @p0",
+                "625e4932733cb7b8afde4d36c3c5e97bfcec265a4203ac1178c8155f112e600d"));
+
+            Assert.False((bool)Get("System/CheckUserExists/SYROWUSER", admin));
+            _program.Sql("PSFSYSTEM", "INSERT INTO M_USER (USERID, GROUP_ID, TITLE, WINAUTH, ACTIVE) VALUES ('SYROWUSER', 2, 'SY row user', 0, 1)");
+            Assert.True((bool)Get("System/CheckUserExists/SYROWUSER", admin));
+            Assert.Equal("USERS", (string)Get("System/GetUsersGroup/SYROWUSER", admin));
         }
 
         [Fact]
