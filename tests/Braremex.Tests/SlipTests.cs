@@ -58,10 +58,8 @@ namespace Braremex.Tests
         [Fact]
         public void AccountBalances_OfAnAccountWithoutPostedLines_AreZero()
         {
-            Sql("INSERT INTO M_LEDGER (LEDGER, TITLE, TYPE, ACCESS, INPUTALLOWED, DETAILSTATUS, FLAGS, ACCOUNTRANGE, CHANGEREF, EXTERNALALLOC, WRITEOFFLIMIT, " +
-                "ADVANCEDSEARCH, BANK_DETAILS_REQUIRED, PAYMENT_TERMS_REQUIRED) VALUES (@p0, 'SL ledger', 'S', 0, 'Y', 'O', 0, 'N', 0, 'N', 0, 'N', 0, 0)", "SLL1");
-            Sql("INSERT INTO M_ACCOUNT (LEDGER, ACCOUNT, LEDGER_ID, TITLE, TYPE, ALLOCATION, DETAILSTATUS, EXTERNALALLOC, ACCESS, INPUTALLOWED, COMMID) " +
-                "SELECT @p0, @p1, Id, 'SL account', 'S', 0, 'O', 'N', 0, 'Y', 0 FROM M_LEDGER WHERE LEDGER = @p0", "SLL1", "SLA1");
+            Post("Accounting/Ledgers/Add", new { code = "SLL1", title = "SL ledger", type = "S" });
+            Post("Accounting/Accounts/Add", new { ledgerCode = "SLL1", code = "SLA1", title = "SL account" });
 
             Assert.Equal(0m, (decimal)Get("Accounting/Accounts/Balance/SLL1/SLA1"));
             Assert.Equal(0m, (decimal)Get("Accounting/Accounts/CurrencyBalance/SLL1/SLA1"));
