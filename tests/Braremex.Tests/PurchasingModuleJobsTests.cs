@@ -127,8 +127,8 @@ namespace Braremex.Tests
             for (var m = -1; m <= 1; m++)
                 Sql("INSERT INTO M_PERIOD (YEARCODE, PERIOD, TITLE, PERIODEND, ACCESS, COMPANYCODE) SELECT @p0, @p1, 'PL period', @p2, 0, 'DEMO' " +
                     "WHERE NOT EXISTS (SELECT 1 FROM M_PERIOD WHERE YEARCODE = @p0 AND PERIOD = @p1)", Month(m).Year, Month(m).Period, Month(m).End);
-            foreach (var nominal in new[] { "PLVAT", "PLCRED" })
-                _program.Call(HttpMethod.Post, "API/Accounting/Nominals/Add", new { code = nominal, title = "PL " + nominal }, _token);
+            _program.Call(HttpMethod.Post, "API/Accounting/Nominals/Add", new { code = "PLVAT", title = "PL tax" }, _token);
+            _program.Call(HttpMethod.Post, "API/Accounting/Nominals/Add", new { code = "PLCRED", title = "PL creditors", ledgerCode = "PLL" }, _token);
             Sql("INSERT INTO MP_LOCATION (LOCATION, TITLE, NOMINAL, ACCOUNT, COMPANYCODE, VAT_NOMINAL_ID) VALUES ('PLSUP', 'PL supplier', 'PLCRED', 'PLSUP', 'DEMO', @p0)",
                 Id("SELECT Id FROM M_NOMINAL WHERE NOMINAL = 'PLVAT'"));
             Sql("INSERT INTO MP_DOCUMENT (DOCNUM, DOCTYPE, ACCOUNT, DOCDATE, PERIOD, YEARCODE, INPUTDATE, INPUTTIME, UPCOUNT, SOURCEREF, USERID, COMMID, AUTHUSER, AUTHSTATUS, COMPANYCODE) " +
@@ -390,6 +390,10 @@ namespace Braremex.Tests
             Assert.Equal(Month(-1).Period, (string)posted["accountingPeriodCode"]);
             // The invoice's lines are linked to those of its accounting document.
             var invoiceId = DocumentId("INV", 8301);
+            // Its control line posts to the ledger of the creditors nominal, where the supplier's account is found.
+            var display = Get("AccountingDocumentDisplay/Load/PLPI/8301");
+            Assert.Equal(180m, (decimal)display["totalValue"]);
+            Assert.Equal("PL supplier", (string)display["controlAccount"]["addressName"]);
             Assert.Equal(Id("SELECT Id FROM M_DOCUMENT WHERE DOCTYPE = 'PLPI' AND DOCNUM = 8301"), (int)Get($"AccountingDocumentDisplay/LoadReferenceId/{invoiceId}"));
             var links = Get($"DetailLine/LoadLinks/{Id("SELECT MIN(REFNO) FROM DP_DETAILS WHERE DOC_ID = @p0", invoiceId)}");
             Assert.Contains(links, l => (string)l["detailLine"]["documentType"] == "PLPI");
