@@ -379,6 +379,9 @@ namespace Braremex.Tests
             Post("Tasks/Update", new { id = (int)first["id"], userId = "SYTASKS", taskDate = new DateTime(2026, 12, 22, 9, 0, 0), text = "SY one changed" }, token);
             Assert.Equal("SY one changed", (string)Get("Tasks/LoadById/" + (int)first["id"], token)["text"]);
             Assert.Equal("Ok", (string)Post("Tasks/Validate", new { userId = "SYTASKS", taskDate = DateTime.Today, text = "SY check" }, token)["outcome"]);
+            var refused = Post("Tasks/Validate", new { }, token); // a task needs its user and its date
+            Assert.Equal("FatalError", (string)refused["outcome"]);
+            Assert.Equal(new[] { "Task: TaskDate must have a value.", "Task: UserId must have a value." }, refused["errors"].Select(e => (string)e["message"]).OrderBy(m => m));
 
             Get("Tasks/Delete/" + (int)second["id"], token);
             Assert.Equal(new[] { "SY from the table", "SY one changed" }, Post("Tasks/LoadAll", filter, token).Select(t => (string)t["text"]));

@@ -259,8 +259,17 @@ namespace MELRETIXNetObjects
 
     public class PSFCI_Task : PSFNetDataItem
     {
-        public enum FieldIndices { Id = 0, UserId = 1 }
+        public enum FieldIndices { Id = 0, UserId = 1, TaskDate = 2 }
         internal override int IdIndex => 0;
+        /// <summary>A task is a user's, on a date (MELRETIX_TASKS.TASKDATE is NOT NULL).</summary>
+        internal override int[] Required => F(1, 2);
+
+        /// <summary>A date before 1753 (an unset DateTime) cannot be stored: the task has no date.</summary>
+        internal override void Check(IPSFSession session, MELRETIXErrors errors)
+        {
+            if (Value(2) is DateTime date && date.Year < 1753)
+                errors.Add(1, "Task: TaskDate must have a value.");
+        }
     }
 
     public class PSFCI_UserFieldDefinition : PSFNetDataItem
