@@ -12,9 +12,17 @@ namespace MELRETIXNetObjects
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1, 2);
 
-        /// <summary>An account with tax dates is a tax account: its dates are the row of M_TAXACCOUNT.</summary>
+        /// <summary>The account keeps the id of the ledger it names (LEDGER_ID); an account with tax dates is a tax account:
+        /// its dates are the row of M_TAXACCOUNT.</summary>
         internal override void OnSaved(IPSFSession session)
         {
+            var ledger = LegacyStore.Find<PSFCI_Ledger>(session, r => CUtils.Same(r.V(0), Value(1)));
+            if (ledger != null && !CUtils.Same(Value(3), ledger.RowId))
+            {
+                SetValue(3, ledger.RowId);
+                LegacyStore.Execute(session, false, "UPDATE M_ACCOUNT SET LEDGER_ID = @ledgerId WHERE ID = @id",
+                    new[] { new SqlParameter("@ledgerId", ledger.RowId), new SqlParameter("@id", RowId) });
+            }
             if (!(Value(36) is DateTime start) || !(Value(37) is DateTime end) || start.Year < 1753 || end.Year < 1753)
                 return;
             LegacyStore.Execute(session, false, "DELETE FROM M_TAXACCOUNT WHERE LEDGER = @ledger AND ACCOUNT = @account; "
