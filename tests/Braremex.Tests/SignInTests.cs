@@ -7,10 +7,6 @@ namespace Braremex.Tests
     [Collection("program")]
     public class SignInTests
     {
-        private const string Ledger = "INSERT INTO M_LEDGER (LEDGER, TITLE, TYPE, ACCESS, INPUTALLOWED, DETAILSTATUS, FLAGS, ACCOUNTRANGE, CHANGEREF, "
-            + "EXTERNALALLOC, WRITEOFFLIMIT, ADVANCEDSEARCH, BANK_DETAILS_REQUIRED, PAYMENT_TERMS_REQUIRED, COMMID) "
-            + "VALUES (@p0, @p1, 'S', 0, 'Y', 'A', 0, 'N', 0, 'N', 0, 'N', 0, 0, {0})";
-
         private readonly StartedProgram _program;
 
         public SignInTests(StartedProgram program) => _program = program;
@@ -32,10 +28,11 @@ namespace Braremex.Tests
         [Fact]
         public void LoadAll_AnswersTheLedgersOfTheCompanyWithTheirComments()
         {
-            _program.Sql("DEMO", "INSERT INTO M_COMMENTS (COMMTEXT) VALUES (@p2); " + string.Format(Ledger, "SCOPE_IDENTITY()"), "SIL1", "Sales ledger", "Sign-in comment");
-            _program.Sql("DEMO", string.Format(Ledger, "NULL"), "SIL2", "Purchase ledger");
+            var token = _program.Login("SUPADMIN", "Supadmin1");
+            _program.Call(HttpMethod.Post, "API/Accounting/Ledgers/Add", new { code = "SIL1", title = "Sales ledger", type = "S", comment = new { text = "Sign-in comment" } }, token);
+            _program.Call(HttpMethod.Post, "API/Accounting/Ledgers/Add", new { code = "SIL2", title = "Purchase ledger", type = "P" }, token);
 
-            var ledgers = _program.Call(HttpMethod.Get, "API/Accounting/Ledgers/LoadAll", token: _program.Login("SUPADMIN", "Supadmin1"))
+            var ledgers = _program.Call(HttpMethod.Get, "API/Accounting/Ledgers/LoadAll", token: token)
                 .Where(l => ((string)l["code"]).StartsWith("SI")).OrderBy(l => (string)l["code"]).ToList();
 
             Assert.Equal(new[] { "SIL1", "SIL2" }, ledgers.Select(l => (string)l["code"]));
