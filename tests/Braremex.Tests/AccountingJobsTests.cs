@@ -9,20 +9,13 @@ using Xunit;
 namespace Braremex.Tests
 {
     /// <summary>
-    /// The accounting jobs (jobs.md §B.3) as a signed-in client runs them: reads come from the company database DEMO
-    /// (input put there with SQL), writes go through the legacy engine. Every code used here starts with AC.
+    /// The accounting jobs (jobs.md §B.3) as a signed-in client runs them: what a job writes is added through the API and
+    /// read back through it; only what no job writes (periods, statuses, posted lines, …) is put into DEMO with SQL.
+    /// Every code used here starts with AC.
     /// </summary>
     [Collection("program")]
     public class AccountingJobsTests
     {
-        private const string LedgerSql = "INSERT INTO M_LEDGER (LEDGER, TITLE, TYPE, NOMINAL, ACCESS, INPUTALLOWED, DETAILSTATUS, FLAGS, ACCOUNTRANGE, "
-            + "CHANGEREF, EXTERNALALLOC, WRITEOFFLIMIT, ADVANCEDSEARCH, BANK_DETAILS_REQUIRED, PAYMENT_TERMS_REQUIRED) "
-            + "VALUES (@p0, @p1, 'S', @p2, 0, 'Y', 'O', 0, 'N', 0, 'N', 0, 'N', 0, 0)";
-        private const string NominalSql = "INSERT INTO M_NOMINAL (NOMINAL, TITLE, LEDGER, ACCESS, INPUTALLOWED, TYPE, ALLOCATION, DETAILSTATUS, "
-            + "EXTERNALALLOC, SHOWUSERVALUE, CURRENCY, USE_BALANCE_CHECK, MINIMUM_BALANCE, MAXIMUM_BALANCE, COMPANYCODE) "
-            + "VALUES (@p0, @p1, @p2, 0, @p3, 'B', 0, 'O', 'N', 'Y', @p4, 0, 0, 0, 'DEMO')";
-        private const string AccountSql = "INSERT INTO M_ACCOUNT (LEDGER, ACCOUNT, LEDGER_ID, TITLE, TYPE, ALLOCATION, DETAILSTATUS, EXTERNALALLOC, "
-            + "CURRENCY, ACCESS, INPUTALLOWED, COMMID) SELECT @p0, @p1, Id, @p2, 'S', 0, 'O', 'N', @p3, 0, 'Y', 0 FROM M_LEDGER WHERE LEDGER = @p0";
         private const string DocumentSql = "INSERT INTO M_DOCUMENT (DOCNUM, DOCTYPE, DOCDATE, PERIOD, YEARCODE, INPUTDATE, INPUTTIME, USERID, COMMID, "
             + "AUTHSTATUS, COMPANYCODE) VALUES (@p1, @p0, @p2, '01', 'AC26', @p2, @p2, 'SUPADMIN', 0, '', 'DEMO')";
         private const string LineSql = "INSERT INTO D_DETAILS (DOC_ID, DOCTYPE, DOCNUM, DOCDATE, REFNO, NOMINAL, LEDGER, ACCOUNT, DESCRIPTION, DETAILSTATUS, "
@@ -47,9 +40,9 @@ namespace Braremex.Tests
         private JToken Post(string path, object body, string token = null) => _program.Call(HttpMethod.Post, "API/Accounting/" + path, body, token ?? _token);
 
         /// <summary>A call that must fail: its status code and message.</summary>
-        private Tuple<int, string> Fails(string path, object body = null)
+        private Tuple<int, string> Fails(string path, object body = null, string token = null)
         {
-            var response = _program.Send(body == null ? HttpMethod.Get : HttpMethod.Post, "API/Accounting/" + path, body, _token);
+            var response = _program.Send(body == null ? HttpMethod.Get : HttpMethod.Post, "API/Accounting/" + path, body, token ?? _token);
             return Tuple.Create((int)response.StatusCode, response.Content.ReadAsStringAsync().Result);
         }
 
@@ -57,12 +50,14 @@ namespace Braremex.Tests
 
         private void Sql(string sql, params object[] parameters) => _program.Sql("DEMO", sql, parameters);
 
-        private void Ledger(string code, string nominal = null) => Sql(LedgerSql, code, "Ledger " + code, nominal);
+        private JToken Ledger(string code, string nominal = null, string type = "S") =>
+            Post("Ledgers/Add", new { code, title = "Ledger " + code, type, nominalCode = nominal, inputAllowed = true, detailStatus = "O" });
 
-        private void Nominal(string code, string ledger, string inputAllowed = "Y", string currency = null) =>
-            Sql(NominalSql, code, "Nominal " + code, ledger, inputAllowed, currency);
+        private JToken Nominal(string code, string ledger, bool inputAllowed = true, string currency = null) =>
+            Post("Nominals/Add", new { code, title = "Nominal " + code, ledgerCode = ledger, inputAllowed, currencyCode = currency, type = "B", detailStatus = "O", showUserValue = "Y" });
 
-        private void Account(string ledger, string code, string currency = null) => Sql(AccountSql, ledger, code, "Account " + code, currency);
+        private JToken Account(string ledger, string code, string currency = null) =>
+            Post("Accounts/Add", new { ledgerCode = ledger, code, title = "Account " + code, currencyCode = currency, type = "S", detailStatus = "O", inputAllowed = true });
 
         /// <summary>A posted document with lines of (nominal, ledger, account, home value, nominal-currency value, user value, period).</summary>
         private int Document(string type, int number, params object[][] lines)
@@ -83,72 +78,66 @@ namespace Braremex.Tests
         // ---------------------------------------------------------------- ledgers (25; LoadAll is in SignInTests)
 
         [Fact]
-        public void Ledgers_ReadByCodeAndId_AndMaintainedThroughTheLegacyEngine()
+        public void Ledgers_AddedReadUpdatedAndDeleted()
         {
-            Ledger("ACLR1", "ACNR1");
+            var id = (int)Ledger("ACLR1", "ACNR1")["id"];
             Ledger("ACLR2");
-            var ledger = Get("Ledgers/LoadByCode/ACLR1");
-            Assert.Equal("ACNR1", (string)ledger["nominalCode"]);
-            Assert.Equal("ACLR1", (string)Get("Ledgers/LoadById/" + (int)ledger["id"])["code"]);
-            Assert.Equal("ACLR1", (string)Get("Ledgers/Code/" + (int)ledger["id"]));
+            Assert.Equal("ACNR1", (string)Get("Ledgers/LoadByCode/ACLR1")["nominalCode"]);
+            Assert.Equal("ACLR1", (string)Get("Ledgers/LoadById/" + id)["code"]);
+            Assert.Equal("ACLR1", (string)Get("Ledgers/Code/" + id));
+            Assert.Equal(new[] { "ACLR1", "ACLR2" }, Codes(Post("Ledgers/LoadAll", new { filter = "Code.StartsWith(\"ACLR\")" })));
             Assert.Equal(new[] { "ACLR1", "ACLR2" }, Codes(Post("Ledgers/Search", new { searchTerm = "ACLR" })));
             Assert.Equal(new[] { "ACLR2" }, Codes(Post("Ledgers/LoadHeaders", new { filter = "Code == \"ACLR2\"" })));
             Assert.Equal(500, Fails("Ledgers/LoadByCode/ACLR9").Item1);
 
-            Post("Ledgers/Add", new { code = "ACLW1", title = "AC ledger", type = "S" });
-            Post("Ledgers/Update", new { code = "ACLW1", title = "AC ledger renamed", type = "P" });
-            Assert.Equal("AC ledger renamed", (string)Get("Ledgers/LedgerTitle/ACLW1"));
-            Assert.Equal((int)'P', (int)Get("Ledgers/LedgerType/ACLW1"));
-            Assert.Equal(3, (int)Get("Ledgers/CheckCode/ACLW1")); // exists, not in use
+            Post("Ledgers/Update", new { code = "ACLR2", title = "AC ledger renamed", type = "P" });
+            Assert.Equal("AC ledger renamed", (string)Get("Ledgers/LoadByCode/ACLR2")["title"]);
+            Assert.Equal("AC ledger renamed", (string)Get("Ledgers/LedgerTitle/ACLR2"));
+            Assert.Equal((int)'P', (int)Get("Ledgers/LedgerType/ACLR2"));
+            Assert.Equal(3, (int)Get("Ledgers/CheckCode/ACLR2")); // exists, not in use
             AssertFatal(Post("Ledgers/Validate", new { code = "", title = "x" }), "Code must have a value");
-            Get("Ledgers/Delete/ACLW1");
-            Assert.Contains("could not be found", Fails("Ledgers/Delete/ACLW1").Item2);
-            Assert.Equal(0, (int)Get("Ledgers/CheckCode/ACLW1"));
+            Get("Ledgers/Delete/ACLR2");
+            Assert.Contains("Unable to locate the ledger 'ACLR2'", Fails("Ledgers/LoadByCode/ACLR2").Item2);
+            Assert.Contains("could not be found", Fails("Ledgers/Delete/ACLR2").Item2);
+            Assert.Equal(0, (int)Get("Ledgers/CheckCode/ACLR2"));
         }
 
         // ---------------------------------------------------------------- accounts (26-29)
 
         [Fact]
-        public void Accounts_AreReadFromTheCompanyDatabase()
+        public void Accounts_AddedReadUpdatedAndDeleted_WithTheirLookups()
         {
-            Ledger("ACLA1");
-            Account("ACLA1", "ACAA1");
+            var ledgerId = (int)Ledger("ACLA1")["id"];
+            var id = (int)Account("ACLA1", "ACAA1")["id"];
             Account("ACLA1", "ACAA2");
-
             Assert.Equal(new[] { "ACAA1", "ACAA2" }, Codes(Get("Accounts/LoadAll/ACLA1")));
-            var account = Get("Accounts/LoadByCode/ACLA1/ACAA2");
-            Assert.Equal("Account ACAA2", (string)account["title"]);
-            Assert.Equal("ACAA2", (string)Get("Accounts/LoadById/" + (int)account["id"])["code"]);
+            Assert.Equal("Account ACAA2", (string)Get("Accounts/LoadByCode/ACLA1/ACAA2")["title"]);
+            Assert.Equal("ACAA1", (string)Get("Accounts/LoadById/" + id)["code"]);
             Assert.Equal(new[] { "ACAA2" }, Codes(Post("Accounts/Search", new { searchTerm = "ACAA2" })));
             Assert.Equal(new[] { "ACAA1", "ACAA2" }, Codes(Post("Accounts/LoadHeaders", new { filter = "LedgerCode == \"ACLA1\"" })));
             Assert.Equal(new[] { "ACAA1" }, Codes(Post("Accounts/LoadAll", new { filter = "Code == \"ACAA1\"" })));
-
-            Assert.Contains("Unable to locate the account 'ACAA9'", Fails("Accounts/LoadByCode/ACLA1/ACAA9").Item2);
             Assert.Equal(400, Fails("Accounts/LoadAll/").Item1); // no ledger
-        }
 
-        [Fact]
-        public void Accounts_AddUpdateValidateDelete_AndTheLookupsOfTheLegacyEngine()
-        {
-            Post("Ledgers/Add", new { code = "ACLM1", title = "AC maintained", type = "S" });
-            var added = Post("Accounts/Add", new { ledgerCode = "ACLM1", code = "ACAM1", title = "First title" });
-            Post("Accounts/Update", new { ledgerCode = "ACLM1", code = "ACAM1", title = "Second title" });
+            Post("Accounts/Update", new { ledgerCode = "ACLA1", code = "ACAA1", title = "Second title" });
+            var changed = Get("Accounts/LoadById/" + id);
+            Assert.Equal("Second title", (string)changed["title"]);
+            Assert.Equal(ledgerId, (int)changed["ledgerId"]); // of the ledger the account names
+            Assert.Equal("Second title", (string)Get("Accounts/AccountTitle/ACLA1/ACAA1"));
+            Assert.Equal(id, (int)Get("Accounts/AccountId/ACLA1/ACAA1"));
+            Assert.Equal(3, (int)Get("Accounts/CheckAccount/ACLA1/ACAA1")); // exists, not in use
+            Assert.False((bool)Get("Accounts/IsAccountInUse/ACLA1/ACAA1"));
+            Assert.True((bool)Get("Accounts/IsAccountCodeValid/ACLA1/ACAA1"));
+            Assert.False((bool)Get("Accounts/IsAccountUnique/ACAA1"));
+            Assert.True((bool)Get("Accounts/CanModifyAccountsInLedger/ACLA1"));
+            Assert.True((bool)Get("Accounts/CanCreateAccountsInLedger/ACLA1"));
+            AssertFatal(Post("Accounts/Validate", new { ledgerCode = "ACLA1", code = "", title = "x" }), "Code must have a value");
+            Assert.Contains("could not be found", Fails("Accounts/Update", new { ledgerCode = "ACLA1", code = "ACAA9", title = "x" }).Item2);
 
-            Assert.Equal("Second title", (string)Get("Accounts/AccountTitle/ACLM1/ACAM1"));
-            Assert.Equal((int)added["id"], (int)Get("Accounts/AccountId/ACLM1/ACAM1"));
-            Assert.Equal(3, (int)Get("Accounts/CheckAccount/ACLM1/ACAM1")); // exists, not in use
-            Assert.False((bool)Get("Accounts/IsAccountInUse/ACLM1/ACAM1"));
-            Assert.True((bool)Get("Accounts/IsAccountCodeValid/ACLM1/ACAM1"));
-            Assert.False((bool)Get("Accounts/IsAccountUnique/ACAM1"));
-            Assert.True((bool)Get("Accounts/CanModifyAccountsInLedger/ACLM1"));
-            Assert.True((bool)Get("Accounts/CanCreateAccountsInLedger/ACLM1"));
-            AssertFatal(Post("Accounts/Validate", new { ledgerCode = "ACLM1", code = "", title = "x" }), "Code must have a value");
-            Assert.Contains("could not be found", Fails("Accounts/Update", new { ledgerCode = "ACLM1", code = "ACAM9", title = "x" }).Item2);
-
-            Get("Accounts/Delete/ACLM1/ACAM1");
-            Assert.Contains("could not be found", Fails("Accounts/Delete/ACLM1/ACAM1").Item2);
-            Assert.True((bool)Get("Accounts/IsAccountUnique/ACAM1"));
-            Assert.Equal(0, (int)Get("Accounts/CheckAccount/ACLM1/ACAM1"));
+            Get("Accounts/Delete/ACLA1/ACAA1");
+            Assert.Equal(new[] { "ACAA2" }, Codes(Get("Accounts/LoadAll/ACLA1")));
+            Assert.Contains("Unable to locate the account 'ACAA1'", Fails("Accounts/LoadByCode/ACLA1/ACAA1").Item2);
+            Assert.Contains("could not be found", Fails("Accounts/Delete/ACLA1/ACAA1").Item2);
+            Assert.True((bool)Get("Accounts/IsAccountUnique/ACAA1"));
         }
 
         [Fact]
@@ -170,7 +159,7 @@ namespace Braremex.Tests
             Assert.Equal(1.6m, (decimal)Get("Accounts/CurrencyRate/ACLB1/ACAB1")); // the latest rate already started
 
             // The tax account is the account of the ledger whose control nominal is the tax nominal, in force on the date.
-            Post("Ledgers/Add", new { code = "ACLT1", title = "AC tax", type = "T", nominalCode = "ACNT1" });
+            Ledger("ACLT1", "ACNT1", "T");
             Post("Accounts/Add", new { ledgerCode = "ACLT1", code = "ACAT1", title = "AC tax account", taxStartDate = "2026-01-01", taxEndDate = "2026-12-31" });
             Assert.Equal("ACAT1", (string)Get("Accounts/TaxAccount/ACNT1/2026-06-01")["code"]);
             Assert.Equal("ACLT1", (string)Get("Accounts/TaxAccountCode/ACNT1/2026-06-01")["ledgerCode"]);
@@ -180,131 +169,113 @@ namespace Braremex.Tests
         // ---------------------------------------------------------------- account sub-records (30, 31)
 
         [Fact]
-        public void AccountIndices_AreReadFromTheDatabase_AndMaintainedOnTheAccount()
+        public void AccountIndices_AddedReadUpdatedAndDeletedOnTheAccount()
         {
             Ledger("ACLI1");
-            Account("ACLI1", "ACAI1");
-            Sql("INSERT INTO D_ACCTKEYS (LEDGER, ACCOUNT, KEYNAME, KEYVALUE) VALUES ('ACLI1', 'ACAI1', 'ACXI1', 'V1'), ('ACLI1', 'ACAI1', 'ACXI2', 'V2')");
+            var id = (int)Account("ACLI1", "ACAI1")["id"];
+            var index = Post("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI1", value = "V1" });
+            Post("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI2", value = "V2" });
             Assert.Equal(new[] { "ACXI1", "ACXI2" }, Codes(Get("Accounts/Indices/LoadAllForAccount/ACLI1/ACAI1"), "indexCode"));
-            var id = (int)Get("Accounts/LoadByCode/ACLI1/ACAI1")["id"];
-            Assert.Equal(2, Get("Accounts/Indices/LoadAllForAccount/" + id).Count());
 
-            Post("Ledgers/Add", new { code = "ACLI2", title = "AC indexed", type = "S" });
-            Post("Accounts/Add", new { ledgerCode = "ACLI2", code = "ACAI2", title = "AC indexed account" });
-            var index = Post("Accounts/Indices/Add", new { ledgerCode = "ACLI2", accountCode = "ACAI2", indexCode = "ACXI1", value = "V1" });
-            var changed = Post("Accounts/Indices/Update", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2", indexCode = "ACXI1", value = "V3" });
-            Assert.Equal("V3", (string)changed["value"]);
-            Post("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2" });
-            Assert.Contains("could not be found", Fails("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2" }).Item2);
-            Assert.Contains("Unable to find account", Fails("Accounts/Indices/Add", new { ledgerCode = "ACLI2", accountCode = "ACAI9", indexCode = "ACXI1" }).Item2);
+            Post("Accounts/Indices/Update", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI1", value = "V3" });
+            Assert.Equal(new[] { "V2", "V3" }, Codes(Get("Accounts/Indices/LoadAllForAccount/" + id), "value"));
+            Post("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1" });
+            Assert.Equal(new[] { "ACXI2" }, Codes(Get("Accounts/Indices/LoadAllForAccount/ACLI1/ACAI1"), "indexCode"));
+            Assert.Contains("could not be found", Fails("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1" }).Item2);
+            Assert.Contains("Unable to find account", Fails("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI9", indexCode = "ACXI1" }).Item2);
         }
 
         [Fact]
         public void AccountPaymentTermsAndTurnover()
         {
             Ledger("ACLP1");
-            Account("ACLP1", "ACAP1");
-            Sql("INSERT INTO D_NAMETERMS (LEDGER, ACCOUNT, PROFILE, TERMS, TERMMONTHS, TERMDAYS, TERMRATE, GRACEPERIOD, WRITEOFFVALUE, COMPANYCODE) "
-                + "VALUES ('ACLP1', 'ACAP1', 'ACP', '30', 0, 30, 0, 0, 0, 'DEMO'), ('ACLP1', 'ACAP1', 'ACP', '60', 0, 60, 0, 0, 0, 'DEMO')");
+            var account = Account("ACLP1", "ACAP1");
+            var term = Post("Accounts/PaymentTerms/Add", new { ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP", terms = "30", termDays = 30 });
+            Post("Accounts/PaymentTerms/Add", new { ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP", terms = "60", termDays = 60 });
             Assert.Equal(new[] { "30", "60" }, Codes(Get("Accounts/PaymentTerms/LoadAllForAccount/ACLP1/ACAP1"), "terms"));
 
-            Post("Ledgers/Add", new { code = "ACLP2", title = "AC terms", type = "S" });
-            var account = Post("Accounts/Add", new { ledgerCode = "ACLP2", code = "ACAP2", title = "AC terms account" });
-            var term = Post("Accounts/PaymentTerms/Add", new { ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP", terms = "30", termDays = 30 });
-            Assert.Equal(45, (int)Post("Accounts/PaymentTerms/Update", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP", terms = "45", termDays = 45 })["termDays"]);
-            Assert.Equal("Ok", (string)Post("Accounts/PaymentTerms/Validate", new { ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP" })["outcome"]);
-            Post("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2" });
-            Assert.Contains("could not be found", Fails("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2" }).Item2);
+            Post("Accounts/PaymentTerms/Update", new { id = (int)term["id"], ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP", terms = "45", termDays = 45 });
+            Assert.Equal(45, (int)Get("Accounts/PaymentTerms/LoadAllForAccount/" + (int)account["id"]).Single(t => (string)t["terms"] == "45")["termDays"]);
+            Assert.Equal("Ok", (string)Post("Accounts/PaymentTerms/Validate", new { ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP" })["outcome"]);
+            Post("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP1", accountCode = "ACAP1" });
+            Assert.Equal(new[] { "60" }, Codes(Get("Accounts/PaymentTerms/LoadAllForAccount/ACLP1/ACAP1"), "terms"));
+            Assert.Contains("could not be found", Fails("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP1", accountCode = "ACAP1" }).Item2);
 
-            Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP2"));
-            Document("ACTO", 1, new object[] { "ACNTO", "ACLP2", "ACAP2", 100m, 100m, 5m, "01" }, new object[] { "ACNTO", "ACLP2", "ACAP2", -30m, -30m, 1m, "01" });
+            Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/ACLP1/ACAP1"));
+            Document("ACTO", 1, new object[] { "ACNTO", "ACLP1", "ACAP1", 100m, 100m, 5m, "01" }, new object[] { "ACNTO", "ACLP1", "ACAP1", -30m, -30m, 1m, "01" });
             var turnover = Get("Accounts/Turnover/LoadAllForAccount/" + (int)account["id"]).Single();
             Assert.Equal("AC26", (string)turnover["yearCode"]);
             Assert.Equal(70m, (decimal)turnover["accountCurrency"]);
             Assert.Equal(6m, (decimal)turnover["userValue"]);
-            Assert.Contains("Unable to find account", Fails("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP9").Item2);
+            Assert.Contains("Unable to find account", Fails("Accounts/Turnover/LoadAllForAccount/ACLP1/ACAP9").Item2);
         }
 
         [Fact]
         public void AccountUserfieldValues_ReadForTheLedgersFields_AndUpdatedOrClearedOnTheAccount()
         {
-            Ledger("ACLU1");
-            Account("ACLU1", "ACAU1");
-            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE, DESCRIPTION) VALUES ('ACUFU1', 1, 'AC colour'), ('ACUFU2', 1, 'AC size')");
-            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) SELECT l.Id, u.Id, 1, 1 "
-                + "FROM M_LEDGER l, M_USERFIELDS u WHERE l.LEDGER = 'ACLU1' AND u.TITLE IN ('ACUFU1', 'ACUFU2')");
-            Sql("INSERT INTO D_ACCOUNTUSERFIELDS (ACCOUNT_ID, USERFIELD_ID, ID, USERFIELD_VALUE) SELECT a.ID, u.Id, 1, 'blue' "
-                + "FROM M_ACCOUNT a, M_USERFIELDS u WHERE a.ACCOUNT = 'ACAU1' AND u.TITLE = 'ACUFU1'");
+            var ledgerId = (int)Ledger("ACLU1")["id"];
+            var colour = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFU1", dataType = 1, description = "AC colour" })["id"];
+            var size = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFU2", dataType = 1, description = "AC size" })["id"];
+            // No job links a userfield to a ledger (M_LEDGERUSERFIELDS): that link is input.
+            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) VALUES (@p0, @p1, 1, 1), (@p0, @p2, 2, 1)", ledgerId, colour, size);
+            var account = (int)Post("Accounts/Add", new { ledgerCode = "ACLU1", code = "ACAU1", title = "AC fields", userFields = new[] { new { userFieldId = colour, value = "blue" } } })["id"];
             var values = Get("Accounts/UserfieldValues/LoadAllForAccount/ACLU1/ACAU1").OrderBy(v => (string)v["title"]).ToList();
             Assert.Equal(new[] { "blue", null }, values.Select(v => (string)v["value"]));
             Assert.True((bool)values[1]["mandatory"]);
 
-            Post("Ledgers/Add", new { code = "ACLU2", title = "AC fields", type = "S" });
-            var field = Post("UserfieldDefinitions/Add", new { title = "ACUFU3", dataType = 1, description = "AC note" });
-            var account = Post("Accounts/Add", new { ledgerCode = "ACLU2", code = "ACAU2", title = "AC fields account", userFields = new[] { new { userFieldId = (int)field["id"], value = "first" } } });
-            Post("Accounts/UserfieldValues/Update", new { accountId = (int)account["id"], userFieldId = (int)field["id"], value = "second" });
-            Assert.Equal("second", (string)Get("Accounts/UserfieldValue/ACLU2/ACAU2/ACUFU3"));
-            Post("Accounts/UserfieldValues/Clear", new { accountId = (int)account["id"], userFieldId = (int)field["id"] });
-            Assert.Equal("", (string)Get("Accounts/UserfieldValue/ACLU2/ACAU2/ACUFU3"));
-            Assert.Contains("could not be found", Fails("Accounts/UserfieldValues/Update", new { accountId = (int)account["id"], userFieldId = -1 }).Item2);
+            Post("Accounts/UserfieldValues/Update", new { accountId = account, userFieldId = colour, value = "red" });
+            Assert.Equal("red", (string)Get("Accounts/UserfieldValues/LoadAllForAccount/" + account).Single(v => (int)v["userFieldId"] == colour)["value"]);
+            Assert.Equal("red", (string)Get("Accounts/UserfieldValue/ACLU1/ACAU1/ACUFU1"));
+            Post("Accounts/UserfieldValues/Clear", new { accountId = account, userFieldId = colour });
+            Assert.Equal("", (string)Get("Accounts/UserfieldValues/LoadAllForAccount/ACLU1/ACAU1").Single(v => (int)v["userFieldId"] == colour)["value"]);
+            Assert.Contains("could not be found", Fails("Accounts/UserfieldValues/Update", new { accountId = account, userFieldId = size }).Item2); // never set
         }
 
         // ---------------------------------------------------------------- nominals (32-34)
 
         [Fact]
-        public void Nominals_AreReadFromTheCompanyDatabase()
+        public void Nominals_AddedReadUpdatedAndDeleted()
         {
             Ledger("ACLN1", "ACNN1");
-            Nominal("ACNN1", "ACLN1");
-            Nominal("ACNN2", null, "N", "EUR");
-
+            var id = (int)Nominal("ACNN1", "ACLN1")["id"];
+            Nominal("ACNN2", null, false, "EUR");
             Assert.Equal(new[] { "ACNN1", "ACNN2" }, Codes(Get("Nominals/LoadAll")).Where(c => c.StartsWith("ACNN")));
-            var nominal = Get("Nominals/LoadByCode/ACNN1");
-            Assert.Equal("ACLN1", (string)nominal["ledgerCode"]);
-            Assert.Equal("ACNN1", (string)Get("Nominals/LoadById/" + (int)nominal["id"])["code"]);
+            Assert.Equal("ACLN1", (string)Get("Nominals/LoadByCode/ACNN1")["ledgerCode"]);
+            Assert.Equal("ACNN1", (string)Get("Nominals/LoadById/" + id)["code"]);
             Assert.Equal(new[] { "ACNN2" }, Codes(Post("Nominals/Search", new { searchTerm = "Nominal ACNN2" })));
             Assert.Equal(new[] { "ACNN1", "ACNN2" }, Codes(Post("Nominals/LoadHeaders", new { filter = "Code.StartsWith(\"ACNN\")" })));
             Assert.Equal(new[] { "ACNN2" }, Codes(Post("Nominals/LoadAll", new { filter = "Code == \"ACNN2\"" })));
-
-            Assert.Contains("Unable to locate the nominal 'ACNN9'", Fails("Nominals/LoadByCode/ACNN9").Item2);
             Assert.Contains("invalid", Fails("Nominals/LoadHeaders", new { filter = "Nope == 1" }).Item2);
 
+            Post("Nominals/Update", new { code = "ACNN2", title = "Second title" });
+            Assert.Equal("Second title", (string)Get("Nominals/LoadByCode/ACNN2")["title"]);
+            Assert.Contains("The nominal 'ACNN9' could not be found", Fails("Nominals/Update", new { code = "ACNN9", title = "x" }).Item2);
+            AssertFatal(Post("Nominals/Validate", new { code = "", title = "x" }), "Code must have a value");
+            Assert.Equal("Ok", (string)Post("Nominals/Validate", new { code = "ACNN3", title = "x" })["outcome"]);
+            Get("Nominals/Delete/ACNN2");
+            Assert.Contains("Unable to locate the nominal 'ACNN2'", Fails("Nominals/LoadByCode/ACNN2").Item2);
+            Assert.Contains("could not be found", Fails("Nominals/Delete/ACNN2").Item2);
+
             // A nominal with a view role is loaded only for a group that has the role.
-            Nominal("ACNV1", null);
-            Sql("UPDATE M_NOMINAL SET ROLE_VIEW = 'ACROLE' WHERE NOMINAL = 'ACNV1'");
+            Post("Nominals/Add", new { code = "ACNV1", title = "AC viewed", roleView = "ACROLE" });
             var user = _program.Login("DEMO", "Demo1");
-            var refused = _program.Send(HttpMethod.Get, "API/Accounting/Nominals/LoadByCode/ACNV1", token: user);
-            Assert.Contains("You do not have permission", refused.Content.ReadAsStringAsync().Result);
+            Assert.Contains("You do not have permission", Fails("Nominals/LoadByCode/ACNV1", null, user).Item2);
             Sql("INSERT INTO M_USERGROUP_ROLES (USERGROUP, ROLE_NAME) VALUES ('USERS', 'ACROLE')");
             Assert.Equal("ACNV1", (string)Get("Nominals/LoadByCode/ACNV1", user)["code"]);
         }
 
         [Fact]
-        public void Nominals_AddUpdateValidateDelete_GoThroughTheLegacyEngine()
-        {
-            var added = Post("Nominals/Add", new { code = "ACNM1", title = "First title" });
-            Assert.Equal("ACNM1", (string)added["code"]);
-            Assert.Equal("Second title", (string)Post("Nominals/Update", new { code = "ACNM1", title = "Second title" })["title"]);
-            Assert.Contains("The nominal 'ACNM9' could not be found", Fails("Nominals/Update", new { code = "ACNM9", title = "x" }).Item2);
-            AssertFatal(Post("Nominals/Validate", new { code = "", title = "x" }), "Code must have a value");
-            Assert.Equal("Ok", (string)Post("Nominals/Validate", new { code = "ACNM2", title = "x" })["outcome"]);
-
-            Get("Nominals/Delete/ACNM1");
-            Assert.Contains("could not be found", Fails("Nominals/Delete/ACNM1").Item2);
-        }
-
-        [Fact]
         public void Nominals_LookupsAndAttributes()
         {
-            Sql(LedgerSql.Replace("'S'", "'C'"), "ACLL1", "AC subcontract", "ACNL1");
-            Nominal("ACNL1", "ACLL1");
-            Nominal("ACNL2", null, "Y", "EUR");
+            Ledger("ACLL1", "ACNL1", "C");
+            var id = (int)Nominal("ACNL1", "ACLL1")["id"];
+            Nominal("ACNL2", null, true, "EUR");
             Account("ACLL1", "ACAL1", "USD");
-            Sql(LedgerSql.Replace("'S'", "'T'"), "ACLL2", "AC tax", "ACNL3");
+            Ledger("ACLL2", "ACNL3", "T");
             Nominal("ACNL3", "ACLL2");
-            Sql("INSERT INTO M_TAXACCOUNT (LEDGER, ACCOUNT, STARTDATE, ENDDATE) VALUES ('ACLL2', 'ACAL3', @p0, @p1)", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31));
-            var id = (int)Get("Nominals/Id/ACNL1");
+            Post("Accounts/Add", new { ledgerCode = "ACLL2", code = "ACAL3", title = "AC tax", taxStartDate = "2026-01-01", taxEndDate = "2026-12-31" });
 
+            Assert.Equal(id, (int)Get("Nominals/Id/ACNL1"));
             Assert.Equal("ACNL1", (string)Get("Nominals/Code/" + id));
             Assert.Equal("Nominal ACNL1", (string)Get("Nominals/Title/ACNL1"));
             Assert.Equal("ACLL1", (string)Get("Nominals/LedgerById/" + id));
@@ -337,7 +308,7 @@ namespace Braremex.Tests
         {
             Ledger("ACLC1", "ACNC1");
             Nominal("ACNC1", "ACLC1");
-            Nominal("ACNC2", null, "N");
+            Nominal("ACNC2", null, false);
             Account("ACLC1", "ACAC1");
             Document("ACC1", 1, new object[] { "ACNC1", "ACLC1", "ACAC1", 100m, 90m, 5m, "01" }, new object[] { "ACNC1", null, null, -40m, -36m, 2m, "02" });
 
