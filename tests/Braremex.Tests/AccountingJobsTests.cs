@@ -329,93 +329,90 @@ namespace Braremex.Tests
         // ---------------------------------------------------------------- analysis indices and values (35, 36)
 
         [Fact]
-        public void Indices_ReadFromTheDatabase_AndMaintainedWithTheirValuesInTheLegacyEngine()
+        public void Indices_AddedReadUpdatedAndDeleted_WithTheChecksOfTheirValues()
         {
-            Sql("INSERT INTO M_KEYS (KEYNAME, TITLE, KEYLEDGER, KEYVALUE, KEYENTRIES, KEYSTATE) VALUES ('ACXR1', 'AC closed', 'A', 'C', 'M', 'O'), ('ACXR2', 'AC open', 'A', 'O', 'S', 'C')");
+            Post("Indices/Add", new { code = "ACXR1", title = "AC closed", indexType = "A", isClosedSet = true });
+            Post("Indices/Add", new { code = "ACXR2", title = "AC open", indexType = "A", isCompulsory = true, isMultipleEntry = false });
             Assert.True((bool)Get("Indices/LoadByCode/ACXR1")["isClosedSet"]);
             Assert.Equal(new[] { "ACXR1", "ACXR2" }, Codes(Get("Indices/LoadAll")).Where(c => c.StartsWith("ACXR")));
             Assert.True((bool)Post("Indices/LoadAll", new { filter = "Code == \"ACXR2\"" }).Single()["isCompulsory"]);
 
-            Post("Indices/Add", new { code = "ACXM1", title = "AC index", indexType = "A", isClosedSet = false });
-            Post("Indices/Update", new { code = "ACXM1", title = "AC index", indexType = "A", isClosedSet = true });
-            Post("IndexValues/Add", new { indexCode = "ACXM1", value = "V1", title = "Value one" });
-            Post("IndexValues/Add", new { indexCode = "ACXM1", value = "V2", title = "Value two" });
-            Assert.True((bool)Get("Indices/IsClosedSet/ACXM1"));
-            Assert.True((bool)Get("Indices/ValidateIndexValue/ACXM1/V2"));
-            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXM1/V9")); // not in the closed set
-            Assert.Equal("Value two", (string)Get("Indices/ValueTitle/ACXM1/V2"));
+            Post("Indices/Update", new { code = "ACXR2", title = "AC closed now", indexType = "A", isClosedSet = true });
+            Assert.Equal("AC closed now", (string)Get("Indices/LoadByCode/ACXR2")["title"]);
+            Post("IndexValues/Add", new { indexCode = "ACXR2", value = "V2", title = "Value two" });
+            Assert.True((bool)Get("Indices/IsClosedSet/ACXR2"));
+            Assert.True((bool)Get("Indices/ValidateIndexValue/ACXR2/V2"));
+            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXR2/V9")); // not in the closed set
+            Assert.Equal("Value two", (string)Get("Indices/ValueTitle/ACXR2/V2"));
             AssertFatal(Post("Indices/Validate", new { code = "", title = "x" }), "Code must have a value");
 
-            Get("Indices/Delete/ACXM1");
-            Assert.Contains("could not be found", Fails("Indices/Delete/ACXM1").Item2);
-            Assert.False((bool)Get("Indices/IsClosedSet/ACXM1"));
-            Assert.Contains("The specified index does not exist", Fails("Indices/ValidateIndexValue/ACXM1/V1").Item2);
+            Get("Indices/Delete/ACXR2");
+            Assert.Contains("Unable to locate index 'ACXR2'", Fails("Indices/LoadByCode/ACXR2").Item2);
+            Assert.Contains("could not be found", Fails("Indices/Delete/ACXR2").Item2);
+            Assert.False((bool)Get("Indices/IsClosedSet/ACXR2"));
+            Assert.Contains("The specified index does not exist", Fails("Indices/ValidateIndexValue/ACXR2/V2").Item2);
         }
 
         [Fact]
-        public void IndexValues_ReadFromTheDatabase_AndMaintainedInTheLegacyEngine()
+        public void IndexValues_AddedReadUpdatedAndDeleted()
         {
-            Sql("INSERT INTO D_KEYVALUES (KEYNAME, KEYVALUE, TITLE) VALUES ('ACXV1', 'V1', 'AC one'), ('ACXV1', 'V2', 'AC two')");
+            Post("Indices/Add", new { code = "ACXV1", title = "AC index", indexType = "A", isClosedSet = true });
+            Post("IndexValues/Add", new { indexCode = "ACXV1", value = "V1", title = "AC one" });
+            Post("IndexValues/Add", new { indexCode = "ACXV1", value = "V2", title = "AC two" });
             Assert.Equal(new[] { "V1", "V2" }, Codes(Get("IndexValues/LoadAll/ACXV1"), "value"));
             Assert.Equal("AC two", (string)Get("IndexValues/Load/ACXV1/V2")["title"]);
             Assert.Equal(new[] { "V2" }, Codes(Post("IndexValues/Search", new { searchTerm = "AC two" }), "value"));
             Assert.Equal(new[] { "V1", "V2" }, Codes(Post("IndexValues/LoadHeaders", new { filter = "IndexCode == \"ACXV1\"" }), "value"));
-            Assert.Contains("could not be found", Fails("IndexValues/Load/ACXV1/V9").Item2);
 
-            Post("Indices/Add", new { code = "ACXV2", title = "AC index", indexType = "A", isClosedSet = true });
-            Post("IndexValues/Add", new { indexCode = "ACXV2", value = "V1", title = "First" });
-            Assert.Equal("Second", (string)Post("IndexValues/Update", new { indexCode = "ACXV2", value = "V1", title = "Second" })["title"]);
-            Assert.Equal("Second", (string)Get("Indices/ValueTitle/ACXV2/V1"));
-            AssertFatal(Post("IndexValues/Validate", new { indexCode = "ACXV2", value = "" }), "must have a value");
-            Get("IndexValues/Delete/ACXV2/V1");
-            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXV2/V1"));
+            Post("IndexValues/Update", new { indexCode = "ACXV1", value = "V1", title = "Second" });
+            Assert.Equal("Second", (string)Get("IndexValues/Load/ACXV1/V1")["title"]);
+            AssertFatal(Post("IndexValues/Validate", new { indexCode = "ACXV1", value = "" }), "must have a value");
+            Get("IndexValues/Delete/ACXV1/V1");
+            Assert.Equal(new[] { "V2" }, Codes(Get("IndexValues/LoadAll/ACXV1"), "value"));
+            Assert.Contains("could not be found", Fails("IndexValues/Load/ACXV1/V1").Item2);
+            Assert.Contains("Unable to find value 'V1'", Fails("IndexValues/Delete/ACXV1/V1").Item2);
             Assert.Contains("Unable to find index 'ACXV9'", Fails("IndexValues/Delete/ACXV9/V1").Item2);
         }
 
         // ---------------------------------------------------------------- userfields (37-39)
 
         [Fact]
-        public void UserfieldDefinitions_ReadFromTheDatabase_AndMaintainedInTheLegacyEngine()
+        public void UserfieldDefinitions_AddedReadUpdatedAndDeleted()
         {
-            Ledger("ACLD1");
-            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE, DESCRIPTION) VALUES ('ACUFD1', 1, 'AC text'), ('ACUFD2', 2, 'AC date')");
-            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) SELECT l.Id, u.Id, 1, 0 "
-                + "FROM M_LEDGER l, M_USERFIELDS u WHERE l.LEDGER = 'ACLD1' AND u.TITLE = 'ACUFD2'");
-            var field = Get("UserfieldDefinitions/LoadByCode/ACUFD2");
-            Assert.Equal("Date", (string)field["dataType"]);
-            Assert.Equal("ACUFD2", (string)Get("UserfieldDefinitions/LoadById/" + (int)field["id"])["title"]);
+            var ledgerId = (int)Ledger("ACLD1")["id"];
+            var id = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFD1", dataType = 1, description = "AC text" })["id"];
+            var date = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFD2", dataType = 2, description = "AC date" })["id"];
+            Assert.Equal("Date", (string)Get("UserfieldDefinitions/LoadByCode/ACUFD2")["dataType"]);
+            Assert.Equal("ACUFD1", (string)Get("UserfieldDefinitions/LoadById/" + id)["title"]);
             Assert.Equal(new[] { "ACUFD1", "ACUFD2" }, Codes(Get("UserfieldDefinitions/LoadAll"), "title").Where(t => t.StartsWith("ACUFD")));
             Assert.Equal(new[] { "ACUFD1" }, Codes(Post("UserfieldDefinitions/LoadAll", new { filter = "Title == \"ACUFD1\"" }), "title"));
+            Assert.Equal(id, (int)Get("UserfieldDefinitions/Id/ACUFD1"));
+            // No job links a userfield to a ledger (M_LEDGERUSERFIELDS): that link is input.
+            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) VALUES (@p0, @p1, 1, 0)", ledgerId, date);
             Assert.Equal(new[] { "ACUFD2" }, Codes(Get("UserfieldDefinitions/LoadAllForLedger/ACLD1"), "title"));
             Assert.Contains("could not be found", Fails("UserfieldDefinitions/LoadAllForLedger/ACLD9").Item2);
 
-            var added = Post("UserfieldDefinitions/Add", new { title = "ACUFD3", dataType = 1, description = "First" });
-            Assert.Equal((int)added["id"], (int)Get("UserfieldDefinitions/Id/ACUFD3"));
-            Assert.Equal("Second", (string)Post("UserfieldDefinitions/Update", new { id = (int)added["id"], title = "ACUFD3", dataType = 1, description = "Second" })["description"]);
+            Post("UserfieldDefinitions/Update", new { id, title = "ACUFD1", dataType = 1, description = "Second" });
+            Assert.Equal("Second", (string)Get("UserfieldDefinitions/LoadByCode/ACUFD1")["description"]);
             AssertFatal(Post("UserfieldDefinitions/Validate", new { title = "" }), "Title must have a value");
-            Get("UserfieldDefinitions/Delete/" + (int)added["id"]);
-            Assert.Equal(0, (int)Get("UserfieldDefinitions/Id/ACUFD3"));
-            Assert.Contains("could not be found", Fails("UserfieldDefinitions/Delete/" + (int)added["id"]).Item2);
+            Get("UserfieldDefinitions/Delete/" + id);
+            Assert.Contains("could not be found", Fails("UserfieldDefinitions/LoadById/" + id).Item2);
+            Assert.Equal(0, (int)Get("UserfieldDefinitions/Id/ACUFD1"));
+            Assert.Contains("could not be found", Fails("UserfieldDefinitions/Delete/" + id).Item2);
         }
 
         [Fact]
-        public void UserfieldSetsAndTheirEntries()
+        public void UserfieldSetsAndTheirEntries_AddedReadUpdatedAndDeleted()
         {
-            Sql("INSERT INTO M_USERFIELD_SETS (SET_NAME, DESCRIPTION) VALUES ('ACSR1', 'AC set')");
-            Sql("INSERT INTO D_USERFIELD_SETS (SET_ID, USERFIELD_ID, MANDATORY, VISIBILITY) SELECT Id, 1, 1, 0 FROM M_USERFIELD_SETS WHERE SET_NAME = 'ACSR1'");
-            Sql("INSERT INTO D_USERFIELD_SETS (SET_ID, USERFIELD_ID, MANDATORY, VISIBILITY) SELECT Id, 2, 0, 1 FROM M_USERFIELD_SETS WHERE SET_NAME = 'ACSR1'");
-            var stored = Get("UserfieldSets/LoadByCode/ACSR1");
-            Assert.Equal("ACSR1", (string)Get("UserfieldSets/LoadById/" + (int)stored["id"])["name"]);
-            Assert.Contains("ACSR1", Codes(Get("UserfieldSets/LoadAll"), "name"));
-            Assert.Equal(new[] { "ACSR1" }, Codes(Post("UserfieldSets/LoadAll", new { filter = "Name == \"ACSR1\"" }), "name"));
-            Assert.Equal(new[] { 1, 2 }, Get("UserfieldSetEntries/UserfieldsInSet/ACSR1").Select(e => (int)e["userFieldId"]).OrderBy(x => x));
-            Assert.Equal(2, Get("UserfieldSetEntries/UserfieldsInSet/" + (int)stored["id"]).Count());
-            Assert.Contains("could not be found", Fails("UserfieldSetEntries/UserfieldsInSet/ACSR9").Item2);
-
-            var field = Post("UserfieldDefinitions/Add", new { title = "ACUFS1", dataType = 1 });
-            var set = Post("UserfieldSets/Add", new { name = "ACSM1", description = "First" });
-            var setId = (int)set["id"];
-            Assert.Equal("Second", (string)Post("UserfieldSets/Update", new { id = setId, name = "ACSM1", description = "Second" })["description"]);
+            var field = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFS1", dataType = 1 })["id"];
+            var other = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFS2", dataType = 1 })["id"];
+            var setId = (int)Post("UserfieldSets/Add", new { name = "ACSM1", description = "First" })["id"];
+            Assert.Equal(setId, (int)Get("UserfieldSets/LoadByCode/ACSM1")["id"]);
+            Assert.Equal("ACSM1", (string)Get("UserfieldSets/LoadById/" + setId)["name"]);
+            Assert.Contains("ACSM1", Codes(Get("UserfieldSets/LoadAll"), "name"));
+            Assert.Equal(new[] { "ACSM1" }, Codes(Post("UserfieldSets/LoadAll", new { filter = "Name == \"ACSM1\"" }), "name"));
+            Post("UserfieldSets/Update", new { id = setId, name = "ACSM1", description = "Second" });
+            Assert.Equal("Second", (string)Get("UserfieldSets/LoadById/" + setId)["description"]);
             AssertFatal(Post("UserfieldSets/Validate", new { name = "" }), "Name must have a value");
             Assert.True((bool)Get("UserfieldSets/IdExists/" + setId));
             Assert.True((bool)Get("UserfieldSets/CodeExists/ACSM1"));
@@ -423,18 +420,23 @@ namespace Braremex.Tests
             Assert.False((bool)Get("UserfieldSets/IsAnyGlobalSet/" + setId));
             Assert.Equal(3, (int)Get("UserfieldSets/CodeIsInUse/ACSM1")); // exists, not in use
 
-            var entry = Post("UserfieldSetEntries/Add", new { setId, userFieldId = (int)field["id"] });
-            Assert.Equal(1, (int)Get("UserfieldSets/IsUserfieldInSet/" + (int)field["id"])); // a regular set
-            var changed = Post("UserfieldSetEntries/Update", new { id = (int)entry["id"], setId, userFieldId = (int)field["id"], isMandatory = true, visibility = 2 });
-            Assert.True((bool)changed["isMandatory"]);
-            Assert.Contains("Unable to find userfield set with id '-1'", Fails("UserfieldSetEntries/Add", new { setId = -1, userFieldId = (int)field["id"] }).Item2);
+            var entry = (int)Post("UserfieldSetEntries/Add", new { setId, userFieldId = field })["id"];
+            Post("UserfieldSetEntries/Add", new { setId, userFieldId = other, visibility = 1 });
+            Assert.Equal(new[] { field, other }, Get("UserfieldSetEntries/UserfieldsInSet/ACSM1").Select(e => (int)e["userFieldId"]).OrderBy(x => x));
+            Assert.Equal(1, (int)Get("UserfieldSets/IsUserfieldInSet/" + field)); // a regular set
+            Post("UserfieldSetEntries/Update", new { id = entry, setId, userFieldId = field, isMandatory = true, visibility = 2 });
+            Assert.True((bool)Get("UserfieldSetEntries/UserfieldsInSet/" + setId).Single(e => (int)e["id"] == entry)["isMandatory"]);
+            Assert.Contains("Unable to find userfield set with id '-1'", Fails("UserfieldSetEntries/Add", new { setId = -1, userFieldId = field }).Item2);
             Post("Nominals/Add", new { code = "ACNS1", title = "AC analysed", userFieldSetId = setId });
-            Assert.Equal((int)entry["id"], (int)Get("UserfieldSets/DetailAnalysisFieldsForNominal/ACNS1").Single()["id"]);
-            Get($"UserfieldSetEntries/Delete/{setId}/{(int)field["id"]}");
-            Assert.Equal(0, (int)Get("UserfieldSets/IsUserfieldInSet/" + (int)field["id"]));
-            Assert.Contains("Unable to find userfield with id", Fails($"UserfieldSetEntries/Delete/{setId}/{(int)field["id"]}").Item2);
+            Assert.Equal(2, Get("UserfieldSets/DetailAnalysisFieldsForNominal/ACNS1").Count());
+            Get($"UserfieldSetEntries/Delete/{setId}/{field}");
+            Assert.Equal(new[] { other }, Get("UserfieldSetEntries/UserfieldsInSet/ACSM1").Select(e => (int)e["userFieldId"]));
+            Assert.Equal(0, (int)Get("UserfieldSets/IsUserfieldInSet/" + field));
+            Assert.Contains("Unable to find userfield with id", Fails($"UserfieldSetEntries/Delete/{setId}/{field}").Item2);
 
             Get("UserfieldSets/Delete/" + setId);
+            Assert.Contains("could not be found", Fails("UserfieldSets/LoadById/" + setId).Item2);
+            Assert.Contains("could not be found", Fails("UserfieldSetEntries/UserfieldsInSet/ACSM1").Item2);
             Assert.Contains("could not be found", Fails("UserfieldSets/Delete/" + setId).Item2);
             Assert.False((bool)Get("UserfieldSets/IdExists/" + setId));
 
@@ -508,8 +510,8 @@ namespace Braremex.Tests
             Assert.Equal(new[] { 1, 2 }, Get("Documents/LoadAll").Where(d => (string)d["type"] == "ACE1").Select(d => (int)d["number"]).OrderBy(n => n));
             Assert.Equal(new[] { 2 }, Post("Documents/LoadAll", new { filter = "Type == \"ACE1\" && Number == 2" }).Select(d => (int)d["number"]));
             var lineId = (int)Get("Documents/LoadDetailLines/" + id)[0]["id"];
-            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE) VALUES ('ACUFE1', 1); INSERT INTO D_DETAIL_USERFIELDS (DETAIL_ID, USERFIELD_ID, USERFIELD_VALUE) "
-                + "SELECT @p0, Id, 'AC reason' FROM M_USERFIELDS WHERE TITLE = 'ACUFE1'", lineId);
+            var reason = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFE1", dataType = 1 })["id"];
+            Sql("INSERT INTO D_DETAIL_USERFIELDS (DETAIL_ID, USERFIELD_ID, USERFIELD_VALUE) VALUES (@p0, @p1, 'AC reason')", lineId, reason);
             var analysis = Get("Documents/LoadAnalysisValues/" + lineId).Single();
             Assert.Equal("ACUFE1", (string)analysis["userfieldTitle"]);
             Assert.Equal("AC reason", (string)analysis["value"]);
