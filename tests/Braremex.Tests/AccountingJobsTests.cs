@@ -9,20 +9,13 @@ using Xunit;
 namespace Braremex.Tests
 {
     /// <summary>
-    /// The accounting jobs (jobs.md §B.3) as a signed-in client runs them: reads come from the company database DEMO
-    /// (input put there with SQL), writes go through the legacy engine. Every code used here starts with AC.
+    /// The accounting jobs (jobs.md §B.3) as a signed-in client runs them: what a job writes is added through the API and
+    /// read back through it; only what no job writes (periods, statuses, posted lines, …) is put into DEMO with SQL.
+    /// Every code used here starts with AC.
     /// </summary>
     [Collection("program")]
     public class AccountingJobsTests
     {
-        private const string LedgerSql = "INSERT INTO M_LEDGER (LEDGER, TITLE, TYPE, NOMINAL, ACCESS, INPUTALLOWED, DETAILSTATUS, FLAGS, ACCOUNTRANGE, "
-            + "CHANGEREF, EXTERNALALLOC, WRITEOFFLIMIT, ADVANCEDSEARCH, BANK_DETAILS_REQUIRED, PAYMENT_TERMS_REQUIRED) "
-            + "VALUES (@p0, @p1, 'S', @p2, 0, 'Y', 'O', 0, 'N', 0, 'N', 0, 'N', 0, 0)";
-        private const string NominalSql = "INSERT INTO M_NOMINAL (NOMINAL, TITLE, LEDGER, ACCESS, INPUTALLOWED, TYPE, ALLOCATION, DETAILSTATUS, "
-            + "EXTERNALALLOC, SHOWUSERVALUE, CURRENCY, USE_BALANCE_CHECK, MINIMUM_BALANCE, MAXIMUM_BALANCE, COMPANYCODE) "
-            + "VALUES (@p0, @p1, @p2, 0, @p3, 'B', 0, 'O', 'N', 'Y', @p4, 0, 0, 0, 'DEMO')";
-        private const string AccountSql = "INSERT INTO M_ACCOUNT (LEDGER, ACCOUNT, LEDGER_ID, TITLE, TYPE, ALLOCATION, DETAILSTATUS, EXTERNALALLOC, "
-            + "CURRENCY, ACCESS, INPUTALLOWED, COMMID) SELECT @p0, @p1, Id, @p2, 'S', 0, 'O', 'N', @p3, 0, 'Y', 0 FROM M_LEDGER WHERE LEDGER = @p0";
         private const string DocumentSql = "INSERT INTO M_DOCUMENT (DOCNUM, DOCTYPE, DOCDATE, PERIOD, YEARCODE, INPUTDATE, INPUTTIME, USERID, COMMID, "
             + "AUTHSTATUS, COMPANYCODE) VALUES (@p1, @p0, @p2, '01', 'AC26', @p2, @p2, 'SUPADMIN', 0, '', 'DEMO')";
         private const string LineSql = "INSERT INTO D_DETAILS (DOC_ID, DOCTYPE, DOCNUM, DOCDATE, REFNO, NOMINAL, LEDGER, ACCOUNT, DESCRIPTION, DETAILSTATUS, "
@@ -47,9 +40,9 @@ namespace Braremex.Tests
         private JToken Post(string path, object body, string token = null) => _program.Call(HttpMethod.Post, "API/Accounting/" + path, body, token ?? _token);
 
         /// <summary>A call that must fail: its status code and message.</summary>
-        private Tuple<int, string> Fails(string path, object body = null)
+        private Tuple<int, string> Fails(string path, object body = null, string token = null)
         {
-            var response = _program.Send(body == null ? HttpMethod.Get : HttpMethod.Post, "API/Accounting/" + path, body, _token);
+            var response = _program.Send(body == null ? HttpMethod.Get : HttpMethod.Post, "API/Accounting/" + path, body, token ?? _token);
             return Tuple.Create((int)response.StatusCode, response.Content.ReadAsStringAsync().Result);
         }
 
@@ -57,12 +50,14 @@ namespace Braremex.Tests
 
         private void Sql(string sql, params object[] parameters) => _program.Sql("DEMO", sql, parameters);
 
-        private void Ledger(string code, string nominal = null) => Sql(LedgerSql, code, "Ledger " + code, nominal);
+        private JToken Ledger(string code, string nominal = null, string type = "S") =>
+            Post("Ledgers/Add", new { code, title = "Ledger " + code, type, nominalCode = nominal, inputAllowed = true, detailStatus = "O" });
 
-        private void Nominal(string code, string ledger, string inputAllowed = "Y", string currency = null) =>
-            Sql(NominalSql, code, "Nominal " + code, ledger, inputAllowed, currency);
+        private JToken Nominal(string code, string ledger, bool inputAllowed = true, string currency = null) =>
+            Post("Nominals/Add", new { code, title = "Nominal " + code, ledgerCode = ledger, inputAllowed, currencyCode = currency, type = "B", detailStatus = "O", showUserValue = "Y" });
 
-        private void Account(string ledger, string code, string currency = null) => Sql(AccountSql, ledger, code, "Account " + code, currency);
+        private JToken Account(string ledger, string code, string currency = null) =>
+            Post("Accounts/Add", new { ledgerCode = ledger, code, title = "Account " + code, currencyCode = currency, type = "S", detailStatus = "O", inputAllowed = true });
 
         /// <summary>A posted document with lines of (nominal, ledger, account, home value, nominal-currency value, user value, period).</summary>
         private int Document(string type, int number, params object[][] lines)
@@ -83,72 +78,66 @@ namespace Braremex.Tests
         // ---------------------------------------------------------------- ledgers (25; LoadAll is in SignInTests)
 
         [Fact]
-        public void Ledgers_ReadByCodeAndId_AndMaintainedThroughTheLegacyEngine()
+        public void Ledgers_AddedReadUpdatedAndDeleted()
         {
-            Ledger("ACLR1", "ACNR1");
+            var id = (int)Ledger("ACLR1", "ACNR1")["id"];
             Ledger("ACLR2");
-            var ledger = Get("Ledgers/LoadByCode/ACLR1");
-            Assert.Equal("ACNR1", (string)ledger["nominalCode"]);
-            Assert.Equal("ACLR1", (string)Get("Ledgers/LoadById/" + (int)ledger["id"])["code"]);
-            Assert.Equal("ACLR1", (string)Get("Ledgers/Code/" + (int)ledger["id"]));
+            Assert.Equal("ACNR1", (string)Get("Ledgers/LoadByCode/ACLR1")["nominalCode"]);
+            Assert.Equal("ACLR1", (string)Get("Ledgers/LoadById/" + id)["code"]);
+            Assert.Equal("ACLR1", (string)Get("Ledgers/Code/" + id));
+            Assert.Equal(new[] { "ACLR1", "ACLR2" }, Codes(Post("Ledgers/LoadAll", new { filter = "Code.StartsWith(\"ACLR\")" })));
             Assert.Equal(new[] { "ACLR1", "ACLR2" }, Codes(Post("Ledgers/Search", new { searchTerm = "ACLR" })));
             Assert.Equal(new[] { "ACLR2" }, Codes(Post("Ledgers/LoadHeaders", new { filter = "Code == \"ACLR2\"" })));
             Assert.Equal(500, Fails("Ledgers/LoadByCode/ACLR9").Item1);
 
-            Post("Ledgers/Add", new { code = "ACLW1", title = "AC ledger", type = "S" });
-            Post("Ledgers/Update", new { code = "ACLW1", title = "AC ledger renamed", type = "P" });
-            Assert.Equal("AC ledger renamed", (string)Get("Ledgers/LedgerTitle/ACLW1"));
-            Assert.Equal((int)'P', (int)Get("Ledgers/LedgerType/ACLW1"));
-            Assert.Equal(3, (int)Get("Ledgers/CheckCode/ACLW1")); // exists, not in use
+            Post("Ledgers/Update", new { code = "ACLR2", title = "AC ledger renamed", type = "P" });
+            Assert.Equal("AC ledger renamed", (string)Get("Ledgers/LoadByCode/ACLR2")["title"]);
+            Assert.Equal("AC ledger renamed", (string)Get("Ledgers/LedgerTitle/ACLR2"));
+            Assert.Equal((int)'P', (int)Get("Ledgers/LedgerType/ACLR2"));
+            Assert.Equal(3, (int)Get("Ledgers/CheckCode/ACLR2")); // exists, not in use
             AssertFatal(Post("Ledgers/Validate", new { code = "", title = "x" }), "Code must have a value");
-            Get("Ledgers/Delete/ACLW1");
-            Assert.Contains("could not be found", Fails("Ledgers/Delete/ACLW1").Item2);
-            Assert.Equal(0, (int)Get("Ledgers/CheckCode/ACLW1"));
+            Get("Ledgers/Delete/ACLR2");
+            Assert.Contains("Unable to locate the ledger 'ACLR2'", Fails("Ledgers/LoadByCode/ACLR2").Item2);
+            Assert.Contains("could not be found", Fails("Ledgers/Delete/ACLR2").Item2);
+            Assert.Equal(0, (int)Get("Ledgers/CheckCode/ACLR2"));
         }
 
         // ---------------------------------------------------------------- accounts (26-29)
 
         [Fact]
-        public void Accounts_AreReadFromTheCompanyDatabase()
+        public void Accounts_AddedReadUpdatedAndDeleted_WithTheirLookups()
         {
-            Ledger("ACLA1");
-            Account("ACLA1", "ACAA1");
+            var ledgerId = (int)Ledger("ACLA1")["id"];
+            var id = (int)Account("ACLA1", "ACAA1")["id"];
             Account("ACLA1", "ACAA2");
-
             Assert.Equal(new[] { "ACAA1", "ACAA2" }, Codes(Get("Accounts/LoadAll/ACLA1")));
-            var account = Get("Accounts/LoadByCode/ACLA1/ACAA2");
-            Assert.Equal("Account ACAA2", (string)account["title"]);
-            Assert.Equal("ACAA2", (string)Get("Accounts/LoadById/" + (int)account["id"])["code"]);
+            Assert.Equal("Account ACAA2", (string)Get("Accounts/LoadByCode/ACLA1/ACAA2")["title"]);
+            Assert.Equal("ACAA1", (string)Get("Accounts/LoadById/" + id)["code"]);
             Assert.Equal(new[] { "ACAA2" }, Codes(Post("Accounts/Search", new { searchTerm = "ACAA2" })));
             Assert.Equal(new[] { "ACAA1", "ACAA2" }, Codes(Post("Accounts/LoadHeaders", new { filter = "LedgerCode == \"ACLA1\"" })));
             Assert.Equal(new[] { "ACAA1" }, Codes(Post("Accounts/LoadAll", new { filter = "Code == \"ACAA1\"" })));
-
-            Assert.Contains("Unable to locate the account 'ACAA9'", Fails("Accounts/LoadByCode/ACLA1/ACAA9").Item2);
             Assert.Equal(400, Fails("Accounts/LoadAll/").Item1); // no ledger
-        }
 
-        [Fact]
-        public void Accounts_AddUpdateValidateDelete_AndTheLookupsOfTheLegacyEngine()
-        {
-            Post("Ledgers/Add", new { code = "ACLM1", title = "AC maintained", type = "S" });
-            var added = Post("Accounts/Add", new { ledgerCode = "ACLM1", code = "ACAM1", title = "First title" });
-            Post("Accounts/Update", new { ledgerCode = "ACLM1", code = "ACAM1", title = "Second title" });
+            Post("Accounts/Update", new { ledgerCode = "ACLA1", code = "ACAA1", title = "Second title" });
+            var changed = Get("Accounts/LoadById/" + id);
+            Assert.Equal("Second title", (string)changed["title"]);
+            Assert.Equal(ledgerId, (int)changed["ledgerId"]); // of the ledger the account names
+            Assert.Equal("Second title", (string)Get("Accounts/AccountTitle/ACLA1/ACAA1"));
+            Assert.Equal(id, (int)Get("Accounts/AccountId/ACLA1/ACAA1"));
+            Assert.Equal(3, (int)Get("Accounts/CheckAccount/ACLA1/ACAA1")); // exists, not in use
+            Assert.False((bool)Get("Accounts/IsAccountInUse/ACLA1/ACAA1"));
+            Assert.True((bool)Get("Accounts/IsAccountCodeValid/ACLA1/ACAA1"));
+            Assert.False((bool)Get("Accounts/IsAccountUnique/ACAA1"));
+            Assert.True((bool)Get("Accounts/CanModifyAccountsInLedger/ACLA1"));
+            Assert.True((bool)Get("Accounts/CanCreateAccountsInLedger/ACLA1"));
+            AssertFatal(Post("Accounts/Validate", new { ledgerCode = "ACLA1", code = "", title = "x" }), "Code must have a value");
+            Assert.Contains("could not be found", Fails("Accounts/Update", new { ledgerCode = "ACLA1", code = "ACAA9", title = "x" }).Item2);
 
-            Assert.Equal("Second title", (string)Get("Accounts/AccountTitle/ACLM1/ACAM1"));
-            Assert.Equal((int)added["id"], (int)Get("Accounts/AccountId/ACLM1/ACAM1"));
-            Assert.Equal(3, (int)Get("Accounts/CheckAccount/ACLM1/ACAM1")); // exists, not in use
-            Assert.False((bool)Get("Accounts/IsAccountInUse/ACLM1/ACAM1"));
-            Assert.True((bool)Get("Accounts/IsAccountCodeValid/ACLM1/ACAM1"));
-            Assert.False((bool)Get("Accounts/IsAccountUnique/ACAM1"));
-            Assert.True((bool)Get("Accounts/CanModifyAccountsInLedger/ACLM1"));
-            Assert.True((bool)Get("Accounts/CanCreateAccountsInLedger/ACLM1"));
-            AssertFatal(Post("Accounts/Validate", new { ledgerCode = "ACLM1", code = "", title = "x" }), "Code must have a value");
-            Assert.Contains("could not be found", Fails("Accounts/Update", new { ledgerCode = "ACLM1", code = "ACAM9", title = "x" }).Item2);
-
-            Get("Accounts/Delete/ACLM1/ACAM1");
-            Assert.Contains("could not be found", Fails("Accounts/Delete/ACLM1/ACAM1").Item2);
-            Assert.True((bool)Get("Accounts/IsAccountUnique/ACAM1"));
-            Assert.Equal(0, (int)Get("Accounts/CheckAccount/ACLM1/ACAM1"));
+            Get("Accounts/Delete/ACLA1/ACAA1");
+            Assert.Equal(new[] { "ACAA2" }, Codes(Get("Accounts/LoadAll/ACLA1")));
+            Assert.Contains("Unable to locate the account 'ACAA1'", Fails("Accounts/LoadByCode/ACLA1/ACAA1").Item2);
+            Assert.Contains("could not be found", Fails("Accounts/Delete/ACLA1/ACAA1").Item2);
+            Assert.True((bool)Get("Accounts/IsAccountUnique/ACAA1"));
         }
 
         [Fact]
@@ -170,7 +159,7 @@ namespace Braremex.Tests
             Assert.Equal(1.6m, (decimal)Get("Accounts/CurrencyRate/ACLB1/ACAB1")); // the latest rate already started
 
             // The tax account is the account of the ledger whose control nominal is the tax nominal, in force on the date.
-            Post("Ledgers/Add", new { code = "ACLT1", title = "AC tax", type = "T", nominalCode = "ACNT1" });
+            Ledger("ACLT1", "ACNT1", "T");
             Post("Accounts/Add", new { ledgerCode = "ACLT1", code = "ACAT1", title = "AC tax account", taxStartDate = "2026-01-01", taxEndDate = "2026-12-31" });
             Assert.Equal("ACAT1", (string)Get("Accounts/TaxAccount/ACNT1/2026-06-01")["code"]);
             Assert.Equal("ACLT1", (string)Get("Accounts/TaxAccountCode/ACNT1/2026-06-01")["ledgerCode"]);
@@ -180,131 +169,113 @@ namespace Braremex.Tests
         // ---------------------------------------------------------------- account sub-records (30, 31)
 
         [Fact]
-        public void AccountIndices_AreReadFromTheDatabase_AndMaintainedOnTheAccount()
+        public void AccountIndices_AddedReadUpdatedAndDeletedOnTheAccount()
         {
             Ledger("ACLI1");
-            Account("ACLI1", "ACAI1");
-            Sql("INSERT INTO D_ACCTKEYS (LEDGER, ACCOUNT, KEYNAME, KEYVALUE) VALUES ('ACLI1', 'ACAI1', 'ACXI1', 'V1'), ('ACLI1', 'ACAI1', 'ACXI2', 'V2')");
+            var id = (int)Account("ACLI1", "ACAI1")["id"];
+            var index = Post("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI1", value = "V1" });
+            Post("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI2", value = "V2" });
             Assert.Equal(new[] { "ACXI1", "ACXI2" }, Codes(Get("Accounts/Indices/LoadAllForAccount/ACLI1/ACAI1"), "indexCode"));
-            var id = (int)Get("Accounts/LoadByCode/ACLI1/ACAI1")["id"];
-            Assert.Equal(2, Get("Accounts/Indices/LoadAllForAccount/" + id).Count());
 
-            Post("Ledgers/Add", new { code = "ACLI2", title = "AC indexed", type = "S" });
-            Post("Accounts/Add", new { ledgerCode = "ACLI2", code = "ACAI2", title = "AC indexed account" });
-            var index = Post("Accounts/Indices/Add", new { ledgerCode = "ACLI2", accountCode = "ACAI2", indexCode = "ACXI1", value = "V1" });
-            var changed = Post("Accounts/Indices/Update", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2", indexCode = "ACXI1", value = "V3" });
-            Assert.Equal("V3", (string)changed["value"]);
-            Post("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2" });
-            Assert.Contains("could not be found", Fails("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI2", accountCode = "ACAI2" }).Item2);
-            Assert.Contains("Unable to find account", Fails("Accounts/Indices/Add", new { ledgerCode = "ACLI2", accountCode = "ACAI9", indexCode = "ACXI1" }).Item2);
+            Post("Accounts/Indices/Update", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI1", value = "V3" });
+            Assert.Equal(new[] { "V2", "V3" }, Codes(Get("Accounts/Indices/LoadAllForAccount/" + id), "value"));
+            Post("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1" });
+            Assert.Equal(new[] { "ACXI2" }, Codes(Get("Accounts/Indices/LoadAllForAccount/ACLI1/ACAI1"), "indexCode"));
+            Assert.Contains("could not be found", Fails("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1" }).Item2);
+            Assert.Contains("Unable to find account", Fails("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI9", indexCode = "ACXI1" }).Item2);
         }
 
         [Fact]
         public void AccountPaymentTermsAndTurnover()
         {
             Ledger("ACLP1");
-            Account("ACLP1", "ACAP1");
-            Sql("INSERT INTO D_NAMETERMS (LEDGER, ACCOUNT, PROFILE, TERMS, TERMMONTHS, TERMDAYS, TERMRATE, GRACEPERIOD, WRITEOFFVALUE, COMPANYCODE) "
-                + "VALUES ('ACLP1', 'ACAP1', 'ACP', '30', 0, 30, 0, 0, 0, 'DEMO'), ('ACLP1', 'ACAP1', 'ACP', '60', 0, 60, 0, 0, 0, 'DEMO')");
+            var account = Account("ACLP1", "ACAP1");
+            var term = Post("Accounts/PaymentTerms/Add", new { ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP", terms = "30", termDays = 30 });
+            Post("Accounts/PaymentTerms/Add", new { ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP", terms = "60", termDays = 60 });
             Assert.Equal(new[] { "30", "60" }, Codes(Get("Accounts/PaymentTerms/LoadAllForAccount/ACLP1/ACAP1"), "terms"));
 
-            Post("Ledgers/Add", new { code = "ACLP2", title = "AC terms", type = "S" });
-            var account = Post("Accounts/Add", new { ledgerCode = "ACLP2", code = "ACAP2", title = "AC terms account" });
-            var term = Post("Accounts/PaymentTerms/Add", new { ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP", terms = "30", termDays = 30 });
-            Assert.Equal(45, (int)Post("Accounts/PaymentTerms/Update", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP", terms = "45", termDays = 45 })["termDays"]);
-            Assert.Equal("Ok", (string)Post("Accounts/PaymentTerms/Validate", new { ledgerCode = "ACLP2", accountCode = "ACAP2", profileCode = "ACP" })["outcome"]);
-            Post("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2" });
-            Assert.Contains("could not be found", Fails("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP2", accountCode = "ACAP2" }).Item2);
+            Post("Accounts/PaymentTerms/Update", new { id = (int)term["id"], ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP", terms = "45", termDays = 45 });
+            Assert.Equal(45, (int)Get("Accounts/PaymentTerms/LoadAllForAccount/" + (int)account["id"]).Single(t => (string)t["terms"] == "45")["termDays"]);
+            Assert.Equal("Ok", (string)Post("Accounts/PaymentTerms/Validate", new { ledgerCode = "ACLP1", accountCode = "ACAP1", profileCode = "ACP" })["outcome"]);
+            Post("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP1", accountCode = "ACAP1" });
+            Assert.Equal(new[] { "60" }, Codes(Get("Accounts/PaymentTerms/LoadAllForAccount/ACLP1/ACAP1"), "terms"));
+            Assert.Contains("could not be found", Fails("Accounts/PaymentTerms/Delete", new { id = (int)term["id"], ledgerCode = "ACLP1", accountCode = "ACAP1" }).Item2);
 
-            Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP2"));
-            Document("ACTO", 1, new object[] { "ACNTO", "ACLP2", "ACAP2", 100m, 100m, 5m, "01" }, new object[] { "ACNTO", "ACLP2", "ACAP2", -30m, -30m, 1m, "01" });
+            Assert.Empty(Get("Accounts/Turnover/LoadAllForAccount/ACLP1/ACAP1"));
+            Document("ACTO", 1, new object[] { "ACNTO", "ACLP1", "ACAP1", 100m, 100m, 5m, "01" }, new object[] { "ACNTO", "ACLP1", "ACAP1", -30m, -30m, 1m, "01" });
             var turnover = Get("Accounts/Turnover/LoadAllForAccount/" + (int)account["id"]).Single();
             Assert.Equal("AC26", (string)turnover["yearCode"]);
             Assert.Equal(70m, (decimal)turnover["accountCurrency"]);
             Assert.Equal(6m, (decimal)turnover["userValue"]);
-            Assert.Contains("Unable to find account", Fails("Accounts/Turnover/LoadAllForAccount/ACLP2/ACAP9").Item2);
+            Assert.Contains("Unable to find account", Fails("Accounts/Turnover/LoadAllForAccount/ACLP1/ACAP9").Item2);
         }
 
         [Fact]
         public void AccountUserfieldValues_ReadForTheLedgersFields_AndUpdatedOrClearedOnTheAccount()
         {
-            Ledger("ACLU1");
-            Account("ACLU1", "ACAU1");
-            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE, DESCRIPTION) VALUES ('ACUFU1', 1, 'AC colour'), ('ACUFU2', 1, 'AC size')");
-            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) SELECT l.Id, u.Id, 1, 1 "
-                + "FROM M_LEDGER l, M_USERFIELDS u WHERE l.LEDGER = 'ACLU1' AND u.TITLE IN ('ACUFU1', 'ACUFU2')");
-            Sql("INSERT INTO D_ACCOUNTUSERFIELDS (ACCOUNT_ID, USERFIELD_ID, ID, USERFIELD_VALUE) SELECT a.ID, u.Id, 1, 'blue' "
-                + "FROM M_ACCOUNT a, M_USERFIELDS u WHERE a.ACCOUNT = 'ACAU1' AND u.TITLE = 'ACUFU1'");
+            var ledgerId = (int)Ledger("ACLU1")["id"];
+            var colour = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFU1", dataType = 1, description = "AC colour" })["id"];
+            var size = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFU2", dataType = 1, description = "AC size" })["id"];
+            // No job links a userfield to a ledger (M_LEDGERUSERFIELDS): that link is input.
+            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) VALUES (@p0, @p1, 1, 1), (@p0, @p2, 2, 1)", ledgerId, colour, size);
+            var account = (int)Post("Accounts/Add", new { ledgerCode = "ACLU1", code = "ACAU1", title = "AC fields", userFields = new[] { new { userFieldId = colour, value = "blue" } } })["id"];
             var values = Get("Accounts/UserfieldValues/LoadAllForAccount/ACLU1/ACAU1").OrderBy(v => (string)v["title"]).ToList();
             Assert.Equal(new[] { "blue", null }, values.Select(v => (string)v["value"]));
             Assert.True((bool)values[1]["mandatory"]);
 
-            Post("Ledgers/Add", new { code = "ACLU2", title = "AC fields", type = "S" });
-            var field = Post("UserfieldDefinitions/Add", new { title = "ACUFU3", dataType = 1, description = "AC note" });
-            var account = Post("Accounts/Add", new { ledgerCode = "ACLU2", code = "ACAU2", title = "AC fields account", userFields = new[] { new { userFieldId = (int)field["id"], value = "first" } } });
-            Post("Accounts/UserfieldValues/Update", new { accountId = (int)account["id"], userFieldId = (int)field["id"], value = "second" });
-            Assert.Equal("second", (string)Get("Accounts/UserfieldValue/ACLU2/ACAU2/ACUFU3"));
-            Post("Accounts/UserfieldValues/Clear", new { accountId = (int)account["id"], userFieldId = (int)field["id"] });
-            Assert.Equal("", (string)Get("Accounts/UserfieldValue/ACLU2/ACAU2/ACUFU3"));
-            Assert.Contains("could not be found", Fails("Accounts/UserfieldValues/Update", new { accountId = (int)account["id"], userFieldId = -1 }).Item2);
+            Post("Accounts/UserfieldValues/Update", new { accountId = account, userFieldId = colour, value = "red" });
+            Assert.Equal("red", (string)Get("Accounts/UserfieldValues/LoadAllForAccount/" + account).Single(v => (int)v["userFieldId"] == colour)["value"]);
+            Assert.Equal("red", (string)Get("Accounts/UserfieldValue/ACLU1/ACAU1/ACUFU1"));
+            Post("Accounts/UserfieldValues/Clear", new { accountId = account, userFieldId = colour });
+            Assert.Equal("", (string)Get("Accounts/UserfieldValues/LoadAllForAccount/ACLU1/ACAU1").Single(v => (int)v["userFieldId"] == colour)["value"]);
+            Assert.Contains("could not be found", Fails("Accounts/UserfieldValues/Update", new { accountId = account, userFieldId = size }).Item2); // never set
         }
 
         // ---------------------------------------------------------------- nominals (32-34)
 
         [Fact]
-        public void Nominals_AreReadFromTheCompanyDatabase()
+        public void Nominals_AddedReadUpdatedAndDeleted()
         {
             Ledger("ACLN1", "ACNN1");
-            Nominal("ACNN1", "ACLN1");
-            Nominal("ACNN2", null, "N", "EUR");
-
+            var id = (int)Nominal("ACNN1", "ACLN1")["id"];
+            Nominal("ACNN2", null, false, "EUR");
             Assert.Equal(new[] { "ACNN1", "ACNN2" }, Codes(Get("Nominals/LoadAll")).Where(c => c.StartsWith("ACNN")));
-            var nominal = Get("Nominals/LoadByCode/ACNN1");
-            Assert.Equal("ACLN1", (string)nominal["ledgerCode"]);
-            Assert.Equal("ACNN1", (string)Get("Nominals/LoadById/" + (int)nominal["id"])["code"]);
+            Assert.Equal("ACLN1", (string)Get("Nominals/LoadByCode/ACNN1")["ledgerCode"]);
+            Assert.Equal("ACNN1", (string)Get("Nominals/LoadById/" + id)["code"]);
             Assert.Equal(new[] { "ACNN2" }, Codes(Post("Nominals/Search", new { searchTerm = "Nominal ACNN2" })));
             Assert.Equal(new[] { "ACNN1", "ACNN2" }, Codes(Post("Nominals/LoadHeaders", new { filter = "Code.StartsWith(\"ACNN\")" })));
             Assert.Equal(new[] { "ACNN2" }, Codes(Post("Nominals/LoadAll", new { filter = "Code == \"ACNN2\"" })));
-
-            Assert.Contains("Unable to locate the nominal 'ACNN9'", Fails("Nominals/LoadByCode/ACNN9").Item2);
             Assert.Contains("invalid", Fails("Nominals/LoadHeaders", new { filter = "Nope == 1" }).Item2);
 
+            Post("Nominals/Update", new { code = "ACNN2", title = "Second title" });
+            Assert.Equal("Second title", (string)Get("Nominals/LoadByCode/ACNN2")["title"]);
+            Assert.Contains("The nominal 'ACNN9' could not be found", Fails("Nominals/Update", new { code = "ACNN9", title = "x" }).Item2);
+            AssertFatal(Post("Nominals/Validate", new { code = "", title = "x" }), "Code must have a value");
+            Assert.Equal("Ok", (string)Post("Nominals/Validate", new { code = "ACNN3", title = "x" })["outcome"]);
+            Get("Nominals/Delete/ACNN2");
+            Assert.Contains("Unable to locate the nominal 'ACNN2'", Fails("Nominals/LoadByCode/ACNN2").Item2);
+            Assert.Contains("could not be found", Fails("Nominals/Delete/ACNN2").Item2);
+
             // A nominal with a view role is loaded only for a group that has the role.
-            Nominal("ACNV1", null);
-            Sql("UPDATE M_NOMINAL SET ROLE_VIEW = 'ACROLE' WHERE NOMINAL = 'ACNV1'");
+            Post("Nominals/Add", new { code = "ACNV1", title = "AC viewed", roleView = "ACROLE" });
             var user = _program.Login("DEMO", "Demo1");
-            var refused = _program.Send(HttpMethod.Get, "API/Accounting/Nominals/LoadByCode/ACNV1", token: user);
-            Assert.Contains("You do not have permission", refused.Content.ReadAsStringAsync().Result);
+            Assert.Contains("You do not have permission", Fails("Nominals/LoadByCode/ACNV1", null, user).Item2);
             Sql("INSERT INTO M_USERGROUP_ROLES (USERGROUP, ROLE_NAME) VALUES ('USERS', 'ACROLE')");
             Assert.Equal("ACNV1", (string)Get("Nominals/LoadByCode/ACNV1", user)["code"]);
         }
 
         [Fact]
-        public void Nominals_AddUpdateValidateDelete_GoThroughTheLegacyEngine()
-        {
-            var added = Post("Nominals/Add", new { code = "ACNM1", title = "First title" });
-            Assert.Equal("ACNM1", (string)added["code"]);
-            Assert.Equal("Second title", (string)Post("Nominals/Update", new { code = "ACNM1", title = "Second title" })["title"]);
-            Assert.Contains("The nominal 'ACNM9' could not be found", Fails("Nominals/Update", new { code = "ACNM9", title = "x" }).Item2);
-            AssertFatal(Post("Nominals/Validate", new { code = "", title = "x" }), "Code must have a value");
-            Assert.Equal("Ok", (string)Post("Nominals/Validate", new { code = "ACNM2", title = "x" })["outcome"]);
-
-            Get("Nominals/Delete/ACNM1");
-            Assert.Contains("could not be found", Fails("Nominals/Delete/ACNM1").Item2);
-        }
-
-        [Fact]
         public void Nominals_LookupsAndAttributes()
         {
-            Sql(LedgerSql.Replace("'S'", "'C'"), "ACLL1", "AC subcontract", "ACNL1");
-            Nominal("ACNL1", "ACLL1");
-            Nominal("ACNL2", null, "Y", "EUR");
+            Ledger("ACLL1", "ACNL1", "C");
+            var id = (int)Nominal("ACNL1", "ACLL1")["id"];
+            Nominal("ACNL2", null, true, "EUR");
             Account("ACLL1", "ACAL1", "USD");
-            Sql(LedgerSql.Replace("'S'", "'T'"), "ACLL2", "AC tax", "ACNL3");
+            Ledger("ACLL2", "ACNL3", "T");
             Nominal("ACNL3", "ACLL2");
-            Sql("INSERT INTO M_TAXACCOUNT (LEDGER, ACCOUNT, STARTDATE, ENDDATE) VALUES ('ACLL2', 'ACAL3', @p0, @p1)", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31));
-            var id = (int)Get("Nominals/Id/ACNL1");
+            Post("Accounts/Add", new { ledgerCode = "ACLL2", code = "ACAL3", title = "AC tax", taxStartDate = "2026-01-01", taxEndDate = "2026-12-31" });
 
+            Assert.Equal(id, (int)Get("Nominals/Id/ACNL1"));
             Assert.Equal("ACNL1", (string)Get("Nominals/Code/" + id));
             Assert.Equal("Nominal ACNL1", (string)Get("Nominals/Title/ACNL1"));
             Assert.Equal("ACLL1", (string)Get("Nominals/LedgerById/" + id));
@@ -337,7 +308,7 @@ namespace Braremex.Tests
         {
             Ledger("ACLC1", "ACNC1");
             Nominal("ACNC1", "ACLC1");
-            Nominal("ACNC2", null, "N");
+            Nominal("ACNC2", null, false);
             Account("ACLC1", "ACAC1");
             Document("ACC1", 1, new object[] { "ACNC1", "ACLC1", "ACAC1", 100m, 90m, 5m, "01" }, new object[] { "ACNC1", null, null, -40m, -36m, 2m, "02" });
 
@@ -358,93 +329,90 @@ namespace Braremex.Tests
         // ---------------------------------------------------------------- analysis indices and values (35, 36)
 
         [Fact]
-        public void Indices_ReadFromTheDatabase_AndMaintainedWithTheirValuesInTheLegacyEngine()
+        public void Indices_AddedReadUpdatedAndDeleted_WithTheChecksOfTheirValues()
         {
-            Sql("INSERT INTO M_KEYS (KEYNAME, TITLE, KEYLEDGER, KEYVALUE, KEYENTRIES, KEYSTATE) VALUES ('ACXR1', 'AC closed', 'A', 'C', 'M', 'O'), ('ACXR2', 'AC open', 'A', 'O', 'S', 'C')");
+            Post("Indices/Add", new { code = "ACXR1", title = "AC closed", indexType = "A", isClosedSet = true });
+            Post("Indices/Add", new { code = "ACXR2", title = "AC open", indexType = "A", isCompulsory = true, isMultipleEntry = false });
             Assert.True((bool)Get("Indices/LoadByCode/ACXR1")["isClosedSet"]);
             Assert.Equal(new[] { "ACXR1", "ACXR2" }, Codes(Get("Indices/LoadAll")).Where(c => c.StartsWith("ACXR")));
             Assert.True((bool)Post("Indices/LoadAll", new { filter = "Code == \"ACXR2\"" }).Single()["isCompulsory"]);
 
-            Post("Indices/Add", new { code = "ACXM1", title = "AC index", indexType = "A", isClosedSet = false });
-            Post("Indices/Update", new { code = "ACXM1", title = "AC index", indexType = "A", isClosedSet = true });
-            Post("IndexValues/Add", new { indexCode = "ACXM1", value = "V1", title = "Value one" });
-            Post("IndexValues/Add", new { indexCode = "ACXM1", value = "V2", title = "Value two" });
-            Assert.True((bool)Get("Indices/IsClosedSet/ACXM1"));
-            Assert.True((bool)Get("Indices/ValidateIndexValue/ACXM1/V2"));
-            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXM1/V9")); // not in the closed set
-            Assert.Equal("Value two", (string)Get("Indices/ValueTitle/ACXM1/V2"));
+            Post("Indices/Update", new { code = "ACXR2", title = "AC closed now", indexType = "A", isClosedSet = true });
+            Assert.Equal("AC closed now", (string)Get("Indices/LoadByCode/ACXR2")["title"]);
+            Post("IndexValues/Add", new { indexCode = "ACXR2", value = "V2", title = "Value two" });
+            Assert.True((bool)Get("Indices/IsClosedSet/ACXR2"));
+            Assert.True((bool)Get("Indices/ValidateIndexValue/ACXR2/V2"));
+            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXR2/V9")); // not in the closed set
+            Assert.Equal("Value two", (string)Get("Indices/ValueTitle/ACXR2/V2"));
             AssertFatal(Post("Indices/Validate", new { code = "", title = "x" }), "Code must have a value");
 
-            Get("Indices/Delete/ACXM1");
-            Assert.Contains("could not be found", Fails("Indices/Delete/ACXM1").Item2);
-            Assert.False((bool)Get("Indices/IsClosedSet/ACXM1"));
-            Assert.Contains("The specified index does not exist", Fails("Indices/ValidateIndexValue/ACXM1/V1").Item2);
+            Get("Indices/Delete/ACXR2");
+            Assert.Contains("Unable to locate index 'ACXR2'", Fails("Indices/LoadByCode/ACXR2").Item2);
+            Assert.Contains("could not be found", Fails("Indices/Delete/ACXR2").Item2);
+            Assert.False((bool)Get("Indices/IsClosedSet/ACXR2"));
+            Assert.Contains("The specified index does not exist", Fails("Indices/ValidateIndexValue/ACXR2/V2").Item2);
         }
 
         [Fact]
-        public void IndexValues_ReadFromTheDatabase_AndMaintainedInTheLegacyEngine()
+        public void IndexValues_AddedReadUpdatedAndDeleted()
         {
-            Sql("INSERT INTO D_KEYVALUES (KEYNAME, KEYVALUE, TITLE) VALUES ('ACXV1', 'V1', 'AC one'), ('ACXV1', 'V2', 'AC two')");
+            Post("Indices/Add", new { code = "ACXV1", title = "AC index", indexType = "A", isClosedSet = true });
+            Post("IndexValues/Add", new { indexCode = "ACXV1", value = "V1", title = "AC one" });
+            Post("IndexValues/Add", new { indexCode = "ACXV1", value = "V2", title = "AC two" });
             Assert.Equal(new[] { "V1", "V2" }, Codes(Get("IndexValues/LoadAll/ACXV1"), "value"));
             Assert.Equal("AC two", (string)Get("IndexValues/Load/ACXV1/V2")["title"]);
             Assert.Equal(new[] { "V2" }, Codes(Post("IndexValues/Search", new { searchTerm = "AC two" }), "value"));
             Assert.Equal(new[] { "V1", "V2" }, Codes(Post("IndexValues/LoadHeaders", new { filter = "IndexCode == \"ACXV1\"" }), "value"));
-            Assert.Contains("could not be found", Fails("IndexValues/Load/ACXV1/V9").Item2);
 
-            Post("Indices/Add", new { code = "ACXV2", title = "AC index", indexType = "A", isClosedSet = true });
-            Post("IndexValues/Add", new { indexCode = "ACXV2", value = "V1", title = "First" });
-            Assert.Equal("Second", (string)Post("IndexValues/Update", new { indexCode = "ACXV2", value = "V1", title = "Second" })["title"]);
-            Assert.Equal("Second", (string)Get("Indices/ValueTitle/ACXV2/V1"));
-            AssertFatal(Post("IndexValues/Validate", new { indexCode = "ACXV2", value = "" }), "must have a value");
-            Get("IndexValues/Delete/ACXV2/V1");
-            Assert.False((bool)Get("Indices/ValidateIndexValue/ACXV2/V1"));
+            Post("IndexValues/Update", new { indexCode = "ACXV1", value = "V1", title = "Second" });
+            Assert.Equal("Second", (string)Get("IndexValues/Load/ACXV1/V1")["title"]);
+            AssertFatal(Post("IndexValues/Validate", new { indexCode = "ACXV1", value = "" }), "must have a value");
+            Get("IndexValues/Delete/ACXV1/V1");
+            Assert.Equal(new[] { "V2" }, Codes(Get("IndexValues/LoadAll/ACXV1"), "value"));
+            Assert.Contains("could not be found", Fails("IndexValues/Load/ACXV1/V1").Item2);
+            Assert.Contains("Unable to find value 'V1'", Fails("IndexValues/Delete/ACXV1/V1").Item2);
             Assert.Contains("Unable to find index 'ACXV9'", Fails("IndexValues/Delete/ACXV9/V1").Item2);
         }
 
         // ---------------------------------------------------------------- userfields (37-39)
 
         [Fact]
-        public void UserfieldDefinitions_ReadFromTheDatabase_AndMaintainedInTheLegacyEngine()
+        public void UserfieldDefinitions_AddedReadUpdatedAndDeleted()
         {
-            Ledger("ACLD1");
-            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE, DESCRIPTION) VALUES ('ACUFD1', 1, 'AC text'), ('ACUFD2', 2, 'AC date')");
-            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) SELECT l.Id, u.Id, 1, 0 "
-                + "FROM M_LEDGER l, M_USERFIELDS u WHERE l.LEDGER = 'ACLD1' AND u.TITLE = 'ACUFD2'");
-            var field = Get("UserfieldDefinitions/LoadByCode/ACUFD2");
-            Assert.Equal("Date", (string)field["dataType"]);
-            Assert.Equal("ACUFD2", (string)Get("UserfieldDefinitions/LoadById/" + (int)field["id"])["title"]);
+            var ledgerId = (int)Ledger("ACLD1")["id"];
+            var id = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFD1", dataType = 1, description = "AC text" })["id"];
+            var date = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFD2", dataType = 2, description = "AC date" })["id"];
+            Assert.Equal("Date", (string)Get("UserfieldDefinitions/LoadByCode/ACUFD2")["dataType"]);
+            Assert.Equal("ACUFD1", (string)Get("UserfieldDefinitions/LoadById/" + id)["title"]);
             Assert.Equal(new[] { "ACUFD1", "ACUFD2" }, Codes(Get("UserfieldDefinitions/LoadAll"), "title").Where(t => t.StartsWith("ACUFD")));
             Assert.Equal(new[] { "ACUFD1" }, Codes(Post("UserfieldDefinitions/LoadAll", new { filter = "Title == \"ACUFD1\"" }), "title"));
+            Assert.Equal(id, (int)Get("UserfieldDefinitions/Id/ACUFD1"));
+            // No job links a userfield to a ledger (M_LEDGERUSERFIELDS): that link is input.
+            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) VALUES (@p0, @p1, 1, 0)", ledgerId, date);
             Assert.Equal(new[] { "ACUFD2" }, Codes(Get("UserfieldDefinitions/LoadAllForLedger/ACLD1"), "title"));
             Assert.Contains("could not be found", Fails("UserfieldDefinitions/LoadAllForLedger/ACLD9").Item2);
 
-            var added = Post("UserfieldDefinitions/Add", new { title = "ACUFD3", dataType = 1, description = "First" });
-            Assert.Equal((int)added["id"], (int)Get("UserfieldDefinitions/Id/ACUFD3"));
-            Assert.Equal("Second", (string)Post("UserfieldDefinitions/Update", new { id = (int)added["id"], title = "ACUFD3", dataType = 1, description = "Second" })["description"]);
+            Post("UserfieldDefinitions/Update", new { id, title = "ACUFD1", dataType = 1, description = "Second" });
+            Assert.Equal("Second", (string)Get("UserfieldDefinitions/LoadByCode/ACUFD1")["description"]);
             AssertFatal(Post("UserfieldDefinitions/Validate", new { title = "" }), "Title must have a value");
-            Get("UserfieldDefinitions/Delete/" + (int)added["id"]);
-            Assert.Equal(0, (int)Get("UserfieldDefinitions/Id/ACUFD3"));
-            Assert.Contains("could not be found", Fails("UserfieldDefinitions/Delete/" + (int)added["id"]).Item2);
+            Get("UserfieldDefinitions/Delete/" + id);
+            Assert.Contains("could not be found", Fails("UserfieldDefinitions/LoadById/" + id).Item2);
+            Assert.Equal(0, (int)Get("UserfieldDefinitions/Id/ACUFD1"));
+            Assert.Contains("could not be found", Fails("UserfieldDefinitions/Delete/" + id).Item2);
         }
 
         [Fact]
-        public void UserfieldSetsAndTheirEntries()
+        public void UserfieldSetsAndTheirEntries_AddedReadUpdatedAndDeleted()
         {
-            Sql("INSERT INTO M_USERFIELD_SETS (SET_NAME, DESCRIPTION) VALUES ('ACSR1', 'AC set')");
-            Sql("INSERT INTO D_USERFIELD_SETS (SET_ID, USERFIELD_ID, MANDATORY, VISIBILITY) SELECT Id, 1, 1, 0 FROM M_USERFIELD_SETS WHERE SET_NAME = 'ACSR1'");
-            Sql("INSERT INTO D_USERFIELD_SETS (SET_ID, USERFIELD_ID, MANDATORY, VISIBILITY) SELECT Id, 2, 0, 1 FROM M_USERFIELD_SETS WHERE SET_NAME = 'ACSR1'");
-            var stored = Get("UserfieldSets/LoadByCode/ACSR1");
-            Assert.Equal("ACSR1", (string)Get("UserfieldSets/LoadById/" + (int)stored["id"])["name"]);
-            Assert.Contains("ACSR1", Codes(Get("UserfieldSets/LoadAll"), "name"));
-            Assert.Equal(new[] { "ACSR1" }, Codes(Post("UserfieldSets/LoadAll", new { filter = "Name == \"ACSR1\"" }), "name"));
-            Assert.Equal(new[] { 1, 2 }, Get("UserfieldSetEntries/UserfieldsInSet/ACSR1").Select(e => (int)e["userFieldId"]).OrderBy(x => x));
-            Assert.Equal(2, Get("UserfieldSetEntries/UserfieldsInSet/" + (int)stored["id"]).Count());
-            Assert.Contains("could not be found", Fails("UserfieldSetEntries/UserfieldsInSet/ACSR9").Item2);
-
-            var field = Post("UserfieldDefinitions/Add", new { title = "ACUFS1", dataType = 1 });
-            var set = Post("UserfieldSets/Add", new { name = "ACSM1", description = "First" });
-            var setId = (int)set["id"];
-            Assert.Equal("Second", (string)Post("UserfieldSets/Update", new { id = setId, name = "ACSM1", description = "Second" })["description"]);
+            var field = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFS1", dataType = 1 })["id"];
+            var other = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFS2", dataType = 1 })["id"];
+            var setId = (int)Post("UserfieldSets/Add", new { name = "ACSM1", description = "First" })["id"];
+            Assert.Equal(setId, (int)Get("UserfieldSets/LoadByCode/ACSM1")["id"]);
+            Assert.Equal("ACSM1", (string)Get("UserfieldSets/LoadById/" + setId)["name"]);
+            Assert.Contains("ACSM1", Codes(Get("UserfieldSets/LoadAll"), "name"));
+            Assert.Equal(new[] { "ACSM1" }, Codes(Post("UserfieldSets/LoadAll", new { filter = "Name == \"ACSM1\"" }), "name"));
+            Post("UserfieldSets/Update", new { id = setId, name = "ACSM1", description = "Second" });
+            Assert.Equal("Second", (string)Get("UserfieldSets/LoadById/" + setId)["description"]);
             AssertFatal(Post("UserfieldSets/Validate", new { name = "" }), "Name must have a value");
             Assert.True((bool)Get("UserfieldSets/IdExists/" + setId));
             Assert.True((bool)Get("UserfieldSets/CodeExists/ACSM1"));
@@ -452,18 +420,23 @@ namespace Braremex.Tests
             Assert.False((bool)Get("UserfieldSets/IsAnyGlobalSet/" + setId));
             Assert.Equal(3, (int)Get("UserfieldSets/CodeIsInUse/ACSM1")); // exists, not in use
 
-            var entry = Post("UserfieldSetEntries/Add", new { setId, userFieldId = (int)field["id"] });
-            Assert.Equal(1, (int)Get("UserfieldSets/IsUserfieldInSet/" + (int)field["id"])); // a regular set
-            var changed = Post("UserfieldSetEntries/Update", new { id = (int)entry["id"], setId, userFieldId = (int)field["id"], isMandatory = true, visibility = 2 });
-            Assert.True((bool)changed["isMandatory"]);
-            Assert.Contains("Unable to find userfield set with id '-1'", Fails("UserfieldSetEntries/Add", new { setId = -1, userFieldId = (int)field["id"] }).Item2);
+            var entry = (int)Post("UserfieldSetEntries/Add", new { setId, userFieldId = field })["id"];
+            Post("UserfieldSetEntries/Add", new { setId, userFieldId = other, visibility = 1 });
+            Assert.Equal(new[] { field, other }, Get("UserfieldSetEntries/UserfieldsInSet/ACSM1").Select(e => (int)e["userFieldId"]).OrderBy(x => x));
+            Assert.Equal(1, (int)Get("UserfieldSets/IsUserfieldInSet/" + field)); // a regular set
+            Post("UserfieldSetEntries/Update", new { id = entry, setId, userFieldId = field, isMandatory = true, visibility = 2 });
+            Assert.True((bool)Get("UserfieldSetEntries/UserfieldsInSet/" + setId).Single(e => (int)e["id"] == entry)["isMandatory"]);
+            Assert.Contains("Unable to find userfield set with id '-1'", Fails("UserfieldSetEntries/Add", new { setId = -1, userFieldId = field }).Item2);
             Post("Nominals/Add", new { code = "ACNS1", title = "AC analysed", userFieldSetId = setId });
-            Assert.Equal((int)entry["id"], (int)Get("UserfieldSets/DetailAnalysisFieldsForNominal/ACNS1").Single()["id"]);
-            Get($"UserfieldSetEntries/Delete/{setId}/{(int)field["id"]}");
-            Assert.Equal(0, (int)Get("UserfieldSets/IsUserfieldInSet/" + (int)field["id"]));
-            Assert.Contains("Unable to find userfield with id", Fails($"UserfieldSetEntries/Delete/{setId}/{(int)field["id"]}").Item2);
+            Assert.Equal(2, Get("UserfieldSets/DetailAnalysisFieldsForNominal/ACNS1").Count());
+            Get($"UserfieldSetEntries/Delete/{setId}/{field}");
+            Assert.Equal(new[] { other }, Get("UserfieldSetEntries/UserfieldsInSet/ACSM1").Select(e => (int)e["userFieldId"]));
+            Assert.Equal(0, (int)Get("UserfieldSets/IsUserfieldInSet/" + field));
+            Assert.Contains("Unable to find userfield with id", Fails($"UserfieldSetEntries/Delete/{setId}/{field}").Item2);
 
             Get("UserfieldSets/Delete/" + setId);
+            Assert.Contains("could not be found", Fails("UserfieldSets/LoadById/" + setId).Item2);
+            Assert.Contains("could not be found", Fails("UserfieldSetEntries/UserfieldsInSet/ACSM1").Item2);
             Assert.Contains("could not be found", Fails("UserfieldSets/Delete/" + setId).Item2);
             Assert.False((bool)Get("UserfieldSets/IdExists/" + setId));
 
@@ -537,8 +510,8 @@ namespace Braremex.Tests
             Assert.Equal(new[] { 1, 2 }, Get("Documents/LoadAll").Where(d => (string)d["type"] == "ACE1").Select(d => (int)d["number"]).OrderBy(n => n));
             Assert.Equal(new[] { 2 }, Post("Documents/LoadAll", new { filter = "Type == \"ACE1\" && Number == 2" }).Select(d => (int)d["number"]));
             var lineId = (int)Get("Documents/LoadDetailLines/" + id)[0]["id"];
-            Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE) VALUES ('ACUFE1', 1); INSERT INTO D_DETAIL_USERFIELDS (DETAIL_ID, USERFIELD_ID, USERFIELD_VALUE) "
-                + "SELECT @p0, Id, 'AC reason' FROM M_USERFIELDS WHERE TITLE = 'ACUFE1'", lineId);
+            var reason = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFE1", dataType = 1 })["id"];
+            Sql("INSERT INTO D_DETAIL_USERFIELDS (DETAIL_ID, USERFIELD_ID, USERFIELD_VALUE) VALUES (@p0, @p1, 'AC reason')", lineId, reason);
             var analysis = Get("Documents/LoadAnalysisValues/" + lineId).Single();
             Assert.Equal("ACUFE1", (string)analysis["userfieldTitle"]);
             Assert.Equal("AC reason", (string)analysis["value"]);
