@@ -483,8 +483,12 @@ namespace Braremex.Tests
         [Fact]
         public void DocumentTypeRanges()
         {
-            Sql("INSERT INTO D_DOCTYPERANGE (DOCTYPE, ACCESS, FIRSTNUMBER, NEXTNUMBER, LASTNUMBER, COMMID) VALUES ('ACR1', 0, 1, 5, 100, 0), ('ACR1', 0, 101, 101, 200, 0)");
-            Assert.Equal(new[] { 1, 101 }, Get("DocumentTypeRanges/LoadAllForDocumentType/ACR1").Select(r => (int)r["firstNumber"]).OrderBy(x => x));
+            // A type's numbers follow its range, which keeps the next one.
+            Post("DocumentTypes/Add", new { code = "ACR1", title = "AC range numbered", rangeType = "R" });
+            Post("DocumentTypeRanges/Add", new { documentType = "ACR1", firstNumber = 1000, nextNumber = 1000, lastNumber = 1999 });
+            Assert.Equal(1000, (int)Get("Documents/NextDocumentNumber/ACR1"));
+            Assert.Equal(1001, (int)Get("Documents/NextDocumentNumber/ACR1"));
+            Assert.Equal(1002, (int)Get("DocumentTypeRanges/LoadAllForDocumentType/ACR1").Single()["nextNumber"]);
 
             Post("DocumentTypes/Add", new { code = "ACR2", title = "AC ranged", rangeType = "R" });
             var range = Post("DocumentTypeRanges/Add", new { documentType = "ACR2", firstNumber = 1, nextNumber = 1, lastNumber = 100 });
@@ -559,7 +563,7 @@ namespace Braremex.Tests
             Post("Nominals/Add", new { code = "ACNG2", title = "AC unbalanced" });
             var lines = new[] { new { nominalCode = "ACNG1", valueInHomeCurrency = 40m }, new { nominalCode = "ACNG1", valueInHomeCurrency = -40m },
                                 new { nominalCode = "ACNG2", valueInHomeCurrency = 15m } };
-            Post("Documents/Add", new { document = new { type = "ACG1", documentDate = "2026-01-15", periodCode = "G1", yearCode = "AC26", detailLines = lines } });
+            var posted = Post("Documents/Add", new { document = new { type = "ACG1", documentDate = "2026-01-15", periodCode = "G1", yearCode = "AC26", detailLines = lines } });
 
             Assert.True((bool)Post("Documents/Allocation", new { documentSelectionCriteria = "ACG1", nominalCode = "ACNG1" }));
             Assert.False((bool)Post("Documents/Allocation", new { documentSelectionCriteria = "ACG1", nominalCode = "ACNG1" })); // already allocated
@@ -568,6 +572,14 @@ namespace Braremex.Tests
             Assert.Equal(400, Fails("Documents/SimpleAllocation", new int[0]).Item1);
             Assert.Equal(400, Fails("Documents/Allocation", new { documentSelectionCriteria = "ACG1" }).Item1); // no nominal
             Assert.Contains("At least one allocation value", Fails("Documents/AdvancedAllocation", new { allocationValues = new object[0] }).Item2);
+
+            // Allocated in part (10 of 15, the rest to be written off), the line keeps the allocated part; the rest stays open.
+            var unbalanced = (int)Get($"Documents/LoadDetailLines/{posted["id"]}").Single(l => (decimal)l["valueInHomeCurrency"] == 15m)["id"];
+            Assert.True((bool)Post("Documents/AdvancedAllocation", new { allocationValues = new[] { new { detailId = unbalanced, value = 10m } }, allocationWriteOffDocumentType = "ACG1" }));
+            var parts = Get($"Documents/LoadDetailLines/{posted["id"]}").Where(l => (string)l["nominalCode"] == "ACNG2").OrderBy(l => (decimal)l["valueInHomeCurrency"]).ToList();
+            Assert.Equal(new[] { 5m, 10m }, parts.Select(l => (decimal)l["valueInHomeCurrency"]));
+            Assert.Equal(0, (int)parts[0]["allocationNumber"]);
+            Assert.NotEqual(0, (int)parts[1]["allocationNumber"]);
         }
 
         [Fact]
@@ -609,7 +621,7 @@ namespace Braremex.Tests
         public void Authorisation_AcceptsTheUsersLinesOfAPostedDocument()
         {
             Post("DocumentTypes/Add", new { code = "ACA1", title = "AC authorised", rangeType = "A" });
-            Post("Nominals/Add", new { code = "ACNA1", title = "AC authorisation" });
+            Post("Nominals/Add", new { code = "ACNA1", title = "AC authorisation", detailStatus = "Z" });
             var lines = new[] { new { nominalCode = "ACNA1", valueInHomeCurrency = 5m, authorisationUserId = "SUPADMIN" },
                                 new { nominalCode = "ACNA1", valueInHomeCurrency = -5m, authorisationUserId = "ACNOBODY" } };
             var id = (int)Post("Documents/Add", new { document = new { type = "ACA1", documentDate = "2026-01-15", periodCode = "01", yearCode = "AC26", detailLines = lines } })["id"];
@@ -617,6 +629,8 @@ namespace Braremex.Tests
             var accepted = Post("Authorisation/AcceptDocument", new { id, orderProcessingStatus = "ACS" });
             Assert.Equal(id, (int)accepted["id"]);
             Assert.Equal(new[] { "*AUTHORISED*", "ACNOBODY" }, accepted["details"].Select(d => (string)d["authorisationUserId"]));
+            // Each line takes the status of its nominal.
+            Assert.All(Get($"Documents/LoadDetailLines/{id}"), l => Assert.Equal("Z", (string)l["status"]));
         }
 
         // ---------------------------------------------------------------- tax codes (47)

@@ -20,7 +20,7 @@ namespace Braremex.Tests
         public const string ConsumerKey = "local-consumer-key";
         public readonly string Address;
         public readonly string ServerName;
-        private readonly Process _process;
+        private Process _process;
         private readonly string _run;
         private readonly StringBuilder _output = new StringBuilder();
 
@@ -28,10 +28,7 @@ namespace Braremex.Tests
         {
             var root = Path.GetDirectoryName(typeof(StartedProgram).Assembly.Location);
             while (!File.Exists(Path.Combine(root, "Braremex.sln"))) root = Path.GetDirectoryName(root);
-            var info = new ProcessStartInfo("setsid", "bash " + Path.Combine(root, "start.sh"))
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
-            };
+            _start = Path.Combine(root, "start.sh");
             // The settings of the repo on ports of their own, so that a started program elsewhere is left alone.
             var run = _run = Path.Combine(Path.GetTempPath(), "braremex-test-" + Guid.NewGuid().ToString("N"));
             CopyDirectory(Path.Combine(root, "settings", "registry"), Path.Combine(run, "registry"));
@@ -40,8 +37,23 @@ namespace Braremex.Tests
             ServerName = "127.0.0.1," + FreePort();
             File.WriteAllText(values, File.ReadAllText(values)
                 .Replace("http://127.0.0.1:8580/", Address).Replace("127.0.0.1,14330", ServerName));
+            Start();
+        }
+
+        private readonly string _start;
+
+        /// <summary>Stops the program and starts it again on the same run folder (its databases and settings).</summary>
+        public void Restart()
+        {
+            Stop();
+            Start();
+        }
+
+        private void Start()
+        {
+            var info = new ProcessStartInfo("setsid", "bash " + _start) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             info.EnvironmentVariables["BRAREMEX_NO_BUILD"] = "1";
-            info.EnvironmentVariables["BRAREMEX_RUN"] = run;
+            info.EnvironmentVariables["BRAREMEX_RUN"] = _run;
             _process = Process.Start(info);
             _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
             _process.ErrorDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
@@ -124,11 +136,16 @@ namespace Braremex.Tests
             Call(HttpMethod.Post, "API/Authentication/Login",
                 new { username = user, password, database, company }).ToObject<string>();
 
-        public void Dispose()
+        private void Stop()
         {
             // setsid made the script the leader of its own group: the stand-in and the service go with it.
             if (!_process.HasExited) Process.Start("kill", "-TERM -- -" + _process.Id).WaitForExit();
             _process.WaitForExit(10000);
+        }
+
+        public void Dispose()
+        {
+            Stop();
             Directory.Delete(_run, true);
         }
     }
