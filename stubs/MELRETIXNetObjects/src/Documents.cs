@@ -321,7 +321,7 @@ namespace MELRETIXNetObjects
             }
         }
 
-        /// <summary>Records the event against the document (kept in memory with the document's events).</summary>
+        /// <summary>Records the event against the document (a row of MP_DOCEVENT).</summary>
         public void SimplePurchDocEvent(string documentType, int documentNumber, string eventType, string action, string oldValue, string newValue)
         {
             if (Document(documentType, documentNumber) == null)
