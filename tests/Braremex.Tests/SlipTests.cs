@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -65,6 +64,15 @@ namespace Braremex.Tests
             Assert.Equal(0m, (decimal)Get("Accounting/Accounts/CurrencyBalance/SLL1/SLA1"));
         }
 
+        /// <summary>Posts one chunk (chunks numbered from 0); the answer's body.</summary>
+        private string Chunk(string route, string key, int number, int chunkSize, int totalSize, string fileName, string text)
+        {
+            var response = _program.SendChunk(route, _token, key, number, chunkSize, totalSize, fileName, text);
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, body);
+            return body;
+        }
+
         [Fact]
         public void Uploads_WhoseSizeIsAMultipleOfTheChunkSize_Complete()
         {
@@ -77,12 +85,12 @@ namespace Braremex.Tests
                 Post("ModuleSettings/SaveSetting", new { setting.moduleName, setting.settingName, value = new { general = new { attachmentUploadDirectory = directory } } });
 
                 var key = (string)Post("Upload/RequestUpload", new { moduleName = "SLMOD", fileName = "sl-file.csv" });
-                SendChunk("File", key, 0, 1000, 2000, "sl-file.csv", new string('a', 1000));
-                SendChunk("File", key, 1, 1000, 2000, "sl-file.csv", new string('b', 1000));
+                Chunk("File", key, 0, 1000, 2000, "sl-file.csv", new string('a', 1000));
+                Chunk("File", key, 1, 1000, 2000, "sl-file.csv", new string('b', 1000));
                 Assert.Equal(2000, new FileInfo(Path.Combine(directory, "SLMOD", "sl-file.csv")).Length);
 
                 key = (string)Post("Upload/RequestUpload", new { moduleName = "SLMOD", fileName = "sl-att.pdf", parentId = -8101, attachmentType = 1 });
-                var attachment = SendChunk("Attachment", key, 0, 1000, 1000, "sl-att.pdf", new string('c', 1000));
+                var attachment = Chunk("Attachment", key, 0, 1000, 1000, "sl-att.pdf", new string('c', 1000));
                 Assert.Equal("sl-att.pdf", (string)JToken.Parse(attachment)["filePath"]);
                 Assert.Empty(Directory.GetFiles(Path.Combine(directory, "Temp")));
             }
@@ -93,28 +101,5 @@ namespace Braremex.Tests
             }
         }
 
-        /// <summary>Posts one chunk as the upload form sends it (chunks numbered from 0); the answer's body.</summary>
-        private string SendChunk(string route, string key, int number, int chunkSize, int totalSize, string fileName, string text)
-        {
-            using (var client = new HttpClient(new HttpClientHandler { UseCookies = false }) { BaseAddress = new Uri(_program.Address) })
-            {
-                var form = new MultipartFormDataContent
-                {
-                    { new StringContent(key), "key" },
-                    { new StringContent(chunkSize.ToString()), "_chunkSize" },
-                    { new StringContent(text.Length.ToString()), "_currentChunkSize" },
-                    { new StringContent(number.ToString()), "_chunkNumber" },
-                    { new StringContent(totalSize.ToString()), "_totalSize" },
-                    { new ByteArrayContent(Encoding.ASCII.GetBytes(text)), "file", fileName }
-                };
-                var request = new HttpRequestMessage(HttpMethod.Post, "API/Upload/" + route) { Content = form };
-                request.Headers.Add("ConsumerKey", StartedProgram.ConsumerKey);
-                request.Headers.Add("Cookie", "MELRETIXSession=" + _token);
-                var response = client.SendAsync(request).Result;
-                var body = response.Content.ReadAsStringAsync().Result;
-                Assert.True(response.IsSuccessStatusCode, body);
-                return body;
-            }
-        }
     }
 }

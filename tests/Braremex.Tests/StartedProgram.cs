@@ -106,6 +106,29 @@ namespace Braremex.Tests
             }
         }
 
+        /// <summary>Posts one chunk as AngularFileUploadMemoryStreamProvider reads it: form fields, then the file part.</summary>
+        public HttpResponseMessage SendChunk(string route, string token, string key, int number, int chunkSize, int totalSize, string fileName, string text)
+        {
+            using (var client = new HttpClient(new HttpClientHandler { UseCookies = false }) { BaseAddress = new Uri(Address) })
+            {
+                var form = new MultipartFormDataContent
+                {
+                    { new StringContent(key), "key" },
+                    { new StringContent(chunkSize.ToString()), "_chunkSize" },
+                    { new StringContent(text.Length.ToString()), "_currentChunkSize" },
+                    { new StringContent(number.ToString()), "_chunkNumber" },
+                    { new StringContent(totalSize.ToString()), "_totalSize" },
+                    { new ByteArrayContent(Encoding.ASCII.GetBytes(text)), "file", fileName }
+                };
+                var request = new HttpRequestMessage(HttpMethod.Post, "API/Upload/" + route) { Content = form };
+                request.Headers.Add("ConsumerKey", ConsumerKey);
+                request.Headers.Add("Cookie", "MELRETIXSession=" + token);
+                var response = client.SendAsync(request).Result;
+                response.Content.LoadIntoBufferAsync().Wait();
+                return response;
+            }
+        }
+
         /// <summary>Sends the request and reads the JSON answer, failing with the body when it is not a success.</summary>
         public JToken Call(HttpMethod method, string path, object body = null, string token = null)
         {

@@ -405,29 +405,6 @@ namespace Braremex.Tests
             Fails(HttpStatusCode.InternalServerError, "could not be found", HttpMethod.Get, "Tasks/Delete/" + (int)second["id"], null, token);
         }
 
-        /// <summary>Posts one chunk as AngularFileUploadMemoryStreamProvider reads it: form fields, then the file part.</summary>
-        private HttpResponseMessage SendChunk(string route, string token, string key, int number, int chunkSize, int totalSize, string fileName, string text)
-        {
-            using (var client = new HttpClient(new HttpClientHandler { UseCookies = false }) { BaseAddress = new Uri(_program.Address) })
-            {
-                var form = new MultipartFormDataContent
-                {
-                    { new StringContent(key), "key" },
-                    { new StringContent(chunkSize.ToString()), "_chunkSize" },
-                    { new StringContent(text.Length.ToString()), "_currentChunkSize" },
-                    { new StringContent(number.ToString()), "_chunkNumber" },
-                    { new StringContent(totalSize.ToString()), "_totalSize" },
-                    { new ByteArrayContent(Encoding.ASCII.GetBytes(text)), "file", fileName }
-                };
-                var request = new HttpRequestMessage(HttpMethod.Post, "API/Upload/" + route) { Content = form };
-                request.Headers.Add("ConsumerKey", StartedProgram.ConsumerKey);
-                request.Headers.Add("Cookie", "MELRETIXSession=" + token);
-                var response = client.SendAsync(request).Result;
-                response.Content.LoadIntoBufferAsync().Wait();
-                return response;
-            }
-        }
-
         /// <summary>Runs an upload with the upload directory set to a folder of its own, then puts the setting back.</summary>
         private void WithUploadDirectory(string token, Action<string> upload)
         {
@@ -454,9 +431,9 @@ namespace Braremex.Tests
             WithUploadDirectory(token, directory =>
             {
                 var key = (string)Post("Upload/RequestUpload", new { moduleName = "SYMOD", directoryPath = "sy", fileName = "sy-file.csv" }, token);
-                Assert.Equal(HttpStatusCode.NoContent, SendChunk("File", token, key, 0, 12, 24, "sy-file.csv", "a,b,c\n1,2,3\n").StatusCode);
+                Assert.Equal(HttpStatusCode.NoContent, _program.SendChunk("File", token, key, 0, 12, 24, "sy-file.csv", "a,b,c\n1,2,3\n").StatusCode);
                 Assert.Equal(12, (long)Get("Upload/Size/" + key, token));
-                Assert.Equal(HttpStatusCode.NoContent, SendChunk("File", token, key, 1, 12, 24, "sy-file.csv", "4,5,6\n7,8,9\n").StatusCode);
+                Assert.Equal(HttpStatusCode.NoContent, _program.SendChunk("File", token, key, 1, 12, 24, "sy-file.csv", "4,5,6\n7,8,9\n").StatusCode);
 
                 Assert.Equal("a,b,c\n1,2,3\n4,5,6\n7,8,9\n", File.ReadAllText(Path.Combine(directory, "SYMOD", "sy", "sy-file.csv")));
                 Assert.Equal(0, (long)Get("Upload/Size/" + key, token));
@@ -472,14 +449,14 @@ namespace Braremex.Tests
             WithUploadDirectory(token, directory =>
             {
                 var key = (string)Post("Upload/RequestUpload", new { moduleName = "SYMOD", fileName = "sy-att.pdf", description = "SY attachment", parentId = 5, attachmentType = 1 }, token);
-                var attachment = SendChunk("Attachment", token, key, 0, 14, 14, "sy-att.pdf", "%PDF-1.4 hello");
+                var attachment = _program.SendChunk("Attachment", token, key, 0, 14, 14, "sy-att.pdf", "%PDF-1.4 hello");
                 var stored = JToken.Parse(attachment.Content.ReadAsStringAsync().Result);
 
                 Assert.Equal("sy-att.pdf", (string)stored["filePath"]);
                 Assert.Equal("SY attachment", (string)stored["description"]);
                 Assert.True((int)stored["id"] > 0);
                 Assert.True(File.Exists(Path.Combine(directory, "SYMOD", "sy-att.pdf")));
-                Assert.Equal(HttpStatusCode.InternalServerError, SendChunk("Attachment", token, key, 0, 14, 14, "sy-att.pdf", "%PDF-1.4 hello").StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, _program.SendChunk("Attachment", token, key, 0, 14, 14, "sy-att.pdf", "%PDF-1.4 hello").StatusCode);
             });
         }
     }
