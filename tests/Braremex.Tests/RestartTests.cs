@@ -6,7 +6,8 @@ using Xunit;
 namespace Braremex.Tests
 {
     /// <summary>The databases are the one store of the program and its legacy engine: what is added lives on after a
-    /// restart, and the engine goes on from it. A program of its own, as it restarts.</summary>
+    /// restart, and the engine goes on from it. A program of its own, as it restarts (test collections run one after
+    /// another: a program unpacks its modules beside itself, so two must not start from one build at once).</summary>
     public sealed class RestartTests : System.IDisposable
     {
         private readonly StartedProgram _program = new StartedProgram();
