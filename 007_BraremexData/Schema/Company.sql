@@ -478,6 +478,9 @@ CREATE TABLE dbo.MP_DOCTYPE (
     UFNAME2 varchar(max) NULL,
     UFNAME3 varchar(max) NULL,
     COMMID int NOT NULL,
+    DETAILSTATUS varchar(max) NULL,
+    RANGETYPE varchar(max) NULL,
+    REVERSAL varchar(max) NULL,
     CONSTRAINT PK_MP_DOCTYPE PRIMARY KEY (DOCTYPE)
 );
 

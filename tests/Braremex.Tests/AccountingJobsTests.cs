@@ -102,6 +102,24 @@ namespace Braremex.Tests
             Assert.Equal(0, (int)Get("Ledgers/CheckCode/ACLR2"));
         }
 
+        [Fact]
+        public void Ledger_InUseIsNotDeleted()
+        {
+            Ledger("ACLK1");
+            Account("ACLK1", "ACAK1");
+            Assert.Equal(2, (int)Get("Ledgers/CheckCode/ACLK1"));
+            Assert.Contains("Ledger 'ACLK1' cannot be deleted: its accounts use it.", Fails("Ledgers/Delete/ACLK1").Item2);
+            Assert.Equal("ACAK1", (string)Get("Accounts/LoadByCode/ACLK1/ACAK1")["code"]);
+        }
+
+        [Fact]
+        public void DeletedRecordsId_IsNotHandedOutAgain()
+        {
+            var id = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFN1", dataType = 1 })["id"];
+            Get("UserfieldDefinitions/Delete/" + id);
+            Assert.True((int)Post("UserfieldDefinitions/Add", new { title = "ACUFN2", dataType = 1 })["id"] > id);
+        }
+
         // ---------------------------------------------------------------- accounts (26-29)
 
         [Fact]
@@ -145,14 +163,16 @@ namespace Braremex.Tests
         {
             Ledger("ACLB1");
             Nominal("ACNB1", "ACLB1");
-            Account("ACLB1", "ACAB1", "ACC");
+            Post("Accounts/Add", new { ledgerCode = "ACLB1", code = "ACAB1", title = "Account ACAB1", currencyCode = "ACC", type = "S", addressName = "AC Ltd",
+                                       postTown = "Actown", bankSortCode = "11-22-33", bankAccountNumber = "12345678" });
+            var account = (JObject)Get("Accounts/LoadByCode/ACLB1/ACAB1");
+            account["address1"] = "1 AC Street";
+            Post("Accounts/Update", account);
             Sql("INSERT INTO D_CURRENCY (CURRENCY, STARTDATE, RATE, RATEDECIMALS) VALUES ('ACC', @p0, 1.5, 2), ('ACC', @p1, 1.6, 2), ('ACC', @p2, 9, 2)",
                 new DateTime(2026, 1, 1), new DateTime(2026, 6, 1), new DateTime(2099, 1, 1));
-            Sql("INSERT INTO M_NAMEACCOUNT (LEDGER, ACCOUNT, ADDRESSNAME, POSTTOWN) VALUES ('ACLB1', 'ACAB1', 'AC Ltd', 'Actown')");
-            Sql("INSERT INTO D_NAMEBANKINFO (LEDGER, ACCOUNT, SORTCODE, ACCOUNTNUMBER) VALUES ('ACLB1', 'ACAB1', '11-22-33', '12345678')");
             Document("ACB1", 1, new object[] { "ACNB1", "ACLB1", "ACAB1", 100m, 80m, 0m, "01" }, new object[] { "ACNB1", "ACLB1", "ACAB1", -30m, -20m, 0m, "01" });
 
-            Assert.Equal("Actown", (string)Get("Accounts/Address/ACLB1/ACAB1")["postTown"]);
+            Assert.Equal(new[] { "Actown", "1 AC Street" }, new[] { "postTown", "address1" }.Select(f => (string)Get("Accounts/Address/ACLB1/ACAB1")[f]));
             Assert.Equal("12345678", (string)Get("Accounts/PaymentInfo/ACLB1/ACAB1")["accountNumber"]);
             Assert.Equal(70m, (decimal)Get("Accounts/Balance/ACLB1/ACAB1"));
             Assert.Equal(70m, (decimal)Get("Accounts/CurrencyBalance/ACLB1/ACAB1"));
@@ -346,6 +366,7 @@ namespace Braremex.Tests
             Assert.Equal("Value two", (string)Get("Indices/ValueTitle/ACXR2/V2"));
             AssertFatal(Post("Indices/Validate", new { code = "", title = "x" }), "Code must have a value");
 
+            Get("IndexValues/Delete/ACXR2/V2");
             Get("Indices/Delete/ACXR2");
             Assert.Contains("Unable to locate index 'ACXR2'", Fails("Indices/LoadByCode/ACXR2").Item2);
             Assert.Contains("could not be found", Fails("Indices/Delete/ACXR2").Item2);
@@ -434,6 +455,7 @@ namespace Braremex.Tests
             Assert.Equal(0, (int)Get("UserfieldSets/IsUserfieldInSet/" + field));
             Assert.Contains("Unable to find userfield with id", Fails($"UserfieldSetEntries/Delete/{setId}/{field}").Item2);
 
+            Get("Nominals/Delete/ACNS1");
             Get("UserfieldSets/Delete/" + setId);
             Assert.Contains("could not be found", Fails("UserfieldSets/LoadById/" + setId).Item2);
             Assert.Contains("could not be found", Fails("UserfieldSetEntries/UserfieldsInSet/ACSM1").Item2);

@@ -99,7 +99,8 @@ namespace Braremex.Tests
             Sql("INSERT INTO M_DOCTYPE (DOCTYPE, ACCESS, CALCDISCOUNTS, DETAILSTATUS, DOCCOUNT, INPUTALLOWED, RANGETYPE, REGISTER, REVERSAL, REVERSALN, SHOWTURNOVER, TITLE, AUTOPRINTUDI, CHECK_MINIMUM_BALANCE, CHECK_MAXIMUM_BALANCE, COMMID) " +
                 "VALUES ('PLPI', 0, 'N', 'O', 0, 'Y', 'C', 0, 'N', 0, 'N', 'PL purchase invoice', 0, 0, 0, 0)");
             Sql("INSERT INTO M_DOCUMENT (DOCNUM, DOCTYPE, DOCDATE, PERIOD, YEARCODE, INPUTDATE, INPUTTIME, USERID, COMMID, AUTHSTATUS, COMPANYCODE) VALUES (8101, 'PLPI', '2026-12-02', '12', '2026', '2026-12-02', '2026-12-02', 'SUPADMIN', 0, 'N', 'DEMO')");
-            Sql("INSERT INTO M_NAMEACCOUNT (LEDGER, ACCOUNT, ADDRESSNAME) VALUES ('PLL', 'PLSUP', 'PL supplier')");
+            _program.Call(HttpMethod.Post, "API/Accounting/Ledgers/Add", new { code = "PLL", title = "PL suppliers", type = "P" }, _token);
+            _program.Call(HttpMethod.Post, "API/Accounting/Accounts/Add", new { ledgerCode = "PLL", code = "PLSUP", title = "PL supplier", addressName = "PL supplier" }, _token);
             Sql("INSERT INTO M_USERFIELDS (TITLE, DATA_TYPE) VALUES ('Parameter Nominal', 1), ('Parameter Text', 1)");
             Sql("INSERT INTO M_ACCOUNT (LEDGER, ACCOUNT, LEDGER_ID, TITLE, ALLOCATION, ACCESS, COMMID) VALUES ('PARAMETERS', 'VATINPUTREG', 0, 'VAT input', 0, 0, 0), ('parameters', 'wfselfappr', 0, 'Self approval', 0, 0, 0)");
             Sql("INSERT INTO D_ACCOUNTUSERFIELDS (ACCOUNT_ID, USERFIELD_ID, ID, USERFIELD_VALUE) SELECT a.ID, f.Id, a.ID, CASE f.TITLE WHEN 'Parameter Nominal' THEN 'PLVAT' ELSE 'No' END FROM M_ACCOUNT a " +

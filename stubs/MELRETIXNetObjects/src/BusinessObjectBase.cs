@@ -132,6 +132,9 @@ namespace MELRETIXNetObjects
         /// <summary>The usual in-use answer: unknown, used somewhere, or not used.</summary>
         protected static IsInUse InUse(bool exists, bool used) => !exists ? IsInUse.DoesNotExist : used ? IsInUse.DefinatelyInUse : IsInUse.NotInUse;
 
+        /// <summary>The in-use answer of a record (null: unknown) from the records that use it, as a delete is refused.</summary>
+        private protected IsInUse InUse(IPSFNetDataItem item) => InUse(item != null, (item as PSFNetDataItem)?.UsedBy(RequireSession()) != null);
+
         public virtual void Dispose()
         {
         }

@@ -70,11 +70,8 @@ namespace MELRETIXNetObjects
         }
 
         /// <summary>An account is in use once a document line posts to it.</summary>
-        public IsInUse CheckAccount(string ledgerCode, string accountCode, int databaseId)
-        {
-            var exists = (databaseId == int.MinValue || IsSessionDatabase(databaseId)) && Account(ledgerCode, accountCode) != null;
-            return InUse(exists, exists && Exists<PSFCI_Detail>(r => Same(r.V(7), accountCode) && (CUtils.IsEmpty(r.V(6)) || Same(r.V(6), ledgerCode))));
-        }
+        public IsInUse CheckAccount(string ledgerCode, string accountCode, int databaseId) =>
+            InUse(databaseId == int.MinValue || IsSessionDatabase(databaseId) ? Account(ledgerCode, accountCode) : null);
 
         public IsInUse CheckBankAccount(string bankAccountCode)
         {
@@ -384,8 +381,8 @@ namespace MELRETIXNetObjects
 
     public class PSFBO_Ledgers : MELRETIXBusinessObjectBase, IPSFBO_Ledgers
     {
-        /// <summary>A ledger is in use once it has accounts.</summary>
-        public IsInUse CheckLedger(string ledgerCode) => InUse(Ledger(ledgerCode) != null, Exists<PSFCI_Account>(r => Same(r.V(1), ledgerCode)));
+        /// <summary>A ledger is in use once it has accounts or nominals.</summary>
+        public IsInUse CheckLedger(string ledgerCode) => InUse(Ledger(ledgerCode));
 
         public IsInUse CheckLedger(int ledgerId)
         {
@@ -484,9 +481,7 @@ namespace MELRETIXNetObjects
         {
             if (UserfieldSet(id) == null)
                 return IsInUse.DoesNotExist;
-            if (!fullCheck)
-                return IsInUse.PossiblyInUse;
-            return Exists<PSFCI_Nominal>(r => CUtils.VarAsInt(r.V(33)) == id) ? IsInUse.DefinatelyInUse : IsInUse.NotInUse;
+            return fullCheck ? InUse(UserfieldSet(id)) : IsInUse.PossiblyInUse;
         }
 
         public IsInUse IsUserfieldSetInUse(string setName, bool fullCheck)

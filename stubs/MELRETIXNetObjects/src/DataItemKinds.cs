@@ -12,10 +12,22 @@ namespace MELRETIXNetObjects
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1, 2);
 
-        /// <summary>The account keeps the id of the ledger it names (LEDGER_ID); an account with tax dates is a tax account:
-        /// its dates are the row of M_TAXACCOUNT.</summary>
+        /// <summary>An account belongs to a ledger that exists.</summary>
+        internal override void Check(IPSFSession session, MELRETIXErrors errors)
+        {
+            if (!CUtils.IsEmpty(Value(1)) && !LegacyStore.Any<PSFCI_Ledger>(session, r => CUtils.Same(r.V(0), Value(1))))
+                errors.Add(5, $"The ledger '{DataValueAsStr(1)}' does not exist.");
+        }
+
+        internal override string UsedBy(IPSFSession session) =>
+            LegacyStore.Any<PSFCI_Detail>(session, r => CUtils.Same(r.V(7), Value(2)) && (CUtils.IsEmpty(r.V(6)) || CUtils.Same(r.V(6), Value(1)))) ? "posted lines" : null;
+
+        /// <summary>The account keeps the id of the ledger it names (LEDGER_ID), and its name, address and bank details in
+        /// their rows; an account with tax dates is a tax account: its dates are the row of M_TAXACCOUNT.</summary>
         internal override void OnSaved(IPSFSession session)
         {
+            foreach (var part in Tables.AccountParts)
+                LegacyStore.Replace(this, part, session);
             var ledger = LegacyStore.Find<PSFCI_Ledger>(session, r => CUtils.Same(r.V(0), Value(1)));
             if (ledger != null && !CUtils.Same(Value(3), ledger.RowId))
             {
@@ -29,6 +41,14 @@ namespace MELRETIXNetObjects
                                                 + "INSERT INTO M_TAXACCOUNT (LEDGER, ACCOUNT, STARTDATE, ENDDATE) VALUES (@ledger, @account, @start, @end)",
                 new[] { new SqlParameter("@ledger", DataValueAsStr(1)), new SqlParameter("@account", DataValueAsStr(2)), new SqlParameter("@start", start), new SqlParameter("@end", end) });
         }
+
+        internal override void OnDeleted(IPSFSession session)
+        {
+            foreach (var part in Tables.AccountParts)
+                LegacyStore.Replace(this, part, session, false);
+            LegacyStore.Execute(session, false, "DELETE FROM M_TAXACCOUNT WHERE LEDGER = @ledger AND ACCOUNT = @account",
+                new[] { new SqlParameter("@ledger", DataValueAsStr(1)), new SqlParameter("@account", DataValueAsStr(2)) });
+        }
     }
 
     public class PSFCI_AccountIndex : PSFNetDataItem
@@ -36,6 +56,7 @@ namespace MELRETIXNetObjects
         public const int FldId = 0;
         public enum FieldIndices { Id = 0, LedgerCode = 1, AccountCode = 2, IndexCode = 3, Value = 4 }
         internal override int IdIndex => 0;
+        internal override int[] Keys => F(1, 2, 3);
         internal override int[] Required => F(3);
     }
 
@@ -117,6 +138,9 @@ namespace MELRETIXNetObjects
                 SetValue(6, LegacyStore.Find<PSFCI_Nominal>(session, r => CUtils.Same(r.V(1), Value(5)))?.Value(3));
             if (CUtils.IsEmpty(Value(44)) && session != null)
                 SetValue(44, session.UserId);
+            // A line without a status takes its type's initial detail status.
+            if (CUtils.IsEmpty(Value(14)))
+                SetValue(14, LegacyStore.Find<PSFCI_DocumentType>(session, r => CUtils.Same(r.V(0), Value(2)))?.Value(4));
         }
     }
 
@@ -187,6 +211,8 @@ namespace MELRETIXNetObjects
     {
         public enum FieldIndices { Code = 0, AccessLevel = 1, InitialDetailStatus = 4, RangeType = 7, ReversalType = 9 }
         internal override int[] Keys => F(0);
+
+        internal override string UsedBy(IPSFSession session) => LegacyStore.Any<PSFCI_Document>(session, r => CUtils.Same(r.V(2), Value(0))) ? "documents" : null;
     }
 
     /// <summary>A range of document numbers: 2 first, 3 next, 4 last number, 5 document type.</summary>
@@ -201,6 +227,8 @@ namespace MELRETIXNetObjects
         public enum FieldIndices { Id = 0, Code = 1, Title = 2, IsClosedSet = 6 }
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1);
+
+        internal override string UsedBy(IPSFSession session) => LegacyStore.Any<PSFCI_IndexValue>(session, r => CUtils.Same(r.V(1), Value(1))) ? "its values" : null;
     }
 
     public class PSFCI_IndexValue : PSFNetDataItem
@@ -208,6 +236,13 @@ namespace MELRETIXNetObjects
         public enum FieldIndices { Id = 0, IndexCode = 1, ValueCode = 2, Title = 3 }
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1, 2);
+
+        /// <summary>A value belongs to an index that exists.</summary>
+        internal override void Check(IPSFSession session, MELRETIXErrors errors)
+        {
+            if (!CUtils.IsEmpty(Value(1)) && !LegacyStore.Any<PSFCI_Index>(session, r => CUtils.Same(r.V(1), Value(1))))
+                errors.Add(5, $"The index '{DataValueAsStr(1)}' does not exist.");
+        }
     }
 
     public class PSFCI_InterimDocument : PSFNetDataItem
@@ -235,6 +270,10 @@ namespace MELRETIXNetObjects
         public enum FieldIndices { Code = 0, Title = 1, Type = 2, NominalCode = 3, AccessLevel = 4, Id = 18 }
         internal override int IdIndex => 18;
         internal override int[] Keys => F(0);
+
+        internal override string UsedBy(IPSFSession session) =>
+            LegacyStore.Any<PSFCI_Account>(session, r => CUtils.Same(r.V(1), Value(0))) ? "its accounts"
+            : LegacyStore.Any<PSFCI_Nominal>(session, r => CUtils.Same(r.V(3), Value(0))) ? "its nominals" : null;
     }
 
     public class PSFCI_LedgerUFDefn : PSFNetDataItem
@@ -256,6 +295,11 @@ namespace MELRETIXNetObjects
         public enum FieldIndices { Id = 0, Code = 1, Title = 2, OrdProcStat = 9, RolePost = 32, UserFieldSetId = 33 }
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1);
+
+        internal override string UsedBy(IPSFSession session) =>
+            LegacyStore.Any<PSFCI_Detail>(session, r => r.Table.Family == 0 && CUtils.Same(r.V(5), Value(1))) ? "posted lines"
+            : CUtils.VarAsInt(LegacyStore.Execute(session, false, "SELECT COUNT(*) FROM M_COMMITMENTS WHERE NOMINAL_ID = @id", new[] { new SqlParameter("@id", RowId) }, true)) > 0
+                ? "commitments" : null;
     }
 
     public class PSFCI_NominalAnalysis : PSFNetDataItem
@@ -325,12 +369,15 @@ namespace MELRETIXNetObjects
         public enum FieldIndices { Id = 0, Name = 1 }
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1);
+
+        internal override string UsedBy(IPSFSession session) => LegacyStore.Any<PSFCI_Nominal>(session, r => CUtils.VarAsInt(r.V(33)) == RowId) ? "nominals" : null;
     }
 
     public class PSFCI_UserfieldSetEntry : PSFNetDataItem
     {
         public enum FieldIndices { ID = 0, SetID = 1, UserfieldID = 2 }
         internal override int IdIndex => 0;
+        internal override int[] Keys => F(1, 2);
         internal override int[] Required => F(2);
     }
 

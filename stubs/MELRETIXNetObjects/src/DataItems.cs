@@ -112,6 +112,10 @@ namespace MELRETIXNetObjects
         internal virtual void OnInserted(IPSFSession session) { }
         /// <summary>After the record is stored (new or changed).</summary>
         internal virtual void OnSaved(IPSFSession session) { }
+        /// <summary>After the record's row is removed.</summary>
+        internal virtual void OnDeleted(IPSFSession session) { }
+        /// <summary>What keeps the stored record from being deleted (the records that use it), or null.</summary>
+        internal virtual string UsedBy(IPSFSession session) => null;
         /// <summary>Checks of the kind beyond required fields and keys.</summary>
         internal virtual void Check(IPSFSession session, MELRETIXErrors errors) { }
 

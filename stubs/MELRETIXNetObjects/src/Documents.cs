@@ -183,8 +183,7 @@ namespace MELRETIXNetObjects
         }
 
         /// <summary>A document type is in use once a document of it exists.</summary>
-        public IsInUse CheckDocType(string documentType) =>
-            InUse(DocType(documentType) != null, Exists<PSFCI_Document>(r => Same(r.V(2), documentType)));
+        public IsInUse CheckDocType(string documentType) => InUse(DocType(documentType));
 
         /// <summary>The lines with the listed ids, in the order listed. Held documents and line security are not kept by
         /// the stand-in, so fromHold and securityFilter do not narrow the list.</summary>

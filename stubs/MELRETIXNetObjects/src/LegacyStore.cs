@@ -37,7 +37,7 @@ namespace MELRETIXNetObjects
             var rows = new List<Row>();
             if (session == null || Db(session).Length == 0)
                 return rows;
-            foreach (var table in Tables.Of(kind))
+            foreach (var table in Tables.Of(kind).Where(t => (ModeFamily(kind, session) ?? t.Family) == t.Family))
             {
                 var columns = table.Columns.Where(c => c.HasField && !c.FromDocument).ToList();
                 var names = (table.IdColumn == null ? columns.Select(c => c.Name) : new[] { table.IdColumn }.Concat(columns.Select(c => c.Name))).ToList();
@@ -125,6 +125,8 @@ namespace MELRETIXNetObjects
             {
                 if (top && item.RowId == 0)
                     errors.Add(3, $"{Describe(item)} cannot be deleted: it has not been saved.");
+                else if (item.RowId != 0 && item.UsedBy(session) is string user)
+                    errors.Add(8, $"{Describe(item)} '{KeyText(item)}' cannot be deleted: {user} use it.");
                 return;
             }
             if (!top && item.RowId == 0 && item.IsEmpty)
@@ -136,7 +138,7 @@ namespace MELRETIXNetObjects
             var keys = item.Keys;
             if (keys.Length > 0 && keys.All(k => !CUtils.IsEmpty(item.Value(k)))
                 && RowsOf(item.GetType(), session).Any(r => r.Id != item.RowId && keys.All(k => CUtils.Same(r.V(k), item.Value(k)))))
-                errors.Add(2, $"{Describe(item)} '{string.Join("/", keys.Select(k => CUtils.VarAsStr(item.Value(k))))}' already exists.");
+                errors.Add(2, $"{Describe(item)} '{KeyText(item)}' already exists.");
 
             item.Check(session, errors);
 
@@ -236,6 +238,18 @@ namespace MELRETIXNetObjects
             if (table == null || table.ReadOnly)
                 return;
             Execute(session, table.System, $"DELETE FROM {table.Name} WHERE {Where(item)}", WhereParameters(item).ToArray());
+            item.OnDeleted(session);
+        }
+
+        /// <summary>Rewrites the row a record keeps in a table beside its own, keyed by the record's keys; with
+        /// <paramref name="keep"/> false only removes it.</summary>
+        internal static void Replace(PSFNetDataItem item, StoredTable table, IPSFSession session, bool keep = true)
+        {
+            var columns = table.Columns.ToDictionary(c => c.Name, c => Value(c, item, null, session, true));
+            var where = string.Join(" AND ", table.Columns.Where(c => item.Keys.Contains(c.Field)).Select(c => $"{c.Name} = @{c.Name}"));
+            Execute(session, table.System, $"DELETE FROM {table.Name} WHERE {where}"
+                                           + (keep ? $"; INSERT INTO {table.Name} ({string.Join(", ", columns.Keys)}) VALUES ({string.Join(", ", columns.Keys.Select(c => "@" + c))})" : string.Empty),
+                columns.Select(c => new SqlParameter("@" + c.Key, c.Value)).ToArray());
         }
 
         private static string Where(PSFNetDataItem item)
@@ -280,10 +294,15 @@ namespace MELRETIXNetObjects
             else if (item is PSFCI_DocumentType)
                 family = item.Fields.ContainsKey(17) ? 1 : 0;
             else
-                // Locations, their contacts and stock items: the sales ones where the session works for sales pages (Json).
-                family = session.AppMode == Braremex.Domain.Common.ApplicationModes.Json ? 2 : 1;
+                family = ModeFamily(item.GetType(), session) ?? 0;
             return tables.FirstOrDefault(t => t.Family == family);
         }
+
+        /// <summary>Locations, their contacts and stock items are read and written in the sales tables where the session
+        /// works for sales pages (Json), else in the purchasing ones; null for other kinds.</summary>
+        private static int? ModeFamily(Type kind, IPSFSession session) =>
+            kind == typeof(PSFCI_Location) || kind == typeof(ContactItem) || kind == typeof(PSFCI_StockItem)
+                ? session.AppMode == Braremex.Domain.Common.ApplicationModes.Json ? 2 : 1 : (int?)null;
 
         /// <summary>The fields of the document a line belongs to (for the columns it repeats); null for other items.</summary>
         private static Dictionary<int, object> DocumentValues(PSFNetDataItem item, PSFNetDataItem parent, IPSFSession session)
@@ -293,10 +312,12 @@ namespace MELRETIXNetObjects
             return parent is PSFCI_Document ? parent.Fields : FindById<PSFCI_Document>(session, CUtils.VarAsInt(item.Value(1)))?.Fields;
         }
 
-        /// <summary>Next id of a kind: past every id in its tables, so that its tables share one series.</summary>
+        /// <summary>Next id of a kind: past every id its tables hold or have handed out (their identity), so that its
+        /// tables share one series and no id is used twice.</summary>
         private static int NextId(Type kind, IPSFSession session) =>
             Tables.Of(kind).Where(t => t.IdColumn != null && !t.ReadOnly)
-                .Select(t => CUtils.VarAsInt(Execute(session, t.System, $"SELECT MAX({t.IdColumn}) FROM {t.Name}", new SqlParameter[0], true)))
+                .Select(t => CUtils.VarAsInt(Execute(session, t.System, $"SELECT CASE WHEN IDENT_CURRENT('{t.Name}') > ISNULL(MAX({t.IdColumn}), 0) THEN IDENT_CURRENT('{t.Name}') "
+                                                                        + $"ELSE MAX({t.IdColumn}) END FROM {t.Name}", new SqlParameter[0], true)))
                 .DefaultIfEmpty(0).Max() + 1;
 
         private static void Inherit(PSFNetDataItem child, PSFNetDataItem parent, Assoc link)
@@ -434,6 +455,8 @@ namespace MELRETIXNetObjects
         }
 
         private static string Describe(PSFNetDataItem item) => item.GetType().Name.Replace("PSFCI_", string.Empty);
+
+        private static string KeyText(PSFNetDataItem item) => string.Join("/", item.Keys.Select(k => CUtils.VarAsStr(item.Value(k))));
 
         private static string FieldName(PSFNetDataItem item, int field)
         {

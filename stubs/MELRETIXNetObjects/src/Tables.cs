@@ -52,13 +52,26 @@ namespace MELRETIXNetObjects
 
         private static readonly Dictionary<Type, StoredTable[]> Kinds = new Dictionary<Type, StoredTable[]>();
 
+        /// <summary>The rows an account keeps beside its own: its name and address, and its bank details.</summary>
+        internal static readonly StoredTable[] AccountParts =
+        {
+            T("M_NAMEACCOUNT", null, "LEDGER=1 ACCOUNT=2 PRENAME=13 ADDRESSNAME=14 ADDRESS1=15 ADDRESS2=16 ADDRESS3=17 POSTTOWN=18 COUNTY=19 POSTCODE1=20 "
+                                     + "POSTCODE2=21 COUNTRY=22 TELEPHONE=23 FAXNO=24 TAXNUMBER=25 CONTACT=26 SALUTATION=27 RSCOMMENT=28 FACTORLEDGER=29 "
+                                     + "FACTORACCOUNT=30 CREDITLIMIT=31 TAXCTRYCODE=32 ADDRESSFORMAT=33 TURNOVERLIMIT=34 EMAIL_ADDRESS=35"),
+            T("D_NAMEBANKINFO", null, "LEDGER=1 ACCOUNT=2 BANKNAME=43 SORTCODE=44 BANKTYPE=45 ACCOUNTTYPE=46 ACCOUNTNUMBER=47 TITLE=48 USERREF=49")
+        };
+
         static Tables()
         {
-            // An account with the dates of its tax account (M_TAXACCOUNT, written by PSFCI_Account.OnSaved).
+            // An account with its name and address, its bank details and the dates of its tax account (M_NAMEACCOUNT,
+            // D_NAMEBANKINFO and M_TAXACCOUNT, keyed by ledger and account, written by PSFCI_Account.OnSaved).
             var account = T("M_ACCOUNT", "ID", "LEDGER=1 ACCOUNT=2 LEDGER_ID=3:0 TITLE=4 TYPE=5 ALLOCATION=6:0 DETAILSTATUS=7 EXTERNALALLOC=8 CURRENCY=9 "
                                                + "ACCESS=10:0 INPUTALLOWED=11 COMMID=-2:0 ROLE_VIEW=40 ROLE_MODIFY=41 ROLE_POST=42 ~TAXSTART=36 ~TAXEND=37");
-            account.Source = "(SELECT a.*, t.STARTDATE AS TAXSTART, t.ENDDATE AS TAXEND FROM M_ACCOUNT a LEFT JOIN M_TAXACCOUNT t "
-                             + "ON t.LEDGER = a.LEDGER AND t.ACCOUNT = a.ACCOUNT) AS accounts";
+            var parts = AccountParts.SelectMany(p => p.Columns.Where(c => c.Field > 2).Select(c => new { p.Name, Column = c })).ToList();
+            account.Columns = account.Columns.Concat(parts.Select(p => new StoredColumn { Name = p.Name + "_" + p.Column.Name, Field = p.Column.Field, ReadOnly = true })).ToArray();
+            account.Source = "(SELECT a.*, t.STARTDATE AS TAXSTART, t.ENDDATE AS TAXEND" + string.Concat(parts.Select(p => $", {p.Name}.{p.Column.Name} AS {p.Name}_{p.Column.Name}"))
+                             + " FROM M_ACCOUNT a LEFT JOIN M_TAXACCOUNT t ON t.LEDGER = a.LEDGER AND t.ACCOUNT = a.ACCOUNT"
+                             + string.Concat(AccountParts.Select(p => $" LEFT JOIN {p.Name} ON {p.Name}.LEDGER = a.LEDGER AND {p.Name}.ACCOUNT = a.ACCOUNT")) + ") AS accounts";
             Map<PSFCI_Account>(account);
             Map<PSFCI_AccountIndex>(T("D_ACCTKEYS", "Id", "LEDGER=1:'' ACCOUNT=2:'' KEYNAME=3:'' KEYVALUE=4:''"));
             Map<PSFCI_AccountTerm>(T("D_NAMETERMS", "Id", "LEDGER=1 ACCOUNT=2 PROFILE=3 TERMS=4 TITLE=5 TERMTYPE=6 TERMMONTHS=7:0 TERMDAYS=8:0 TERMRATE=9:0 "
@@ -98,7 +111,7 @@ namespace MELRETIXNetObjects
                 T("M_DOCTYPE", "Id", "DOCTYPE=0:'' ACCESS=1:0 CALCDISCOUNTS=2:'' CURRENCY=3 DETAILSTATUS=4:'' DOCCOUNT=5:0 INPUTALLOWED=6:'' RANGETYPE=7:'' "
                                      + "REGISTER=8:0 REVERSAL=9:'' REVERSALN=10:0 SHOWTURNOVER=11:'' TITLE=12:'' REGISTERFORM=13 AUTOPRINTUDI=14:0 "
                                      + "INPUTFORM=15 OUTPUTFORM=16 CHECK_MINIMUM_BALANCE=23:0 CHECK_MAXIMUM_BALANCE=24:0 COMMID=-2:0"),
-                T("MP_DOCTYPE", null, "DOCTYPE=0:'' DOCCOUNT=5:0 TITLE=12:'' UFMAP1=17:0 UFMAP2=18:0 UFMAP3=19:0 UFNAME1=20 UFNAME2=21 UFNAME3=22 COMMID=-2:0", 1));
+                T("MP_DOCTYPE", null, "DOCTYPE=0:'' DETAILSTATUS=4 DOCCOUNT=5:0 RANGETYPE=7 REVERSAL=9 TITLE=12:'' UFMAP1=17:0 UFMAP2=18:0 UFMAP3=19:0 UFNAME1=20 UFNAME2=21 UFNAME3=22 COMMID=-2:0", 1));
             Map<PSFCI_DocumentTypeRange>(T("D_DOCTYPERANGE", "Id", "DOCTYPE=5 ACCESS=1:0 FIRSTNUMBER=2:0 NEXTNUMBER=3:0 LASTNUMBER=4:0 COMMID=:0"));
             Map<PSFCI_Index>(T("M_KEYS", "Id", "KEYNAME=1:'' TITLE=2:'' KEYLEDGER=3:'' LEDGER=4 KEYFIELD=5 KEYVALUE=6:'' KEYENTRIES=7:'' KEYSTATE=8:''"));
             Map<PSFCI_IndexValue>(T("D_KEYVALUES", "Id", "KEYNAME=1:'' KEYVALUE=2:'' TITLE=3"));
