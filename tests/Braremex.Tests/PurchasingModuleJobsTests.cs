@@ -11,8 +11,6 @@ namespace Braremex.Tests
     public class PurchasingModuleJobsTests
     {
         private const string P = "API/purchasing/";
-        private static readonly object SeedLock = new object();
-        private static bool _seeded;
         private readonly StartedProgram _program;
         private readonly string _token;
 
@@ -20,11 +18,7 @@ namespace Braremex.Tests
         {
             _program = program;
             _token = program.Login("SUPADMIN", "Supadmin1");
-            lock (SeedLock)
-            {
-                if (!_seeded) Seed();
-                _seeded = true;
-            }
+            program.Once(nameof(PurchasingModuleJobsTests), Seed);
         }
 
         private JToken Get(string path) => _program.Call(HttpMethod.Get, P + path, token: _token);

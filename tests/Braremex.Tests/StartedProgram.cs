@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -41,6 +42,18 @@ namespace Braremex.Tests
         }
 
         private readonly string _start;
+        private readonly HashSet<string> _done = new HashSet<string>();
+
+        /// <summary>Puts in what several tests read, once for the program: the first time one of them asks.</summary>
+        public void Once(string name, Action seed)
+        {
+            lock (_done)
+            {
+                if (_done.Contains(name)) return;
+                seed();
+                _done.Add(name);
+            }
+        }
 
         /// <summary>Stops the program and starts it again on the same run folder (its databases and settings).</summary>
         public void Restart()
