@@ -193,12 +193,18 @@ namespace Braremex.Tests
         {
             Ledger("ACLI1");
             var id = (int)Account("ACLI1", "ACAI1")["id"];
+            Post("Indices/Add", new { code = "ACXI1", title = "AC open", indexType = "A" });
+            Post("Indices/Add", new { code = "ACXI2", title = "AC closed", indexType = "A", isClosedSet = true });
+            Post("IndexValues/Add", new { indexCode = "ACXI2", value = "V2" });
             var index = Post("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI1", value = "V1" });
-            Post("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI2", value = "V2" });
+            var closed = (int)Post("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI2", value = "V2" })["id"];
+            Assert.Contains("The index 'ACXI9' does not exist.", Fails("Accounts/Indices/Add", new { ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI9", value = "V1" }).Item2);
+            Assert.Contains("'V9' is not a value of the index 'ACXI2'.", Fails("Accounts/Indices/Update", new { id = closed, ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI2", value = "V9" }).Item2);
             Assert.Equal(new[] { "ACXI1", "ACXI2" }, Codes(Get("Accounts/Indices/LoadAllForAccount/ACLI1/ACAI1"), "indexCode"));
 
             Post("Accounts/Indices/Update", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1", indexCode = "ACXI1", value = "V3" });
             Assert.Equal(new[] { "V2", "V3" }, Codes(Get("Accounts/Indices/LoadAllForAccount/" + id), "value"));
+            Assert.Contains("Index 'ACXI1' cannot be deleted: account indices use it.", Fails("Indices/Delete/ACXI1").Item2);
             Post("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1" });
             Assert.Equal(new[] { "ACXI2" }, Codes(Get("Accounts/Indices/LoadAllForAccount/ACLI1/ACAI1"), "indexCode"));
             Assert.Contains("could not be found", Fails("Accounts/Indices/Delete", new { id = (int)index["id"], ledgerCode = "ACLI1", accountCode = "ACAI1" }).Item2);
@@ -248,7 +254,21 @@ namespace Braremex.Tests
             Assert.Equal("red", (string)Get("Accounts/UserfieldValue/ACLU1/ACAU1/ACUFU1"));
             Post("Accounts/UserfieldValues/Clear", new { accountId = account, userFieldId = colour });
             Assert.Equal("", (string)Get("Accounts/UserfieldValues/LoadAllForAccount/ACLU1/ACAU1").Single(v => (int)v["userFieldId"] == colour)["value"]);
-            Assert.Contains("could not be found", Fails("Accounts/UserfieldValues/Update", new { accountId = account, userFieldId = size }).Item2); // never set
+            var unlinked = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFU3", dataType = 1 })["id"];
+            Assert.Contains("could not be found", Fails("Accounts/UserfieldValues/Update", new { accountId = account, userFieldId = unlinked }).Item2);
+        }
+
+        [Fact]
+        public void AccountUserfieldValue_NeverStored_IsSetOnTheAccount()
+        {
+            var ledgerId = (int)Ledger("ACLU2")["id"];
+            var colour = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFU4", dataType = 1 })["id"];
+            var due = (int)Post("UserfieldDefinitions/Add", new { title = "ACUFU5", dataType = 1 })["id"];
+            Sql("INSERT INTO M_LEDGERUSERFIELDS (LEDGER_ID, USERFIELD_ID, USERFIELD_POSITION, MANDATORY) VALUES (@p0, @p1, 1, 0), (@p0, @p2, 2, 0)", ledgerId, colour, due);
+            var account = (int)Account("ACLU2", "ACAU2")["id"];
+            Post("Accounts/Update", new { ledgerCode = "ACLU2", code = "ACAU2", title = "Account ACAU2", userFields = new[] { new { accountId = account, userFieldId = colour, value = "red" } } });
+            Post("Accounts/UserfieldValues/Update", new { accountId = account, userFieldId = due, value = "2026-09-30" });
+            Assert.Equal(new[] { "red", "2026-09-30" }, Get("Accounts/UserfieldValues/LoadAllForAccount/" + account).OrderBy(v => (int)v["userFieldId"]).Select(v => (string)v["value"]));
         }
 
         // ---------------------------------------------------------------- nominals (32-34)
@@ -448,6 +468,8 @@ namespace Braremex.Tests
             Post("UserfieldSetEntries/Update", new { id = entry, setId, userFieldId = field, isMandatory = true, visibility = 2 });
             Assert.True((bool)Get("UserfieldSetEntries/UserfieldsInSet/" + setId).Single(e => (int)e["id"] == entry)["isMandatory"]);
             Assert.Contains("Unable to find userfield set with id '-1'", Fails("UserfieldSetEntries/Add", new { setId = -1, userFieldId = field }).Item2);
+            Assert.Contains("The userfield with id 99999 does not exist.", Fails("UserfieldSetEntries/Add", new { setId, userFieldId = 99999 }).Item2);
+            Assert.Contains("cannot be deleted: userfield sets use it.", Fails("UserfieldDefinitions/Delete/" + field).Item2);
             Post("Nominals/Add", new { code = "ACNS1", title = "AC analysed", userFieldSetId = setId });
             Assert.Equal(2, Get("UserfieldSets/DetailAnalysisFieldsForNominal/ACNS1").Count());
             Get($"UserfieldSetEntries/Delete/{setId}/{field}");

@@ -84,6 +84,21 @@ namespace Braremex.Tests
         }
 
         [Fact]
+        public void Company_EnteredAndLeftByItsUser_IsDeleted()
+        {
+            var admin = Admin();
+            Post("Companies/Add", new { code = "SYCL1", title = "SY left company" }, admin);
+            var token = User();
+            Post("Session/ChangeConnection", new { database = "DEMO", companyCode = "SYCL1" }, token);
+            Get("Session/Info", token);
+            Post("Session/ChangeConnection", new { database = "DEMO", companyCode = "DEMO" }, token);
+            Get("Authentication/Logout", token);
+
+            Get("Companies/Delete/SYCL1", admin);
+            Fails(HttpStatusCode.InternalServerError, "The company 'SYCL1' does not exist.", HttpMethod.Get, "Companies/Delete/SYCL1", null, admin);
+        }
+
+        [Fact]
         public void ActiveUsers_AreListedAndEndedByAnAdminOnly()
         {
             var user = User();

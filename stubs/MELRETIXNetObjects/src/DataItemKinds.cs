@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Linq;
 
 namespace MELRETIXNetObjects
 {
@@ -21,6 +22,23 @@ namespace MELRETIXNetObjects
 
         internal override string UsedBy(IPSFSession session) =>
             LegacyStore.Any<PSFCI_Detail>(session, r => CUtils.Same(r.V(7), Value(2)) && (CUtils.IsEmpty(r.V(6)) || CUtils.Same(r.V(6), Value(1)))) ? "posted lines" : null;
+
+        /// <summary>An account lists a value for each userfield of its ledger (M_LEDGERUSERFIELDS): its stored one, else an
+        /// empty one, stored once it is set.</summary>
+        internal override void Complete(DataTypes dataType, PSFNetDataList list)
+        {
+            var ledger = RowId == 0 || dataType != DataTypes.AccountUserFieldValue ? null : LegacyStore.Find<PSFCI_Ledger>(Session, r => CUtils.Same(r.V(0), Value(1)));
+            if (ledger == null)
+                return;
+            foreach (var link in LegacyStore.RowsOf<PSFCI_LedgerUFDefn>(Session).Where(r => CUtils.VarAsInt(r.V(0)) == ledger.RowId && list.FindItem(2, r.V(1)) == null))
+            {
+                var value = (PSFNetDataItem)list.AddNew();
+                value.Fields[0] = RowId;
+                value.Fields[1] = ledger.RowId;
+                value.Fields[2] = link.V(1);
+                value.State = DataStates.Existing;
+            }
+        }
 
         /// <summary>The account keeps the id of the ledger it names (LEDGER_ID), and its name, address and bank details in
         /// their rows; an account with tax dates is a tax account: its dates are the row of M_TAXACCOUNT.</summary>
@@ -58,6 +76,16 @@ namespace MELRETIXNetObjects
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1, 2, 3);
         internal override int[] Required => F(3);
+
+        /// <summary>The index exists, and a closed set's value is one of its values.</summary>
+        internal override void Check(IPSFSession session, MELRETIXErrors errors)
+        {
+            var index = CUtils.IsEmpty(Value(3)) ? null : LegacyStore.Find<PSFCI_Index>(session, r => CUtils.Same(r.V(1), Value(3)));
+            if (!CUtils.IsEmpty(Value(3)) && index == null)
+                errors.Add(5, $"The index '{DataValueAsStr(3)}' does not exist.");
+            else if (index != null && !CUtils.IsEmpty(Value(4)) && PSFBO_Indices.IsClosed(index.Value(6)) && index.AssocList(DataTypes.PSFCI_IndexValue).FindItem(2, Value(4)) == null)
+                errors.Add(6, $"'{DataValueAsStr(4)}' is not a value of the index '{DataValueAsStr(3)}'.");
+        }
     }
 
     public class PSFCI_AccountTerm : PSFNetDataItem
@@ -228,7 +256,9 @@ namespace MELRETIXNetObjects
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1);
 
-        internal override string UsedBy(IPSFSession session) => LegacyStore.Any<PSFCI_IndexValue>(session, r => CUtils.Same(r.V(1), Value(1))) ? "its values" : null;
+        internal override string UsedBy(IPSFSession session) =>
+            LegacyStore.Any<PSFCI_IndexValue>(session, r => CUtils.Same(r.V(1), Value(1))) ? "its values"
+            : LegacyStore.Any<PSFCI_AccountIndex>(session, r => CUtils.Same(r.V(3), Value(1))) ? "account indices" : null;
     }
 
     public class PSFCI_IndexValue : PSFNetDataItem
@@ -362,6 +392,11 @@ namespace MELRETIXNetObjects
         public enum FieldIndices { Id = 0, Title = 1 }
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1);
+
+        internal override string UsedBy(IPSFSession session) =>
+            LegacyStore.Any<PSFCI_UserfieldSetEntry>(session, r => CUtils.VarAsInt(r.V(2)) == RowId) ? "userfield sets"
+            : LegacyStore.Any<PSFCI_LedgerUFDefn>(session, r => CUtils.VarAsInt(r.V(1)) == RowId) ? "ledgers"
+            : LegacyStore.Any<PSFCI_AccountUFValue>(session, r => CUtils.VarAsInt(r.V(2)) == RowId) ? "account values" : null;
     }
 
     public class PSFCI_UserfieldSet : PSFNetDataItem
@@ -379,6 +414,13 @@ namespace MELRETIXNetObjects
         internal override int IdIndex => 0;
         internal override int[] Keys => F(1, 2);
         internal override int[] Required => F(2);
+
+        /// <summary>The entry's userfield exists.</summary>
+        internal override void Check(IPSFSession session, MELRETIXErrors errors)
+        {
+            if (!CUtils.IsEmpty(Value(2)) && !LegacyStore.Any<PSFCI_UserFieldDefinition>(session, r => r.Id == DataValueAsInt(2)))
+                errors.Add(5, $"The userfield with id {DataValueAsInt(2)} does not exist.");
+        }
     }
 
     /// <summary>Comment of a record (AssocItem(DataType_Comms)): 0 id, 1 text.</summary>

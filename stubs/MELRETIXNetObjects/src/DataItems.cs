@@ -118,6 +118,8 @@ namespace MELRETIXNetObjects
         internal virtual string UsedBy(IPSFSession session) => null;
         /// <summary>Checks of the kind beyond required fields and keys.</summary>
         internal virtual void Check(IPSFSession session, MELRETIXErrors errors) { }
+        /// <summary>Adds to a loaded list the rows the record lists without storing them.</summary>
+        internal virtual void Complete(DataTypes dataType, PSFNetDataList list) { }
 
         public IPSFSession Session { get; set; }
         public bool HasSession => Session != null;
@@ -154,6 +156,7 @@ namespace MELRETIXNetObjects
             list = new PSFNetDataList(assoc.Child, Session, assoc);
             if (RowId != 0 || !assoc.Owned)
                 list.Load(LegacyStore.Children(this, assoc));
+            Complete(dataType, list);
             Lists[dataType] = list;
             return list;
         }

@@ -171,7 +171,8 @@ namespace MELRETIXNetObjects
             }
             if (parent != null)
             {
-                if (item.RowId == 0 && item.IsEmpty)
+                // A listed row that was never stored is stored once it is changed.
+                if (item.RowId == 0 && (item.IsEmpty || item.State == DataStates.Existing && !item.Modified))
                     return;
                 Inherit(item, parent, link);
             }

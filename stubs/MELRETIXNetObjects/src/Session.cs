@@ -79,8 +79,12 @@ namespace MELRETIXNetObjects
             IsSuperUser = user.UserId == SuperUser;
             GroupAccessLevel = MELRETIXNetSystem.GetGroupAccessLevel(serverName, db.Name, applicationName, group.Code, company.Code);
             IsInitialised = true;
+            // A user counts in the company of its newest session only.
             lock (Open)
+            {
+                Open.RemoveAll(s => s.UserId == UserId);
                 Open.Add(this);
+            }
         }
 
         /// <summary>Security of an entity is on when its numeric parameter (UseNominalSecurity, UseLedgerAccountSecurity) is not 0.</summary>
