@@ -300,7 +300,7 @@ namespace MELRETIXNetObjects
             CUtils.DataValueAsStr(Index(indexName)?.AssocList(DataTypes.PSFCI_IndexValue).FindItem(2, value), 3);
 
         /// <summary>An index's set type (field 6) is "C" for a closed set, "O" for an open one.</summary>
-        internal static bool IsClosed(object value) => CUtils.VarAsStr(value).Trim().ToUpperInvariant() == "C";
+        private static bool IsClosed(object value) => CUtils.VarAsStr(value).Trim().ToUpperInvariant() == "C";
 
         internal static bool IsYes(object value)
         {

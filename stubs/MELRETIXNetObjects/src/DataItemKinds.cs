@@ -77,14 +77,20 @@ namespace MELRETIXNetObjects
         internal override int[] Keys => F(1, 2, 3);
         internal override int[] Required => F(3);
 
-        /// <summary>The index exists, and a closed set's value is one of its values.</summary>
+        /// <summary>The index exists, and a closed set's value is one of its values (as the indices answer).</summary>
         internal override void Check(IPSFSession session, MELRETIXErrors errors)
         {
-            var index = CUtils.IsEmpty(Value(3)) ? null : LegacyStore.Find<PSFCI_Index>(session, r => CUtils.Same(r.V(1), Value(3)));
-            if (!CUtils.IsEmpty(Value(3)) && index == null)
-                errors.Add(5, $"The index '{DataValueAsStr(3)}' does not exist.");
-            else if (index != null && !CUtils.IsEmpty(Value(4)) && PSFBO_Indices.IsClosed(index.Value(6)) && index.AssocList(DataTypes.PSFCI_IndexValue).FindItem(2, Value(4)) == null)
-                errors.Add(6, $"'{DataValueAsStr(4)}' is not a value of the index '{DataValueAsStr(3)}'.");
+            if (CUtils.IsEmpty(Value(3)))
+                return;
+            using (var indices = new PSFBO_Indices())
+            {
+                indices.SetSession(session);
+                var valid = indices.ValidateIndexValue(DataValueAsStr(3), DataValueAsStr(4));
+                if (valid == PSFBO_Indices.IndexValueValid.iscError)
+                    errors.Add(5, $"The index '{DataValueAsStr(3)}' does not exist.");
+                else if (valid == PSFBO_Indices.IndexValueValid.iscNotInSet)
+                    errors.Add(6, $"'{DataValueAsStr(4)}' is not a value of the index '{DataValueAsStr(3)}'.");
+            }
         }
     }
 
