@@ -284,7 +284,7 @@ namespace Braremex.Module.Purchasing.Application
 
                     var nominal = nominals.FirstOrDefault(x => x.Code == line.NominalCode);
 
-                    var userFieldSetId = nominal.UserFieldSetId;
+                    var userFieldSetId = nominal?.UserFieldSetId;
 
                     foreach (var entry in userFieldSets.Where(x => x.SetId == userFieldSetId))
                     {
