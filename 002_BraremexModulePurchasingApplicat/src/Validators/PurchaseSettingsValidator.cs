@@ -38,16 +38,19 @@ namespace Braremex.Module.Purchasing.Application.Validators
             RuleFor(x => x.Invoice)
                 .NotNull();
             RuleFor(x => x.Invoice.InvoiceDocument)
-                .NotNull();
+                .NotNull()
+                .When(x => x.Invoice != null);
             // Caps the barcode address at 260 characters.
             RuleFor(x => x.Invoice.BarcodeUrl)
-                .MaximumLength(260);
+                .MaximumLength(260)
+                .When(x => x.Invoice != null);
             RuleFor(x => x.WhiteLabels)
                 .NotNull();
             RuleFor(x => x.Authorisation)
                 .NotNull();
             RuleFor(x => x.Authorisation.AcceptedStatus)
-                .NotNull();
+                .NotNull()
+                .When(x => x.Authorisation != null);
             RuleFor(x => x.Authorisation)
                 .Must(ValidateAuthorisationSettings);
         }
@@ -64,10 +67,10 @@ namespace Braremex.Module.Purchasing.Application.Validators
         {
             // The rule receives the section itself, so user field checks run per section.
             RuleFor(x => x.GoodsReceived)
-                .Must((x, y) => ValidateUserFieldSettings(y, CheckUserField()));
+                .Must((x, y) => y == null || ValidateUserFieldSettings(y, CheckUserField()));
 
             RuleFor(x => x.Invoice)
-                .Must((x, y) => ValidateUserFieldSettings(y, CheckUserField()));
+                .Must((x, y) => y == null || ValidateUserFieldSettings(y, CheckUserField()));
         }
 
         /// <summary>
@@ -122,8 +125,8 @@ namespace Braremex.Module.Purchasing.Application.Validators
         private static bool ValidateAuthorisationSettings(Authorisation authorisation)
         {
             // Passes when either the Pord or the Req accepted status is non-empty; both empty
-            // fails.
-            return !string.IsNullOrEmpty(authorisation.AcceptedStatus.Pord) || !string.IsNullOrEmpty(authorisation.AcceptedStatus.Req);
+            // fails. A missing section or status is left to the not-null rules.
+            return authorisation?.AcceptedStatus == null || !string.IsNullOrEmpty(authorisation.AcceptedStatus.Pord) || !string.IsNullOrEmpty(authorisation.AcceptedStatus.Req);
         }
 
         private static bool ValidateReportingUrl(string url)
