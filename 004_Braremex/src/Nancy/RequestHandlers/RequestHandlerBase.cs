@@ -115,9 +115,8 @@ namespace Braremex.Nancy.RequestHandlers
 
                 template = PerformPathSubstitutions(template, context);
 
-                // Rewritten HTML is re-encoded with the system default code page, not the original
-                // stream encoding.
-                stream = new MemoryStream(Encoding.Default.GetBytes(template));
+                // Rewritten HTML is re-encoded as UTF-8.
+                stream = new MemoryStream(Encoding.UTF8.GetBytes(template));
             }
 
             var streamResponse = new StreamResponse(() => stream, mimeType);
