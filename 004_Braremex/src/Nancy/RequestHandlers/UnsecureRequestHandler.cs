@@ -21,9 +21,8 @@ namespace Braremex.Nancy.RequestHandlers
             if (!context.Request.Url.IsSecure)
             {
                 var unsecureUrl = context.Request.Url.ToString();
-                // Every "http" in the URL is replaced, including any in the path or query, and the
-                // port is kept.
-                var secureUrl = unsecureUrl.Replace("http", "https");
+                // Only the scheme is changed; the path, query and port are kept.
+                var secureUrl = "https" + unsecureUrl.Substring("http".Length);
 
                 _log.Debug($"Redirecting unsecure request from '{unsecureUrl}' to '{secureUrl}'...");
 
