@@ -89,7 +89,7 @@ namespace Braremex.Startup
                 .Concat(AppDomain.CurrentDomain.GetAssemblies())
                 .Distinct()
                 .ToList()
-                .SelectMany(a => a.GetTypes())
+                .SelectMany(GetLoadableTypes)
                 .Where(t => typeof (IHttpController).IsAssignableFrom(t))
                 .Select(type =>
                 {
@@ -105,6 +105,18 @@ namespace Braremex.Startup
                 .ToList();
 
             return types;
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
     }
 }
