@@ -180,7 +180,7 @@ namespace Braremex.Application.Services
       // The joiner is added only when both an existing filter and a search term are present; with
       // no term the caller's filter passes through unchanged.
       if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
-        request.Filter += " && ";
+        request.Filter = "(" + request.Filter + ") && ";
 
       if (!string.IsNullOrWhiteSpace(request.SearchTerm))
       {
