@@ -89,7 +89,7 @@ namespace Braremex.Application.Services.Attachments
             }            return await Task.Run(() =>
             {
 
-                var attachmentToUpdate = _dataContext.Attachments.AsQueryable().FirstOrDefault(a => a.Id == attachment.Id);
+                var attachmentToUpdate = _dataContext.Attachments.AsQueryable().FirstOrDefault(a => a.Type == _attachmentType && a.Id == attachment.Id);
 
                 if (attachmentToUpdate == null)
                 {
