@@ -244,7 +244,7 @@ namespace Braremex.Application.Services
 
             // Bolt on a search term to the end of the filter.
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = $"({request.Filter}) && ";
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             {
@@ -382,9 +382,9 @@ namespace Braremex.Application.Services
 
                     // Superusers see every account except those whose nominal's view role is the
                     // no-access role; other users see an account only when its nominal has no view
-                    // role or their user group holds that role. A missing nominal is not guarded
-                    // here, so every listed account must have a nominal row.
-                    return (MelretixNetSession.IsSuperUser ? full.Where(x => x.Nominal.RoleView == null || x.Nominal.RoleView != AppConstants.NoAccessRole) : full.Where(x => x.Nominal.RoleView == null || securityRoles.Any(r => r.Name == x.Nominal.RoleView))).Select(x => x.BankAccount).ToList();
+                    // role or their user group holds that role. An account whose nominal row is
+                    // missing is left out, as Load refuses it while security is on.
+                    return (MelretixNetSession.IsSuperUser ? full.Where(x => x.Nominal != null && (x.Nominal.RoleView == null || x.Nominal.RoleView != AppConstants.NoAccessRole)) : full.Where(x => x.Nominal != null && (x.Nominal.RoleView == null || securityRoles.Any(r => r.Name == x.Nominal.RoleView)))).Select(x => x.BankAccount).ToList();
                 }
 
                 return full.Select(x => x.BankAccount).ToList();
