@@ -188,7 +188,7 @@ namespace Braremex.Application.Services
 
             // Only a profile in the Normal state may be deleted. Any other state raises the same
             // not-found message as Update.
-            if (item.State != DataStates.Normal)
+            if (item == null || item.State != DataStates.Normal)
             {
                 var message = "The budget profile '" + code + "' could not be found.";
                 Log.Debug(message);
