@@ -204,11 +204,11 @@ namespace Braremex.Application.Services
             if (request == null) { throw new ArgumentNullException(nameof(request)); }
 
             // The two parts are joined with " && " only when both a filter and a search term
-            // exist. For example, filter "AccessLevel > 1" and term "AB" become: AccessLevel > 1
+            // exist. For example, filter "AccessLevel > 1" and term "AB" become: (AccessLevel > 1)
             // && (Code.Contains("AB") || Title.Contains("AB")).
             if (string.IsNullOrWhiteSpace(request.Filter) == false && string.IsNullOrWhiteSpace(request.SearchTerm) == false)
             {
-                request.Filter += " && ";
+                request.Filter = $"({request.Filter}) && ";
             }
 
             if (string.IsNullOrWhiteSpace(request.SearchTerm) == false)
