@@ -240,7 +240,7 @@ namespace Braremex.Application.Services
 
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
             {
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
             }
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
