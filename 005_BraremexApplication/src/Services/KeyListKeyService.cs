@@ -288,7 +288,7 @@ namespace Braremex.Application.Services
             // clause with AND, so the search narrows the caller's filter. Calling Search twice
             // with the same request adds the clauses twice.
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             {
