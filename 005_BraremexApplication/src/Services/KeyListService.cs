@@ -232,7 +232,7 @@ namespace Braremex.Application.Services
             // This changes the caller's request. The search clause is joined with AND to an
             // existing filter, and each call adds to request.Filter again.
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             {
