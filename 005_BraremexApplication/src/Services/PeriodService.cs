@@ -487,8 +487,9 @@ namespace Braremex.Application.Services
                     }
                 case PeriodLoadMode.CurrentOnly:
                 {
-                    // Picks periods that have a code but no end date.
-                    return queryable.Where(x => x.Code != null && x.PeriodEnd == null);
+                    // Picks only the period that contains today.
+                    var currentPeriod = TodaysPeriod();
+                    return queryable.Where(x => x.Code == currentPeriod.Code && x.YearCode == currentPeriod.YearCode);
                 }
                 // Unknown modes fall back to loading every period, the same as All.
                 default:

@@ -26,7 +26,7 @@ namespace Braremex.Domain.Common
 		RegOnly = 3,
 
 		/// <summary>
-		/// Names PeriodService uses; CurrentOnly returns the open periods, those without an end date.
+		/// Names PeriodService uses; CurrentOnly returns today's period.
 		/// </summary>
 		PostingOnly = ExcludeFutureDates, CurrentAndFuture = ExcludePastDates, CurrentOnly = 4
 	}
