@@ -506,8 +506,8 @@ namespace Braremex.Application.Services
         private void MergeDetailChanges(IPSFNetDataItem documentDataItem, SalesDocument document)
         {
             var detailCollection = documentDataItem.AssocList(DataTypes.CI_Details);
-            // With no detail collection, neither deletions nor additions are made.
-            if (detailCollection == null)
+            // With no detail collection or no request lines, neither deletions nor additions are made.
+            if (detailCollection == null || document.DetailLines == null)
             {
                 return;
             }
