@@ -146,7 +146,7 @@ namespace Braremex.Application.Services
             // the existing filter instead of replacing it. This changes request.Filter in place on
             // the caller's object.
             if (!String.IsNullOrWhiteSpace(request.Filter) && !String.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
 
             if (!String.IsNullOrWhiteSpace(request.SearchTerm))
             {
