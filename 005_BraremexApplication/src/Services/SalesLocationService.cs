@@ -289,10 +289,10 @@ namespace Braremex.Application.Services
             if (!String.IsNullOrWhiteSpace(request.SearchTerm))
             {
                 var searchTerm = ToFilterStringLiteral(request.SearchTerm);
-                // CodeOnly takes precedence over LoadIndices. With both set the filter uses Code,
-                // although indexed options are validated against IndexedDataItem.
+                // CodeOnly takes precedence over LoadIndices. With both set the filter uses
+                // DataItem.Code, as indexed options are validated against IndexedDataItem.
                 if (request.CodeOnly)
-                    request.Filter += "Code.Contains(\"" + searchTerm + "\")";
+                    request.Filter += (request.LoadIndices ? "DataItem.Code" : "Code") + ".Contains(\"" + searchTerm + "\")";
                 else if (request.LoadIndices)
                     request.Filter += "(DataItem.Code.Contains(\"" + searchTerm + "\") || DataItem.Title.Contains(\"" + searchTerm + "\") || IndexValue.Contains(\"" + searchTerm + "\"))";
                 else
