@@ -157,10 +157,10 @@ namespace Braremex.Application.Services
 
             // Adds the joining operator only when both an existing filter and a search term are
             // present, so neither part is left with a dangling "&&". Example: filter 'Type == "A"'
-            // and term "x" become 'Type == "A" && (Code.Contains("x") || Title.Contains("x"))'.
+            // and term "x" become '(Type == "A") && (Code.Contains("x") || Title.Contains("x"))'.
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
             {
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
             }
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
