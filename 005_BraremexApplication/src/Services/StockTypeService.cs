@@ -145,9 +145,9 @@ namespace Braremex.Application.Services
             }
 
             // Adds the joining && only when both parts exist. For example, Filter "Active" with
-            // term "x" gives Active && (Code.Contains("x") || Title.Contains("x")).
+            // term "x" gives (Active) && (Code.Contains("x") || Title.Contains("x")).
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             {
