@@ -146,7 +146,7 @@ namespace Braremex.Application.Services
             {
                 // Joins the caller's filter and the search clause with a logical and, only when
                 // both are present; the request itself is changed.
-                request.Filter += " && ";
+                request.Filter = $"({request.Filter}) && ";
             }
 
             if (string.IsNullOrWhiteSpace(request.SearchTerm) == false)
