@@ -39,9 +39,9 @@ namespace Braremex.Application
                 throw new EmptyArgumentException("settingKey");
             }
 
-            // SingleOrDefault throws if more than one row matches. Rows for any user can match,
-            // since UserId is not filtered.
-            SystemSetting setting = _dataContext.SystemSettings.AsQueryable().SingleOrDefault(x => x.SettingClass == settingClass && x.Key == settingKey);
+            // SingleOrDefault throws if more than one row matches. Only rows with an empty UserId
+            // are global.
+            SystemSetting setting = _dataContext.SystemSettings.AsQueryable().SingleOrDefault(x => x.SettingClass == settingClass && x.Key == settingKey && x.UserId == string.Empty);
             if (setting == null)
             {
                 // A missing setting is an error, not a null, so callers must know the setting
