@@ -8,8 +8,8 @@ namespace Braremex.Data.MelretixSystem.Mappings
     {
         public SystemSettingMapping()
         {
-            // The key uses Value, not Key, so two rows that differ only in SETTING share a key.
-            HasKey(e => new { e.SettingClass, e.Value, e.UserId });
+            // The key uses Key, not Value, so each SETTING in a class has its own key per user.
+            HasKey(e => new { e.SettingClass, e.Key, e.UserId });
             Property(e => e.SettingClass).IsRequired().HasColumnName("SETTINGCLASS").HasMaxLength(50);
             // Key is stored in the SETTING column. The 50 limit matches SETTINGCLASS.
             Property(e => e.Key).IsRequired().HasColumnName("SETTING").HasMaxLength(50);
