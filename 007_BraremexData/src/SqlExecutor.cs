@@ -49,17 +49,21 @@ namespace Braremex.Data
                 // Opening a connection that is already open throws, so calls on one executor must
                 // not overlap.
                 command.Connection.Open();
+                try
+                {
+                    if (CommandTimeout.HasValue)
+                        command.CommandTimeout = CommandTimeout.Value;
 
-                if (CommandTimeout.HasValue)
-                    command.CommandTimeout = CommandTimeout.Value;
-
-                // A null result set or DBNull in the first cell fails this cast for non-nullable
-                // T.
-                result = (T)command.ExecuteScalar();
-
-                // If the command throws, this is skipped and the connection stays open for the
-                // next call.
-                command.Connection.Close();
+                    // A null result set or DBNull in the first cell fails this cast for non-nullable
+                    // T.
+                    result = (T)command.ExecuteScalar();
+                }
+                finally
+                {
+                    // Runs even if the command throws, so the connection is closed for the
+                    // next call.
+                    command.Connection.Close();
+                }
             }
 
             return result;
@@ -122,19 +126,25 @@ namespace Braremex.Data
                         command.Parameters.Add(value);
 
                 command.Connection.Open();
-                if (CommandTimeout.HasValue)
-                    command.CommandTimeout = CommandTimeout.Value;
-                using (var reader = command.ExecuteReader())
+                try
                 {
-                    // Calls createFunc once per row; with no rows an empty list comes back, never
-                    // null.
-                    while (reader.Read())
+                    if (CommandTimeout.HasValue)
+                        command.CommandTimeout = CommandTimeout.Value;
+                    using (var reader = command.ExecuteReader())
                     {
-                        var customModel = createFunc(reader);
-                        result.Add(customModel);
+                        // Calls createFunc once per row; with no rows an empty list comes back, never
+                        // null.
+                        while (reader.Read())
+                        {
+                            var customModel = createFunc(reader);
+                            result.Add(customModel);
+                        }
                     }
                 }
-                command.Connection.Close();
+                finally
+                {
+                    command.Connection.Close();
+                }
             }
 
             return result;
@@ -161,14 +171,18 @@ namespace Braremex.Data
                         command.Parameters.Add(variable);
 
                 command.Connection.Open();
+                try
+                {
+                    if (CommandTimeout.HasValue)
+                        command.CommandTimeout = CommandTimeout.Value;
 
-                if (CommandTimeout.HasValue)
-                    command.CommandTimeout = CommandTimeout.Value;
-
-                // Returns rows affected, or -1 when the procedure sets NOCOUNT.
-                rows = command.ExecuteNonQuery();
-
-                command.Connection.Close();
+                    // Returns rows affected, or -1 when the procedure sets NOCOUNT.
+                    rows = command.ExecuteNonQuery();
+                }
+                finally
+                {
+                    command.Connection.Close();
+                }
             }
 
             return rows;
