@@ -90,16 +90,22 @@ namespace Braremex.Data
                         command.Parameters.Add(value);
 
                 command.Connection.Open();
-                if (CommandTimeout.HasValue)
-                    command.CommandTimeout = CommandTimeout.Value;
-                using (var reader = command.ExecuteReader())
+                try
                 {
-                    if (reader.Read())
+                    if (CommandTimeout.HasValue)
+                        command.CommandTimeout = CommandTimeout.Value;
+                    using (var reader = command.ExecuteReader())
                     {
-                        result = createFunc(reader);
+                        if (reader.Read())
+                        {
+                            result = createFunc(reader);
+                        }
                     }
                 }
-                command.Connection.Close();
+                finally
+                {
+                    command.Connection.Close();
+                }
             }
 
             return result;
@@ -209,16 +215,21 @@ namespace Braremex.Data
                         command.Parameters.Add(value);
 
                 command.Connection.Open();
-                if (CommandTimeout.HasValue)
-                    command.CommandTimeout = CommandTimeout.Value;
-
-                using (var reader = command.ExecuteReader())
+                try
                 {
-                    // Only the first result set goes into the table.
-                    result.Load(reader);
-                }
+                    if (CommandTimeout.HasValue)
+                        command.CommandTimeout = CommandTimeout.Value;
 
-                command.Connection.Close();
+                    using (var reader = command.ExecuteReader())
+                    {
+                        // Only the first result set goes into the table.
+                        result.Load(reader);
+                    }
+                }
+                finally
+                {
+                    command.Connection.Close();
+                }
             }
 
             return result;

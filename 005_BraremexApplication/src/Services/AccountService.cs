@@ -384,7 +384,7 @@ namespace Braremex.Application.Services
             // the search narrows the existing filter rather than replacing it. The filter is
             // appended to in place, so the request object is modified.
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             {
@@ -394,7 +394,7 @@ namespace Braremex.Application.Services
 
                 if (request.CodeOnly)
                 {
-                    request.Filter += "Code.Contains(\"" + searchTerm + "\")";
+                    request.Filter += (request.LoadIndices ? "DataItem.Code" : "Code") + ".Contains(\"" + searchTerm + "\")";
                 }
                 else
                 {

@@ -222,8 +222,7 @@ namespace Braremex.Application.Services
             Log.Debug("Deleting bankAccount");
 
             var item = BusinessObject.BankAccount(code);
-            // Unlike Update, there is no null check on the item here.
-            if (item.State != DataStates.Clean)
+            if (item == null || item.State != DataStates.Clean)
             {
                 var message = $"The bankAccount'{code}' could not be found.";
                 Log.Debug(message);

@@ -182,7 +182,7 @@ namespace Braremex.Application.Services
 
             var item = BusinessObject.Budget(code);
 
-            if (item.State != DataStates.DsDataLoaded)
+            if (item == null || item.State != DataStates.DsDataLoaded)
             {
                 var message = $"The budget'{code}' could not be found.";
 

@@ -257,8 +257,7 @@ namespace Braremex.Application.Services
 
             var currencyNet = BusinessObject.Currency(code);
 
-            // Unlike Update, the result here is not checked for null before reading State.
-            if (currencyNet.State != DataStates.dsOK)
+            if (currencyNet == null || currencyNet.State != DataStates.dsOK)
             {
                 var message = "The currency '" + code + "' could not be found.";
                 Log.Debug(message);
@@ -288,7 +287,7 @@ namespace Braremex.Application.Services
             {
                 // This mutates the caller's request; calling Search twice with the same request
                 // object appends the clause twice.
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
             }
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))

@@ -181,9 +181,7 @@ namespace Braremex.Application.Services
             Log.Debug("Deleting key list");
 
             var melretixNetData = BusinessObject.Keylist(code);
-            // Unlike Update, this reads State directly. A null result from Keylist would throw a
-            // NullReferenceException here instead of the not-found FrameworkException.
-            if (melretixNetData.State != DataStates.Created)
+            if (melretixNetData == null || melretixNetData.State != DataStates.Created)
             {
                 var noKeyListMessage = "The key list '" + code + "' could not be found.";
                 Log.Debug(noKeyListMessage);

@@ -357,7 +357,7 @@ namespace Braremex.Application.Services
                 throw new ArgumentNullException("request");
 
             if (!String.IsNullOrWhiteSpace(request.Filter) && !String.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
 
             if (!String.IsNullOrWhiteSpace(request.SearchTerm))
             {

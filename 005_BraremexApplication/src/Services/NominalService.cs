@@ -175,7 +175,7 @@ namespace Braremex.Application.Services
                 throw new ArgumentNullException(nameof(request));
 
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             {

@@ -279,7 +279,7 @@ namespace Braremex.Application.Services
             {
                 // This changes the Filter on the caller's request object, so reusing the same
                 // request makes the clause build up.
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
             }
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))

@@ -318,10 +318,10 @@ namespace Braremex.Application.Services
             if (request == null) { throw new ArgumentNullException(nameof(request)); }
 
             // The "&&" separator is added only when both an existing filter and a search term
-            // exist. The result is, for example, "Active && (Code.Contains(\"A\") || ...)".
+            // exist. The result is, for example, "(Active) && (Code.Contains(\"A\") || ...)".
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
             {
-                request.Filter += " && ";
+                request.Filter = $"({request.Filter}) && ";
             }
 
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
@@ -332,7 +332,7 @@ namespace Braremex.Application.Services
 
                 if (request.CodeOnly)
                 {
-                    request.Filter = $"{request.Filter}Code.Contains(\"{searchTerm}\")";
+                    request.Filter = $"{request.Filter}{(request.LoadIndices ? "DataItem.Code" : "Code")}.Contains(\"{searchTerm}\")";
                 }
                 else
                 {

@@ -196,7 +196,7 @@ namespace Braremex.Application.Services
             // object, and LoadHeaders receives that combined text.
             if (!string.IsNullOrWhiteSpace(request.Filter) && !string.IsNullOrWhiteSpace(request.SearchTerm))
             {
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
             }
             if (!string.IsNullOrWhiteSpace(request.SearchTerm))
             {

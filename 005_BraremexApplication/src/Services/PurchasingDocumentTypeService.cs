@@ -127,7 +127,7 @@ namespace Braremex.Application.Services
             // The " && " joiner is added only when a caller filter and a search term are both
             // present, so neither part is left with a dangling operator.
             if (!String.IsNullOrWhiteSpace(request.Filter) && !String.IsNullOrWhiteSpace(request.SearchTerm))
-                request.Filter += " && ";
+                request.Filter = "(" + request.Filter + ") && ";
             
             if (!String.IsNullOrWhiteSpace(request.SearchTerm))
             {
@@ -138,7 +138,7 @@ namespace Braremex.Application.Services
                 else
                 {
                     // The Code/Title alternative is wrapped in parentheses so it binds as one
-                    // clause after " && ". Example: filter "Active" and term "AB" give Active &&
+                    // clause after " && ". Example: filter "Active" and term "AB" give (Active) &&
                     // (Code.Contains("AB") || Title.Contains("AB")).
                     request.Filter += "(" + "Code.Contains(\"" + searchTerm + "\") || " 
                         + "Title.Contains(\"" + searchTerm + "\"))";
