@@ -87,6 +87,7 @@ namespace Braremex.Tests
             Assert.Equal("ACLR1", (string)Get("Ledgers/Code/" + id));
             Assert.Equal(new[] { "ACLR1", "ACLR2" }, Codes(Post("Ledgers/LoadAll", new { filter = "Code.StartsWith(\"ACLR\")" })));
             Assert.Equal(new[] { "ACLR1", "ACLR2" }, Codes(Post("Ledgers/Search", new { searchTerm = "ACLR" })));
+            Assert.Equal(new[] { "ACLR2" }, Codes(Post("Ledgers/Search", new { filter = "Code == \"ACLR1\" || Code == \"ACLR2\"", searchTerm = "ACLR2" })));
             Assert.Equal(new[] { "ACLR2" }, Codes(Post("Ledgers/LoadHeaders", new { filter = "Code == \"ACLR2\"" })));
             Assert.Equal(500, Fails("Ledgers/LoadByCode/ACLR9").Item1);
 
@@ -132,6 +133,7 @@ namespace Braremex.Tests
             Assert.Equal("Account ACAA2", (string)Get("Accounts/LoadByCode/ACLA1/ACAA2")["title"]);
             Assert.Equal("ACAA1", (string)Get("Accounts/LoadById/" + id)["code"]);
             Assert.Equal(new[] { "ACAA2" }, Codes(Post("Accounts/Search", new { searchTerm = "ACAA2" })));
+            Assert.Equal(new[] { "ACAA2" }, Codes(Post("Accounts/Search", new { searchTerm = "ACAA2", codeOnly = true, loadIndices = true })));
             Assert.Equal(new[] { "ACAA1", "ACAA2" }, Codes(Post("Accounts/LoadHeaders", new { filter = "LedgerCode == \"ACLA1\"" })));
             Assert.Equal(new[] { "ACAA1" }, Codes(Post("Accounts/LoadAll", new { filter = "Code == \"ACAA1\"" })));
             Assert.Equal(400, Fails("Accounts/LoadAll/").Item1); // no ledger

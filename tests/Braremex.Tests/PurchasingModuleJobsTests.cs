@@ -194,6 +194,7 @@ namespace Braremex.Tests
             Assert.Equal(3, (int)saved["general"]["decimalPlaces"]);
             Assert.Contains("Settings are invalid", Error(HttpMethod.Post, "Settings/SaveDocumentSettings", Settings(decimalPlaces: 5)));
             Assert.Contains("Settings are invalid", Error(HttpMethod.Post, "Settings/SaveDocumentSettings", Settings(reportingUrl: "http://reports.example/pl")));
+            Assert.Contains("Settings are invalid", Error(HttpMethod.Post, "Settings/SaveDocumentSettings", new { general = new { decimalPlaces = 2 } }));
             Post("Settings/SaveDocumentSettings", Settings());
 
             Post("Settings/SaveUserSettings", new { afterDocPost = "PLNEW", defaultCostCentreLedger = new { code = "PLL" }, defaultCostCentreAccount = new { ledgerCode = "PLL", code = "PLA" } });
