@@ -9,7 +9,7 @@ using Xunit;
 namespace Braremex.Tests
 {
     /// <summary>
-    /// The accounting jobs (jobs.md §B.3) as a signed-in client runs them: what a job writes is added through the API and
+    /// The accounting jobs as a signed-in client runs them: what a job writes is added through the API and
     /// read back through it; only what no job writes (periods, statuses, posted lines, …) is put into DEMO with SQL.
     /// Every code used here starts with AC.
     /// </summary>
@@ -75,7 +75,7 @@ namespace Braremex.Tests
             Assert.Contains(message, (string)validation["errors"][0]["message"]);
         }
 
-        // ---------------------------------------------------------------- ledgers (25; LoadAll is in SignInTests)
+        // ---------------------------------------------------------------- ledgers (LoadAll is in SignInTests)
 
         [Fact]
         public void Ledgers_AddedReadUpdatedAndDeleted()
@@ -121,7 +121,7 @@ namespace Braremex.Tests
             Assert.True((int)Post("UserfieldDefinitions/Add", new { title = "ACUFN2", dataType = 1 })["id"] > id);
         }
 
-        // ---------------------------------------------------------------- accounts (26-29)
+        // ---------------------------------------------------------------- accounts
 
         [Fact]
         public void Accounts_AddedReadUpdatedAndDeleted_WithTheirLookups()
@@ -188,7 +188,7 @@ namespace Braremex.Tests
             Assert.Contains("Unable to find tax account code", Fails("Accounts/TaxAccountCode/ACNT1/2027-06-01").Item2);
         }
 
-        // ---------------------------------------------------------------- account sub-records (30, 31)
+        // ---------------------------------------------------------------- account sub-records
 
         [Fact]
         public void AccountIndices_AddedReadUpdatedAndDeletedOnTheAccount()
@@ -273,7 +273,7 @@ namespace Braremex.Tests
             Assert.Equal(new[] { "red", "2026-09-30" }, Get("Accounts/UserfieldValues/LoadAllForAccount/" + account).OrderBy(v => (int)v["userFieldId"]).Select(v => (string)v["value"]));
         }
 
-        // ---------------------------------------------------------------- nominals (32-34)
+        // ---------------------------------------------------------------- nominals
 
         [Fact]
         public void Nominals_AddedReadUpdatedAndDeleted()
@@ -368,7 +368,7 @@ namespace Braremex.Tests
             Assert.Equal(-1, (int)Post("Nominals/CheckNominalAccountAccess", new { check = 1, nominalCode = "ACNC1", accountCode = "ACAC9" }, user));
         }
 
-        // ---------------------------------------------------------------- analysis indices and values (35, 36)
+        // ---------------------------------------------------------------- analysis indices and values
 
         [Fact]
         public void Indices_AddedReadUpdatedAndDeleted_WithTheChecksOfTheirValues()
@@ -417,7 +417,7 @@ namespace Braremex.Tests
             Assert.Contains("Unable to find index 'ACXV9'", Fails("IndexValues/Delete/ACXV9/V1").Item2);
         }
 
-        // ---------------------------------------------------------------- userfields (37-39)
+        // ---------------------------------------------------------------- userfields
 
         [Fact]
         public void UserfieldDefinitions_AddedReadUpdatedAndDeleted()
@@ -493,7 +493,7 @@ namespace Braremex.Tests
             Get("UserfieldSets/Delete/" + (int)global["id"]);
         }
 
-        // ---------------------------------------------------------------- document types, statuses, ranges (40, 41)
+        // ---------------------------------------------------------------- document types, statuses, ranges
 
         [Fact]
         public void DocumentTypesAndStatuses()
@@ -544,7 +544,7 @@ namespace Braremex.Tests
             Assert.Contains("Unable to find document type", Fails("DocumentTypeRanges/Add", new { documentType = "ACR9", firstNumber = 1, lastNumber = 9 }).Item2);
         }
 
-        // ---------------------------------------------------------------- accounting documents (42-45)
+        // ---------------------------------------------------------------- accounting documents
 
         [Fact]
         public void Documents_AreReadFromTheCompanyDatabase()
@@ -651,7 +651,7 @@ namespace Braremex.Tests
             Assert.Contains("Unable to find the specified document", Fails("Documents/RepollDocumentEvents/ACH1/-1").Item2);
         }
 
-        // ---------------------------------------------------------------- authorisation (46)
+        // ---------------------------------------------------------------- authorisation
 
         [Fact]
         public void Authorisation_ChecksTheRequestAndTheDocument()
@@ -679,7 +679,7 @@ namespace Braremex.Tests
             Assert.All(Get($"Documents/LoadDetailLines/{id}"), l => Assert.Equal("Z", (string)l["status"]));
         }
 
-        // ---------------------------------------------------------------- tax codes (47)
+        // ---------------------------------------------------------------- tax codes
 
         [Fact]
         public void TaxCodes_AreTheKeysOfTheTaxKeylist_InEachVariant()
@@ -698,7 +698,7 @@ namespace Braremex.Tests
             Assert.Equal("", (string)Get("Taxes/Name/ACX"));
         }
 
-        // ---------------------------------------------------------------- attachments (48)
+        // ---------------------------------------------------------------- attachments
 
         [Fact]
         public void Attachments_AreUploadedCountedLoadedDownloadedAndDeleted()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Braremex.Tests
 {
-    /// <summary>The purchasing plug-in module (jobs.md §B.6) through the started program, as SUPADMIN.</summary>
+    /// <summary>The purchasing plug-in module through the started program, as SUPADMIN.</summary>
     [Collection("program")]
     public class PurchasingModuleJobsTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Braremex.Tests
 {
     /// <summary>
-    /// Slips that gave a wrong result (issue 18), each tried through the started program. Every code made here starts with SL.
+    /// Slips that gave a wrong result, each tried through the started program. Every code made here starts with SL.
     /// </summary>
     [Collection("program")]
     public class SlipTests

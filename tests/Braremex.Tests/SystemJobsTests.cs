@@ -11,7 +11,7 @@ using Xunit;
 namespace Braremex.Tests
 {
     /// <summary>
-    /// The session, licensing, framework and system administration jobs (jobs.md B.1 and B.2), as a client runs them.
+    /// The session, licensing, framework and system administration jobs, as a client runs them.
     /// SYUSER and SYEXPIRED are seed rows of the system database (System.sql); every other code made here starts with SY.
     /// Users, groups, databases and companies are gone through with the API; SQL puts in only what no action writes.
     /// </summary>
