@@ -6,13 +6,13 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 run=${BRAREMEX_RUN:-$root/run}
-bin=$root/004_Braremex/bin/Debug
+bin=$root/Braremex/bin/Debug
 [ -n "${BRAREMEX_NO_BUILD:-}" ] || dotnet build "$root/Braremex.sln" -nologo -v q
 mkdir -p "$run" "$bin/Plugins"
 [ -d "$run/registry" ] || cp -r "$root/settings/registry" "$run/registry"
 export MONO_REGISTRY_PATH=$run/registry MONO_IOMAP=all
-cp "$root/001_BraremexModulePurchasingAPI/bin/Debug/Purchasing.zip" "$bin/Plugins/"
-schema=$root/007_BraremexData/Schema
+cp "$root/Braremex.Module.Purchasing.API/bin/Debug/Purchasing.zip" "$bin/Plugins/"
+schema=$root/Braremex.Data/Schema
 # The stand-in listens on the port of the ServerName setting ("127.0.0.1,<port>").
 port=$(grep -o '127\.0\.0\.1,[0-9]*' "$run/registry/LocalMachine/software/velvinex/lormevan/values.xml" | cut -d, -f2)
 dotnet "$root/stubs/SqlServer/bin/Debug/SqlServer.dll" "$port" "$run/data" \

@@ -1,6 +1,6 @@
 // Stand-in for the legacy MELRETIXNetObjects engine: where each kind of data item is kept. Every kind is a table
-// of the company database (tasks: of the system database), as the program's own mappings read it (007's
-// Mappings, with the [FieldIndex] numbers of 008's entities). A kind kept in several tables has one table a
+// of the company database (tasks: of the system database), as the program's own mappings read it (Braremex.Data's
+// Mappings, with the [FieldIndex] numbers of Braremex.Domain's entities). A kind kept in several tables has one table a
 // family: 0 accounting (M_/D_), 1 purchasing (MP_/DP_), 2 sales (MS_/DS_).
 // Columns: "COLUMN=n" is field n of the item, "COLUMN=^n" field n of the document a line belongs to, no number
 // none; ":value" is what a new row gets when the field is empty ('' empty text, today, now, user, company, or

@@ -1,5 +1,5 @@
 -- System database (PSFSYSTEM) of Braremex: the tables of MelretixSystemDataContext
--- (007_BraremexData/src/MelretixSystem/Mappings) and M_USERGROUP, which SystemService reads directly.
+-- (Braremex.Data/src/MelretixSystem/Mappings) and M_USERGROUP, which SystemService reads directly.
 -- Create the database, then run this script in it:  CREATE DATABASE PSFSYSTEM;  USE PSFSYSTEM;
 -- Strings the mappings leave unbounded are varchar(max); string key columns are varchar(128).
 -- The legacy engine (stubs/MELRETIXNetObjects) keeps its users, user groups, databases, their access and its

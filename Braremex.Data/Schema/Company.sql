@@ -1,5 +1,5 @@
 -- Company database of Braremex (one per company database, e.g. DEMO): the tables of StandardDataContext
--- (007_BraremexData/src/Standard/Mappings, keys as the mappings declare, IDENTITY where EF expects the key to
+-- (Braremex.Data/src/Standard/Mappings, keys as the mappings declare, IDENTITY where EF expects the key to
 -- be generated), the budget amounts table D_BUDGET, the table type SOURCEIDS and the stored procedures the
 -- code calls.
 -- Create the database, then run this script in it:  CREATE DATABASE DEMO;  USE DEMO;
@@ -1450,7 +1450,7 @@ END
 GO
 
 -- The legacy purchasing settings as (property path of PurchaseSettings, value) rows, for LegacySettingsService
--- (002 Scripts/LegacySettingsScript.sql names this procedure). First the user fields named on the legacy
+-- (Braremex.Module.Purchasing.Application's Scripts/LegacySettingsScript.sql names this procedure). First the user fields named on the legacy
 -- purchasing document types (MP_DOCTYPE.UFNAME1-3 of REQ, PORD, GRN and INV for the Requisition, Order,
 -- GoodsReceived and Invoice sections), then the rows of company MELRETIX_SETTINGS class MELRETIX_PURCHASING,
 -- whose SETTING is the property path itself (e.g. 'General.DecimalPlaces'), so they apply last.
