@@ -43,8 +43,8 @@ namespace Braremex.Data
                 command.CommandType = CommandType.StoredProcedure;
 
                 if (parameters != null)
-                    foreach (var value in parameters)
-                        command.Parameters.Add(value);
+                    foreach (var parameter in parameters)
+                        command.Parameters.Add(parameter);
 
                 // Opening a connection that is already open throws, so calls on one executor must
                 // not overlap.
@@ -86,8 +86,8 @@ namespace Braremex.Data
             {
                 command.CommandType = CommandType.StoredProcedure;
                 if (parameters != null)
-                    foreach (var value in parameters)
-                        command.Parameters.Add(value);
+                    foreach (var parameter in parameters)
+                        command.Parameters.Add(parameter);
 
                 command.Connection.Open();
                 try
@@ -128,8 +128,8 @@ namespace Braremex.Data
             {
                 command.CommandType = CommandType.StoredProcedure;
                 if (parameters != null)
-                    foreach (var value in parameters)
-                        command.Parameters.Add(value);
+                    foreach (var parameter in parameters)
+                        command.Parameters.Add(parameter);
 
                 command.Connection.Open();
                 try
@@ -173,8 +173,8 @@ namespace Braremex.Data
                 command.CommandType = CommandType.StoredProcedure;
 
                 if (parameters != null)
-                    foreach (var variable in parameters)
-                        command.Parameters.Add(variable);
+                    foreach (var parameter in parameters)
+                        command.Parameters.Add(parameter);
 
                 command.Connection.Open();
                 try
@@ -211,8 +211,8 @@ namespace Braremex.Data
                 command.CommandType = CommandType.StoredProcedure;
 
                 if (parameters != null)
-                    foreach (var value in parameters)
-                        command.Parameters.Add(value);
+                    foreach (var parameter in parameters)
+                        command.Parameters.Add(parameter);
 
                 command.Connection.Open();
                 try
@@ -256,8 +256,8 @@ namespace Braremex.Data
                 command.CommandType = CommandType.StoredProcedure;
 
                 if (parameters != null)
-                    foreach (var variable in parameters)
-                        command.Parameters.Add(variable);
+                    foreach (var parameter in parameters)
+                        command.Parameters.Add(parameter);
                 if (CommandTimeout.HasValue)
                     command.CommandTimeout = CommandTimeout.Value;
 

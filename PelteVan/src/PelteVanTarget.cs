@@ -14,7 +14,7 @@ namespace PelteVan
     [Target("PelteVan")]
     public class PelteVanTarget : TargetWithLayout
     {
-        private static string Host = "https://logging.example/api/logging";
+        private static string EndpointUrl = "https://logging.example/api/logging";
         private const string HeaderKeyName = "MELRETIX-ApplicationId";
 
         [RequiredParameter]
@@ -72,7 +72,7 @@ namespace PelteVan
                     {
                         Headers = {ContentType = new MediaTypeWithQualityHeaderValue("application/json")}
                     };
-                    await client.PostAsync(Host, logEventContent);
+                    await client.PostAsync(EndpointUrl, logEventContent);
 
                 }
             }

@@ -10,9 +10,9 @@ namespace Braremex.Data.Common
     {
     }
 
-    public interface IMelretixSystemDataMapping<TImplementation, TEntityConfiguration> : IMelretixSystemDataMapping
-        where TImplementation : class
-        where TEntityConfiguration : EntityTypeConfiguration<TImplementation>
+    public interface IMelretixSystemDataMapping<TEntity, TEntityConfiguration> : IMelretixSystemDataMapping
+        where TEntity : class
+        where TEntityConfiguration : EntityTypeConfiguration<TEntity>
     {
     }
 }

@@ -55,12 +55,12 @@ namespace Braremex.Data.MelretixSystem
         {
             base.OnModelCreating(modelBuilder);
 
-            var entityTypes = _dataMappingCollection.GetEntityConfigurationsTypes();
-            foreach (var type in entityTypes)
+            var entityConfigurationTypes = _dataMappingCollection.GetEntityConfigurationsTypes();
+            foreach (var configurationType in entityConfigurationTypes)
             {
                 // Each configuration type needs a public parameterless constructor. The dynamic
                 // call lets Add resolve the generic overload at runtime.
-                dynamic configurationInstance = Activator.CreateInstance(type);
+                dynamic configurationInstance = Activator.CreateInstance(configurationType);
                 modelBuilder.Configurations.Add(configurationInstance);
             }
         }

@@ -8,8 +8,8 @@ namespace Braremex.Data.MelretixSystem
     /// Marker type. Its generic arguments carry the entity type and the configuration class used to
     /// build that entity's model.
     /// </summary>
-    public class MelretixSystemDataMapping<TImplementation, TEntityConfiguration> : IMelretixSystemDataMapping<TImplementation, TEntityConfiguration>
-        where TImplementation : class
-        where TEntityConfiguration : EntityTypeConfiguration<TImplementation>
+    public class MelretixSystemDataMapping<TEntity, TEntityConfiguration> : IMelretixSystemDataMapping<TEntity, TEntityConfiguration>
+        where TEntity : class
+        where TEntityConfiguration : EntityTypeConfiguration<TEntity>
     { }
 }

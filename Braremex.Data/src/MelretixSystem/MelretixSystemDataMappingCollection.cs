@@ -51,7 +51,7 @@ namespace Braremex.Data.MelretixSystem
             }
 
             // The first generic argument is taken as the entity type, as in
-            // MelretixSystemDataMapping<TImplementation, TEntityConfiguration>.
+            // MelretixSystemDataMapping<TEntity, TEntityConfiguration>.
             var entityTypeFromDataMapping = dataMappingGenericTypeArguments[0];
             var iDatabaseSetEntityType = typeof(IDatabaseSet<>).MakeGenericType(entityTypeFromDataMapping);
             var databaseSetEntityType = typeof(DatabaseSet<>).MakeGenericType(entityTypeFromDataMapping);

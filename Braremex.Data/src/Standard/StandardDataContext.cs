@@ -382,12 +382,12 @@ namespace Braremex.Data.Standard
       modelBuilder.Ignore<ProgressionDetail>();
 
       // Reading these types marks the collection as loaded, so any later Add call throws.
-      foreach (Type entityConfiguration in _dataMappingCollection.GetEntityConfigurationsTypes())
+      foreach (Type entityConfigurationType in _dataMappingCollection.GetEntityConfigurationsTypes())
       {
         // Each configuration type needs a public parameterless constructor. The value is dynamic
         // so that the matching generic Add overload is chosen at run time.
-        dynamic configurationRegistrar = Activator.CreateInstance(entityConfiguration);
-        modelBuilder.Configurations.Add(configurationRegistrar);
+        dynamic entityConfiguration = Activator.CreateInstance(entityConfigurationType);
+        modelBuilder.Configurations.Add(entityConfiguration);
       }
     }
   }

@@ -41,19 +41,19 @@ namespace Braremex.Data.Standard
       if(types == null || types.Length == 0) throw new Exception("The data mapping provided does not contain any generic type arguments.");
       // The first generic argument is always the entity type, for both the one-argument and the
       // two-argument StandardDataMapping.
-      var genericType = types[0];
+      var entityType = types[0];
 
       var databaseSetType = typeof(IDatabaseSet<>);
-      var databaseSetTypeOfType = databaseSetType.MakeGenericType(new[] { genericType });
+      var databaseSetInterfaceType = databaseSetType.MakeGenericType(new[] { entityType });
 
       var databaseSetImplType = typeof(DatabaseSet<>);
-      var databaseSetImplTypeOfType = databaseSetImplType.MakeGenericType(new[] { genericType });
+      var databaseSetImplementationType = databaseSetImplType.MakeGenericType(new[] { entityType });
 
       // Adding the same entity type twice sends a second Bind for the same service type to the
       // resolver.
-      _dependencyResolver.Bind(databaseSetTypeOfType, databaseSetImplTypeOfType, Array.Empty<IConstructorArgument>());
+      _dependencyResolver.Bind(databaseSetInterfaceType, databaseSetImplementationType, Array.Empty<IConstructorArgument>());
 
-      _log.Debug("Data mapping added for '" + genericType.Name + "'.");
+      _log.Debug("Data mapping added for '" + entityType.Name + "'.");
 
       base.Add(dataMapping);
     }

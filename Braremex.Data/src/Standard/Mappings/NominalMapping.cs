@@ -16,7 +16,7 @@ namespace Braremex.Data.Standard.Mappings
 
 			Property(e => e.Code).IsRequired().HasColumnName("NOMINAL").HasMaxLength(12);
 			Property(e => e.Title).IsRequired().HasColumnName("TITLE").HasMaxLength(40);
-			// LedgerCode (the 12-character code) and LedgerId (line 195) both refer to a ledger.
+			// LedgerCode (the 12-character code) and LedgerId both refer to a ledger.
 			// Keep both in step when you set either one.
 			Property(e => e.LedgerCode).HasColumnName("LEDGER").HasMaxLength(12);
 			Property(e => e.Type).IsRequired().HasColumnName("TYPE").HasMaxLength(1);
