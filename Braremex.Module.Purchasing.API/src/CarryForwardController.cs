@@ -28,8 +28,7 @@ namespace Braremex.Module.Purchasing.API
 
             if (detailLines == null) { throw new ArgumentNullException(nameof(detailLines));}
 
-            var details = _carryForwardService.CalculateCarryForwardDetails(detailLines);
-            return details;
+            return _carryForwardService.CalculateCarryForwardDetails(detailLines);
         }
 
         protected override void Dispose(bool disposing)

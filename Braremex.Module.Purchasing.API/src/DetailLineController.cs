@@ -25,8 +25,7 @@ namespace Braremex.Module.Purchasing.API
         [Route("LoadLinks/{refNo}")]
         public List<DetailLinks> LoadLinks(int refNo)
         {
-            var response = _detailLineService.LoadLinks(refNo);
-            return response;
+            return _detailLineService.LoadLinks(refNo);
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace Braremex.Module.Purchasing.API
         [Route("AnalysisFields/{nominalCode}/{isAccountingDocument}")]
         public List<DetailLineAnalysisField> GetAnalysisFields(string nominalCode, bool isAccountingDocument)
         {
-            var response =_detailLineService.GetAnalysisFields(nominalCode, isAccountingDocument);
-            return response;
+            return _detailLineService.GetAnalysisFields(nominalCode, isAccountingDocument);
         }
 
         [HttpPost]
@@ -46,8 +44,7 @@ namespace Braremex.Module.Purchasing.API
         public List<DocumentDetailLineAnalysisFields> GetAllAnalysisFields(List<int> ids)
         {
             if (ids == null){ throw new ArgumentNullException(nameof(ids));}
-            var response =_detailLineService.GetAllAnalysisFields(ids);
-            return response;
+            return _detailLineService.GetAllAnalysisFields(ids);
         }
 
         /// <summary>
@@ -60,8 +57,7 @@ namespace Braremex.Module.Purchasing.API
         {
             if (writeOffRequest == null) { throw new ArgumentNullException(nameof(writeOffRequest)); }
             if (writeOffRequest.Document == null) { throw new ArgumentNullException(nameof(writeOffRequest.Document)); }
-            var response = await _detailLineService.WriteOffDetailLines(writeOffRequest);
-            return response;
+            return await _detailLineService.WriteOffDetailLines(writeOffRequest);
         }
 
         /// <summary>
@@ -72,8 +68,7 @@ namespace Braremex.Module.Purchasing.API
         [Route("AnalysisFields/{nominalCode}/{isAccountingDocument}/{detailId:int}")]
         public List<DetailLineAnalysisField> GetAnalysisFields(string nominalCode, bool isAccountingDocument, int? detailId)
         {
-            var response = _detailLineService.GetAnalysisFields(nominalCode, isAccountingDocument, detailId);
-            return response;
+            return _detailLineService.GetAnalysisFields(nominalCode, isAccountingDocument, detailId);
         }
 
         /// <summary>

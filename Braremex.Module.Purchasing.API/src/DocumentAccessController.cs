@@ -36,8 +36,7 @@ namespace Braremex.Module.Purchasing.API
         [HttpGet]
         public List<int> CheckForwardedStatus(int documentId)
         {
-            var response = _documentAccessService.CheckDetailLineProgression(documentId);
-            return response;
+            return _documentAccessService.CheckDetailLineProgression(documentId);
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace Braremex.Module.Purchasing.API
         {
             if(document == null){ throw new ArgumentNullException(nameof(document));}
 
-            var response = _documentService.CopyDocument(document);
-            return response;
+            return _documentService.CopyDocument(document);
         }
 
     }

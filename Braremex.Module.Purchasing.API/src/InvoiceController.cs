@@ -28,8 +28,7 @@ namespace Braremex.Module.Purchasing.API
             if(request==null){ throw new ArgumentNullException(nameof(request));}
             if(request.Document==null){ throw new ArgumentNullException(nameof(request.Document));}
 
-            var response = await _invoiceService.PostInvoice(request);
-            return response;
+            return await _invoiceService.PostInvoice(request);
         }
 
         /// <summary>

@@ -8,12 +8,12 @@ namespace Braremex.Module.Purchasing.API
     [RoutePrefix("AccountingDocumentDisplay")]
     public class PurchasingAccountingDocumentDisplayController : ApiController
     {
-        private readonly IAccountingDocumentDisplayService _accountingDetailDisplayService;
+        private readonly IAccountingDocumentDisplayService _accountingDocumentDisplayService;
 
         public PurchasingAccountingDocumentDisplayController(IAccountingDocumentDisplayService displayService)
         {
             if (displayService== null){ throw new ArgumentNullException(nameof(displayService));}
-            _accountingDetailDisplayService = displayService;
+            _accountingDocumentDisplayService = displayService;
 
         }
 
@@ -25,15 +25,14 @@ namespace Braremex.Module.Purchasing.API
         [HttpGet]
         public AccountingDocumentResponse Calculate(string documentType, int documentNumber)
         {
-            var response = _accountingDetailDisplayService.LoadAccountingDocument(documentType, documentNumber);
-            return response;
+            return _accountingDocumentDisplayService.LoadAccountingDocument(documentType, documentNumber);
         }
 
         [Route("LoadReferenceId/{invoiceId}")]
         [HttpGet]
         public int LoadReferenceId(int invoiceId)
         {
-            return _accountingDetailDisplayService.LoadLinkedAccountingDocumentId(invoiceId);
+            return _accountingDocumentDisplayService.LoadLinkedAccountingDocumentId(invoiceId);
         }
 
         /// <summary>
@@ -41,7 +40,7 @@ namespace Braremex.Module.Purchasing.API
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            _accountingDetailDisplayService?.Dispose();
+            _accountingDocumentDisplayService?.Dispose();
         }
     }
 }

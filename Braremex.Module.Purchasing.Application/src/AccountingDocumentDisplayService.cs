@@ -96,18 +96,18 @@ namespace Braremex.Module.Purchasing.Application
         
         private string LoadParameterNominal()
         {
-            var qAccount = _standardDataContext.CoreAccounts.AsQueryable();
+            var coreAccounts = _standardDataContext.CoreAccounts.AsQueryable();
             // Takes whichever definition titled "Parameter Nominal" or "Element Nominal" comes
             // first; a null id then matches no userfield values.
-            var useField = _standardDataContext.UserfieldDefinitions.AsQueryable()
+            var parameterNominalFieldId = _standardDataContext.UserfieldDefinitions.AsQueryable()
                 .FirstOrDefault(x => x.Title == ParameterNominal || x.Title == ElementNominal)?.Id;
-            var qUser = _standardDataContext.AccountUserfieldValues.AsQueryable().Where(x => x.UserFieldId == useField);
+            var nominalFieldValues = _standardDataContext.AccountUserfieldValues.AsQueryable().Where(x => x.UserFieldId == parameterNominalFieldId);
             // Returns the userfield value on the PARAMETERS / VATINPUTREG account, or null when
             // there is none.
-            return qAccount.Where(account => account.LedgerCode == ParametersLedger && account.Code == VatInputAccount)
+            return coreAccounts.Where(account => account.LedgerCode == ParametersLedger && account.Code == VatInputAccount)
                 .Join
                 (
-                    qUser,
+                    nominalFieldValues,
                     account => new { AccountId = account.Id },
                     userField => new { userField.AccountId },
                     (account, userField) => userField.Value

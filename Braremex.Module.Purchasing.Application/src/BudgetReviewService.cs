@@ -119,7 +119,7 @@ namespace Braremex.Module.Purchasing.Application
                         {
                             continue;
                         }
-                        var daFsqlParam = new List<SqlParameter>{
+                        var dafSqlParams = new List<SqlParameter>{
                             new SqlParameter("@Budget", nominalGroup.Key.BudgetCode ?? defaultBudgetCode),
                             new SqlParameter("@Company", _session.CompanyCode),
                             new SqlParameter("@YearCode", nominalGroup.Key.YearCode),
@@ -129,10 +129,10 @@ namespace Braremex.Module.Purchasing.Application
                             new SqlParameter("@UserfieldID", dafGroup.Key.UserFieldId),
                             new SqlParameter("@UserfieldValue", dafGroup.Key.Value)
                         };
-                        var databaseResult = _sqlExecutor.ExecuteScalar("MELRETIX_BudgetCheck", daFsqlParam, FromDataReader);
-                        // Only rows whose user field data type is 7 are kept and can raise the
-                        // overspend flag; other types are queried but ignored.
-                        if (databaseResult.UserfieldDataType == 7)
+                        var databaseResult = _sqlExecutor.ExecuteScalar("MELRETIX_BudgetCheck", dafSqlParams, FromDataReader);
+                        // Only rows whose user field is an account from a ledger are kept and can
+                        // raise the overspend flag; other types are queried but ignored.
+                        if (databaseResult.UserfieldDataType == (int)UserfieldTypes.AccountFromLedger)
                         {
                             // Spent counts every line in the nominal group carrying this field
                             // value, not only the analysis field amounts, so a line tagged with
@@ -148,14 +148,13 @@ namespace Braremex.Module.Purchasing.Application
                     }
                 }
             }
-            var result = new PurchasingBudgetListWrapper
+            return new PurchasingBudgetListWrapper
             {
                 BudgetDetails = budgetReviewList,
                 SinglePeriod = budgetReviewList.All(x => x.Period == budgetReviewList[0].Period && x.YearCode == budgetReviewList[0].YearCode),
                 HasDafs = budgetReviewList.Any(x => x.DAFBudgetDetails.Count > 0),
                 OverBudget = overBudget
             };
-            return result;
         }
 
         /// <summary>
@@ -262,9 +261,9 @@ namespace Braremex.Module.Purchasing.Application
         /// </summary>
         public void Dispose()
         {
-            ((IDisposable)_paramsService)?.Dispose();
-            ((IDisposable)_periodService)?.Dispose();
-            ((IDisposable)_dataContext)?.Dispose();
+            _paramsService?.Dispose();
+            _periodService?.Dispose();
+            _dataContext?.Dispose();
         }
     }
 }

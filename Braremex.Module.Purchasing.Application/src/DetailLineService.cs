@@ -44,13 +44,13 @@ namespace Braremex.Module.Purchasing.Application
             var resultList = new List<DetailLinks>();
 
             // Placeholder added to the result only when the line has at least one outgoing link.
-            var dl = new DetailLinks() { DetailLine = null, DetailLink = new PurchasingDetailLink() };
-            #region mozda i ovako
+            var ownLinksSummary = new DetailLinks() { DetailLine = null, DetailLink = new PurchasingDetailLink() };
+            #region Requested line's own outgoing links
 
             // The requested line's own outgoing links. All their quantities are summed into a
             // single row representing the line, using the first match for the line details.
             var detailLinkList = _dataContext.PurchasingDetailLines.AsQueryable()
-                .Where(x => x.ReferenceNumber == refNumber).Join(((IReadOnlyDatabaseSet<PurchasingDetailLink>)_dataContext.PurchasingDetailLinks).AsQueryable(),
+                .Where(x => x.ReferenceNumber == refNumber).Join(_dataContext.PurchasingDetailLinks.AsQueryable(),
                     detailLine1 => detailLine1.ReferenceNumber,
                     detailLink1 => detailLink1.SourceReferenceNumber,
                     (detailLine1, detailLink1) => new DetailLinks()
@@ -70,9 +70,9 @@ namespace Braremex.Module.Purchasing.Application
 
             if (detailLinkList.Count != 0)
             {
-                dl.DetailLine = detailLinkList.First().DetailLine;
-                dl.DetailLink.Quantity = detailLinkList.Sum(x => x.DetailLink.Quantity);
-                resultList.Add(dl);
+                ownLinksSummary.DetailLine = detailLinkList.First().DetailLine;
+                ownLinksSummary.DetailLink.Quantity = detailLinkList.Sum(x => x.DetailLink.Quantity);
+                resultList.Add(ownLinksSummary);
             }
 
             #endregion
@@ -81,13 +81,13 @@ namespace Braremex.Module.Purchasing.Application
             // after resultList is filled.
             var invoices = resultList.Where(x => x.DetailLine.DocumentType == "INV");
 
-            DetailLinks src = null;
+            DetailLinks accountingLink = null;
 
             backwardList = LoadBackwardLinks(refNumber, backwardList, 0);
 
             forwardList = LoadForwardLinks(refNumber, forwardList, 0);
 
-            #region cyklicne 
+            #region Accounting links for invoices
 
             // The requested line itself counts as the invoice when it is one. Otherwise invoices
             // reached by the forward walk are used to find accounting entries.
@@ -102,15 +102,15 @@ namespace Braremex.Module.Purchasing.Application
                 {
                     // Only the first matching accounting line per invoice is taken. Invoices with
                     // no accounting link add nothing.
-                    src = LoadAccountingLink(invoice.DetailLine.ReferenceNumber);
+                    accountingLink = LoadAccountingLink(invoice.DetailLine.ReferenceNumber);
 
-                    if (src != null)
+                    if (accountingLink != null)
                     {
                         // Quantity and user come from the invoice link because the accounting line
                         // carries neither. The date is already the invoice line's date.
-                        src.DetailLink.Quantity = invoice.DetailLink.Quantity;
-                        src.DetailLine.UserId = invoice.DetailLine.UserId;
-                        forwardList.Add(src);
+                        accountingLink.DetailLink.Quantity = invoice.DetailLink.Quantity;
+                        accountingLink.DetailLine.UserId = invoice.DetailLine.UserId;
+                        forwardList.Add(accountingLink);
                     }
                 }
             }
@@ -183,7 +183,7 @@ namespace Braremex.Module.Purchasing.Application
                     if (userfieldDefinition.DataType == UserfieldTypes.KeyListKey &&
                         !string.IsNullOrWhiteSpace(userfieldDefinition.KeyListCode))
                     {
-                        daf.Filter = SetFilter(userfieldDefinition.DataType, userfieldDefinition.KeyListCode);
+                        daf.Filter = BuildFilter(userfieldDefinition.DataType, userfieldDefinition.KeyListCode);
                     }
 
                     if (userfieldDefinition.DataType == UserfieldTypes.AccountFromLedger ||
@@ -191,7 +191,7 @@ namespace Braremex.Module.Purchasing.Application
                     {
                         if (userfieldDefinition.LedgerId.HasValue)
                         {
-                            daf.Filter = SetFilter(userfieldDefinition.DataType, userfieldDefinition.LedgerId.Value.ToString());
+                            daf.Filter = BuildFilter(userfieldDefinition.DataType, userfieldDefinition.LedgerId.Value.ToString());
                         }
                     }
 
@@ -302,7 +302,7 @@ namespace Braremex.Module.Purchasing.Application
                         if (userfieldDefinition.DataType == UserfieldTypes.KeyListKey &&
                             !string.IsNullOrWhiteSpace(userfieldDefinition.KeyListCode))
                         {
-                            daf.Filter = SetFilter(userfieldDefinition.DataType, userfieldDefinition.KeyListCode);
+                            daf.Filter = BuildFilter(userfieldDefinition.DataType, userfieldDefinition.KeyListCode);
                         }
 
                         if (userfieldDefinition.DataType == UserfieldTypes.AccountFromLedger ||
@@ -310,19 +310,19 @@ namespace Braremex.Module.Purchasing.Application
                         {
                             if (userfieldDefinition.LedgerId.HasValue)
                             {
-                                daf.Filter = SetFilter(userfieldDefinition.DataType, userfieldDefinition.LedgerId.Value.ToString());
+                                daf.Filter = BuildFilter(userfieldDefinition.DataType, userfieldDefinition.LedgerId.Value.ToString());
                             }
                         }
 
                         analysisFields.Add(daf);
                     }
 
-                    var flds = new DocumentDetailLineAnalysisFields()
+                    var lineFields = new DocumentDetailLineAnalysisFields()
                     {
                         DetailLineId = line.Id.Value,
                         DetailLineAnalysisFields = analysisFields
                     };
-                    retVal.Add(flds);
+                    retVal.Add(lineFields);
                 }
             }
 
@@ -360,7 +360,7 @@ namespace Braremex.Module.Purchasing.Application
         /// Returns a filter expression string. For example, KeyList with "ABC" gives KeylistCode ==
         /// "ABC", and Cost with ledger 5 gives " LedgerId == 5". Other types give an empty string.
         /// </summary>
-        private static string SetFilter(UserfieldTypes type, string value)
+        private static string BuildFilter(UserfieldTypes type, string value)
         {
             switch (type)
             {
@@ -381,7 +381,7 @@ namespace Braremex.Module.Purchasing.Application
         {
             // Returns every entry of the set, in the order the data source returns them. That
             // order becomes the order of the analysis fields.
-            return _dataContext.UserfieldSetEntries.AsQueryable().Where(w => w.SetId == setId).ToList().Cast<UserfieldSetEntry>().ToList();
+            return _dataContext.UserfieldSetEntries.AsQueryable().Where(w => w.SetId == setId).ToList();
         }
 
         private List<PurchasingDetailAnalysisValue> LoadPurchasingDetailAnalysisFieldsFromDetailId(int detailLineId)
@@ -399,10 +399,8 @@ namespace Braremex.Module.Purchasing.Application
 
         private UserfieldDefinition GetUserfieldDefinition(int userfieldId)
         {
-            var userfieldDefinition = _dataContext.UserfieldDefinitions.AsQueryable().Cast<UserfieldDefinition>()
+            return _dataContext.UserfieldDefinitions.AsQueryable()
                 .FirstOrDefault(f => f.Id == userfieldId);
-
-            return userfieldDefinition;
         }
 
         #region loading Links
@@ -412,14 +410,14 @@ namespace Braremex.Module.Purchasing.Application
         {
             // The count before this level's query tells whether anything new was found. Recursion
             // happens only in that case.
-            int n = links.Count;
+            int countBefore = links.Count;
 
-            #region jedan sql
+            #region Backward links: query and add new documents
 
             // Backward step: links whose target is refNum, joined back to the source line. This
             // yields the documents this line was created from.
             var detailLinkList = _dataContext.PurchasingDetailLines.AsQueryable()
-                .Where(d => d.ReferenceNumber == refNum).Join(((IReadOnlyDatabaseSet<PurchasingDetailLink>)_dataContext.PurchasingDetailLinks).AsQueryable(),
+                .Where(d => d.ReferenceNumber == refNum).Join(_dataContext.PurchasingDetailLinks.AsQueryable(),
                     detailLine1 => detailLine1.ReferenceNumber,
                     detailLink1 => detailLink1.TargetReferenceNumber,
                     (detailLine1, detailLink1) => new { detailLine1, detailLink1 }
@@ -458,18 +456,18 @@ namespace Braremex.Module.Purchasing.Application
 
             #endregion
 
-            if (n != links.Count)
+            if (countBefore != links.Count)
             {
-                var c = index;
+                var position = index;
 
-                while (c < links.Count)
+                while (position < links.Count)
                 {
-                    c = c + 1;
+                    position = position + 1;
                     // Recursion shares one accumulator list, so each call only needs to walk
-                    // entries added since index. c is advanced before the call, so the nested call
+                    // entries added since index. position is advanced before the call, so the nested call
                     // starts after the entry it was handed and does not revisit it. The walk ends
                     // once a pass adds no new document.
-                    LoadBackwardLinks(links[c - 1].DetailLine.ReferenceNumber, links, c);
+                    LoadBackwardLinks(links[position - 1].DetailLine.ReferenceNumber, links, position);
 
                 }
             }
@@ -480,14 +478,14 @@ namespace Braremex.Module.Purchasing.Application
         private List<DetailLinks> LoadForwardLinks(int refNum, List<DetailLinks> links,
             int index)
         {
-            int n = links.Count;
+            int countBefore = links.Count;
 
-            #region jedan sql
+            #region Forward links: query and add new documents
 
             // Forward step: links whose source is refNum, joined to the target line. This yields
             // the documents created from this line.
             var detailLinkList = _dataContext.PurchasingDetailLines.AsQueryable()
-                .Where(d => d.ReferenceNumber == refNum).Join(((IReadOnlyDatabaseSet<PurchasingDetailLink>)_dataContext.PurchasingDetailLinks).AsQueryable(),
+                .Where(d => d.ReferenceNumber == refNum).Join(_dataContext.PurchasingDetailLinks.AsQueryable(),
                     detailLine1 => detailLine1.ReferenceNumber,
                     detailLink1 => detailLink1.SourceReferenceNumber,
                     (detailLine1, detailLink1) => new { detailLine1, detailLink1 }
@@ -523,16 +521,16 @@ namespace Braremex.Module.Purchasing.Application
 
             #endregion
 
-            if (n != links.Count)
+            if (countBefore != links.Count)
             {
-                var c = index;
+                var position = index;
 
-                while (c < links.Count)
+                while (position < links.Count)
                 {
-                    c = c + 1;
+                    position = position + 1;
                     // Same traversal as LoadBackwardLinks, but following links from source to
                     // target.
-                    LoadForwardLinks(links[c - 1].DetailLine.ReferenceNumber, links, c);
+                    LoadForwardLinks(links[position - 1].DetailLine.ReferenceNumber, links, position);
 
                 }
             }
@@ -542,12 +540,12 @@ namespace Braremex.Module.Purchasing.Application
 
         private DetailLinks LoadAccountingLink(int refNum)
         {
-            #region mozda i ovako
+            #region Invoice to accounting line query
 
             // Joins invoice links to accounting lines rather than purchasing lines. The date is
             // taken from the purchasing side so it sorts with the invoice.
             return _dataContext.PurchasingDetailLines.AsQueryable().Where(d => d.ReferenceNumber == refNum)
-                .Join(((IReadOnlyDatabaseSet<PurchasingDetailLink>)_dataContext.PurchasingDetailLinks).AsQueryable(), detailLine1 => detailLine1.ReferenceNumber,
+                .Join(_dataContext.PurchasingDetailLinks.AsQueryable(), detailLine1 => detailLine1.ReferenceNumber,
                     detailLink1 => detailLink1.SourceReferenceNumber,
                     (detailLine1, detailLink1) => new { detailLine1, detailLink1 }
                 ).Join(_dataContext.AccountingDetailLines.AsQueryable(),
@@ -572,7 +570,7 @@ namespace Braremex.Module.Purchasing.Application
 
         public void Dispose()
         {
-            ((IDisposable)_dataContext)?.Dispose();
+            _dataContext?.Dispose();
         }
     }
 }

@@ -74,8 +74,8 @@ namespace Braremex.Module.Purchasing.Application
             // Invoice creation granted by role can still be withdrawn here. It stays creatable
             // only when the configured invoice document code matches at least one accounting
             // document type.
-            var config = list.FirstOrDefault(x => x.DocumentType == "INV");
-            if (config != null && config.Creatable)
+            var invoiceAccess = list.FirstOrDefault(x => x.DocumentType == "INV");
+            if (invoiceAccess != null && invoiceAccess.Creatable)
             {
                 var settings = GetPurchasingSettings();
                 if (settings != null)
@@ -95,11 +95,11 @@ namespace Braremex.Module.Purchasing.Application
                         var count = _accountingDocumentTypeService.LoadHeaders(loadoption)?.Count;
                         if (count > 0)
                         {
-                            config.Creatable = true;
+                            invoiceAccess.Creatable = true;
                         }
                         else
                         {
-                            config.Creatable = false;
+                            invoiceAccess.Creatable = false;
                         }
                     }
                 }
@@ -116,7 +116,7 @@ namespace Braremex.Module.Purchasing.Application
         /// </summary>
         public List<int> CheckDetailLineProgression(int documentId)
         {
-            var taskQuery = _standardDataContext.PurchasingDetailLines.AsQueryable()
+            var progressedLineIdsQuery = _standardDataContext.PurchasingDetailLines.AsQueryable()
               .Join(_standardDataContext.PurchasingDetailLinks.AsQueryable(),
                   detailLine => new
                   {
@@ -130,7 +130,7 @@ namespace Braremex.Module.Purchasing.Application
               .Where(h => h.detailLine.DocumentId == documentId && h.detailLink != null)
               .Select(h => h.detailLine.Id.Value);
 
-            return taskQuery.Distinct().ToList();
+            return progressedLineIdsQuery.Distinct().ToList();
         }
 
         private PurchaseSettings GetPurchasingSettings()

@@ -314,12 +314,12 @@ namespace Braremex.Module.Purchasing.Application
         /// <exception cref="FrameworkException"></exception>
         public async Task CarryForwardAttachments(int purchasingDocumentId, int accountingDocumentId)
         {
-            PurchasingDocument purchaseOrder = _purchasingDocumentService.Load(purchasingDocumentId);
+            PurchasingDocument invoice = _purchasingDocumentService.Load(purchasingDocumentId);
             // Only invoice documents may pass their attachments on. Any other type is refused
             // before the accounting document is touched.
-            if (purchaseOrder.Type != "INV")
+            if (invoice.Type != "INV")
             {
-                throw new FrameworkException("Cannot progress attachments for type: " + purchaseOrder.Type);
+                throw new FrameworkException("Cannot progress attachments for type: " + invoice.Type);
             }
             // View rights on the target are checked before any attachment is copied, so a refusal
             // leaves nothing half added.
@@ -475,8 +475,7 @@ namespace Braremex.Module.Purchasing.Application
             decimal rateValue = rate.Value / 100M;
             // The net is rounded before the multiply and the product is rounded again. At 2
             // places, 33.333 at 20 gives 33.33 * 0.2 = 6.666, which rounds to 6.67.
-            decimal vatValue = (netValue * rateValue).RoundTo(this._decimalPlaces);
-            return vatValue;
+            return (netValue * rateValue).RoundTo(this._decimalPlaces);
         }
 
         /// <summary>
@@ -489,16 +488,16 @@ namespace Braremex.Module.Purchasing.Application
                 ModuleName = "purchasing",
                 SettingName = "PurchasingSettings"
             };
-            PurchaseSettings xmlSettings = this._moduleSettingService.LoadSetting<PurchaseSettings>(loadSettingRequest);
-            if (xmlSettings == null)
+            PurchaseSettings purchaseSettings = this._moduleSettingService.LoadSetting<PurchaseSettings>(loadSettingRequest);
+            if (purchaseSettings == null)
             {
                 throw new FrameworkException("Could not find purchasing settings");
             }
-            if (xmlSettings.Invoice == null)
+            if (purchaseSettings.Invoice == null)
             {
                 throw new FrameworkException("Could not find invoice settings");
             }
-            _invoiceSettings = xmlSettings.Invoice;
+            _invoiceSettings = purchaseSettings.Invoice;
         }
 
         /// <summary>
@@ -508,11 +507,10 @@ namespace Braremex.Module.Purchasing.Application
         {
             try
             {
-                int result = _parameterService.GetNumericParameter(new NumericParameter
+                _decimalPlaces = _parameterService.GetNumericParameter(new NumericParameter
                 {
                     Key = NumericParameters.DecimalPlaces
                 });
-                _decimalPlaces = result;
             }
             catch (Exception ex)
             {

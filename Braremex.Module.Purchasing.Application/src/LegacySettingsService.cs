@@ -6,7 +6,6 @@ using Braremex.Module.Purchasing.Domain;
 using System;
 using System.Data;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 
 namespace Braremex.Module.Purchasing.Application
@@ -54,11 +53,11 @@ namespace Braremex.Module.Purchasing.Application
             };
             // Rows are applied in order, so a later row for the same property overwrites an
             // earlier one.
-            foreach (DataRow row in dataTable.Rows.Cast<DataRow>())
+            foreach (DataRow row in dataTable.Rows)
             {
                 string propertyName = row[0].ToString();
-                object rule = row[1];
-                SetPropertyValue(settings, propertyName, rule);
+                object propertyValue = row[1];
+                SetPropertyValue(settings, propertyName, propertyValue);
             }
             return settings;
         }

@@ -38,8 +38,7 @@ namespace Braremex
                 dynamic remoteEndpoint = request.Properties[RemoteEndpointMessage];
                 if (remoteEndpoint != null)
                 {
-                    var address = remoteEndpoint.Address;
-                    string ipAddress = address;
+                    string ipAddress = remoteEndpoint.Address;
                     ipAddress = NormaliseLocalhost(ipAddress);
 
                     return ipAddress;

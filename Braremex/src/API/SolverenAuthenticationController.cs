@@ -31,7 +31,7 @@ namespace Braremex.API
         [Route("Login")]
         public string Login(AuthenticationRequest authenticationRequest)
         {
-            //Defect 7994: Retrieves the IP-Address of the caller. IPV6 or IPV4 
+            // Retrieves the IP address of the caller, IPv6 or IPv4.
             authenticationRequest.IpAddress = Request.GetClientIpAddress();
 
             // The server reads the IP itself, so any IP the client puts in the body is

@@ -28,8 +28,8 @@ namespace Braremex.Nancy
 
             // The entry assembly is used, so the resource must be embedded in the host executable
             // as "<name>.Web.404.html".
-            var executingAssembly = Assembly.GetEntryAssembly();
-            var assemblyName = executingAssembly.GetName().Name;
+            var entryAssembly = Assembly.GetEntryAssembly();
+            var assemblyName = entryAssembly.GetName().Name;
             var resourceName = $"{assemblyName}.Web.404.html";
 
             // The resource is opened only when the body is written; if it is missing the body is
@@ -37,7 +37,7 @@ namespace Braremex.Nancy
             context.Response.Contents = stream =>
                                         {
                                             var resource =
-                                                executingAssembly.GetManifestResourceStream(resourceName);
+                                                entryAssembly.GetManifestResourceStream(resourceName);
                                             resource?.CopyTo(stream);
                                         };
         }

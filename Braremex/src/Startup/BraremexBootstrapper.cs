@@ -142,14 +142,14 @@ namespace Braremex.Startup
 
         private static Assembly OnUnresolvedAssembly(object sender, ResolveEventArgs args)
         {
-            var entry = Assembly.GetExecutingAssembly();
+            var executingAssembly = Assembly.GetExecutingAssembly();
 
             // Nothing is probed when this assembly is the entry assembly, since its folder is
             // already searched.
-            if (Assembly.GetEntryAssembly() == entry) return null;
+            if (Assembly.GetEntryAssembly() == executingAssembly) return null;
 
-            var assemblyPath = args.Name.Substring(0, args.Name.IndexOf(',')) + ".dll";
-            var path = Path.Combine(Path.GetDirectoryName(entry.Location), assemblyPath);
+            var assemblyFileName = args.Name.Substring(0, args.Name.IndexOf(',')) + ".dll";
+            var path = Path.Combine(Path.GetDirectoryName(executingAssembly.Location), assemblyFileName);
 
             if (!File.Exists(path))
                 return null;

@@ -84,7 +84,7 @@ namespace Braremex.Startup
             var plugins = _pluginModuleService.GetAll().Select(x => new {x.AngularModuleName, x.Assembly}).ToList();
             // Plugin assemblies come first, so their controllers win name clashes, and Distinct
             // drops those also loaded in the AppDomain.
-            var types = plugins
+            return plugins
                 .Select(p => p.Assembly)
                 .Concat(AppDomain.CurrentDomain.GetAssemblies())
                 .Distinct()
@@ -103,8 +103,6 @@ namespace Braremex.Startup
                 })
                 .Cast<IControllerType>()
                 .ToList();
-
-            return types;
         }
 
         private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)

@@ -117,8 +117,7 @@ namespace Braremex.API.Accounting
         [Route("Add")]
         public async Task<AccountingDocument> Add(PostDocumentRequest<AccountingDocument> request)
         {
-            var postedDocument = await _accountingDocumentService.Add(request);
-            return postedDocument;
+            return await _accountingDocumentService.Add(request);
         }
         
         [HttpPost]

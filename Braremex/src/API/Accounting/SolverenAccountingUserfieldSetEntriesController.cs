@@ -27,7 +27,7 @@ namespace Braremex.API.Accounting
             _userfieldSetEntryService.ChangeApplicationMode(Domain.Common.ApplicationModes.Export);
         }
 
-        #region methodt
+        #region Userfield set entry endpoints
 
         /// <summary>
         /// The int-constrained route below claims numeric segments, and this one serves all other

@@ -30,7 +30,7 @@ namespace Braremex.API.Accounting
             _userfieldSetService.ChangeApplicationMode(Domain.Common.ApplicationModes.Export);
         }
 
-        #region methodt
+        #region Userfield set endpoints
 
         /// <summary>
         /// The id and code loaders share the name Load, and are told apart only by their route

@@ -28,9 +28,7 @@ namespace Braremex.API.Gainsight
             var globalContext = _trackingService.LoadGlobalContext();
             var accountAttributes = _trackingService.LoadAccountAttributes();
 
-            var gainsightResponse = new GainsightResponse(globalContext, accountAttributes);
-
-            return gainsightResponse;
+            return new GainsightResponse(globalContext, accountAttributes);
         }
     }
 }

@@ -17,9 +17,7 @@ namespace Braremex.Nancy.RequestHandlers
         {
             var executingAssembly = Assembly.GetExecutingAssembly();
             var embeddedResourceName = DetermineEmbeddedResourceName(executingAssembly, context.Request.Path);
-            var response = CreateResponseFromEmbeddedResource(context, executingAssembly, embeddedResourceName);
-
-            return response;
+            return CreateResponseFromEmbeddedResource(context, executingAssembly, embeddedResourceName);
         }
 
         /// <summary>
@@ -52,8 +50,7 @@ namespace Braremex.Nancy.RequestHandlers
 
             var assemblyName = assembly.GetName().Name;
             // Slashes are turned into dots later when the name is matched against the manifest.
-            var embeddedResourceName = assemblyName + "/Web" + path;
-            return embeddedResourceName;
+            return assemblyName + "/Web" + path;
         }
     }
 }

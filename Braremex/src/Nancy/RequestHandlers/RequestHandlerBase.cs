@@ -119,11 +119,10 @@ namespace Braremex.Nancy.RequestHandlers
                 stream = new MemoryStream(Encoding.UTF8.GetBytes(template));
             }
 
-            var streamResponse = new StreamResponse(() => stream, mimeType);
-            return streamResponse;
+            return new StreamResponse(() => stream, mimeType);
         }
 
-        private static string PerformPathSubstitutions(string template, NancyContext host)
+        private static string PerformPathSubstitutions(string template, NancyContext context)
         {
             // Turns @Path['x'] (with an optional trailing semicolon) into the full application
             // path.
@@ -141,7 +140,7 @@ namespace Braremex.Nancy.RequestHandlers
             text = pathSubstitutionRegex.Replace(text, match =>
             {
                 var path = match.Groups["Path"].Value;
-                return host.ToFullPath(path);
+                return context.ToFullPath(path);
             });
 
             text = genericPathSubstitutionRegex.Replace(text, match =>
@@ -149,11 +148,11 @@ namespace Braremex.Nancy.RequestHandlers
                 var attribute = match.Groups["Attribute"];
                 var quote = match.Groups["Quote"].Value;
                 var path = match.Groups["Path"].Value;
-                var fullPath = host.ToFullPath(path);
+                var fullPath = context.ToFullPath(path);
                 return string.Format("{0}={1}{2}{3}", attribute, quote, fullPath, quote);
             });
 
-            text = baseTagRegex.Replace(text, match => "<base href=\"" + host.Request.Url.BasePath + "/\"/>");
+            text = baseTagRegex.Replace(text, match => "<base href=\"" + context.Request.Url.BasePath + "/\"/>");
 
             return text;
         }

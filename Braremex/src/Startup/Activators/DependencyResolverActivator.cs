@@ -68,8 +68,8 @@ namespace Braremex.Startup.Activators
 
         private static Assembly OnUnresolvedAssembly(object sender, ResolveEventArgs args)
         {
-            var assemblyPath = args.Name.Substring(0, args.Name.IndexOf(',')) + ".dll";
-            var path = Path.Combine(_currentModule.RootPath, assemblyPath);
+            var assemblyFileName = args.Name.Substring(0, args.Name.IndexOf(',')) + ".dll";
+            var path = Path.Combine(_currentModule.RootPath, assemblyFileName);
 
             if (File.Exists(path) == false)
                 return null;
