@@ -16,13 +16,13 @@ namespace Braremex.Application
 
         protected override JsonObjectContract CreateObjectContract(Type objectType)
         {
-            var contact = ResolveContact(objectType);
-            contact.DefaultCreator = () => { return _dependencyResolver.Resolve(objectType); };
+            var contract = ResolveContract(objectType);
+            contract.DefaultCreator = () => { return _dependencyResolver.Resolve(objectType); };
 
-            return contact;
+            return contract;
         }
 
-        private JsonObjectContract ResolveContact(Type objectType)
+        private JsonObjectContract ResolveContract(Type objectType)
         {
             var binding = _dependencyResolver.GetBindings().FirstOrDefault(t => t.BoundType == objectType);
 

@@ -267,14 +267,14 @@ namespace Braremex.Application
                     return;
                 }
 
-                var userFieldValue = new List<Domain.Accounting.AccountUserfieldValue>();
+                var userFieldValues = new List<Domain.Accounting.AccountUserfieldValue>();
 
                 foreach (IPSFNetDataItem userFieldItem in userFieldList)
                 {
-                    userFieldValue.Add(ConvertFromNetDataItem<Domain.Accounting.AccountUserfieldValue>(userFieldItem));
+                    userFieldValues.Add(ConvertFromNetDataItem<Domain.Accounting.AccountUserfieldValue>(userFieldItem));
                 }
                 
-                property.SetValue(entity, userFieldValue);
+                property.SetValue(entity, userFieldValues);
             }
         }
 

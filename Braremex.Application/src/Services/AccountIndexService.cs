@@ -113,18 +113,18 @@ namespace Braremex.Application.Services
                 }
 
                 // create the new account index object
-                var accountIndexFS = new PSFCI_AccountIndex();
-                PopulateNetDataItemProperties(accountIndexFS, accountIndex);
+                var accountIndexItem = new PSFCI_AccountIndex();
+                PopulateNetDataItemProperties(accountIndexItem, accountIndex);
 
                 // save the new account index
-                account.AssocList(DataTypes.Index).Append(accountIndexFS);
+                account.AssocList(DataTypes.Index).Append(accountIndexItem);
                 StatusUpdateResult result = BusinessObject.UpdateData(account);
                 // Runs before the conversion below, so a failed save never returns an index.
                 EnsureBusinessObjectSuccess(result);
 
                 // Converted after UpdateData so the result reflects whatever the save wrote back
                 // to the item.
-                return ConvertFromNetDataItem<AccountIndex>(accountIndexFS);
+                return ConvertFromNetDataItem<AccountIndex>(accountIndexItem);
             });    
         }
 

@@ -265,10 +265,10 @@ namespace Braremex.Application.Services
                 {
                     var userFields = netItem.AssocList(DataTypes.AccountUserFieldValue);
 
-                    foreach (var reference in account.UserFields)
+                    foreach (var userFieldValue in account.UserFields)
                     {
                         var netRow = userFields.AddNew();
-                        PopulateNetDataItemProperties(netRow, reference);
+                        PopulateNetDataItemProperties(netRow, userFieldValue);
                     }
                 }
 
@@ -293,7 +293,7 @@ namespace Braremex.Application.Services
                 // is treated as not found.
                 var netItem = BusinessObject.Account(account.LedgerCode, account.Code);
 
-                if (netItem == null || netItem.State != 0)
+                if (netItem == null || netItem.State != DataStates.Clean)
                 {
                     var error = $"The account '{account.Code}' could not be found on ledger '{account.LedgerCode}'.";
                     Log.Debug(error);
@@ -306,19 +306,19 @@ namespace Braremex.Application.Services
                 {
                     var userFields = netItem.AssocList(DataTypes.AccountUserFieldValue);
 
-                    foreach (var reference in account.UserFields)
+                    foreach (var userFieldValue in account.UserFields)
                     {
                         // Only existing user field rows can be updated here; a user field id with
                         // no row in this ledger is rejected and no new row is created. The lookup
                         // is by column index 2.
-                        var netRow = userFields.FindItem(2, reference.UserFieldId);
+                        var netRow = userFields.FindItem((int)PSFCI_AccountUFValue.FieldIndices.eUFVUserFieldId, userFieldValue.UserFieldId);
 
                         if (netRow == null)
                         {
-                            throw new FrameworkException($"The userfield with id:{reference.UserFieldId} is not valid for accounts in this ledger");
+                            throw new FrameworkException($"The userfield with id:{userFieldValue.UserFieldId} is not valid for accounts in this ledger");
                         }
 
-                        PopulateNetDataItemProperties(netRow, reference);
+                        PopulateNetDataItemProperties(netRow, userFieldValue);
                     }
                 }
 
@@ -342,7 +342,7 @@ namespace Braremex.Application.Services
 
             var netItem = BusinessObject.Account(ledgerCode, accountCode);
 
-            if (netItem == null || netItem.State != 0)
+            if (netItem == null || netItem.State != DataStates.Clean)
             {
                 var error = $"The account '{accountCode}' could not be found on ledger '{ledgerCode}'.";
                 Log.Debug(error);
@@ -756,14 +756,12 @@ namespace Braremex.Application.Services
             // objects are built from it.
             resultsWithNamesTaxesNinsSubContracts.ForEach(x => { x.Account.Comment = x.Comment; });
 
-            var accountsFinal = resultsWithNamesTaxesNinsSubContracts.Select(x => new Domain.Accounting.Account(
+            return resultsWithNamesTaxesNinsSubContracts.Select(x => new Domain.Accounting.Account(
                 x.Account,
                 x.NameAccount,
                 x.TaxAccount,
                 x.NameBankInfo,
-                x.SubContract)).Cast<Domain.Accounting.Account>().ToList();
-
-            return accountsFinal;
+                x.SubContract)).ToList();
         }
 
         #endregion

@@ -179,41 +179,41 @@ namespace Braremex.Application.Services
             var userfieldIds = ledgerUfDefinitions.Select(x => x.UserFieldId);
             var userfieldDefinitions = DataContext.UserfieldDefinitions.AsQueryable().Where(x => userfieldIds.Contains(x.Id)).ToList();
 
-            var ufvs = new List<AccountUserfieldValue>();
+            var userfieldValues = new List<AccountUserfieldValue>();
             foreach (var userfieldDefinition in userfieldDefinitions)
             {
                 // Single throws if the ledger has two links to the same userfield, which makes
                 // duplicate links a hard failure rather than a silent choice.
-                var lu = ledgerUfDefinitions.Single(x => x.UserFieldId == userfieldDefinition.Id);
+                var ledgerLink = ledgerUfDefinitions.Single(x => x.UserFieldId == userfieldDefinition.Id);
 
                 // SingleOrDefault throws if the account holds two stored values for one userfield;
                 // zero values is allowed and handled below.
-                var ufv = accountUserfieldValues.SingleOrDefault(x => x.UserFieldId == userfieldDefinition.Id);
-                if (ufv == null)
+                var userfieldValue = accountUserfieldValues.SingleOrDefault(x => x.UserFieldId == userfieldDefinition.Id);
+                if (userfieldValue == null)
                 {
                     // A missing stored value becomes a new unsaved placeholder carrying only the
                     // account and userfield ids, so every ledger field appears in the result
                     // whether or not it was ever set.
-                    ufv = new AccountUserfieldValue() { AccountId = accountId, UserFieldId = userfieldDefinition.Id };
+                    userfieldValue = new AccountUserfieldValue() { AccountId = accountId, UserFieldId = userfieldDefinition.Id };
                 }
 
                 // Definition metadata is copied onto every item, including stored values loaded
                 // from the context, and it overwrites whatever those objects held.
-                ufv.Description = userfieldDefinition.Description;
-                ufv.Title = userfieldDefinition.Title;
-                ufv.Type = (int)userfieldDefinition.DataType;
-                ufv.UserFieldLedgerId = userfieldDefinition.LedgerId;
-                ufv.Keylist = userfieldDefinition.KeyListCode;
+                userfieldValue.Description = userfieldDefinition.Description;
+                userfieldValue.Title = userfieldDefinition.Title;
+                userfieldValue.Type = (int)userfieldDefinition.DataType;
+                userfieldValue.UserFieldLedgerId = userfieldDefinition.LedgerId;
+                userfieldValue.Keylist = userfieldDefinition.KeyListCode;
                 // Whether a field is mandatory comes from the ledger link, not from the userfield
                 // definition itself.
-                ufv.Mandatory = lu.IsMandatory;
-                ufv.LedgerId = ledgerId;
-                ufvs.Add(ufv);
+                userfieldValue.Mandatory = ledgerLink.IsMandatory;
+                userfieldValue.LedgerId = ledgerId;
+                userfieldValues.Add(userfieldValue);
             }
 
             // The result is an in-memory list wrapped as IQueryable, so further query operators
             // run locally rather than against the database.
-            return ufvs.AsQueryable();
+            return userfieldValues.AsQueryable();
         }
 
         /// <summary>
@@ -232,11 +232,9 @@ namespace Braremex.Application.Services
     		var userfieldId = DataContext.UserfieldDefinitions.AsQueryable()
     			.Where(x => x.Title == "Element Text" || x.Title == "Parameter Text")
     			.SingleOrDefault()?.Id;
-    		var userfieldValue = DataContext.AccountUserfieldValues.AsQueryable()
+    		return DataContext.AccountUserfieldValues.AsQueryable()
     			.Where(x => x.AccountId == accountId && userfieldId == x.UserFieldId)
     			.SingleOrDefault();
-
-    		return userfieldValue;
     	}
 	}
 }

@@ -395,12 +395,10 @@ namespace Braremex.Application.Services
         {
             // Only types flagged "Y" for input allowed count as creatable, on top of the
             // creatable-types security filter.
-            var types = RestrictedAccountingDocumentTypes(SecurityFilters.CreatableTypes)
+            return RestrictedAccountingDocumentTypes(SecurityFilters.CreatableTypes)
                 .Where(dt => dt.InputAllowedBacking == "Y")
                 .Select(dt => dt.Code)
                 .ToList();
-
-            return types;
         }
 
         // --------------------- detail list -----------------
@@ -422,9 +420,7 @@ namespace Braremex.Application.Services
 
             IPSFNetDataList dataList = BusinessObject.DetailList(detailIds, options.Order, options.FromHold, options.SecurityFilter);
 
-            var details = ConvertFromNetDataList<AccountingDetailLine>(dataList);
-
-            return details;
+            return ConvertFromNetDataList<AccountingDetailLine>(dataList);
         }
 
         // -------------------------- allocations ---------------------
@@ -447,9 +443,7 @@ namespace Braremex.Application.Services
             if (string.IsNullOrWhiteSpace(request.NominalCode)) throw new EmptyArgumentException(nameof(request.NominalCode));
 
             // A missing account code is sent as an empty string, never as null.
-            var result = BusinessObject.Allocate1(request.DocumentSelectionCriteria, request.NominalCode, request.AccountCode ?? string.Empty);
-
-            return result;
+            return BusinessObject.Allocate1(request.DocumentSelectionCriteria, request.NominalCode, request.AccountCode ?? string.Empty);
         }
 
         public bool AdvancedAllocation(AdvancedAllocationRequest request)
@@ -461,9 +455,7 @@ namespace Braremex.Application.Services
 
             // Allocation values are sent comma-joined, and a missing write-off type is sent as an
             // empty string.
-            var result = BusinessObject.Allocate2(allocationValues, request.CurrencyWriteOffDocumentType ?? string.Empty, request.AllocationWriteOffDocumentType ?? string.Empty);
-
-            return result;
+            return BusinessObject.Allocate2(allocationValues, request.CurrencyWriteOffDocumentType ?? string.Empty, request.AllocationWriteOffDocumentType ?? string.Empty);
         } 
 
         // ----------------- other ------------------
@@ -591,9 +583,9 @@ namespace Braremex.Application.Services
             // 1
             foreach (IPSFNetDataItem dataItem in detailsList)
             {
-                // Column 0 of a detail data item holds its Id. This is the key matched against the
+                // ItemGUID of a detail data item holds its Id. This is the key matched against the
                 // model's line Ids, and FindItem below uses the same column.
-                var detailId = CUtils.DataValueAsInt(dataItem, 0);
+                var detailId = CUtils.DataValueAsInt(dataItem, (int)PSFCI_Detail.FieldIndices.ItemGUID);
 
                 // A null DetailLines on the document throws here. Update does not check for it,
                 // unlike Add.
@@ -612,7 +604,7 @@ namespace Braremex.Application.Services
 
                 if (detailLine.Id.HasValue)
                 {
-                    detailDataItem = detailsList.FindItem(0, detailLine.Id);
+                    detailDataItem = detailsList.FindItem((int)PSFCI_Detail.FieldIndices.ItemGUID, detailLine.Id);
                 }
 
                 // A line with no Id, or an Id not found in the collection, is added as new rather
@@ -644,7 +636,7 @@ namespace Braremex.Application.Services
             // 1.
             foreach (IPSFNetDataItem dataItem in analysisListItems)
             {
-                var analysisValueId = CUtils.DataValueAsInt(dataItem, 0);
+                var analysisValueId = CUtils.DataValueAsInt(dataItem, (int)PSFCI_Analysis.FieldIndices.ID);
 
                 if (detailLine.DetailAnalysisFields.All(d => d.Id != analysisValueId))
                 {
@@ -661,7 +653,7 @@ namespace Braremex.Application.Services
 
                 if (analysisValue.Id.HasValue)
                 {
-                    analysisDataItem = analysisListItems.FindItem(0, analysisValue.Id);
+                    analysisDataItem = analysisListItems.FindItem((int)PSFCI_Analysis.FieldIndices.ID, analysisValue.Id);
                 }
 
                 analysisDataItem = analysisDataItem ?? analysisListItems.AddNew();
@@ -694,12 +686,12 @@ namespace Braremex.Application.Services
                         comment => comment.Id,
                         (document, comments) => new { Document = document, Comment = comments.DefaultIfEmpty().FirstOrDefault() });
 
-            var accountinDocumentTypes = DataContext
+            var accountingDocumentTypes = DataContext
                 .AccountingDocumentTypes
                 .AsQueryable();
 
             var accountingDocumentTypesJoin = commentsJoin
-                .GroupJoin(accountinDocumentTypes,
+                .GroupJoin(accountingDocumentTypes,
                 x => x.Document.Type,
                     docType => docType.Code,
                     (x, docType) => new { x.Document, x.Comment, DocType = docType.FirstOrDefault() });
@@ -761,12 +753,12 @@ namespace Braremex.Application.Services
                         comment => comment.Id,
                         (detailLine, comments) => new { DetailLine = detailLine, Comment = comments.DefaultIfEmpty().FirstOrDefault() });
 
-            var accountinDocumentTypes = DataContext
+            var accountingDocumentTypes = DataContext
                 .AccountingDocumentTypes
                 .AsQueryable();
 
             var accountingDocumentTypesJoin = commentsJoin
-                .GroupJoin(accountinDocumentTypes,
+                .GroupJoin(accountingDocumentTypes,
                     x => x.DetailLine.DocumentType,
                     docType => docType.Code,
                     (x, docType) => new { x.DetailLine, x.Comment, DocType = docType.FirstOrDefault() })

@@ -384,9 +384,9 @@ namespace Braremex.Application.Services
             var documentTotalCost = decimal.Zero;
             foreach (IPSFNetDataItem detailLine in details)
             {
-                // Field 48 is read by its raw index. Rejected and cancelled lines are left out, so
-                // the total covers only lines that are still live or authorised.
-                var authUser = CUtils.VarAsStr(detailLine.Value(48));
+                // Rejected and cancelled lines are left out, so the total covers only lines that
+                // are still live or authorised.
+                var authUser = CUtils.VarAsStr(detailLine.Value((int)PSFCI_Detail.FieldIndices.AuthUser));
                 if (authUser == AuthUserFromStatus(RejectedStatus) || authUser == AuthUserFromStatus(CancelledStatus))
                 {
                     continue;
@@ -490,7 +490,7 @@ namespace Braremex.Application.Services
 
             var detailStatus = CUtils.DataValueAsStr(detailLine, (int)PSFCI_Detail.FieldIndices.OrdProcStat);
             // A line at WOFF cannot be cancelled.
-            if (detailStatus == "WOFF")
+            if (detailStatus == WriteOffStatus)
             {
                 throw new FrameworkException("Unable to cancel detail as it has been written off.");
             }

@@ -375,7 +375,7 @@ namespace Braremex.Application.Services
             var errors = new List<string>();
             // Limit 1 is enough because only existence matters. The same options object is reused
             // for the delivery-location lookup with its filter replaced.
-            var supplierOption = new LoadOptions { SecurityFilter = Domain.Common.SecurityFilters.ApplySecurityWithView, Limit = 1 };
+            var lookupOptions = new LoadOptions { SecurityFilter = Domain.Common.SecurityFilters.ApplySecurityWithView, Limit = 1 };
             // Supplier and delivery-location checks apply only in PMC mode. The period check below
             // runs in every mode.
             if (MelretixNetSession.AppMode == AppModes.PMC)
@@ -386,8 +386,8 @@ namespace Braremex.Application.Services
                 {
                     // Codes are embedded in a dynamic LINQ filter string, so embedded quotes are
                     // doubled by QuoteFilterText to keep the literal intact.
-                    supplierOption.Filter = $"Code.Equals(\"{QuoteFilterText(document.Value((int)FieldIndices.DocumentIndices.idxSupplierCode))}\")";
-                    var supplier = _purchaseLocationService.LoadAll(supplierOption);
+                    lookupOptions.Filter = $"Code.Equals(\"{QuoteFilterText(document.Value((int)FieldIndices.DocumentIndices.idxSupplierCode))}\")";
+                    var supplier = _purchaseLocationService.LoadAll(lookupOptions);
                     if (!supplier.Any())
                         errors.Add($"The supplier '{document.Value((int)FieldIndices.DocumentIndices.idxSupplierCode)}' is invalid or could not be posted to.");
                 }
@@ -395,8 +395,8 @@ namespace Braremex.Application.Services
                 // location is allowed.
                 if (document.Value((int)FieldIndices.DocumentIndices.idxDeliveryLocationCode) != null && document.Value((int)FieldIndices.DocumentIndices.idxDeliveryLocationCode) != System.DBNull.Value)
                 {
-                    supplierOption.Filter = $"Code.Equals(\"{QuoteFilterText(document.Value((int)FieldIndices.DocumentIndices.idxDeliveryLocationCode))}\")";
-                    var customer = _salesLocationService.LoadAll(supplierOption);
+                    lookupOptions.Filter = $"Code.Equals(\"{QuoteFilterText(document.Value((int)FieldIndices.DocumentIndices.idxDeliveryLocationCode))}\")";
+                    var customer = _salesLocationService.LoadAll(lookupOptions);
                     if (!customer.Any())
                         errors.Add($"The delivery location '{document.Value((int)FieldIndices.DocumentIndices.idxDeliveryLocationCode)}' is invalid or could not be posted to.");
                 }
@@ -406,7 +406,7 @@ namespace Braremex.Application.Services
             var period = CUtils.DataValueAsStr(document, (int)FieldIndices.DocumentIndices.idxPeriodCode);
             // A result of 0 from CheckPeriod is taken as the failure value, and any non-zero
             // result is accepted.
-            if ((int)_periodService.CheckPeriod(year, period, true) == 0)
+            if (_periodService.CheckPeriod(year, period, true) == Domain.Common.PeriodTypes.DoesNotExist)
             {
                 errors.Add($"The document period '" + year + "." + period + "' is invalid or could not be posted to.");
             }

@@ -121,18 +121,18 @@ namespace Braremex.Application.Services
             // A null or whitespace user group is passed on as an empty string.
             var userGroup = string.IsNullOrWhiteSpace(request.UserGroup) ? string.Empty : request.UserGroup;
 
-            var list = _businessObject.CompanyList(_session.ServerName, database, AppConstants.MelretixApplicationName, userGroup);
+            var companyDataSet = _businessObject.CompanyList(_session.ServerName, database, AppConstants.MelretixApplicationName, userGroup);
 
             // A null result or a result with no tables is treated as a failure. An empty first
             // table simply yields an empty list.
-            if (list == null ||
-                list.Tables.Count == 0)
+            if (companyDataSet == null ||
+                companyDataSet.Tables.Count == 0)
             {
                 throw new FrameworkException("Failed to load companies");
             }
 
             // Only the first table is read, using its CODE and DESCRIPTION columns.
-            return list.Tables[0].ToList(row => new Company
+            return companyDataSet.Tables[0].ToList(row => new Company
             {
                 Code = row.Field<string>("CODE"),
                 Title = row.Field<string>("DESCRIPTION")

@@ -37,10 +37,10 @@ namespace Braremex.Application.Services
             Log.Debug("Loading currency rates for currency with code '" + currencyCode + "'...");
             // Filtering and joining stay on the IQueryable until ApplyJoins calls ToList, so they
             // run as one query.
-            var datasets = DataContext.CurrencyRates.AsQueryable()
+            var rates = DataContext.CurrencyRates.AsQueryable()
                 .Where(x => x.CurrencyCode == currencyCode).ApplyLoadOptions(LoadOptions.ViewOnly());
 
-            var result = ApplyJoins(datasets);
+            var result = ApplyJoins(rates);
 
             Log.Debug($"{result.Count} currency rates loaded for currency with code '{currencyCode}'.");
             return result;
@@ -84,14 +84,14 @@ namespace Braremex.Application.Services
             });
         }
 
-        private List<CurrencyRate> ApplyJoins(IQueryable<CurrencyRate> currencies)
+        private List<CurrencyRate> ApplyJoins(IQueryable<CurrencyRate> rates)
         {
             // The group join pairs each rate with its currency by code, so the access filter below
             // can read the currency's access level.
-            var join = from rate in currencies
+            var join = from rate in rates
                        join currency in DataContext.Currencies.AsQueryable() on rate.CurrencyCode equals currency.Code
-                       into ratesGroup
-                       select new { Rate = rate, Currency = ratesGroup.FirstOrDefault() };
+                       into matchingCurrencies
+                       select new { Rate = rate, Currency = matchingCurrencies.FirstOrDefault() };
 
             // Admins and super users see every rate of the currency; everyone else only sees rates
             // whose currency access level is at or below the session's group access level.

@@ -240,7 +240,7 @@ namespace Braremex.Application.Services {
             // Only the header-level add event is used, so the joined row reports who created the
             // document. Headers without such an event drop out of the result, and a header with
             // several matching events appears once per event.
-            var docEvents = ((Data.Common.IReadOnlyDatabaseSet<PurchasingEvent>)DataContext.PurchasingEvents).AsNoTracking()
+            var docEvents = DataContext.PurchasingEvents.AsNoTracking()
                 .Where(x => x.DetailReferenceNumber == 0 && x.Type == "ADD");
 
             // Anonymous-type join keys must match in member names and types, so the header number

@@ -63,11 +63,9 @@ namespace Braremex.Application.Services
             // Returns null when no role matches; the lookup needs all three of document type,
             // status and user group to be equal, and if more than one row matches, the first one
             // found is used.
-            var role = _dataContext.DocumentStatusRoles.AsQueryable().FirstOrDefault(d =>
+            return _dataContext.DocumentStatusRoles.AsQueryable().FirstOrDefault(d =>
                 d.DocumentType == request.DocumentType && d.OrderProcessingStatus == request.Status &&
                 d.UserGroup == request.UserGroup);
-
-            return role;
         }
 
         /// <summary>
@@ -192,7 +190,7 @@ namespace Braremex.Application.Services
             }
 
             Log.Verbose("Disposing data context");
-            ((IDisposable)_dataContext)?.Dispose();
+            _dataContext?.Dispose();
         }
     }
 }

@@ -90,11 +90,11 @@ namespace Braremex.Application.Services
             {
                 Log.Debug($"Adding new document type range");
 
-                var documentTypes = BusinessObject.DocType(documentTypeRange.DocumentType);
+                var documentType = BusinessObject.DocType(documentTypeRange.DocumentType);
 
                 // The range has to be attached to a current document type. A document type that is
                 // missing or not in the current state is treated as not found.
-                if (documentTypes == null || documentTypes.State != DataStates.Current)
+                if (documentType == null || documentType.State != DataStates.Current)
                 {
                     throw new FrameworkException("Unable to find document type associated with this range");
                 }
@@ -105,9 +105,9 @@ namespace Braremex.Application.Services
 
                 // The new range is saved only when the parent document type is updated below. It
                 // is never saved on its own.
-                documentTypes.AssocList(DataTypes.DocType_Ranges).Append(netItem);
+                documentType.AssocList(DataTypes.DocType_Ranges).Append(netItem);
 
-                var updateResult = BusinessObject.UpdateData(documentTypes);
+                var updateResult = BusinessObject.UpdateData(documentType);
 
                 EnsureBusinessObjectSuccess(updateResult);
 
@@ -138,16 +138,16 @@ namespace Braremex.Application.Services
             {
                 Log.Debug($"Updating existing document type range");
 
-                var documentTypes = BusinessObject.DocType(documentTypeRange.DocumentType);
+                var documentType = BusinessObject.DocType(documentTypeRange.DocumentType);
 
-                if (documentTypes == null || documentTypes.State != DataStates.Current)
+                if (documentType == null || documentType.State != DataStates.Current)
                 {
                     throw new FrameworkException("Unable to find document type associated with this range");
                 }
 
                 // The range is looked up by Id among the document type's own ranges, so an Id that
                 // belongs to a different document type is reported as not found.
-                var netItem = documentTypes.AssocList(DataTypes.DocType_Ranges).FindItem(0, documentTypeRange.Id);
+                var netItem = documentType.AssocList(DataTypes.DocType_Ranges).FindItem((int)PSFCI_DocumentTypeRange.FieldIndices.Id, documentTypeRange.Id);
 
                 // Ranges that are no longer current, such as ones already marked deleted, count as
                 // not found.
@@ -160,7 +160,7 @@ namespace Braremex.Application.Services
 
                 PopulateNetDataItemProperties(netItem, documentTypeRange);
 
-                var updateResult = BusinessObject.UpdateData(documentTypes);
+                var updateResult = BusinessObject.UpdateData(documentType);
 
                 EnsureBusinessObjectSuccess(updateResult);
 
@@ -186,14 +186,14 @@ namespace Braremex.Application.Services
 
             Log.Debug($"Deleting document type range");
 
-            var documentTypes = BusinessObject.DocType(documentTypeRange.DocumentType);
+            var documentType = BusinessObject.DocType(documentTypeRange.DocumentType);
 
-            if (documentTypes == null || documentTypes.State != DataStates.Current)
+            if (documentType == null || documentType.State != DataStates.Current)
             {
                 throw new FrameworkException("Unable to find document type associated with this range");
             }
 
-            var netItem = documentTypes.AssocList(DataTypes.DocType_Ranges).FindItem(0, documentTypeRange.Id);
+            var netItem = documentType.AssocList(DataTypes.DocType_Ranges).FindItem((int)PSFCI_DocumentTypeRange.FieldIndices.Id, documentTypeRange.Id);
 
             if (netItem == null || netItem.State != DataStates.Current)
             {
@@ -206,7 +206,7 @@ namespace Braremex.Application.Services
             // call below.
             netItem.MarkDeleted();
 
-            var updateResult = BusinessObject.UpdateData(documentTypes);
+            var updateResult = BusinessObject.UpdateData(documentType);
 
             // Unlike Add and Update, this runs synchronously on the caller's thread.
             EnsureBusinessObjectSuccess(updateResult);
@@ -235,14 +235,12 @@ namespace Braremex.Application.Services
 
         private List<DocumentTypeRange> ApplyJoins(IQueryable<DocumentTypeRange> documentTypeRanges)
         {
-            var queryable = documentTypeRanges;
-
             var allComments = DataContext.Comments.AsQueryable();
 
             // A left outer join keeps every range even when it has no matching comment; those
             // ranges end up with a null Comment. If several comments share an Id, only the first
             // one is kept.
-            var joinedData = queryable.GroupJoin(allComments, docTypeRange => docTypeRange.CommentId, comment => comment.Id,
+            var joinedData = documentTypeRanges.GroupJoin(allComments, docTypeRange => docTypeRange.CommentId, comment => comment.Id,
                 (docTypeRange, comments) => new
                 {
                     DocTypeRange = docTypeRange,
@@ -253,9 +251,7 @@ namespace Braremex.Application.Services
             // set navigation properties inside the query.
             joinedData.ForEach(x => { x.DocTypeRange.Comment = x.Comment; });
 
-            var loadedDocTypeRanges = joinedData.Select(x => x.DocTypeRange).ToList();
-
-            return loadedDocTypeRanges;
+            return joinedData.Select(x => x.DocTypeRange).ToList();
         }
     }
 }

@@ -237,14 +237,14 @@ namespace Braremex.Application.Services
                 throw new EmptyArgumentException("value");
             }
             Log.Debug($"Validating value: {value} for index: {indexName}");
-            var valueValid = BusinessObject.ValidateIndexValue(indexName, value);
+            var validity = BusinessObject.ValidateIndexValue(indexName, value);
             // iscError means the index itself is unknown and is raised as an exception. Every
             // other result apart from iscValid returns false.
-            if (valueValid == PSFBO_Indices_Base.IndexValueValid.iscError)
+            if (validity == PSFBO_Indices_Base.IndexValueValid.iscError)
             {
                 throw new FrameworkException("The specified index does not exist");
             }
-            return valueValid == PSFBO_Indices_Base.IndexValueValid.iscValid;
+            return validity == PSFBO_Indices_Base.IndexValueValid.iscValid;
         }
 
         /// <summary>

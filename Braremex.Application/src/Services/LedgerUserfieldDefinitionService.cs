@@ -67,7 +67,7 @@ namespace Braremex.Application.Services
                 throw new System.ArgumentNullException(nameof(ledgerUserfieldDefinition));
             }
 
-            var taskResult = await Task.Run(() =>
+            return await Task.Run(() =>
                 {
                     Log.Debug("Adding a new ledger userfield definition");
 
@@ -94,8 +94,6 @@ namespace Braremex.Application.Services
                     return ConvertFromNetDataItem<LedgerUserfieldDefinition>(newLedgerUfDefn);
                 }
             );
-
-            return taskResult;
         }
 
         /// <summary>
@@ -109,7 +107,7 @@ namespace Braremex.Application.Services
                 throw new System.ArgumentNullException(nameof(ledgerUserfieldDefinition));
             }
 
-            var taskResult = await Task.Run(() =>
+            return await Task.Run(() =>
                 {
                     Log.Debug("Updating existing ledger userfield definition");
                     var ledger = BusinessObject.Ledger(ledgerUserfieldDefinition.LedgerId);
@@ -146,8 +144,6 @@ namespace Braremex.Application.Services
                     return ConvertFromNetDataItem<LedgerUserfieldDefinition>(existingLedgerUfDefn);
                 }
             );
-
-            return taskResult;
         }
 
         /// <summary>

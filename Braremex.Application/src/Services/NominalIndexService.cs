@@ -134,15 +134,15 @@ namespace Braremex.Application.Services
             {
                 Log.Debug("Updating existing nominal index");
 
-                var melretixNet = BusinessObject.Nominal(nominalIndex.NominalCode);
+                var nominal = BusinessObject.Nominal(nominalIndex.NominalCode);
 
-                if ((melretixNet == null) || melretixNet.State != DataStates.dsOrdinary)
+                if ((nominal == null) || nominal.State != DataStates.dsOrdinary)
                 {
                     throw new FrameworkException($"Unable to find nominal associated with this index");
                 }
                 // Looks up the existing attachment by its ID within this nominal's list, so an ID
                 // belonging to another nominal is not found.
-                var netItem = melretixNet.AssocList(DataTypes.dtNominalIndex).FindItem(0, nominalIndex.Id);
+                var netItem = nominal.AssocList(DataTypes.dtNominalIndex).FindItem((int)NetIndex.FieldIndices.Id, nominalIndex.Id);
 
                 // Items not in the ordinary state, such as ones already marked deleted, count as
                 // missing.
@@ -158,7 +158,7 @@ namespace Braremex.Application.Services
                 // parent nominal.
                 PopulateNetDataItemProperties(netItem, nominalIndex);
 
-                var outcome = BusinessObject.UpdateData(melretixNet);
+                var outcome = BusinessObject.UpdateData(nominal);
                 EnsureBusinessObjectSuccess(outcome);
 
                 return ConvertFromNetDataItem<NominalIndex>(netItem);
@@ -176,13 +176,13 @@ namespace Braremex.Application.Services
 
             Log.Debug("Deleting nominal index");
 
-            var melretixNet = BusinessObject.Nominal(nominalIndex.NominalCode);
+            var nominal = BusinessObject.Nominal(nominalIndex.NominalCode);
 
-            if ((melretixNet == null) || melretixNet.State != DataStates.dsOrdinary)
+            if ((nominal == null) || nominal.State != DataStates.dsOrdinary)
             {
                 throw new FrameworkException($"Unable to find nominal associated with this index");
             }
-            var netItem = melretixNet.AssocList(DataTypes.dtNominalIndex).FindItem(0, nominalIndex.Id);
+            var netItem = nominal.AssocList(DataTypes.dtNominalIndex).FindItem((int)NetIndex.FieldIndices.Id, nominalIndex.Id);
 
             if ((netItem == null) || netItem.State != DataStates.dsOrdinary)
             {
@@ -196,7 +196,7 @@ namespace Braremex.Application.Services
             // below, and a failed outcome throws from EnsureBusinessObjectSuccess.
             netItem.MarkDeleted();
 
-            var outcome = BusinessObject.UpdateData(melretixNet);
+            var outcome = BusinessObject.UpdateData(nominal);
 
             EnsureBusinessObjectSuccess(outcome);
         }

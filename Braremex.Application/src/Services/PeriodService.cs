@@ -179,13 +179,13 @@ namespace Braremex.Application.Services
                  Log.Debug("Adding new period");
                  // A new item is populated from the period, and the business object's UpdateData
                  // call inserts it.
-                 var businessObject = new NetDataItem();
-                 PopulateNetDataItemProperties(businessObject, period);
-                 var result = BusinessObject.UpdateData(businessObject);
+                 var periodItem = new NetDataItem();
+                 PopulateNetDataItemProperties(periodItem, period);
+                 var result = BusinessObject.UpdateData(periodItem);
                  EnsureBusinessObjectSuccess(result);
                  // Converts the item after the update, so the returned period reflects any values
                  // the business object set during the update.
-                 return ConvertFromNetDataItem<Period>(businessObject);
+                 return ConvertFromNetDataItem<Period>(periodItem);
              });
         }
 
@@ -314,9 +314,9 @@ namespace Braremex.Application.Services
             // saved.
             return await Task.Run(() =>
               {
-                  var businessObject = new MELRETIXNetObjects.PSFCI_Period();
-                  PopulateNetDataItemProperties(businessObject, period);
-                  var result = BusinessObject.ValidateData(businessObject);
+                  var periodItem = new MELRETIXNetObjects.PSFCI_Period();
+                  PopulateNetDataItemProperties(periodItem, period);
+                  var result = BusinessObject.ValidateData(periodItem);
                   return CreateValidationResult(result);
               });
         }

@@ -183,10 +183,10 @@ namespace Braremex.Application.Services
 
             // Headers are projected straight from the query without ApplyJoins, so locations
             // lacking a nominal still appear here, unlike in LoadAll.
-            var purchaseLocationList = locations.Select(x => new GenericHeader() { Code = x.Code, Title = x.Title }).ToList();
+            var headers = locations.Select(x => new GenericHeader() { Code = x.Code, Title = x.Title }).ToList();
 
-            Log.Debug($"{purchaseLocationList.Count} purchase location headers loaded.");
-            return purchaseLocationList;
+            Log.Debug($"{headers.Count} purchase location headers loaded.");
+            return headers;
         }
         
         public PurchaseLocation Load(string code)
@@ -403,7 +403,7 @@ namespace Braremex.Application.Services
             // Counts the lines per advancement type and supplier account for the requested type
             // only. For example, three GRN lines for supplier S whose status advances to INV give
             // one row (INV, S, 3).
-            var joined = firstJoin.GroupBy(x => new { x.nextStatus.AdvancementDocumentType, x.detail.DocumentAccountCode }, x => x.detail)
+            return firstJoin.GroupBy(x => new { x.nextStatus.AdvancementDocumentType, x.detail.DocumentAccountCode }, x => x.detail)
                 .Where(grp => grp.Key.AdvancementDocumentType == documentType)
                 .Select(grp => new SupplierProgressionCount
                 {
@@ -411,8 +411,6 @@ namespace Braremex.Application.Services
                     SupplierCode = grp.Key.DocumentAccountCode,
                     ProgressionCount = grp.Count()
                 });
-
-            return joined;
         }
 
         /// <summary>
@@ -420,14 +418,12 @@ namespace Braremex.Application.Services
         /// </summary>
         private List<PurchaseLocation> ApplyJoins(IQueryable<PurchaseLocation> locations)
         {
-            var joinedLocations = locations;
-
             var nominals = DataContext.Nominals.AsQueryable();
 
             // This is an inner join on nominal code and company, so a location with no matching
             // nominal in its own company is dropped from every result. The join is materialised
             // with ToList first so that LedgerCode can be set on the in-memory objects.
-            var joinedNominals = joinedLocations.Join(nominals,
+            var joinedNominals = locations.Join(nominals,
                 location => new { Code = location.NominalCode, location.CompanyCode },
                 nominal => new { nominal.Code, nominal.CompanyCode },
                 (location, nominal) => new { Location = location, Nominal = nominal }).ToList();

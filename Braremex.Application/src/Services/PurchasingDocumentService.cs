@@ -183,9 +183,7 @@ namespace Braremex.Application.Services
             options.ValidateFor<PurchasingDetailLine>();
 
             Log.Debug($"Loading all purchasing details with filter '{options.Filter}' order: '{options.Order}' security: '{options.SecurityFilter}'");
-            var queryabe = RestrictedPurchasingDetailLines();
-
-            return LoadDetailLines(queryabe, options);
+            return LoadDetailLines(RestrictedPurchasingDetailLines(), options);
         }
 
         private List<PurchasingDetailLine> LoadDetailLines(IQueryable<PurchasingDetailLine> queryable, LoadOptions options)
@@ -340,14 +338,14 @@ namespace Braremex.Application.Services
                 {
                     foreach (IPSFNetDataItem item in detailLinesDataItems)
                     {
-                        var detailLineId = item.DataValueAsInt(0);
+                        var detailLineId = item.DataValueAsInt((int)PSFCI_Detail.FieldIndices.ItemGUID);
 
                         // A stored line whose Id is absent from the request is being deleted in
-                        // this update; the value at index 50 is kept as its source line id so that
+                        // this update; its PROCDETREF value is kept as its source line id so that
                         // source line's progression can be reset after the save.
                         if (request.Document.DetailLines.All(d => d.Id != detailLineId))
                         {
-                            var sourceId = item.DataValueAsInt(50);
+                            var sourceId = item.DataValueAsInt((int)PSFCI_Detail.FieldIndices.PROCDETREF);
                             unsavedProgressionDetailIds.Add(sourceId);
                         }
                     }
@@ -518,9 +516,7 @@ namespace Braremex.Application.Services
 
             var dataList = BusinessObject.DetailList(detailIds, options.Order, options.FromHold, options.SecurityFilter);
 
-            var detailLines = ConvertFromNetDataList<PurchasingDetailLine>(dataList);
-
-            return detailLines;
+            return ConvertFromNetDataList<PurchasingDetailLine>(dataList);
         }
 
         public List<ProgressionDetail> DetailsForProgression(DetailProgressionOptions options)
@@ -976,7 +972,7 @@ namespace Braremex.Application.Services
                     return documentDataItem;
                 }
 
-                var detailAssocList = documentDataItem.AssocList((DataTypes)PsoDataTypeConstants.DTPSOASSOC);
+                var detailAssocList = documentDataItem.AssocList(DataTypes.dtPSOASSOC);
 
                 foreach (PurchasingDetailLine detailLine in detailLines)
                 {
@@ -1012,7 +1008,7 @@ namespace Braremex.Application.Services
         /// </summary>
         private void MergeDetailChanges(IPSFNetDataItem documentDataItem, PurchasingDocument document)
         {
-            var detailAssocList = documentDataItem.AssocList((DataTypes)PsoDataTypeConstants.DTPSOASSOC);
+            var detailAssocList = documentDataItem.AssocList(DataTypes.dtPSOASSOC);
 
             if (detailAssocList == null)
             {
@@ -1022,8 +1018,8 @@ namespace Braremex.Application.Services
             //Delete from item
             foreach (IPSFNetDataItem item in detailAssocList)
             {
-                // Column 0 holds the line Id; it is matched against the Ids in the request.
-                var id = item.DataValueAsInt(0);
+                // ItemGUID holds the line Id; it is matched against the Ids in the request.
+                var id = item.DataValueAsInt((int)PSFCI_Detail.FieldIndices.ItemGUID);
 
                 if (document.DetailLines.All(d => d.Id != id))
                 {
@@ -1039,12 +1035,12 @@ namespace Braremex.Application.Services
                 // Lines with a null Id are always new and skip the authorised check.
                 if (detailLine.Id != null)
                 {
-                    detailAssocItem = detailAssocList.FindItem(0, detailLine.Id);
+                    detailAssocItem = detailAssocList.FindItem((int)PSFCI_Detail.FieldIndices.ItemGUID, detailLine.Id);
 
-                    // A stored line that is modified and whose value at index 48 starts with an
+                    // A stored line that is modified and whose AuthUser value starts with an
                     // asterisk cannot be edited; the authorisation markers used in this service
                     // all take that form.
-                    if (detailAssocItem != null && detailAssocItem.Modified && detailAssocItem.DataValueAsStr(48).StartsWith("*"))
+                    if (detailAssocItem != null && detailAssocItem.Modified && detailAssocItem.DataValueAsStr((int)PSFCI_Detail.FieldIndices.AuthUser).StartsWith("*"))
                     {
                         throw new FrameworkException("Unable to edit this detail line as it's been authorised.");
                     }
@@ -1079,7 +1075,7 @@ namespace Braremex.Application.Services
             //Delete from item
             foreach (IPSFNetDataItem item in detailAnalysisAssocList)
             {
-                var id = item.DataValueAsInt(0);
+                var id = item.DataValueAsInt((int)PSFCI_Analysis.FieldIndices.ID);
 
                 if (detailLine.DetailAnalysisFields.All(d => d.Id != id))
                 {
@@ -1094,7 +1090,7 @@ namespace Braremex.Application.Services
 
                 if (detailLineAnalysisField.Id != null)
                 {
-                    detailLineAnalysisFieldAssocItem = detailAnalysisAssocList.FindItem(0, detailLineAnalysisField.Id);
+                    detailLineAnalysisFieldAssocItem = detailAnalysisAssocList.FindItem((int)PSFCI_Analysis.FieldIndices.ID, detailLineAnalysisField.Id);
                 }
 
                 detailLineAnalysisFieldAssocItem = detailLineAnalysisFieldAssocItem ?? detailAnalysisAssocList.AddNew();

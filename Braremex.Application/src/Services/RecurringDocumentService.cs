@@ -78,10 +78,10 @@ namespace Braremex.Application.Services
       // A missing template is an error here, not a null result.
       if (recurringDocument == null)
       {
-        var ruleCategoryNotFoundMessage = "A recurring document with name '" + name + "' could not be found.";
-        Log.Debug(ruleCategoryNotFoundMessage);
+        var notFoundMessage = "A recurring document with name '" + name + "' could not be found.";
+        Log.Debug(notFoundMessage);
 
-        throw new FrameworkException(ruleCategoryNotFoundMessage);
+        throw new FrameworkException(notFoundMessage);
       }
 
       Log.Debug("Recurring document with name '" + name + "' loaded.");

@@ -513,9 +513,9 @@ namespace Braremex.Application.Services
             }
             foreach (IPSFNetDataItem dataItem in detailCollection)
             {
-                // Column 0 of a detail item holds its id, which is compared with
+                // ItemGUID of a detail item holds its id, which is compared with
                 // SalesDetailLine.Id.
-                var id = CUtils.DataValueAsInt(dataItem, 0);
+                var id = CUtils.DataValueAsInt(dataItem, (int)PSFCI_Detail.FieldIndices.ItemGUID);
 
                 if (document.DetailLines.All(d => d.Id != id))
                 {
@@ -532,7 +532,7 @@ namespace Braremex.Application.Services
                 {
                     // A line that has an id but is not found in the collection falls through and
                     // is added as a new item.
-                    detailItem = detailCollection.FindItem(0, detailLine.Id);
+                    detailItem = detailCollection.FindItem((int)PSFCI_Detail.FieldIndices.ItemGUID, detailLine.Id);
                 }
                 detailItem = detailItem ?? detailCollection.AddNew();
 
@@ -653,8 +653,7 @@ namespace Braremex.Application.Services
                     .Sum(l => l.Quantity)
                     .GetValueOrDefault();
             // The result is not clamped, so links that exceed the total give a negative value.
-            var outstandingQuantity = total - linkedQuantity;
-            return outstandingQuantity;
+            return total - linkedQuantity;
         }
     }
 }

@@ -187,11 +187,9 @@ namespace Braremex.Application.Services
             var joinForSalesDocumentTypes = commentJoin.ToList();
             joinForSalesDocumentTypes.ForEach(x => x.DocType.Comment = x.Comment);
 
-            var salesDocumentTypes = joinForSalesDocumentTypes
+            return joinForSalesDocumentTypes
                 .Select(x => x.DocType)
                 .ToList();
-
-            return salesDocumentTypes;
         }
     }
 }

@@ -106,16 +106,16 @@ namespace Braremex.Application.Services
                                     options.Order,
                                     options.SecurityFilter));
 
-            IQueryable<SalesLocation> salesLocationHeaders;
+            IQueryable<SalesLocation> salesLocations;
             if (!options.LoadIndices)
             {
-                salesLocationHeaders = RestrictedSalesLocations(options.SecurityFilter)
+                salesLocations = RestrictedSalesLocations(options.SecurityFilter)
                     .ApplyLoadOptions(options);
             }
             else
-                salesLocationHeaders = IndexedLocations(options);
+                salesLocations = IndexedLocations(options);
 
-            var headers = salesLocationHeaders
+            var headers = salesLocations
                 .Select(x => new GenericHeader
                              {
                                  Code = x.Code,

@@ -183,10 +183,10 @@ namespace Braremex.Application.Services
                 throw new EmptyArgumentException("database");
             }
 
-            int databaseType = 0;
-            // The database type is written back through the ref argument but is not returned; only
+            int databaseId = 0;
+            // The database id is written back through the ref argument but is not returned; only
             // the version number leaves this method.
-            return _businessObject.GetDatabaseVersion(_session.ServerName, database, ref databaseType);
+            return _businessObject.GetDatabaseVersion(_session.ServerName, database, ref databaseId);
         }
 
         /// <summary>
@@ -490,14 +490,12 @@ namespace Braremex.Application.Services
 
             // Only the first table is read; ID must be a non-null int, because Field<int> throws
             // on a database null.
-            var specialResult = result.Tables[0].ToList(row => new Database
+            return result.Tables[0].ToList(row => new Database
             {
                 Id = row.Field<int>("ID"),
                 Name = row.Field<string>("NAME"),
                 Title = row.Field<string>("TITLE")
             });
-
-            return specialResult;
         }
 
         /// <summary>
@@ -531,14 +529,12 @@ namespace Braremex.Application.Services
                 throw new FrameworkException("Failed to load databases");
             }
 
-            var specialResult = result.Tables[0].ToList(row => new Database
+            return result.Tables[0].ToList(row => new Database
             {
                 Id = row.Field<int>("ID"),
                 Name = row.Field<string>("NAME"),
                 Title = row.Field<string>("TITLE")
             });
-
-            return specialResult;
         }
 
         /// <summary>
@@ -558,7 +554,7 @@ namespace Braremex.Application.Services
 
             // GROUP_ID and ACTIVE are read as non-nullable types, so a null in either column
             // throws.
-            var specialResult = result.Tables[0].ToList(row => new User
+            return result.Tables[0].ToList(row => new User
             {
                 Id = row.Field<int>("ID"),
                 Username = row.Field<string>("USERID"),
@@ -566,8 +562,6 @@ namespace Braremex.Application.Services
                 Title = row.Field<string>("TITLE"),
                 IsActive = row.Field<bool>("ACTIVE")
             });
-
-            return specialResult;
         }
 
         /// <summary>
@@ -586,7 +580,7 @@ namespace Braremex.Application.Services
 
             // IsActive is set to true rather than read, because the list is requested with the
             // active-only flag.
-            var specialResult = result.Tables[0].ToList(row => new User
+            return result.Tables[0].ToList(row => new User
             {
                 Id = row.Field<int>("ID"),
                 Username = row.Field<string>("USERID"),
@@ -594,8 +588,6 @@ namespace Braremex.Application.Services
                 Title = row.Field<string>("TITLE"),
                 IsActive = true
             });
-
-            return specialResult;
         }
 
         /// <summary>
@@ -718,13 +710,11 @@ namespace Braremex.Application.Services
                 throw new FrameworkException("Failed to load security roles");
             }
 
-            var specialResult = result.Tables[0].ToList(row => new SecurityRole
+            return result.Tables[0].ToList(row => new SecurityRole
             {
                 Name = row.Field<string>("ROLE"),
                 Description = row.Field<string>("DESCRIPTION")
             });
-
-            return specialResult;
         }
 
         /// <summary>
@@ -769,7 +759,7 @@ namespace Braremex.Application.Services
         public List<UserGroup> UsergroupList()
         {
             Log.Debug("Loading usergroups");
-            List<UserGroup> data;
+            List<UserGroup> userGroups;
 
             // Reads the usergroup table directly through the data layer rather than through the
             // business object, so the column names listed here must match the ones read back in
@@ -796,7 +786,7 @@ namespace Braremex.Application.Services
                         // Each column is converted through ToString and Convert.ToInt32, so a
                         // database null in PWEXP or WARNEXPIRY becomes an empty string, which
                         // Convert.ToInt32 cannot parse and which therefore throws.
-                        data = sqlReader.ToList(record => new UserGroup
+                        userGroups = sqlReader.ToList(record => new UserGroup
                         {
                             Id = Convert.ToInt32(record["ID"].ToString()),
                             Code = record["USERGROUP"].ToString(),
@@ -808,7 +798,7 @@ namespace Braremex.Application.Services
                 }
             }
 
-            return data;
+            return userGroups;
         }
 
         /// <summary>
@@ -834,13 +824,11 @@ namespace Braremex.Application.Services
                 throw new FrameworkException("Failed to load usergroup roles");
             }
 
-            var specialResult = result.Tables[0].ToList(row => new SecurityRole
+            return result.Tables[0].ToList(row => new SecurityRole
             {
                 Name = row.Field<string>("ROLE"),
                 Description = row.Field<string>("DESCRIPTION")
             });
-
-            return specialResult;
         }
 
         /// <summary>

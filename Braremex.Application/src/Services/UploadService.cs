@@ -141,13 +141,13 @@ namespace Braremex.Application.Services
             // The size of the temporary file is the number of bytes received so far, which a
             // client can resume from.
             string tmpFileName = Path.Combine(TempUploadPath, $"{uploadKey}.tmp");
-            long chunkSize = 0;
+            long uploadedBytes = 0;
             if (File.Exists(tmpFileName))
             {
-                chunkSize = new FileInfo(tmpFileName).Length;
+                uploadedBytes = new FileInfo(tmpFileName).Length;
             }
 
-            return chunkSize;
+            return uploadedBytes;
         }
 
         public string BaseUploadPath => _globalApplicationSettings?.General?.AttachmentUploadDirectory;
@@ -195,9 +195,9 @@ namespace Braremex.Application.Services
 
         private async Task UploadChunkFromProvider(AngularFileUploadMemoryStreamProvider provider)
         {
-            var fileStream = provider.Files.SingleOrDefault();
+            var fileContent = provider.Files.SingleOrDefault();
 
-            if (fileStream == null)
+            if (fileContent == null)
             {
                 throw new FrameworkException("Unable to locate file");
             }
@@ -205,12 +205,12 @@ namespace Braremex.Application.Services
             FileUpload upload = UploadFromKey(provider.UploadKey);
             if (upload == null)
             {
-                throw new FrameworkException($"Unable to find upload with key: '{provider.UploadKey}'. '{fileStream.Headers.ContentDisposition.FileName.Trim('"')}' was not uploaded.");
+                throw new FrameworkException($"Unable to find upload with key: '{provider.UploadKey}'. '{fileContent.Headers.ContentDisposition.FileName.Trim('"')}' was not uploaded.");
             }
 
             // The surrounding quotes are trimmed, and the name must match the one registered with
             // the key.
-            string uploadFilename = fileStream.Headers.ContentDisposition.FileName.Trim('"');
+            string uploadFilename = fileContent.Headers.ContentDisposition.FileName.Trim('"');
             if (upload.FileName != uploadFilename)
             {
                 throw new FrameworkException("fileName mismatch");
@@ -219,7 +219,7 @@ namespace Braremex.Application.Services
             string tempUploadFilePath = Path.Combine(TempUploadPath, $"{provider.UploadKey}.tmp");
 
             EnsureDirectoryExists(tempUploadFilePath);
-            var result = await fileStream.ReadAsByteArrayAsync();
+            var result = await fileContent.ReadAsByteArrayAsync();
             // Append mode creates the file if it is missing, and every chunk lands at the end, so
             // chunks must arrive in order.
             using (FileStream stream = new FileStream(tempUploadFilePath, FileMode.Append))
@@ -238,9 +238,9 @@ namespace Braremex.Application.Services
             }
             catch (Exception ex)
             {
-                var fileStream = provider.Files.Single();
+                var fileContent = provider.Files.Single();
                 _log.Error(ex);
-                throw new FrameworkException(ex.Message + " - '" + fileStream.Headers.ContentDisposition.FileName.Trim('"') + "' was not uploaded.", ex);
+                throw new FrameworkException(ex.Message + " - '" + fileContent.Headers.ContentDisposition.FileName.Trim('"') + "' was not uploaded.", ex);
             }
 
             // The entry is removed only after a successful move; if the move fails it stays
@@ -259,9 +259,9 @@ namespace Braremex.Application.Services
             }
             catch (Exception ex)
             {
-                var fileStream = provider.Files.Single();
+                var fileContent = provider.Files.Single();
                 _log.Error(ex);
-                throw new FrameworkException(ex.Message + " - '" + fileStream.Headers.ContentDisposition.FileName.Trim('"') + "' was not uploaded.", ex);
+                throw new FrameworkException(ex.Message + " - '" + fileContent.Headers.ContentDisposition.FileName.Trim('"') + "' was not uploaded.", ex);
             }
 
             // Read before the entry is removed further down.
@@ -334,13 +334,11 @@ namespace Braremex.Application.Services
 
         private void LoadGlobalApplicationSettings()
         {
-            GlobalApplicationSettings settings = _moduleSettingService.LoadSetting<GlobalApplicationSettings>(new LoadModuleSettingRequest
+            _globalApplicationSettings = _moduleSettingService.LoadSetting<GlobalApplicationSettings>(new LoadModuleSettingRequest
             {
-                ModuleName = "Braremex",
-                SettingName = "Global"
+                ModuleName = AppConstants.MainAssemblyName,
+                SettingName = AppConstants.GlobalSettingsName
             });
-
-            _globalApplicationSettings = settings;
         }
 
         private static bool IsWithinDirectory(string path, string baseDirectory)

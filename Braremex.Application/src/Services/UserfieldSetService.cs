@@ -217,9 +217,9 @@ namespace Braremex.Application.Services
 
                 PopulateNetDataItemProperties(netDataItem, userfieldSet);
 
-                var updateResult = BusinessObject.ValidateData(netDataItem);
+                var validationResult = BusinessObject.ValidateData(netDataItem);
 
-                return CreateValidationResult(updateResult);
+                return CreateValidationResult(validationResult);
             });
         }
 

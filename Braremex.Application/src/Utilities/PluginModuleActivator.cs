@@ -115,7 +115,7 @@ namespace Braremex.Application.Utilities
 
             // The host program is never treated as a module. The check compares the exact assembly
             // name "Braremex", and the comparison is case-sensitive.
-            if (entryAssemblyName == "Braremex") 
+            if (entryAssemblyName == AppConstants.MainAssemblyName) 
             { 
                 return null; 
             }

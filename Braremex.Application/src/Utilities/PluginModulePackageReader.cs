@@ -122,25 +122,25 @@ namespace Braremex.Application.Utilities
                         moduleFile.Extract(stream);
                         byte[] bytes = stream.ToArray();
 
-                        var outputDirectory = Path.Combine(pluginContentDirectory, filePath).ConvertToForwardSlashes();
+                        var outputFilePath = Path.Combine(pluginContentDirectory, filePath).ConvertToForwardSlashes();
                         // An entry whose path climbs out with ".." would otherwise be written
                         // outside this package's folder, so it is skipped.
-                        if (!IsInsideDirectory(pluginContentDirectory, outputDirectory))
+                        if (!IsInsideDirectory(pluginContentDirectory, outputFilePath))
                         {
                             _log.Debug($"Skipped {filePath} as it resolves outside the package folder.");
                             continue;
                         }
 
-                        var fileDirectory = Path.GetDirectoryName(outputDirectory);
+                        var fileDirectory = Path.GetDirectoryName(outputFilePath);
 
                         if (!string.IsNullOrWhiteSpace(fileDirectory) && !Directory.Exists(fileDirectory))
                             Directory.CreateDirectory(fileDirectory);
 
-                        File.WriteAllBytes(outputDirectory, bytes);
+                        File.WriteAllBytes(outputFilePath, bytes);
 
-                        package.AddFile(filePath, outputDirectory);
+                        package.AddFile(filePath, outputFilePath);
 
-                        _log.Verbose($"Extracted {filePath} to {outputDirectory}");
+                        _log.Verbose($"Extracted {filePath} to {outputFilePath}");
                     }
                 }
             }

@@ -143,9 +143,7 @@ namespace Braremex.Application.Services.Attachments
 
         public List<Attachment> LoadAttachmentsWithFilePath(int parentId)
         {
-            var attachments = _dataContext.Attachments.AsQueryable().Where(a => a.Type == _attachmentType && a.ParentId == parentId).ToList();
-
-            return attachments;
+            return _dataContext.Attachments.AsQueryable().Where(a => a.Type == _attachmentType && a.ParentId == parentId).ToList();
         }
 
         public int AttachmentCount(int parentId)
