@@ -578,7 +578,7 @@ namespace Braremex.Application.Services
 
             var detailsList = documentDataItem.AssocList(DataTypes.dtItemDetails);
 
-            if (detailsList == null) return;
+            if (detailsList == null || document.DetailLines == null) return;
 
             // 1
             foreach (IPSFNetDataItem dataItem in detailsList)
@@ -587,8 +587,6 @@ namespace Braremex.Application.Services
                 // model's line Ids, and FindItem below uses the same column.
                 var detailId = CUtils.DataValueAsInt(dataItem, (int)PSFCI_Detail.FieldIndices.ItemGUID);
 
-                // A null DetailLines on the document throws here. Update does not check for it,
-                // unlike Add.
                 if (document.DetailLines.All(d => d.Id != detailId))
                 {
                     // no matching detail line in model, therefore delete it
