@@ -123,8 +123,7 @@ namespace MELRETIXNetObjects
 
         private bool IsSessionDatabase(int databaseId)
         {
-            lock (LegacyData.Sync)
-                return LegacyData.Database(RequireSession().ServerName, RequireSession().ActiveDatabase)?.Id == databaseId;
+            return LegacyData.Database(RequireSession().ServerName, RequireSession().ActiveDatabase)?.Id == databaseId;
         }
     }
 
@@ -479,9 +478,10 @@ namespace MELRETIXNetObjects
         /// set is in use once a nominal names it.</summary>
         public IsInUse IsUserfieldSetInUse(int id, bool fullCheck)
         {
-            if (UserfieldSet(id) == null)
+            var set = UserfieldSet(id);
+            if (set == null)
                 return IsInUse.DoesNotExist;
-            return fullCheck ? InUse(UserfieldSet(id)) : IsInUse.PossiblyInUse;
+            return fullCheck ? InUse(set) : IsInUse.PossiblyInUse;
         }
 
         public IsInUse IsUserfieldSetInUse(string setName, bool fullCheck)

@@ -163,10 +163,10 @@ namespace MELRETIXNetObjects
         }
         internal override int IdIndex => 0;
 
-        internal override void OnInsert(string database, IPSFSession session)
+        internal override void OnInsert(IPSFSession session)
         {
             if (CUtils.VarAsInt(Value(4)) == 0)
-                SetValue(4, LegacyStore.NextSequence(session.ServerName, database, "REFNO"));
+                SetValue(4, LegacyStore.NextSequence(session.ServerName, LegacyStore.Db(session), "REFNO"));
             // A line without a ledger posts to the ledger of its nominal.
             if (CUtils.IsEmpty(Value(6)) && !CUtils.IsEmpty(Value(5)))
                 SetValue(6, LegacyStore.Find<PSFCI_Nominal>(session, r => CUtils.Same(r.V(1), Value(5)))?.Value(3));
@@ -191,7 +191,7 @@ namespace MELRETIXNetObjects
         internal override int[] Keys => F(2, 1);
         internal override int[] Required => F(2);
 
-        internal override void OnInsert(string database, IPSFSession session)
+        internal override void OnInsert(IPSFSession session)
         {
             var type = CUtils.VarAsStr(Value(2));
             if (CUtils.IsEmpty(Value(1)))
@@ -220,16 +220,16 @@ namespace MELRETIXNetObjects
         internal override void Check(IPSFSession session, MELRETIXErrors errors)
         {
             var type = DataValueAsStr(2);
-            if (type.Length > 0 && LegacyStore.Find<PSFCI_DocumentType>(session, r => CUtils.Same(r.V(0), type)) == null)
+            if (type.Length > 0 && !LegacyStore.Any<PSFCI_DocumentType>(session, r => CUtils.Same(r.V(0), type)))
                 errors.Add(5, $"The document type '{type}' does not exist.");
             var year = DataValueAsStr(7);
             var period = DataValueAsStr(6);
-            if (year.Length > 0 && period.Length > 0 && LegacyStore.Find<PSFCI_Period>(session, r => CUtils.Same(r.V(1), year) && CUtils.Same(r.V(2), period)) == null)
+            if (year.Length > 0 && period.Length > 0 && !LegacyStore.Any<PSFCI_Period>(session, r => CUtils.Same(r.V(1), year) && CUtils.Same(r.V(2), period)))
                 errors.Add(6, $"The period {year}.{period} does not exist.");
             foreach (PSFNetDataItem line in AssocList(DataTypes.PDetail))
             {
                 var nominal = line.DataValueAsStr(5);
-                if (nominal.Length > 0 && LegacyStore.Find<PSFCI_Nominal>(session, r => CUtils.Same(r.V(1), nominal)) == null)
+                if (nominal.Length > 0 && !LegacyStore.Any<PSFCI_Nominal>(session, r => CUtils.Same(r.V(1), nominal)))
                     errors.Add(7, $"The nominal '{nominal}' does not exist.");
             }
         }

@@ -107,7 +107,7 @@ namespace MELRETIXNetObjects
         /// <summary>Fields that must be filled before a save.</summary>
         internal virtual int[] Required => Keys;
         /// <summary>Fills generated values of a new record before it is stored.</summary>
-        internal virtual void OnInsert(string database, IPSFSession session) { }
+        internal virtual void OnInsert(IPSFSession session) { }
         /// <summary>After a new record is stored.</summary>
         internal virtual void OnInserted(IPSFSession session) { }
         /// <summary>After the record is stored (new or changed).</summary>

@@ -37,8 +37,8 @@ namespace MELRETIXNetObjects
     /// <summary>A row of M_USERGROUP.</summary>
     internal sealed class LegacyGroup
     {
-        public int Id, PasswordExpiry, WarnExpiry;
-        public string Code, Title;
+        public int Id;
+        public string Code;
         public bool Admin;
     }
 
@@ -168,7 +168,7 @@ namespace MELRETIXNetObjects
 
         // ---------------- user groups (system database, M_USERGROUP) ----------------
 
-        private const string GroupSelect = "SELECT ID, USERGROUP, TITLE, PWEXP, WARNEXPIRY, ADMIN FROM M_USERGROUP";
+        private const string GroupSelect = "SELECT ID, USERGROUP, ADMIN FROM M_USERGROUP";
 
         internal static LegacyGroup Group(string server, string code) =>
             Query(server, null, GroupSelect + " WHERE USERGROUP = @group", ReadGroup, P("@group", Upper(code))).FirstOrDefault();
@@ -176,11 +176,7 @@ namespace MELRETIXNetObjects
         internal static LegacyGroup Group(string server, int id) =>
             Query(server, null, GroupSelect + " WHERE ID = @id", ReadGroup, P("@id", id)).FirstOrDefault();
 
-        private static LegacyGroup ReadGroup(IDataRecord r) => new LegacyGroup
-        {
-            Id = Int(r, "ID"), Code = Upper(Str(r, "USERGROUP")), Title = Str(r, "TITLE"), PasswordExpiry = Int(r, "PWEXP"),
-            WarnExpiry = Int(r, "WARNEXPIRY"), Admin = Bool(r, "ADMIN")
-        };
+        private static LegacyGroup ReadGroup(IDataRecord r) => new LegacyGroup { Id = Int(r, "ID"), Code = Upper(Str(r, "USERGROUP")), Admin = Bool(r, "ADMIN") };
 
         /// <summary>Adds the group, not an administrator, with the access level given to every database.</summary>
         internal static void AddGroup(string server, string code, string title, int passwordExpiry, int warnExpiry, int accessLevel) =>
@@ -261,7 +257,7 @@ namespace MELRETIXNetObjects
         /// system database (settings of class MELRETIX_SECURITYROLE), which win.</summary>
         internal static Dictionary<string, string> RoleDescriptions(string server)
         {
-            var roles = new Dictionary<string, string>(Roles.ToDictionary(r => r.Key, r => r.Value), StringComparer.OrdinalIgnoreCase);
+            var roles = Roles.ToDictionary(r => r.Key, r => r.Value, StringComparer.OrdinalIgnoreCase);
             foreach (var row in Query(server, null, "SELECT SETTING, SETTINGVALUE FROM MELRETIX_SETTINGS WHERE SETTINGCLASS = @class AND USERID = ''",
                          r => new KeyValuePair<string, string>(Str(r, "SETTING"), Str(r, "SETTINGVALUE")), P("@class", RoleSettingClass)))
                 roles[row.Key] = row.Value;
@@ -305,11 +301,7 @@ namespace MELRETIXNetObjects
         /// <summary>An open connection to the system database (database null, "" or its name) or to the company database named.</summary>
         private static SqlConnection Open(string server, string database)
         {
-            var builder = new SqlConnectionStringBuilder(MELRETIXNetSystem.ConnectionString(server));
-            if (!IsSystem(database))
-                builder.InitialCatalog = Upper(database);
-            var connection = new SqlConnection(builder.ConnectionString);
-            connection.Open();
+            var connection = MELRETIXNetDal.Open(server, IsSystem(database) ? null : Upper(database));
             LastServer = server;
             return connection;
         }

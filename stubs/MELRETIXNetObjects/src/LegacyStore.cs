@@ -193,7 +193,7 @@ namespace MELRETIXNetObjects
                 var document = DocumentValues(item, parent, session);
                 if (item.RowId == 0)
                 {
-                    item.OnInsert(Db(session), session);
+                    item.OnInsert(session);
                     var id = table.IdColumn == null ? 0 : NextId(item.GetType(), session);
                     if (table.IdColumn != null && item.IdIndex >= 0)
                         item.Fields[item.IdIndex] = id;
@@ -363,8 +363,8 @@ namespace MELRETIXNetObjects
         {
             lock (Sync)
             {
-                var next = CUtils.VarAsInt(GetSetting(server, db, "SEQUENCES", name)) + 1;
-                SetSetting(server, db, "SEQUENCES", name, next);
+                var next = CUtils.VarAsInt(LegacyData.Setting(server, db, "SEQUENCES", name, "", "")) + 1;
+                LegacyData.SetSetting(server, db, "SEQUENCES", name, "", "", next.ToString());
                 return next;
             }
         }
@@ -374,9 +374,9 @@ namespace MELRETIXNetObjects
         {
             lock (Sync)
             {
-                if (CUtils.VarAsInt(GetSetting(server, db, "SEQUENCES", name)) != value)
+                if (CUtils.VarAsInt(LegacyData.Setting(server, db, "SEQUENCES", name, "", "")) != value)
                     return false;
-                SetSetting(server, db, "SEQUENCES", name, value - 1);
+                LegacyData.SetSetting(server, db, "SEQUENCES", name, "", "", (value - 1).ToString());
                 return true;
             }
         }
@@ -408,18 +408,10 @@ namespace MELRETIXNetObjects
             }
         }
 
-        internal static object GetParameter(IPSFSession session, string db, int id) => GetSetting(session.ServerName, db, "PARAMETERS", id.ToString());
+        internal static object GetParameter(IPSFSession session, string db, int id) => LegacyData.Setting(session.ServerName, db, "PARAMETERS", id.ToString(), "", "");
 
-        internal static void SetParameter(IPSFSession session, string db, int id, object value) => SetSetting(session.ServerName, db, "PARAMETERS", id.ToString(), value);
-
-        private static object GetSetting(string server, string db, string settingClass, string name) =>
-            Run(server, db, "SELECT SETTINGVALUE FROM MELRETIX_SETTINGS WHERE SETTINGCLASS = @class AND SETTING = @name AND COMPANYCODE = '' AND USERID = ''",
-                    new[] { new SqlParameter("@class", settingClass), new SqlParameter("@name", name) }, null, true);
-
-        private static void SetSetting(string server, string db, string settingClass, string name, object value) =>
-            Run(server, db, "DELETE FROM MELRETIX_SETTINGS WHERE SETTINGCLASS = @class AND SETTING = @name AND COMPANYCODE = '' AND USERID = ''; "
-                                 + "INSERT INTO MELRETIX_SETTINGS (SETTINGCLASS, SETTING, COMPANYCODE, USERID, SETTINGVALUE) VALUES (@class, @name, '', '', @value)",
-                    new[] { new SqlParameter("@class", settingClass), new SqlParameter("@name", name), new SqlParameter("@value", CUtils.VarAsStr(value)) }, null, false);
+        internal static void SetParameter(IPSFSession session, string db, int id, object value) =>
+            LegacyData.SetSetting(session.ServerName, db, "PARAMETERS", id.ToString(), "", "", CUtils.VarAsStr(value));
 
         /// <summary>Runs a query in the session's company database, handing each row's values on.</summary>
         internal static void Read(IPSFSession session, string sql, SqlParameter[] parameters, Action<object[]> row) =>
@@ -445,7 +437,7 @@ namespace MELRETIXNetObjects
         {
             using (var connection = MELRETIXNetDal.Open(server, db))
             using (var command = new SqlCommand(sql, connection))
-                {
+            {
                 command.Parameters.AddRange(parameters);
                 if (read != null)
                     using (var reader = command.ExecuteReader())

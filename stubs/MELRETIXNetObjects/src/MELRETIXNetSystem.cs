@@ -99,7 +99,7 @@ namespace MELRETIXNetObjects
         public static int GetGroupAccessLevel(string server, string database, string applicationName, string userGroup, string company)
         {
             FindAccess(server, database, applicationName, userGroup, company, out var access);
-            return access == null ? 0 : Math.Max(0, Math.Min(3, access.AccessLevel));
+            return access == null ? 0 : (int)(AllowedAccess)PSFALLOWED_ACCESS.Level(access.AccessLevel);
         }
 
         private static bool FindAccess(string server, string database, string applicationName, string userGroup, string company, out LegacyAccess access)
