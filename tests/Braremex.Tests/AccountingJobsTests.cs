@@ -188,6 +188,16 @@ namespace Braremex.Tests
             Assert.Contains("Unable to find tax account code", Fails("Accounts/TaxAccountCode/ACNT1/2027-06-01").Item2);
         }
 
+        [Fact]
+        public void AccountBalances_OfAnAccountWithoutPostedLines_AreZero()
+        {
+            Ledger("ACLZ1");
+            Account("ACLZ1", "ACAZ1");
+
+            Assert.Equal(0m, (decimal)Get("Accounts/Balance/ACLZ1/ACAZ1"));
+            Assert.Equal(0m, (decimal)Get("Accounts/CurrencyBalance/ACLZ1/ACAZ1"));
+        }
+
         // ---------------------------------------------------------------- account sub-records
 
         [Fact]

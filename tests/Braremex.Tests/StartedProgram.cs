@@ -24,6 +24,8 @@ namespace Braremex.Tests
         private Process _process;
         private readonly string _run;
         private readonly StringBuilder _output = new StringBuilder();
+        private readonly string _start;
+        private readonly HashSet<string> _done = new HashSet<string>();
 
         public StartedProgram()
         {
@@ -40,9 +42,6 @@ namespace Braremex.Tests
                 .Replace("http://127.0.0.1:8580/", Address).Replace("127.0.0.1,14330", ServerName));
             Start();
         }
-
-        private readonly string _start;
-        private readonly HashSet<string> _done = new HashSet<string>();
 
         /// <summary>Puts in what several tests read, once for the program: the first time one of them asks.</summary>
         public void Once(string name, Action seed)

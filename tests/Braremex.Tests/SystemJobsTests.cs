@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
 using Braremex.Domain.Common;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -471,6 +470,7 @@ namespace Braremex.Tests
                 Assert.Equal("SY attachment", (string)stored["description"]);
                 Assert.True((int)stored["id"] > 0);
                 Assert.True(File.Exists(Path.Combine(directory, "SYMOD", "sy-att.pdf")));
+                Assert.Empty(Directory.GetFiles(Path.Combine(directory, "Temp")));
                 Assert.Equal(HttpStatusCode.InternalServerError, _program.SendChunk("Attachment", token, key, 0, 14, 14, "sy-att.pdf", "%PDF-1.4 hello").StatusCode);
             });
         }
