@@ -24,9 +24,9 @@ namespace Braremex.API.Accounting
         public SolverenAccountingAccountUserfieldValuesController(IAccountUserfieldValueService accountUserfieldValueService)
         {
             _accountUserfieldValueService = accountUserfieldValueService ?? throw new ArgumentNullException(nameof(accountUserfieldValueService));
-            // The service is put into DEVOPS_MODE on construction, before any of the actions below
+            // The service is put into Export mode on construction, before any of the actions below
             // use it.
-            _accountUserfieldValueService.ChangeApplicationMode(Domain.Common.ApplicationModes.DEVOPS_MODE);
+            _accountUserfieldValueService.ChangeApplicationMode(Domain.Common.ApplicationModes.Export);
 
         }
 

@@ -26,9 +26,9 @@ namespace Braremex.API.Accounting
         public SolverenAccountingUserfieldDefinitionsController(IUserfieldDefinitionService userfieldDefinitionService)
         {
             _userfieldDefinitionService = userfieldDefinitionService ?? throw new ArgumentNullException(nameof(userfieldDefinitionService));
-            // Each controller instance switches its service into DEVOPS_MODE before any action
+            // Each controller instance switches its service into Export mode before any action
             // runs, so every request through this route prefix uses that mode.
-            _userfieldDefinitionService.ChangeApplicationMode(Domain.Common.ApplicationModes.DEVOPS_MODE);
+            _userfieldDefinitionService.ChangeApplicationMode(Domain.Common.ApplicationModes.Export);
         }
 
         #endregion
