@@ -514,10 +514,6 @@ namespace Braremex.Application.Services
 
             request.ReferenceNumbers.Add(referenceNumber);
             request.SourceIds.Add(sourceId);
-
-            // The cancelled line is saved on its own here. The document is saved again by the
-            // caller after the totals and status are updated.
-            BusinessObject.UpdateData(detailLine);
         }
 
         private void VerifyDetailAnalysisSetup()
