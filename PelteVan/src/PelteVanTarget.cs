@@ -38,9 +38,6 @@ namespace PelteVan
 
         private void SetExceptionDetails(Dictionary<string, object> dict, LogEventInfo logEvent)
         {
-            // Replaces the logged message on the shared event, so any target writing after this
-            // one sees "Exception" too.
-            logEvent.Message = "Exception";
             dict.AddOrUpdate("Exception Type", logEvent.Exception.GetType().Name);
             dict.AddOrUpdate("Exception Details", logEvent.Exception.ToString());
         }
