@@ -350,10 +350,13 @@ namespace Braremex.Application.Services
             }
 
             dataItem.MarkDeleted();
-            // Delete calls UpdateData without the lock used by Add, Update and Validate.
-            var result = BusinessObject.UpdateData(dataItem);
 
-            EnsureBusinessObjectSuccess(result);
+            lock (BusinessObjectServiceBaseLock._lock)
+            {
+                var result = BusinessObject.UpdateData(dataItem);
+
+                EnsureBusinessObjectSuccess(result);
+            }
         }
 
         // ------------------- validation methods ----------------
@@ -617,8 +620,8 @@ namespace Braremex.Application.Services
 
         /// <summary>
         /// Same three-step merge as MergeDetailChanges, applied to one line's analysis values. A
-        /// null DetailAnalysisFields throws. Unlike PopulateNewDocument, blank values are not
-        /// skipped here, so they are written on update.
+        /// null DetailAnalysisFields leaves them as they are. Unlike PopulateNewDocument, blank
+        /// values are not skipped here, so they are written on update.
         /// </summary>
         private void MergeDetailAnalysisChanges(IPSFNetDataItem detailDataItem, AccountingDetailLine detailLine)
         {
@@ -629,7 +632,7 @@ namespace Braremex.Application.Services
 
             var analysisListItems = detailDataItem.AssocList(DataTypes.dtDetailAnalysis);
 
-            if (analysisListItems == null) return;
+            if (analysisListItems == null || detailLine.DetailAnalysisFields == null) return;
 
             // 1.
             foreach (IPSFNetDataItem dataItem in analysisListItems)

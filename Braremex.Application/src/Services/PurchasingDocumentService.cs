@@ -429,9 +429,12 @@ namespace Braremex.Application.Services
             // delete succeeds; a failure is raised by EnsureBusinessObjectSuccess.
             documentDataItem.MarkDeleted();
 
-            var businessObjectUpdateResult = BusinessObject.UpdateData(documentDataItem);
+            lock (BusinessObjectServiceBaseLock._lock)
+            {
+                var businessObjectUpdateResult = BusinessObject.UpdateData(documentDataItem);
 
-            EnsureBusinessObjectSuccess(businessObjectUpdateResult);
+                EnsureBusinessObjectSuccess(businessObjectUpdateResult);
+            }
         }
 
         public async Task<ValidationResult> Validate(PurchasingDocument document)
